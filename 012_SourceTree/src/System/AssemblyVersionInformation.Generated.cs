@@ -1,0 +1,20 @@
+namespace System
+{
+    internal static class AssemblyVersionInformation
+    {
+        internal const string AssemblyProduct = "Sourcetree";
+        internal const string AssemblyTrademark = "Sourcetree";
+        internal const string AssemblyCompany = "Exemplar Software";
+        internal const string AssemblyCopyright = "Copyright © 2026. Exemplar Software. All rights reserved.";
+        /// <summary>
+        /// The assembly, file and semantic versions are kept equal, with the semantic form dropping
+        /// the fourth part.
+        /// </summary>
+        internal const string AssemblyVersion = "3.4.33.0";
+        internal const string AssemblyFileVersion = "3.4.33.0";
+        internal const string AssemblyInformationalVersion = "3.4.33";
+        internal const bool ComVisible = false;
+
+        internal const string AssemblyMetadata_SemVer = "3.4.33";
+    }
+}

@@ -1,0 +1,10 @@
+namespace SourceTree.Analytics
+{
+    /// <summary>
+    /// Checks for news once during startup.
+    /// </summary>
+    public interface INewsService
+    {
+        void StartupCheckNews();
+    }
+}

@@ -1,0 +1,21 @@
+namespace System {
+    /// <summary>
+    /// Shared product and version constants, all the same release number, for assembly-level
+    /// attributes.
+    /// </summary>
+    internal static class AssemblyVersionInformation {
+        internal const string AssemblyProduct               = "Sourcetree";
+        internal const string AssemblyTrademark             = "Sourcetree";
+        internal const string AssemblyCompany               = "Atlassian";
+        internal const string AssemblyCopyright             = "Copyright © 2026. Atlassian. All rights reserved.";
+        internal const string AssemblyVersion               = "3.4.33.0";
+        internal const string AssemblyFileVersion           = "3.4.33.0";
+        internal const string AssemblyInformationalVersion  = "3.4.33";
+        /// <summary>
+        /// Keeps the assembly's types hidden from COM unless a type opts in.
+        /// </summary>
+        internal const bool   ComVisible                    = false;
+
+        internal const string AssemblyMetadata_SemVer = "3.4.33";
+    }
+}

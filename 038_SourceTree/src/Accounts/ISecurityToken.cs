@@ -1,0 +1,10 @@
+namespace SourceTree.Accounts
+{
+    /// <summary>
+    /// Token holding a secret string.
+    /// </summary>
+    public interface ISecurityToken
+    {
+        string Secret { get; }
+    }
+}

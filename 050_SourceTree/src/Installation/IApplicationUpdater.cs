@@ -1,0 +1,10 @@
+namespace Sourcetree.Installation
+{
+    /// <summary>
+    /// Runs after installation to move the user's configuration forward.
+    /// </summary>
+    public interface IApplicationUpdater
+    {
+        void UpdateUserConfig();
+    }
+}

@@ -1,0 +1,12 @@
+namespace SourceTree.Model
+{
+    /// <summary>
+    /// Unknown is used when the endings are not known.
+    /// </summary>
+    public enum LineEndingType
+    {
+        Win32,
+        Unix,
+        Unknown
+    }
+}

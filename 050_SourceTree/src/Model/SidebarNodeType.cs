@@ -1,0 +1,22 @@
+namespace SourceTree.Model
+{
+    /// <summary>
+    /// Kinds of node in the sidebar tree.
+    /// </summary>
+    public enum SidebarNodeType
+    {
+        FileStatus,
+        Branch,
+        CurrentBranch,
+        Remote,
+        RemoteBranch,
+        Folder,
+        Tag,
+        Stash,
+        Submodule,
+        Bookmark,
+        CurrentBookmark,
+        Subtree,
+        Extension
+    }
+}

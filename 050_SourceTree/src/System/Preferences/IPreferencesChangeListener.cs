@@ -1,0 +1,10 @@
+namespace System.Preferences
+{
+    /// <summary>
+    /// Notified after the preferences change.
+    /// </summary>
+    public interface IPreferencesChangeListener
+    {
+        void PreferencesChanged();
+    }
+}

@@ -1,0 +1,8 @@
+using SourceTree.Model.Dvcss;
+
+namespace SourceTree.Notifications;
+
+public interface IDvcsFlagNotification : IFlagNotification
+{
+	string Dvcs { get; }
+}
