@@ -20,6 +20,11 @@ namespace SourceTree.Api.Host
         [JsonProperty]
         string Id { get; }
 
+        /// <summary>
+        /// Name the host is counted under in analytics: its Id.
+        /// </summary>
+        string AnalyticsId => Id;
+
         string DisplayName { get; }
 
         string IconName { get; }

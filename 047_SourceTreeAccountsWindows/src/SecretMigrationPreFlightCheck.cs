@@ -36,6 +36,12 @@ namespace SourceTree.Accounts.Windows
 
         public bool Run()
         {
+            if (_configurationManager == null)
+            {
+                Logger.Debug("No configurationmanager defined, so do nothing");
+                return true;
+            }
+
             // if we are already done, then exit
             if (_configurationManager.GetSettingValue(DoneSettingName, false))
             {
@@ -43,8 +49,6 @@ namespace SourceTree.Accounts.Windows
                 return true;
             }
 
-            // This runs after the settings lookup, so a missing configuration manager fails before
-            // the missing secret manager is noticed.
             if (_newSecretManager == null)
             {
                 Logger.Debug("No secretmanager defined, so do nothing");

@@ -1,3 +1,4 @@
+using System;
 using SourceTree.Api.Host;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Localisation;

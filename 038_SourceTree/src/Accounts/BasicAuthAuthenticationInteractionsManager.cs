@@ -6,36 +6,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using slf4net;
 using SourceTree.Security;
+using SourceTree.Api.Account.Basic;
 using SourceTree.Api.Host;
 using SourceTree.Model;
 using SourceTree.Web;
+using SourceTree.Localisation;
 using SourceTreeShared;
 
 
 namespace SourceTree.Accounts
 {
-    /// <summary>
-    /// Both exports are listed so the same type can be resolved by its bare contract and by the
-    /// "basicauth" name.
-    /// </summary>
-    [Export(typeof(IRemoteHostAuthenticationInteractionsManager<ICredentialsServerConfiguration>))]
-    [Export("basicauth", typeof(IRemoteHostAuthenticationInteractionsManager<ICredentialsServerConfiguration>))]
-    public class BasicAuthAuthenticationInteractionsManager : IRemoteHostAuthenticationInteractionsManager<ICredentialsServerConfiguration>
-    {
-        /// <summary>
-        /// Basic authentication has no token exchange, so both members throw for any input.
-        /// </summary>
-        public Task<ISecurityToken> GetSecret(ICredentialsServerConfiguration bitbucketOAuthConfiguration, CancellationToken token)
-        {
-            throw new NotSupportedException();
-        }
-
-        public Task<ISecurityToken> RefreshSecret(string refreshSecret, ICredentialsServerConfiguration credentialsServerConfiguration)
-        {
-            throw new NotSupportedException();
-        }
-    }
-
     /// <summary>
     /// Basic Authentication credentials aspect of account management for repository hosting platforms.
     /// </summary>
@@ -138,9 +118,8 @@ namespace SourceTree.Accounts
         ///
         private bool PromptToRefreshSecret(IAccount account, ICredentialsServerConfiguration credentialsServerConfiguration)
         {
-            // GetSecretKey is passed as a method group, so the prompt can build the per-site key
-            // itself from the base URI and username.
-            AuthenticationDetails details = this.InteractionsManager.PromptForPassword(credentialsServerConfiguration.BaseUri, account.HostInstance.RestCredentialsCategory, account.Credentials.GetSecretKey, account.Credentials.Id, null);
+            // The prompt only asks; the password is saved below under every key of the account.
+            AuthenticationDetails details = this.InteractionsManager.PromptForSecret(account.Credentials.Id, string.Format(Labels.SourcetreeSecretPromptTitle, Labels.SchemeBasicAuth), string.Format(Messages.SourcetreeSecretPromptMessage, credentialsServerConfiguration.BaseUri, Labels.SchemeBasicAuth));
 
             // The password is stored only when the prompt succeeds. A cancelled prompt leaves any
             // stored secret as it was.

@@ -1,9 +1,10 @@
 using System.ComponentModel.Composition;
 using SourceTree.Localisation;
+using SourceTree.Model;
 using SourceTree.Web;
 
 
-namespace SourceTree.Model
+namespace SourceTree.Api.Account.Basic
 {
     /// <summary>
     /// An authentication scheme providing the means to differentiate between different types of scheme.
@@ -15,6 +16,15 @@ namespace SourceTree.Model
         /// The magic header to use for the Basic authentication scheme.
         /// </summary>
         public static readonly string Header = "Basic";
+
+        public BasicAuthAuthenticationScheme()
+        {
+        }
+
+        public BasicAuthAuthenticationScheme(bool isAppPasswordSupported)
+        {
+            IsAppPasswordSupported = isAppPasswordSupported;
+        }
 
         /// <summary>
         /// The value identifying this scheme.
@@ -40,6 +50,11 @@ namespace SourceTree.Model
         /// Whether or not this scheme requires a username.
         /// </summary>
         public bool UsernameIsRequired => true;
+
+        /// <summary>
+        /// Whether the host takes an app password in place of the account password.
+        /// </summary>
+        public bool IsAppPasswordSupported { get; set; }
 
         /// <summary>
         /// Construct a credentials instance appropriate for this authentication scheme.

@@ -1,9 +1,9 @@
 using System;
 using slf4net;
-using SourceTree.Web;
+using SourceTree.Model;
 
 
-namespace SourceTree.Model
+namespace SourceTree.Api.Account.Basic
 {
     /// <summary>
     /// A basic authentication credentials object representing a user.
@@ -16,41 +16,15 @@ namespace SourceTree.Model
     /// In some cases you can override these values with user defined-data, but largely this is just so you can use the
     /// account off-line. Also what you set may end up getting overridden.
     /// </remarks>
-    public class BasicAuthCredentials : IUserCredentials, ICloneable
+    public class BasicAuthCredentials : AbstractUserCredentials
     {
         /// <summary>
         /// Instantiate a new instance for the specified user.
         /// </summary>
         public BasicAuthCredentials(string username)
+            : base(username, new BasicAuthAuthenticationScheme())
         {
-            Username = username;
-            AuthenticationScheme = new BasicAuthAuthenticationScheme();
         }
-
-        /// <summary>
-        /// The username.
-        /// </summary>
-        public string Username { get; set; }
-
-        /// <summary>
-        /// The user's email.
-        /// </summary>
-        public string Email { get; set; }
-
-        /// <summary>
-        /// The URL of a particular image an account may have.
-        /// </summary>
-        public string AvatarURL { get; set; }
-
-        /// <summary>
-        /// The authentication scheme being used.
-        /// </summary>
-        public IAuthenticationScheme AuthenticationScheme { get; }
-
-        /// <summary>
-        /// The unique id of this user.
-        /// </summary>
-        public string Id => Username;
 
         /// <summary>
         /// Get the secret key for this user (a secret key defining this user for a particular domain).
@@ -58,7 +32,7 @@ namespace SourceTree.Model
         /// <param name="baseUri">The base URL of the domain that we are authenticating with</param>
         /// <param name="username">The username</param>
         /// <returns></returns>
-        public string GetSecretKey(string baseUri, string username)
+        public override string GetSecretKey(string baseUri, string username)
         {
             // A relative or malformed string leaves webUri null, so the raw input comes back
             // unchanged as the key instead of throwing.
@@ -79,11 +53,6 @@ namespace SourceTree.Model
             // written port shares one key.
             return String.Format("{0}://{1}{2}", webUri.Scheme, user, resource);
         }
-
-        /// <summary>
-        /// The display name for this user as Bitbucket desires it to be displayed.
-        /// </summary>
-        public string DisplayName { get; set; }
 
         /// <summary>
         /// Determine if this object is equal to another.
@@ -122,7 +91,7 @@ namespace SourceTree.Model
         /// <returns>
         /// This object cloned.
         /// </returns>
-        public object Clone()
+        public override object Clone()
         {
             // Only the username is carried over. Email, AvatarURL and DisplayName start empty in
             // the clone, and a null username becomes an empty string.

@@ -1,4 +1,7 @@
+using System;
 using System.ComponentModel.Composition;
+using System.Threading;
+using System.Threading.Tasks;
 using SourceTree.Accounts;
 using SourceTree.Model;
 
@@ -8,5 +11,17 @@ namespace SourceTree.Api.Account.Basic
 	[Export("basicauth", typeof(IRemoteHostAuthenticationInteractionsManager<ICredentialsServerConfiguration>))]
 	public partial class BasicAuthAuthenticationInteractionsManager : IRemoteHostAuthenticationInteractionsManager<ICredentialsServerConfiguration>
 	{
+		/// <summary>
+		/// Basic authentication has no token exchange, so both members throw for any input.
+		/// </summary>
+		public Task<ISecurityToken> GetSecret(ICredentialsServerConfiguration bitbucketOAuthConfiguration, CancellationToken token)
+		{
+			throw new NotSupportedException();
+		}
+
+		public Task<ISecurityToken> RefreshSecret(string refreshSecret, ICredentialsServerConfiguration credentialsServerConfiguration)
+		{
+			throw new NotSupportedException();
+		}
 	}
 }

@@ -63,6 +63,6 @@ namespace SourceTree.Api.Host.Identity.Model
 
         public override bool IsDeletable => false;
 
-        public IIdentityHostInstance IdentityHostInstance { get; }
+        public IIdentityHostInstance IdentityHostInstance => HostInstance as IIdentityHostInstance;
     }
 }
