@@ -101,7 +101,7 @@ namespace SourceTree.Host.GitHub
 
         public IHostInstance CreateInstance(Uri uri)
         {
-            return CreateScmInstance(uri, Protocol.Http);
+            return CreateScmInstance(uri, Protocol.HTTPS);
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace SourceTree.Host.GitHub
 		}
 
 		public GitHubInstance(IHost host)
-			: this(host, Protocol.Default)
+			: this(host, Protocol.HTTPS)
 		{
 		}
 

@@ -102,7 +102,7 @@ namespace Sourcetree.Host.GitLab
 
 		public IHostInstance CreateInstance(Uri uri)
 		{
-			return CreateScmInstance(uri, Protocol.NotSet);
+			return CreateScmInstance(uri, Protocol.HTTPS);
 		}
 
 		public async Task<HostCallResult<bool>> CheckLogin(IAccount account)

@@ -14,7 +14,7 @@ namespace Sourcetree.Host.GitLab
         public GitLabHostInstance() : base()
         { }
 
-        public GitLabHostInstance(IHost host) : this(host, Protocol.Https)
+        public GitLabHostInstance(IHost host) : this(host, Protocol.HTTPS)
         { }
 
         /// <summary>

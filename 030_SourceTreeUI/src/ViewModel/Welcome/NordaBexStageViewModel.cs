@@ -306,7 +306,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             if (credentials != null)
             {
                 // For OAuth hosts DomainURL may be null or empty here.
-                var scmInstance = scmHost.CreateScmInstance(DomainURL, Protocol.Https);
+                var scmInstance = scmHost.CreateScmInstance(DomainURL, Protocol.HTTPS);
                 var account = new ScmAccount(scmInstance, credentials);
                 try
                 {

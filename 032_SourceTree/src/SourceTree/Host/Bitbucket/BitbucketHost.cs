@@ -200,7 +200,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public IHostInstance CreateInstance (Uri uri)
 		{
-			return this.CreateScmInstance (uri, Protocol.Unknown);
+			return this.CreateScmInstance (uri, Protocol.HTTPS);
 		}
 
 		public async Task<HostCallResult<PaginatedCollection<HostedRepo>>> ListRepositoriesForGroupings(HostingRepoListParams parameters, HostedUserGrouping grouping, int? pageToRequest, string searchFor)

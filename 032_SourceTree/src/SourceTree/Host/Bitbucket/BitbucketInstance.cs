@@ -19,7 +19,7 @@ namespace SourceTree.Host.Bitbucket
         public BitbucketInstance() { }
 
         public BitbucketInstance(IHost host)
-            : this(host, Protocol.Https) { }
+            : this(host, Protocol.HTTPS) { }
 
         public BitbucketInstance(IHost host, Protocol protocol)
         {

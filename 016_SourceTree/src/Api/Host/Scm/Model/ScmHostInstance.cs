@@ -21,16 +21,7 @@ namespace SourceTree.Api.Host.Scm.Model
         
         // SSH -> 1
         [System.Runtime.Serialization.EnumMember (Value = "SSH")]
-        SSH,
-
-        // Names the hosts use for the default protocol, HTTPS
-        Https = HTTPS,
-        Http = HTTPS,
-        Default = HTTPS,
-        Unknown = HTTPS,
-        NotSet = HTTPS,
-        None = HTTPS,
-        Guess = HTTPS
+        SSH
     }
 }
 

@@ -210,7 +210,7 @@ namespace Sourcetree.Host.Msft.TeamServices
 
         public IHostInstance CreateInstance(Uri uri)
         {
-            return CreateScmInstance(uri, Protocol.None);
+            return CreateScmInstance(uri, Protocol.HTTPS);
         }
 
         public async Task<HostCallResult<HostedRepo>> CreateRepository(IAccount account, string name, string selectedOwner, string description, string homePage,

@@ -331,7 +331,7 @@ namespace SourceTree.Host.Bitbucket.Server
 
         public IHostInstance CreateInstance(Uri uri)
         {
-            return CreateScmInstance(uri, Api.Host.Scm.Model.Protocol.Guess);
+            return CreateScmInstance(uri, Api.Host.Scm.Model.Protocol.HTTPS);
         }
 
         public static Uri GetBaseUri(IAccount account)
