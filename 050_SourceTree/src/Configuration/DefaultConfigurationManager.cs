@@ -7,6 +7,8 @@ using System.Configuration;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
+using SourceTree.Utils;
 
 namespace SourceTree.Configuration
 {
@@ -23,6 +25,15 @@ namespace SourceTree.Configuration
         private static readonly slf4net.ILogger Logger = slf4net.LoggerFactory.GetLogger(typeof(DefaultConfigurationManager));
 
         public Version HostVersion => new Version("2.5.4.0");
+
+        /// <summary>
+        /// Raised by the settings themselves whenever a value is set.
+        /// </summary>
+        public event PropertyChangedEventHandler OnSettingChanged
+        {
+            add => Properties.Settings.Default.PropertyChanged += value;
+            remove => Properties.Settings.Default.PropertyChanged -= value;
+        }
 
         public void SaveSettings()
         {
@@ -182,6 +193,31 @@ namespace SourceTree.Configuration
         }
 
         public string DataFolder => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+        public string RoamingApplicationDataFolder
+        {
+            get
+            {
+                Directory.CreateDirectory(RoamingSourceTreeDataFolder);
+                return RoamingSourceTreeDataFolder;
+            }
+        }
+
+        public string RoamingDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+
+        public string RoamingAtlassianDataFolder => Path.Combine(RoamingDataFolder, "Atlassian");
+
+        public string RoamingSourceTreeDataFolder => Path.Combine(RoamingAtlassianDataFolder, "SourceTree");
+
+        public string ToolsDirectory => InstallationHelper.ToolsDirectory;
+
+        public string ExtrasDirectory => InstallationHelper.ExtrasDirectory;
+
+        public string PuttyDirectory => InstallationHelper.PuttyDirectory;
+
+        public string AskpassPath => InstallationHelper.AskpassPath;
+
+        public string HomeDirectory => InstallationHelper.GetHomeDirectory();
 
         public string AtlassianDataFolder => Path.Combine(DataFolder, "Atlassian");
 

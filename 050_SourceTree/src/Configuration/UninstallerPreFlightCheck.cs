@@ -6,7 +6,7 @@ using System.Reflection;
 using Microsoft.Win32;
 using SourceTree.Notifications;
 using SourceTree.Localisation;
-using SourceTreeShared;
+using SourceTree.Shared;
 using SRM = SourceTree.Localisation.Messages;
 using slf4net;
 

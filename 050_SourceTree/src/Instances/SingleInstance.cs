@@ -111,8 +111,9 @@ namespace SourceTree.Instances
             {
                 // One server instance in message mode, opened asynchronously so that waiting for a
                 // client does not block the caller.
-                _pipeStream = new NamedPipeServerStream(ApplicationGuid, PipeDirection.In, 1, PipeTransmissionMode.Message,
-                    PipeOptions.Asynchronous);
+                // Message mode exists only on Windows; elsewhere the pipe carries a byte stream.
+                _pipeStream = new NamedPipeServerStream(ApplicationGuid, PipeDirection.In, 1,
+                    OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 _asyncResult = _pipeStream.BeginWaitForConnection(PipeConnectionReceived, null);
                 Logger.LogDebug("SingleInstance waiting for connection: iar is {0}", _asyncResult == null ? "null" : "not null");
             }

@@ -2,7 +2,7 @@ using System;
 using System.Security;
 using System.ComponentModel.Composition;
 using System.Collections.Generic;
-using SourceTreeShared;
+using SourceTree.Shared;
 using System.Linq;
 
 namespace SourceTree.Security
@@ -70,6 +70,16 @@ namespace SourceTree.Security
 		public void SaveSecretByCategory(string category, string key, string username, string secret)
 		{
 			this.SaveSecret(key, username, secret);
+		}
+
+		public void SaveSecretByCategory(string category, string key, SecureString secret)
+		{
+			this.SaveSecret(key, secret);
+		}
+
+		public void SaveSecretByCategory(string category, string key, string secret)
+		{
+			this.SaveSecret(key, secret);
 		}
 
 		public SecureString ReadSecretByCategory(string category, string key)

@@ -11,6 +11,10 @@ namespace SourceTree.Security
     [ExperimentalApi()]
     public interface ISecretManager
     {
+        SecureString ReadSecret(String key);
+
+        void SaveSecret(String key, SecureString secret);
+
         void SaveSecretByCategory(String category, String key, String username, SecureString secret);
 
         void SaveSecretByCategory(String category, String key, String username, String secret);

@@ -350,6 +350,16 @@ namespace SourceTree.Shared
             }
         }
 
+        public static SecureString StringToSecureString(string input)
+        {
+            return input.ToSecureString();
+        }
+
+        public static string SecureStringToString(SecureString input)
+        {
+            return input.ToUnsecureString();
+        }
+
         /// <summary>
         /// DPAPI ties the ciphertext to the current Windows user and to _passwordSalt as extra
         /// entropy. Changing either makes existing entries undecryptable. Base64 keeps each value
