@@ -59,14 +59,14 @@ namespace SourceTree.Api.Benchmark
                         progress.Report(new BenchmarkProgress(30, "Read repo summary"));
                         benchmarkResult.GetSummaryMs = BenchmarkFunc(() => _repo.Handler.Summary(_repo.Path));
                         benchmarkResult.GetTagsMs = BenchmarkFunc(() => _repo.Handler.GetTags(_repo.Path));
-                        benchmarkResult.GetCommitLabelsMs = BenchmarkFunc(() => _repo.Handler.GetAllCommitLabels(_repo.Path, LogOptions.ShowLocalAndRemote));
+                        benchmarkResult.GetCommitLabelsMs = BenchmarkFunc(() => _repo.Handler.GetAllCommitLabels(_repo.Path, LogOptions.IncludeRemotes));
                         cancelToken.ThrowIfCancellationRequested();
 
                         // logging
                         progress.Report(new BenchmarkProgress(40, "Log revisions"));
                         // Only the first 50 revisions of the current branch are logged, so the
                         // timing reflects a bounded log read rather than the whole history.
-                        benchmarkResult.GetLogsMs = BenchmarkFunc(() => _repo.Handler.LogRevisions(_repo.Path, 0, 50, _repo.CurrentBranch, LogOptions.ShowLocalAndRemote, null));
+                        benchmarkResult.GetLogsMs = BenchmarkFunc(() => _repo.Handler.LogRevisions(_repo.Path, 0, 50, _repo.CurrentBranch, LogOptions.IncludeRemotes, null));
                         cancelToken.ThrowIfCancellationRequested();
 
                         // file statuses

@@ -566,7 +566,7 @@ namespace SourceTree
 				else if ( string.Equals( args[1], "status" ) )
 				{
 					//open the repo in the status view
-					return SingleInstanceOpenRepo( isFirstInstance, targetRepo, RepoViewMode.Status );
+					return SingleInstanceOpenRepo( isFirstInstance, targetRepo, RepoViewMode.FileStatus );
 				}
 				else if ( string.Equals( args[1], "log" ) )
 				{
@@ -624,7 +624,7 @@ namespace SourceTree
 		/// <param name="targetRepo">Target repo.</param>
 		/// <param name="view">Repo view mode.</param>
 		/// <param name="data">Data to pass along</param>
-		private bool SingleInstanceOpenRepo( bool isFirstInstance, string targetRepo, RepoViewMode view = RepoViewMode.Changes,
+		private bool SingleInstanceOpenRepo( bool isFirstInstance, string targetRepo, RepoViewMode view = RepoViewMode.None,
 		                                    string data = null )
 		{
 			if ( targetRepo != null )
@@ -635,7 +635,7 @@ namespace SourceTree
 				{
 					var args = new List<string> {InstanceCommands.InstanceOpenRepoCommand, targetRepo};
 
-					if ( view != RepoViewMode.Changes )
+					if ( view != RepoViewMode.None )
 					{
 						args.Add( view.ToString() );
 
@@ -873,7 +873,7 @@ namespace SourceTree
 				if ( Application.Current.MainWindow != null ) Application.Current.MainWindow.Activate();
 
 				var repoPath = args[1];
-				RepoViewMode view = RepoViewMode.Changes;
+				RepoViewMode view = RepoViewMode.None;
 				String data = null;
 
 				if ( args.Count > 2 ) Enum.TryParse( args[2], out view );
@@ -1075,7 +1075,7 @@ namespace SourceTree
 			inFocusProcesses.ToList().ForEach( p => p.Stop() );
         }
 
-		public bool OpenRepoInTab( string path, RepoViewMode atView = RepoViewMode.Changes, string viewData = null )
+		public bool OpenRepoInTab( string path, RepoViewMode atView = RepoViewMode.None, string viewData = null )
 		{
             return RepositoryTabContainerViewModel.OpenRepoInTab(path, atView, viewData);
 		}

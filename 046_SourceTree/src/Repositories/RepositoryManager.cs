@@ -57,7 +57,7 @@ namespace SourceTree.Repositories
 		public RepoType DetermineRepoType(string p)
 		{
 			if (p == null)
-				return RepoType.Unsupported;
+				return RepoType.None;
 
 			bool isGitSupported = Settings.Default.EnableGitSupport;
 			bool isHgSupported = Settings.Default.EnableHgSupport;
@@ -70,7 +70,7 @@ namespace SourceTree.Repositories
 				string hgPath = FileHelper.CombinePath(p, ".hg");
 				if (FileHelper.DirectoryExists(gitPath) && FileHelper.DirectoryExists(hgPath))
 				{
-					return RepoType.GitAndHg;
+					return RepoType.GitMercurial;
 				}
 			}
 
@@ -83,12 +83,12 @@ namespace SourceTree.Repositories
 
 			if (isHgSupported)
 			{
-				IRepoHandler handler = DvcsManager.GetRepositoryHandler(RepoType.Hg);
+				IRepoHandler handler = DvcsManager.GetRepositoryHandler(RepoType.Mercurial);
 				if (handler != null && ((IConfigurationSupport)handler).ValidateWorkingDirectory(p))
-					return RepoType.Hg;
+					return RepoType.Mercurial;
 			}
 
-			return RepoType.Unsupported;
+			return RepoType.None;
 		}
 
 		/// <summary>
@@ -186,7 +186,7 @@ namespace SourceTree.Repositories
 
 			// Checking for unsupported repo-type ensures it only resolves the appropriate type once
 
-			if (repository.RepoType == RepoType.Unsupported || repository.RepoType == RepoType.Svn)
+			if (repository.RepoType == RepoType.None || repository.RepoType == RepoType.Subversion)
 			{
 				// We do it this way, to leave the old handler instance ready for GC
 
@@ -219,7 +219,7 @@ namespace SourceTree.Repositories
 		public bool IsRepo(string path)
 		{
 			RepoType repoType = DetermineRepoType(path);
-			return repoType == RepoType.Git || repoType == RepoType.Hg;
+			return repoType == RepoType.Git || repoType == RepoType.Mercurial;
 		}
 
 		/// <summary>
@@ -254,7 +254,7 @@ namespace SourceTree.Repositories
 		public async Task<RepoType> DetermineRepoTypeFromPathOrUrl(string p, StringBuilder output = null)
 		{
 			if (p == null)
-				return RepoType.Unsupported;
+				return RepoType.None;
 
 			bool isGitSupported = ConfigurationManager.GetSettingValue("EnableGitSupport", false);
 			bool isMercurialSupported = ConfigurationManager.GetSettingValue("EnableHgSupport", false);
@@ -270,7 +270,7 @@ namespace SourceTree.Repositories
 				{
 					if (output != null) output.AppendLine(unsafeMessage);
 					Logger.LogDebug($"Skipping unsupported url format '{p}'");
-					return RepoType.Unsupported;
+					return RepoType.None;
 				}
 
 				// A path ending in ".git" is decided by the Git check alone. If that check fails,
@@ -278,7 +278,7 @@ namespace SourceTree.Repositories
 				if (isGitSupported && p.EndsWith(".git"))
 				{
 					// Plain old Git
-					RepoType git = await Task.Run(() => ((IConfigurationSupport)DvcsManager.GetRepositoryHandler(RepoType.Git)).ValidatePathOrUrl(p, output) ? RepoType.Git : RepoType.Unsupported);
+					RepoType git = await Task.Run(() => ((IConfigurationSupport)DvcsManager.GetRepositoryHandler(RepoType.Git)).ValidatePathOrUrl(p, output) ? RepoType.Git : RepoType.None);
 					return git;
 				}
 			}
@@ -293,16 +293,16 @@ namespace SourceTree.Repositories
 
 			if (isMercurialSupported)
 			{
-				IDvcs dvcs = DvcsManager.Dvcses.FirstOrDefault(d => d.RepoType == RepoType.Hg);
+				IDvcs dvcs = DvcsManager.Dvcses.FirstOrDefault(d => d.RepoType == RepoType.Mercurial);
 				if (dvcs != null && !dvcs.PathIsSafe(p, out string unsafeMessage))
 				{
 					if (output != null) output.AppendLine(unsafeMessage);
 					Logger.LogDebug($"Skipping unsupported url format '{p}'");
-					return RepoType.Unsupported;
+					return RepoType.None;
 				}
-				if (await Task.Run(() => ((IConfigurationSupport)DvcsManager.GetRepositoryHandler(RepoType.Hg)).ValidatePathOrUrl(p, output)))
+				if (await Task.Run(() => ((IConfigurationSupport)DvcsManager.GetRepositoryHandler(RepoType.Mercurial)).ValidatePathOrUrl(p, output)))
 				{
-					return RepoType.Hg;
+					return RepoType.Mercurial;
 				}
 			}
 
@@ -313,11 +313,11 @@ namespace SourceTree.Repositories
 			{
 				if (await Task.Run(() => ((ISvnSupport)DvcsManager.GetRepositoryHandler(RepoType.Git)).ValidateSvnUrl(p, output)))
 				{
-					return RepoType.Svn;
+					return RepoType.Subversion;
 				}
 			}
 
-			return RepoType.Unsupported;
+			return RepoType.None;
 		}
 
 		/// <summary>

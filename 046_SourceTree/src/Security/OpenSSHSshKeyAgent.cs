@@ -170,7 +170,7 @@ namespace SourceTree.Security
                 if (Settings.Default.GitDisableSSLChecks)
                     EnvironmentHelper.SetEnvironmentVariable("GIT_SSL_NO_VERIFY", "1", environment);
 
-                if (Settings.Default.SSHClientType == SSHClient.Putty)
+                if (Settings.Default.SSHClientType == SSHClient.PuTTY)
                 {
                     string plinkPath = FileHelper.CombinePath(InstallationHelper.PuttyDirectory, "plink.exe");
                     EnvironmentHelper.SetEnvironmentVariable("GIT_SSH", plinkPath, environment);

@@ -45,12 +45,12 @@ namespace SourceTree.Security
 
         public SSHClient Type
         {
-            get { return SSHClient.Putty; }
+            get { return SSHClient.PuTTY; }
         }
 
         public bool IsEnabled
         {
-            get { return Settings.Default.SSHClientType == SSHClient.Putty; }
+            get { return Settings.Default.SSHClientType == SSHClient.PuTTY; }
         }
 
         /// <summary>

@@ -241,7 +241,7 @@ namespace SourceTree.View
 
             // Fetch, tracked pull/push, "Push to" and "Track" are offered only for Git
             // repositories.
-            if (SidebarVM.Repo.RepoType == RepoType.GIT)
+            if (SidebarVM.Repo.RepoType == RepoType.Git)
             {
                 // fetch
                 newItem = new MenuItem();
@@ -327,7 +327,7 @@ namespace SourceTree.View
 
             // Git branches can be renamed and deleted. Other repository types offer "close"
             // instead, which runs the same delete command.
-            if (SidebarVM.Repo.RepoType == RepoType.GIT)
+            if (SidebarVM.Repo.RepoType == RepoType.Git)
             {
                 // rename
                 newItem = new MenuItem();
@@ -384,7 +384,7 @@ namespace SourceTree.View
             retVal.Items.Add(newItem);
 
             // Tag details and pushing a tag to a remote are Git-only.
-            if (SidebarVM.Repo.RepoType == RepoType.GIT)
+            if (SidebarVM.Repo.RepoType == RepoType.Git)
             {
                 // Details
                 newItem = new MenuItem();
@@ -403,7 +403,7 @@ namespace SourceTree.View
 
             retVal.Items.Add(new Separator());
 
-            if (SidebarVM.Repo.RepoType == RepoType.GIT)
+            if (SidebarVM.Repo.RepoType == RepoType.Git)
             {
                 // Push to
                 var pushToSubmenu = new MenuItem();
@@ -437,7 +437,7 @@ namespace SourceTree.View
             // fetch
             var newItem = new MenuItem();
             // The fetch item is created either way but is only added for Git repositories.
-            if (SidebarVM.Repo.RepoType == RepoType.GIT)
+            if (SidebarVM.Repo.RepoType == RepoType.Git)
             {
                 newItem.Tag = FetchRemoteTag;
                 newItem.Command = SidebarVM.SidebarFetchRemoteCommand;
@@ -755,7 +755,7 @@ namespace SourceTree.View
 
                         // checkout
                         if (menuitem.Tag.Equals(CheckoutMenuTag))
-                            menuitem.Header = string.Format(repoType == RepoType.GIT ? Labels.SidebarCheckoutMenu : Labels.SidebarUpdateMenu, fullName);
+                            menuitem.Header = string.Format(repoType == RepoType.Git ? Labels.SidebarCheckoutMenu : Labels.SidebarUpdateMenu, fullName);
 
                         // fetch branch
                         else if (menuitem.Tag.Equals(FetchBranchMenuTag))
@@ -825,11 +825,11 @@ namespace SourceTree.View
 
                         // apply stash
                         else if (menuitem.Tag.Equals(ApplyStashTag))
-                            menuitem.Header = string.Format(repoType == RepoType.GIT ? Labels.SidebarApplyStashMenu : Labels.SidebarUnshelveMenu, shortName);
+                            menuitem.Header = string.Format(repoType == RepoType.Git ? Labels.SidebarApplyStashMenu : Labels.SidebarUnshelveMenu, shortName);
 
                         // delete stash
                         else if (menuitem.Tag.Equals(DeleteStashTag))
-                            menuitem.Header = string.Format(repoType == RepoType.GIT ? Labels.SidebarDeleteStashMenu : Labels.SidebarDeleteShelveMenu, shortName);
+                            menuitem.Header = string.Format(repoType == RepoType.Git ? Labels.SidebarDeleteStashMenu : Labels.SidebarDeleteShelveMenu, shortName);
 
                         // open submodule
                         else if (menuitem.Tag.Equals(OpenSubmoduleTag))
@@ -936,11 +936,11 @@ namespace SourceTree.View
                     break;
 
                 case SidebarNodeType.Bookmark:
-                case SidebarNodeType.LocalBranch:
+                case SidebarNodeType.Branch:
                     SidebarTreeView.ContextMenu = BranchMenu;
                     break;
 
-                case SidebarNodeType.RemoteName:
+                case SidebarNodeType.Remote:
                     SidebarTreeView.ContextMenu = RemoteMenu;
                     break;
 
@@ -959,7 +959,7 @@ namespace SourceTree.View
                     SidebarTreeView.ContextMenu = StashMenu;
                     break;
 
-                case SidebarNodeType.SubmoduleItem:
+                case SidebarNodeType.Submodule:
                     SidebarTreeView.ContextMenu = SubmoduleMenu;
                     break;
                 case SidebarNodeType.Subtree:

@@ -14,6 +14,7 @@ namespace SourceTree.Model
         DiffIndexAgainstRepo = 2,
         DiffContentMask = DiffTreeAgainstRepo | DiffTreeAgainstIndex | DiffIndexAgainstRepo,
         IgnoreWhitespace = 4,
-        PatchAllowFuzzy = 8
+        PatchAllowFuzzy = 8,
+        None = 0
     }
 }

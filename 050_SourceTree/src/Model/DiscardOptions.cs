@@ -6,6 +6,7 @@ namespace SourceTree.Model
     public enum DiscardOptions
     {
         AllChanges = 1,
-        WorkingCopyOnly = 2
+        WorkingCopyOnly = 2,
+        Tracked = 3
     }
 }

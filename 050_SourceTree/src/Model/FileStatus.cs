@@ -38,6 +38,7 @@ namespace SourceTree.Model
         /// </summary>
         FromSettings = 0,
         PatchExcluding = 388,
-        UnderSourceControl = 65143
+        UnderSourceControl = 65143,
+        Binary = 1 << 11
     }
 }

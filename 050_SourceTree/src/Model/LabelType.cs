@@ -10,6 +10,8 @@ namespace SourceTree.Model
         RemoteBranch,
         RemoteTag,
         Bookmark,
-        None
+        None,
+        PatchQueue,
+        Other
     }
 }

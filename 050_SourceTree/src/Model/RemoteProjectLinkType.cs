@@ -11,6 +11,7 @@ namespace SourceTree.Model
 
         Bitbucket = 1,
 
-        Stash = 3
+        Stash = 3,
+        Project = 2
     }
 }

@@ -9,6 +9,8 @@ namespace SourceTree.Model
         Mercurial,
         Subversion,
         GitMercurial,
-        None = 255
+        None = 255,
+        Auto_Detect = 4,
+        TreeConflict = 5
     }
 }

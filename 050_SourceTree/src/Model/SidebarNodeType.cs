@@ -17,6 +17,9 @@ namespace SourceTree.Model
         Bookmark,
         CurrentBookmark,
         Subtree,
-        Extension
+        Extension,
+        SidebarSubRepoRoot,
+        SubRepoCategory,
+        Unknown
     }
 }

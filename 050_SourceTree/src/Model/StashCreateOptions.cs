@@ -12,6 +12,7 @@ namespace SourceTree.Model
         IncludeUntracked = 2,
         All = 4,
         AddRemove = 8,
-        OnlyStagedOrSelected = 16
+        OnlyStagedOrSelected = 16,
+        None = 0
     }
 }

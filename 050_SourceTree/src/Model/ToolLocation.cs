@@ -7,6 +7,7 @@ namespace SourceTree.Model
     {
         Internal = 0,
         System = 1,
-        Detect = -1
+        Detect = -1,
+        Embedded = Internal
     }
 }

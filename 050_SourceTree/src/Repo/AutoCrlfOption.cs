@@ -7,6 +7,7 @@ namespace SourceTree.Repo
     {
         True,
         False,
-        Input
+        Input,
+        Unset
     }
 }

@@ -9,6 +9,7 @@ namespace SourceTree.Repo
         Upstream,
         Current,
         Simple,
-        Nothing
+        Nothing,
+        ConvertNothingToMatching
     }
 }

@@ -40,7 +40,8 @@ namespace SourceTree.Shared
         /// <summary>
         /// 999 leaves room for new built-in tools below it.
         /// </summary>
-        Custom = 999
+        Custom = 999,
+        Sourcetree = 7
     }
 
     /// <summary>
@@ -61,7 +62,8 @@ namespace SourceTree.Shared
         FileNameAlphabetically = 2,
         FileNameAlphabeticallyReversed = 3,
         FileStatus = 4,
-        CheckedUnchecked = 5
+        CheckedUnchecked = 5,
+        Nothing = -1
     }
 
     [Obsolete("Former SourceTreeShared class")]
@@ -111,7 +113,9 @@ namespace SourceTree.Shared
         Search = 2,
         None = 3,
         Stash = 4,
-        Extension = 5
+        Extension = 5,
+        Personalised = 6,
+        ProjectView = 7
     }
 
     /// <summary>

@@ -551,7 +551,7 @@ namespace SourceTree.Dvcss
         {
             // Only an explicit System setting blocks the embedded copy; Undefined is the default
             // here, so a fresh install tries embedded.
-            if (ToolLocation.System == ConfigurationManager.GetSettingValue<ToolLocation>(settingNameInstallType, ToolLocation.Undefined))
+            if (ToolLocation.System == ConfigurationManager.GetSettingValue<ToolLocation>(settingNameInstallType, ToolLocation.Detect))
             {
                 Logger.LogDebug("Unable to enable embedded installation. System installation is selected.");
                 return false;

@@ -149,7 +149,7 @@ public class DefaultDvcsManager : IDvcsManager
 
 	public IRepoHandler GetRepositoryHandler(RepoType repoType)
 	{
-		if (repoType == RepoType.Unknown)
+		if (repoType == RepoType.None)
 		{
 			repoType = RepoType.Auto_Detect;
 		}

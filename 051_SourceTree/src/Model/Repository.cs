@@ -469,7 +469,7 @@ namespace SourceTree.Model
 				{ RepoType.Git,  GitDirName },
 				{ RepoType.Mercurial,  HgDirName },
 				{ RepoType.None, ".none" },
-				{ RepoType.Svn, GitDirName }
+				{ RepoType.Subversion, GitDirName }
 			};
 
 		private static List<string> PossibleIconFiles =
@@ -1660,7 +1660,7 @@ namespace SourceTree.Model
 				case RepoType.Mercurial:
 					builder.AppendLine(String.Format("{0} {1}", SourceTree.Localisation.Labels.RepositoryType, "Mercurial"));
 					break;
-				case RepoType.Svn:
+				case RepoType.Subversion:
 					builder.AppendLine(String.Format("{0} {1}", SourceTree.Localisation.Labels.RepositoryType, "Subversion"));
 					break;
 			}

@@ -145,7 +145,7 @@ namespace SourceTree.Repo
             if (dryRun)
                 arguments.Add("--dry-run");
 
-            if (opts.HasFlag(DiffOptions.IgnoreWhiteSpace))
+            if (opts.HasFlag(DiffOptions.IgnoreWhitespace))
                 arguments.Add("--ignore-whitespace");
 
             // -i must come directly before the patch file name, so these two adds stay together

@@ -58,7 +58,7 @@ namespace SourceTree.Utils
         /// Reads the file right away. A missing file or a failed read leaves the settings empty.
         /// </summary>
         public ConfigFile(string filename, bool useSections, bool indentsContinue, bool ignoreComments = true, 
-            LineEndingType defaultLineEndingType = LineEndingType.LF)
+            LineEndingType defaultLineEndingType = LineEndingType.Unix)
         {
             _filename = filename;
             _useSections = useSections;
@@ -381,7 +381,7 @@ namespace SourceTree.Utils
                             }
                             if (val.IndexOf(NEWLINE_STANDIN) != -1)
                             {
-                                string sep = (_lineEndingType == LineEndingType.LF) ? "\n" : "\r\n";
+                                string sep = (_lineEndingType == LineEndingType.Unix) ? "\n" : "\r\n";
                                 // Replace newline standin with whichever style we have in the file
                                 val = val.Replace(NEWLINE_STANDIN, sep);
                             }
@@ -642,7 +642,7 @@ namespace SourceTree.Utils
                 // Save content
                 string newContent = null;
                 // Joining adds no newline after the last line.
-                if (outfileLineEndingType == LineEndingType.LF)
+                if (outfileLineEndingType == LineEndingType.Unix)
                     newContent = string.Join("\n", finalLines);
                 else
                     // windows

@@ -45,27 +45,27 @@ namespace SourceTree.Utils
                         string sortField = null;
                         switch (fileStatusSort)
                         {
-                            case FileStatusSorting.CheckedAsc:
+                            case FileStatusSorting.CheckedUnchecked:
                                 displaySort = ListSortDirection.Ascending;
                                 sortField = "Checked";
                                 break;
-                            case FileStatusSorting.FileNameAsc:
+                            case FileStatusSorting.FileNameAlphabetically:
                                 displaySort = ListSortDirection.Ascending;
                                 sortField = "Filename";
                                 break;
-                            case FileStatusSorting.FileNameDesc:
+                            case FileStatusSorting.FileNameAlphabeticallyReversed:
                                 displaySort = ListSortDirection.Descending;
                                 sortField = "Filename";
                                 break;
-                            case FileStatusSorting.StatusAsc:
+                            case FileStatusSorting.FileStatus:
                                 displaySort = ListSortDirection.Ascending;
                                 sortField = "Status";
                                 break;
-                            case FileStatusSorting.PathAsc:
+                            case FileStatusSorting.PathAlphabetically:
                                 displaySort = ListSortDirection.Ascending;
                                 sortField = "Path";
                                 break;
-                            case FileStatusSorting.PathDesc:
+                            case FileStatusSorting.PathAlphabeticallyReversed:
                                 displaySort = ListSortDirection.Descending;
                                 sortField = "Path";
                                 break;
@@ -120,26 +120,26 @@ namespace SourceTree.Utils
                     case "Checked":
                     {
                         // Checkbox column will always sort in the same order
-                        if (fileStatusSort == FileStatusSorting.CheckedAsc)
+                        if (fileStatusSort == FileStatusSorting.CheckedUnchecked)
                         {
                             columnHeader.Column.SortDirection = ListSortDirection.Ascending;
                         }
 
                         // A click on Checked always yields CheckedAsc, no matter what the previous
                         // order was.
-                        fileStatusSort = FileStatusSorting.CheckedAsc;
+                        fileStatusSort = FileStatusSorting.CheckedUnchecked;
                         break;
                     }
 
                     case "Status":
                     {
                         // Status column will always sort in the same order
-                        if (fileStatusSort == FileStatusSorting.StatusAsc)
+                        if (fileStatusSort == FileStatusSorting.FileStatus)
                         {
                             columnHeader.Column.SortDirection = ListSortDirection.Ascending;
                         }
 
-                        fileStatusSort = FileStatusSorting.StatusAsc;
+                        fileStatusSort = FileStatusSorting.FileStatus;
                         break;
                     }
 
@@ -151,12 +151,12 @@ namespace SourceTree.Utils
                         // and the next click goes back to FileNameAsc.
                         if (displaySortAsc)
                         {
-                            fileStatusSort = FileStatusSorting.FileNameDesc;
+                            fileStatusSort = FileStatusSorting.FileNameAlphabeticallyReversed;
                             columnHeader.Column.SortDirection = ListSortDirection.Descending;
                         }
                         else
                         {
-                            fileStatusSort = FileStatusSorting.FileNameAsc;
+                            fileStatusSort = FileStatusSorting.FileNameAlphabetically;
                             columnHeader.Column.SortDirection = ListSortDirection.Ascending;
                         }
 
@@ -169,12 +169,12 @@ namespace SourceTree.Utils
                         bool displaySortAsc = (columnHeader.Column.SortDirection == ListSortDirection.Ascending);
                         if (displaySortAsc)
                         {
-                            fileStatusSort = FileStatusSorting.PathDesc;
+                            fileStatusSort = FileStatusSorting.PathAlphabeticallyReversed;
                             columnHeader.Column.SortDirection = ListSortDirection.Descending;
                         }
                         else
                         {
-                            fileStatusSort = FileStatusSorting.PathAsc;
+                            fileStatusSort = FileStatusSorting.PathAlphabetically;
                             columnHeader.Column.SortDirection = ListSortDirection.Ascending;
                         }
 

@@ -366,9 +366,9 @@ namespace SourceTree.ViewModel
                 IsExtendedDiff=isExtendedDiff;
                 // Commit patches default to commit mode; everything else applies as files.
                 if (IsCommit)
-                    ApplyMode=PatchMode.Apply_Commit;
+                    ApplyMode=PatchMode.ApplyAsCommit;
                 else
-                    ApplyMode=PatchMode.Apply_File;
+                    ApplyMode=PatchMode.ApplyToWorkingCopy;
             }
 
             PatchAnalysisInProgress=false;
@@ -567,9 +567,9 @@ namespace SourceTree.ViewModel
             IRepoProcess process = null;
 
             // If using Hg without extended diff, use GNU Patch.
-            if (Repo.RepoType==RepoType.Mercurial&&IsExtendedDiff==false&&ApplyMode!=PatchMode.Apply_Commit)
+            if (Repo.RepoType==RepoType.Mercurial&&IsExtendedDiff==false&&ApplyMode!=PatchMode.ApplyAsCommit)
             {
-                process=((IPatchSupport)Repo.Handler).GetGnuPatchProcess(Repo.Path, File, BasePath, StripLevel, DryRun, DiffOptions.Default);
+                process=((IPatchSupport)Repo.Handler).GetGnuPatchProcess(Repo.Path, File, BasePath, StripLevel, DryRun, DiffOptions.None);
             }
             else
             {
@@ -594,7 +594,7 @@ namespace SourceTree.ViewModel
             _rejectedFilesInLastPatch=null;
             // Only Git file-mode applies are scanned for rejects; Mercurial runs and commit-mode
             // applies always fall through to the default of not vetoing.
-            if (Repo.RepoType==RepoType.Git && ApplyMode!=PatchMode.Apply_Commit)
+            if (Repo.RepoType==RepoType.Git && ApplyMode!=PatchMode.ApplyAsCommit)
             {
                 IRepoProcess process = mdl.LastProcess;
                 string[] lines = process.ErrorOutput.ToArrayOfLines();
@@ -680,7 +680,7 @@ namespace SourceTree.ViewModel
         {
             // Dry run is offered for file mode only, and for Mercurial only when the diff is not
             // extended, which is the GNU patch path in Confirm.
-            CanDryRun=ApplyMode!=PatchMode.Apply_Commit&&(Repo.RepoType!=RepoType.Mercurial||IsExtendedDiff==false);
+            CanDryRun=ApplyMode!=PatchMode.ApplyAsCommit&&(Repo.RepoType!=RepoType.Mercurial||IsExtendedDiff==false);
         }
     }
 }

@@ -458,7 +458,7 @@ namespace SourceTree.ViewModel
         {
             // This is true for Mercurial unless the push goes to default or default-push. In those
             // cases the outgoing count is incremented by one instead of being cleared.
-            return Repo.RepoType == RepoType.Hg && 
+            return Repo.RepoType == RepoType.Mercurial && 
                 (!PushImmediately || (!String.Equals(PushRemote, "default") && !String.Equals(PushRemote, "default-push")));
         }
 
@@ -614,7 +614,7 @@ namespace SourceTree.ViewModel
             
             if (SignOff)
             {
-                options |= CommitOptions.SignOff;
+                options |= CommitOptions.Signoff;
             }
 
             // Only mention the author if it has been changed
@@ -634,7 +634,7 @@ namespace SourceTree.ViewModel
                 {
                     if (NotificationsManager.ShowNotificationDialogWithYesConfirmation(Messages.NoStagedChangesCommitAllTitle, Messages.NoStagedChangesCommitAllMsg))
                     {
-                        options |= CommitOptions.All;
+                        options |= CommitOptions.CommitAll;
                     }
                     else
                     {
@@ -689,7 +689,7 @@ namespace SourceTree.ViewModel
                     if (record.Checked)
                     {
                         selectedFiles.Add(record.Filepath);
-                        if (record.Status == FileStatus.Untracked)
+                        if (record.Status == FileStatus.Unknown)
                         {
                             newFiles.Add(record.Filepath);
                         }
@@ -703,7 +703,7 @@ namespace SourceTree.ViewModel
 
                     // in theory we should never see anything that's !fileRecord.Checked, 
                     // but if that's ever the case, this means that not every file was checked, so we should treat this commit differently.
-                    if (record.Status != FileStatus.Untracked)
+                    if (record.Status != FileStatus.Unknown)
                     {
                         fileStatusDoesNotEqualAllFileRecords = true;
                     }
@@ -770,7 +770,7 @@ namespace SourceTree.ViewModel
                 if (!fileStatusDoesNotEqualAllFileRecords)
                 {
                     // Existing files may have been deleted
-                    options |= CommitOptions.All;
+                    options |= CommitOptions.CommitAll;
 
                     // And commit... this way particular files don't need to be adding, saves us asking for permission
                     processes.Add(Repo.Handler.CommitProcess(Repo.Path, CommitMessage, author, options));

@@ -602,7 +602,7 @@ namespace SourceTree.Repo
                     {
                         foreach (var reference in repo.Refs)
                         {
-                            LabelType type = LabelType.Generic;
+                            LabelType type = LabelType.Other;
                             string name = reference.CanonicalName;
                             string target = reference.TargetIdentifier;
                             // A symbolic reference such as HEAD names another ref instead of an

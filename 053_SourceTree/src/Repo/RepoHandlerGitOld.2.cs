@@ -553,7 +553,7 @@ namespace SourceTree.Repo
                 args.Add("-r");
             if (opts.HasFlag(FlowFeatureFinishOptions.KeepBranch))
                 args.Add("-k");
-            if (opts.HasFlag(FlowFeatureFinishOptions.ForceDelete))
+            if (opts.HasFlag(FlowFeatureFinishOptions.ForceDeleteBranch))
                 args.Add("-D");
 
             if (!string.IsNullOrEmpty(name)) args.Add(name);
@@ -597,14 +597,14 @@ namespace SourceTree.Repo
             List<TempFile> tempFiles = null;
             args.Add("finish");
 
-            if (opts.HasFlag(FlowFinishOptions.PushRemote))
+            if (opts.HasFlag(FlowFinishOptions.PushAfter))
                 args.Add("-p");
             if (opts.HasFlag(FlowFinishOptions.KeepBranch))
                 args.Add("-k");
 
             // The message goes through a temp file with -f, so multi-line or quoted text needs no
             // escaping on the command line. NoCommit sends -n and writes no file.
-            if (!opts.HasFlag(FlowFinishOptions.NoCommit))
+            if (!opts.HasFlag(FlowFinishOptions.DoNotTag))
             {
                 var file = new TempFile();
                 File.WriteAllText(file.FilePath, msg);
@@ -626,7 +626,7 @@ namespace SourceTree.Repo
             // needs the process to configure.
             var process = this.RepoProcessFactory.CreateRepoProcess(this.ExePath, path, args, CustomEnvironment, "GetFlowReleaseFinishProcesses");
 
-            if (opts.HasFlag(FlowFinishOptions.PushRemote))
+            if (opts.HasFlag(FlowFinishOptions.PushAfter))
             {
                 var remotes = GetRemoteRepositories(path);
                 string remote = null;
@@ -680,13 +680,13 @@ namespace SourceTree.Repo
             List<TempFile> tempFiles = null;
             args.Add("finish");
 
-            if (opts.HasFlag(FlowFinishOptions.PushRemote))
+            if (opts.HasFlag(FlowFinishOptions.PushAfter))
                 args.Add("-p");
             if (opts.HasFlag(FlowFinishOptions.KeepBranch))
                 args.Add("-k");
 
             // Same message-file handling as release finish.
-            if (!opts.HasFlag(FlowFinishOptions.NoCommit))
+            if (!opts.HasFlag(FlowFinishOptions.DoNotTag))
             {
                 var file = new TempFile();
                 File.WriteAllText(file.FilePath, msg);
@@ -706,7 +706,7 @@ namespace SourceTree.Repo
 
             var process = this.RepoProcessFactory.CreateRepoProcess(this.ExePath, path, args, CustomEnvironment, "GetFlowHotfixFinishProcesses");
 
-            if (opts.HasFlag(FlowFinishOptions.PushRemote))
+            if (opts.HasFlag(FlowFinishOptions.PushAfter))
             {
                 // Same remote choice as release finish: "origin" first, then the first remote.
                 var remotes = GetRemoteRepositories(path);
@@ -797,13 +797,13 @@ namespace SourceTree.Repo
 
             if (filesInIndex != null)
             {
-                var p = this.GetCreatePatchProcess(path, filesInIndex, DiffOptions.Cached, filename);
+                var p = this.GetCreatePatchProcess(path, filesInIndex, DiffOptions.DiffIndexAgainstRepo, filename);
                 if (p != null) processes.Add(p);
             }
 
             if (filesInTree != null)
             {
-                var p = this.GetCreatePatchProcess(path, filesInTree, DiffOptions.IgnoreCachedDifferences, filename);
+                var p = this.GetCreatePatchProcess(path, filesInTree, DiffOptions.DiffTreeAgainstIndex, filename);
                 if (p != null)
                 {
                     // NOTE: when there are two diffs, the outputs are appended in the file.

@@ -240,17 +240,17 @@ namespace SourceTree.Repo
 
             args.Add(SearchArgsFullHistory);
 
-            if (opts.HasFlag(LogOptions.ShowNumstat))
+            if (opts.HasFlag(LogOptions.IncludeLogStat))
                 args.Add("--stat");
 
-            if (opts.HasFlag(LogOptions.OrderTopo))
+            if (opts.HasFlag(LogOptions.TopologicalOrder))
                 args.Add("--topo-order");
             else
                 args.Add("--date-order"); // this is the default but if we don't say then the HEAD isn't always first
 
             // Unless any parent is wanted, merges are hidden and only first parents are followed,
             // giving a linear history.
-            if (!opts.HasFlag(LogOptions.AnyParent))
+            if (!opts.HasFlag(LogOptions.IncludeMerges))
             {
                 args.Add("--no-merges");
                 args.Add("--first-parent");
@@ -275,7 +275,7 @@ namespace SourceTree.Repo
             // While a merge is in progress the incoming side's head is read from MERGE_HEAD and
             // added as an extra revision, so the commits being merged in show alongside HEAD. Only
             // the second parsed entry is used; with fewer than two nothing is added.
-            if (IsMergeInProgress(path) && opts.HasFlag(LogOptions.AnyParent))
+            if (IsMergeInProgress(path) && opts.HasFlag(LogOptions.IncludeMerges))
             {
                 try
                 {
@@ -322,7 +322,7 @@ namespace SourceTree.Repo
                         continue;
 
                     string commitFilesCount = string.Empty;
-                    if (opts.HasFlag(LogOptions.ShowNumstat))
+                    if (opts.HasFlag(LogOptions.IncludeLogStat))
                     {
                         // With --stat each header line is followed by its stat lines; this scan
                         // finds the next header (a line that splits into 8 fields) or the end of
@@ -781,9 +781,9 @@ namespace SourceTree.Repo
                 args.Add("--keep-index");
             if (opts.HasFlag(StashCreateOptions.IncludeUntracked))
                 args.Add("--include-untracked");
-            if (opts.HasFlag(StashCreateOptions.IncludeAllFiles))
+            if (opts.HasFlag(StashCreateOptions.All))
                 args.Add("--all");
-            if (opts.HasFlag(StashCreateOptions.FromSelectedFiles))
+            if (opts.HasFlag(StashCreateOptions.OnlyStagedOrSelected))
             {
                 //Git 2.35 now provides a native way to stash selected files
                 if (selectedFiles == null || !selectedFiles.Any())
@@ -816,7 +816,7 @@ namespace SourceTree.Repo
             {
                 args.Add("apply");
             }
-            if (opts.HasFlag(StashApplyOptions.ReinstateIndex))
+            if (opts.HasFlag(StashApplyOptions.ApplyToIndex))
                 args.Add("--index");
             // The stash name is passed through as given; when it is empty git uses the latest
             // stash.

@@ -212,10 +212,10 @@ namespace SourceTree.Model
                     // For these change types the section stands for the whole file, so a generic
                     // contents label is used instead of a line range.
                     if (File.ChangeType == FileStatus.Added
-                        || File.ChangeType == FileStatus.Moved
+                        || File.ChangeType == FileStatus.Renamed
                         || File.ChangeType == FileStatus.Copied
                         || File.ChangeType == FileStatus.Binary
-                        || File.ChangeType == FileStatus.Conflicted)
+                        || File.ChangeType == FileStatus.MergeConflicted)
                     {
                         _hunkDescription = Labels.SummaryTextFileContents;
                     }

@@ -102,7 +102,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                     await this.FinishSuccessfulDownloadAsync (downloadKey).ConfigureAwait (true);
                 });
 
-            _installOptions.AddRange (DvcsManager.Dvcses.Where (d => d.RepoType != RepoType.NonVersionControlledFolder)
+            _installOptions.AddRange (DvcsManager.Dvcses.Where (d => d.RepoType != RepoType.None)
                 .Select (d => new DVCSInstallItem (d)));
 
             _installOptions.Connect ()

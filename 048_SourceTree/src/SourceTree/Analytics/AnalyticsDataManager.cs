@@ -947,7 +947,7 @@ namespace SourceTree.Analytics
                                 gitSvnInteropCount++;
                             }
                             break;
-                        case RepoType.Hg:
+                        case RepoType.Mercurial:
                             totalHgCount++;
                             if (repo.Handler.HasSvnInterop(repo.Path))
                             {
@@ -1000,7 +1000,7 @@ namespace SourceTree.Analytics
                                         case RemoteProjectLinkType.Bitbucket:
                                             remoteCounts["bitbucket"]++;
                                             break;
-                                        case RemoteProjectLinkType.Github:
+                                        case RemoteProjectLinkType.GitHub:
                                             remoteCounts["github"]++;
                                             break;
                                         case RemoteProjectLinkType.Stash:
@@ -1236,7 +1236,7 @@ namespace SourceTree.Analytics
                                     case RemoteProjectLinkType.Bitbucket:
                                         interactionsPerHost["bitbucket"].Add(owner.Identifier);
                                         break;
-                                    case RemoteProjectLinkType.Github:
+                                    case RemoteProjectLinkType.GitHub:
                                         interactionsPerHost["github"].Add(owner.Identifier);
                                         break;
                                     case RemoteProjectLinkType.Stash:
@@ -1280,7 +1280,7 @@ namespace SourceTree.Analytics
                     case (int)RepoType.Git:
                         today_totalGitCount++;
                         break;
-                    case (int)RepoType.Hg:
+                    case (int)RepoType.Mercurial:
                         today_totalHgCount++;
                         break;
 
@@ -1298,7 +1298,7 @@ namespace SourceTree.Analytics
                         {
                             today_totalGitSvnInteropCount++;
                         }
-                        else if (repo.RepoType == RepoType.Hg)
+                        else if (repo.RepoType == RepoType.Mercurial)
                         {
                             today_totalHgSvnInteropCount++;
                         }
@@ -1429,7 +1429,7 @@ namespace SourceTree.Analytics
         {
             switch (repoView)
             {
-                case RepoViewMode.FileList:
+                case RepoViewMode.FileStatus:
                     return "File List";
                 case RepoViewMode.Log:
                     return "Log";

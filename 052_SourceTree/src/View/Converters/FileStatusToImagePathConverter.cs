@@ -40,12 +40,12 @@ namespace SourceTree.View.Converters
                 case FileStatus.Deleted:
                     packIcon = "deleted.tiff";
                     break;
-                case FileStatus.Conflicted:
+                case FileStatus.MergeConflicted:
                     packIcon = "conflicted.tiff";
                     break;
                 // Clean and Merged share one icon.
                 case FileStatus.Clean:
-                case FileStatus.Merged:
+                case FileStatus.MergeResolved:
                     packIcon = "resolved.tiff";
                     break;
                 case FileStatus.Missing:
@@ -62,7 +62,7 @@ namespace SourceTree.View.Converters
                     break;
                 // This returns a whole URI from another assembly and skips the theme folder, so
                 // both themes show the same icon.
-                case FileStatus.SubrepoChanged:
+                case FileStatus.SubrepoTrackedCommitChanged:
                     return "pack://application:,,,/SourceTree.Api.UI.Wpf;Component/Icons/database-medium.png";
                 // Numbers outside the enum fall back to the unknown icon.
                 default:
@@ -100,11 +100,11 @@ namespace SourceTree.View.Converters
             }
             else if (str.EndsWith("pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/FileStatus/conflict@1x.png"))
             {
-                return FileStatus.Conflicted;
+                return FileStatus.MergeConflicted;
             }
             else if (str.EndsWith("pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/FileStatus/resolved@1x.png"))
             {
-                return FileStatus.Merged;
+                return FileStatus.MergeResolved;
             }
             else if (str.EndsWith("pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/FileStatus/removed@1x.png"))
             {
@@ -124,7 +124,7 @@ namespace SourceTree.View.Converters
             }
             else if (str.EndsWith("/SourceTree.Api.UI.Wpf;Component/Icons/database-medium.png"))
             {
-                return FileStatus.SubrepoChanged;
+                return FileStatus.SubrepoTrackedCommitChanged;
             }
             else
             {

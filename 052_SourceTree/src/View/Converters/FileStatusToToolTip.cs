@@ -31,9 +31,9 @@ namespace SourceTree.View.Converters
                 // Deleted.
                 case FileStatus.Deleted:
                     return Localisation.Labels.StatusRemoved;
-                case FileStatus.Conflicted:
+                case FileStatus.MergeConflicted:
                     return Localisation.Labels.StatusConflicted;
-                case FileStatus.Merged:
+                case FileStatus.MergeResolved:
                     return Localisation.Labels.StatusMerged;
                 case FileStatus.Missing:
                     return Localisation.Labels.StatusMissing;
@@ -43,7 +43,7 @@ namespace SourceTree.View.Converters
                     return Localisation.Labels.StatusIgnored;
                 case FileStatus.Renamed:
                     return Localisation.Labels.StatusRenamed;
-                case FileStatus.SubrepoChanged:
+                case FileStatus.SubrepoTrackedCommitChanged:
                     return Localisation.Labels.StatusSubrepoChanged;
                 // Numbers outside the enum give an empty tooltip instead of the Unknown label.
                 default:
@@ -83,11 +83,11 @@ namespace SourceTree.View.Converters
             }
             else if (str.Equals(Localisation.Labels.StatusConflicted))
             {
-                return FileStatus.Conflicted;
+                return FileStatus.MergeConflicted;
             }
             else if (str.Equals(Localisation.Labels.StatusMerged))
             {
-                return FileStatus.Merged;
+                return FileStatus.MergeResolved;
             }
             else if (str.Equals(Localisation.Labels.StatusMissing))
             {
@@ -107,7 +107,7 @@ namespace SourceTree.View.Converters
             }
             else if (str.Equals(Localisation.Labels.StatusSubrepoChanged))
             {
-                return FileStatus.SubrepoChanged;
+                return FileStatus.SubrepoTrackedCommitChanged;
             }
             else
             {

@@ -38,7 +38,7 @@ namespace SourceTree.View.Converters
                         packIcon = "pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/Log/bookmark_small@{0}.png";
                         break;
                     // Remote reuses the branch icon, and PatchQueue reuses the tag icon.
-                    case LabelType.Remote:
+                    case LabelType.RemoteBranch:
                         packIcon = "pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/Log/branch_small@{0}.png";
                         break;
                     case LabelType.PatchQueue:
@@ -94,7 +94,7 @@ namespace SourceTree.View.Converters
             }
             else if (str.Equals("pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/Log/bookmark_small_dark@1x.png"))
             {
-                return new LogLabel(string.Empty, LabelType.Remote, null, null);
+                return new LogLabel(string.Empty, LabelType.RemoteBranch, null, null);
             }
             else if (str.Equals("pack://application:,,,/SourceTree.UI.Theme.Wpf;Component/Icons/Log/tag_small_dark@1x.png"))
             {

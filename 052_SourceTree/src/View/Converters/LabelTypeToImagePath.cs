@@ -25,7 +25,7 @@ namespace SourceTree.View.Converters
                     return "/Icons/tag-label-blue-shadowless16x16.png";
                 case LabelType.Bookmark:
                     return "/Icons/book-open-bookmark_16x16.png";
-                case LabelType.Remote:
+                case LabelType.RemoteBranch:
                     return "/Icons/remote-branch-shadowless16x16.png";
                 case LabelType.PatchQueue:
                     return "/Icons/tag-label-grey-shadowless16x16.png";
@@ -63,7 +63,7 @@ namespace SourceTree.View.Converters
             }
             else if (str.Equals("/Icons/remote-branch-shadowless16x16.png"))
             {
-                return LabelType.Remote;
+                return LabelType.RemoteBranch;
             }
             else if (str.Equals("/Icons/tag-label-grey-shadowless16x16.png"))
             {

@@ -20,9 +20,9 @@ namespace SourceTree.View.Converters
             {
                 case RepoType.Git:
                     return "/SourceTree.Api.Ui.Wpf;Component/Icons/git_16x16.png";
-                case RepoType.Hg:
+                case RepoType.Mercurial:
                     return "/SourceTree.Api.Ui.Wpf;Component/Icons/mercurial_16x16.png";
-                case RepoType.Svn:
+                case RepoType.Subversion:
                     return "/SourceTree.Api.Ui.Wpf;Component/Icons/svn_16x16.png";
                 // Unknown and any undefined number share the unknown icon.
                 default:
@@ -48,15 +48,15 @@ namespace SourceTree.View.Converters
             }
             else if (typeStr.Equals("/Icons/mercurial_16x16.png"))
             {
-                return RepoType.Hg;
+                return RepoType.Mercurial;
             }
             else if (typeStr.Equals("/Icons/svn_16x16.png"))
             {
-                return RepoType.Svn;
+                return RepoType.Subversion;
             }
             else
             {
-                return RepoType.Unknown;
+                return RepoType.None;
             }
         }
     }

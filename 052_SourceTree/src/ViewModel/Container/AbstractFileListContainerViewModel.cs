@@ -183,7 +183,7 @@ public abstract class AbstractFileListContainerViewModel : CommandSink, IFileLis
 
         // Records with status None or Ignored are left out even when selected. The result is a new
         // list, which is empty when nothing qualifies.
-        return allFileRecords.Where(rec => rec.IsSelected).Where(rec => rec.Status != FileStatus.None && rec.Status != FileStatus.Ignored).ToList();
+        return allFileRecords.Where(rec => rec.IsSelected).Where(rec => rec.Status != FileStatus.Placeholder && rec.Status != FileStatus.Ignored).ToList();
     }
 
     public bool DidRestoreSelection

@@ -364,7 +364,7 @@ namespace SourceTree.ViewModel.Container
         public IEnumerable<Model.FileStatusRecord> AllFileRecords()
         {
             var files = new List<Model.FileStatusRecord>();
-            if (StagingViewMode != FileStatusStagingViewMode.FlatList)
+            if (StagingViewMode != FileStatusStagingViewMode.Split)
             {
                 foreach (var f in FileListViewModel.AllFiles)
                 {
@@ -627,9 +627,9 @@ namespace SourceTree.ViewModel.Container
         /// </summary>
         protected void UpdateViewMode()
         {
-            if (StagingViewMode == FileStatusStagingViewMode.NoStaging)
+            if (StagingViewMode == FileStatusStagingViewMode.None)
             {
-                StagingViewMode = FileStatusStagingViewMode.FlatList;
+                StagingViewMode = FileStatusStagingViewMode.Split;
 
                 FileStagedFromNoStagingViewEventHandler?.Invoke(this, new AbstractWorkingCopyFileListContainerViewModelEventArgs(this));
             }
@@ -717,7 +717,7 @@ namespace SourceTree.ViewModel.Container
             // Checkbox toggles stage or unstage only in FluidStaging or FlatList mode and when not
             // suppressed. NewFile records are staged and File records unstaged; other types do
             // nothing.
-            if ((StagingViewMode == FileStatusStagingViewMode.FluidStaging || StagingViewMode == FileStatusStagingViewMode.FlatList) && !SuppressCheckboxStaging)
+            if ((StagingViewMode == FileStatusStagingViewMode.Fluid || StagingViewMode == FileStatusStagingViewMode.Split) && !SuppressCheckboxStaging)
             {
                 if (record.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile)
                     StageFile(record);
@@ -738,7 +738,7 @@ namespace SourceTree.ViewModel.Container
 
             // In FlatList every non-null staged record is unstaged. When StagedFiles is null, null
             // is passed on.
-            if (StagingViewMode == FileStatusStagingViewMode.FlatList)
+            if (StagingViewMode == FileStatusStagingViewMode.Split)
             {
                 if (StagedFiles != null)
                     records = StagedFiles.Where(x => x != null);
@@ -818,7 +818,7 @@ namespace SourceTree.ViewModel.Container
 
             // Tree modes stage NewFile and NewFolder records from AllFiles. FlatList stages every
             // working-copy record.
-            var records = StagingViewMode != FileStatusStagingViewMode.FlatList
+            var records = StagingViewMode != FileStatusStagingViewMode.Split
                 ? FileListViewModel.AllFiles.Where(x =>
                     x.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile ||
                     x.Type == Model.FileStatusRecord.FileStatusEntityType.NewFolder)

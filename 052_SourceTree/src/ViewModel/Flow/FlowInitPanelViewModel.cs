@@ -172,7 +172,7 @@ namespace SourceTree.ViewModel.Flow
         {
             // Mercurial users must confirm before anything is read or written; declining leaves
             // the repository untouched.
-            if (_repo.RepoType == RepoType.Hg)
+            if (_repo.RepoType == RepoType.Mercurial)
             {
                 if (!NotificationsManager.ShowNotificationDialogWithYesConfirmation(Messages.FlowInitConfirmTitle,
                         string.Format(Messages.FlowInitHgConfirmMsg, ProductionBranch, DevelopmentBranch)))
@@ -190,7 +190,7 @@ namespace SourceTree.ViewModel.Flow
             // repo is Mercurial, or the production branch is missing. Example: a Git repo with
             // "master" present and every default untouched skips FlowConfigure and lets the init
             // process apply its own defaults.
-            if (!(_repo.RepoType != RepoType.Hg &&
+            if (!(_repo.RepoType != RepoType.Mercurial &&
                   string.Equals(ProductionBranch, "master") &&
                   string.Equals(DevelopmentBranch, "develop") &&
                   string.Equals(FeaturePrefix, "feature/") &&

@@ -49,7 +49,7 @@ namespace SourceTree.ViewModel.Git
         private bool _isRemoteBranchesInProgress;
         private string _prefix;
         private string _refspec;
-        private RepoType _repositoryType = RepoType.Unknown;
+        private RepoType _repositoryType = RepoType.None;
         private string _sourcePathUrl;
         private string _sourceRepoDescription = Messages.CloneNoSourceSupplied;
         private bool _squashCommits;
@@ -368,7 +368,7 @@ namespace SourceTree.ViewModel.Git
         /// </summary>
         bool CanExecuteConfirmAddEdit()
         {
-            return RepositoryType != RepoType.Unknown && 
+            return RepositoryType != RepoType.None && 
                 Repo.RepoType == RepositoryType &&
                 !String.IsNullOrEmpty(Prefix) &&
                 !String.IsNullOrEmpty(SourcePathUrl) &&
@@ -381,7 +381,7 @@ namespace SourceTree.ViewModel.Git
             if (_suppressSourceTrigger) return;
 
             SourceRepoDescription = Messages.CloneNoSourceSupplied;
-            RepositoryType = RepoType.Unknown;
+            RepositoryType = RepoType.None;
             IsBranchListEditable = false;
 
             OnPropertyChanged("PrefixIsReadOnly");
@@ -433,7 +433,7 @@ namespace SourceTree.ViewModel.Git
                 case RepoType.Subversion:
                     SourceRepoDescription = Messages.SvnRepoIdentified;
                     break;
-                case RepoType.Unknown:
+                case RepoType.None:
                     SourceRepoDescription = Messages.NotAValidSourcePathURL;
                     // store off the ouput for probing
                     _determineRepoTypeOutput = output.ToString();

@@ -408,9 +408,9 @@ namespace SourceTree.ViewModel.Git
 				if ( Commit )
 					options |= PullOptions.Commit;
 				if ( IncludeLog )
-					options |= PullOptions.Log;
+					options |= PullOptions.IncludeLog;
 				if ( CommitEvenIfFf )
-					options |= PullOptions.FF;
+					options |= PullOptions.NoFastForward;
 				if ( Rebase )
 					options |= PullOptions.Rebase;
 

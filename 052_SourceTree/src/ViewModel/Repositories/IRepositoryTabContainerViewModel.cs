@@ -17,13 +17,13 @@ namespace SourceTree.ViewModel.Repositories {
 		/// Defaults open the repository without a specific view; an existing tab for the path is
 		/// reused.
 		/// </summary>
-		void AddOrActivate(string path, RepoViewMode atView = RepoViewMode.Unspecified, string viewData = null);
+		void AddOrActivate(string path, RepoViewMode atView = RepoViewMode.None, string viewData = null);
 
 		/// <summary>
 		/// A separate entry point for freshly cloned repositories; compare OpenedFromClone on the
 		/// tab.
 		/// </summary>
-		void AddFreshClone(string path, RepoViewMode atView = RepoViewMode.Unspecified, string viewData = null);
+		void AddFreshClone(string path, RepoViewMode atView = RepoViewMode.None, string viewData = null);
 
 		void NotifyCurrentIncomingOutgoingCountsUpdated();
 
@@ -72,7 +72,7 @@ namespace SourceTree.ViewModel.Repositories {
 		/// <summary>
 		/// The bool result tells callers whether a tab was opened.
 		/// </summary>
-		bool OpenRepoInTab(string path, RepoViewMode atView = RepoViewMode.Unspecified, string viewData = null);
+		bool OpenRepoInTab(string path, RepoViewMode atView = RepoViewMode.None, string viewData = null);
 
 		bool OpenRepoInTab(string path);
 		void OpenRepoInTab(BookmarkNode bookmarkNode);

@@ -189,7 +189,7 @@ namespace SourceTree.ViewModel.UrlActions
                                                       dest,
                                                       bookmarkNewRepo,
                                                       bookmarkName) =>
-                                                         repoType != RepoType.Unknown &&
+                                                         repoType != RepoType.None &&
                                                          remoteBranchInProgress == false &&
                                                          string.IsNullOrEmpty(Destination) == false &&
                                                          (bookmarkNewRepo == false ||
@@ -468,7 +468,7 @@ namespace SourceTree.ViewModel.UrlActions
             if (string.IsNullOrEmpty(path))
                 return;
 
-            if (RepositoryManager.DetermineRepoType(path) == RepoType.Unknown)
+            if (RepositoryManager.DetermineRepoType(path) == RepoType.None)
             {
                 DialogHelper.ShowMessageBox(Messages.RemoteUrlNotARepoTitle,
                                             Messages.RemoteUrlNotARepoMsg,
@@ -683,7 +683,7 @@ namespace SourceTree.ViewModel.UrlActions
             // the working copy is updated to it.
             processes.Add(((IPullSupport)repo.Handler).GetPullProcess(repo.Path,
                                                                       remote,
-                                                                      HgPostPullMode.None,
+                                                                      HgPostPullMode.DoNothing,
                                                                       null,
                                                                       null,
                                                                       null));
@@ -741,7 +741,7 @@ namespace SourceTree.ViewModel.UrlActions
             // The state is reset before the async probe. An Unknown type and
             // RemoteBranchesInProgress set to true keep CloneCommand disabled until the probe
             // finishes.
-            CloneRepoType = RepoType.Unknown;
+            CloneRepoType = RepoType.None;
             SourceRepoDescription = Messages.CloneCheckingSource;
             DetermineRepoTypeInProgress = true;
             DetermineRepoTypeError = false;

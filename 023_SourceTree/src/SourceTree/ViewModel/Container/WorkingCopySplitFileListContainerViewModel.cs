@@ -121,7 +121,7 @@ public class WorkingCopySplitFileListContainerViewModel : AbstractWorkingCopyFil
 
     public override FileStatusSorting SortDescription
     {
-        get => FileListViewModel != null ? FileListViewModel.SortDescription : FileStatusSorting.PathAscending;
+        get => FileListViewModel != null ? FileListViewModel.SortDescription : FileStatusSorting.PathAlphabetically;
         // The value is applied to the combined, unstaged and staged list view models, where
         // present. Change notification is raised once the value has been applied to all of them.
         set
@@ -315,8 +315,8 @@ public class WorkingCopySplitFileListContainerViewModel : AbstractWorkingCopyFil
 
         // Untracked and invalid records are excluded from the returned selection.
         return searcheableList.Where(
-                rec => rec.IsSelected && rec.Status != FileStatus.Untracked &&
-                       rec.Status != FileStatus.Invalid)
+                rec => rec.IsSelected && rec.Status != FileStatus.Unknown &&
+                       rec.Status != FileStatus.Placeholder)
             .ToList();
     }
 

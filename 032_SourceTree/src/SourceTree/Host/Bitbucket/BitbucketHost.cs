@@ -811,7 +811,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public Uri GetProjectAvatarUri(IEnumerable<RepositoryRemoteProjectLink> remoteLinks)
 		{
-			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.ProjectRoot && !string.IsNullOrEmpty(l.Identifier));
+			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Project && !string.IsNullOrEmpty(l.Identifier));
 
 			if (avatarProjectLink == null) return null;
 

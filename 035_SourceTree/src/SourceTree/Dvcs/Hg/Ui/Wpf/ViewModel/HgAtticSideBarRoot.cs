@@ -277,7 +277,7 @@ namespace SourceTree.Dvcs.Hg.Ui.Wpf.ViewModel
             }
 
             string       patchPath = FileHelper.CombinePath(repoPath, ".hg\\attic", name);
-            IRepoProcess pi        = hgHandler.GetApplyPatchProcess(repoPath, patchPath, null, 0, PatchMode.Import, false); //getting error when stripping with hg for attic patches
+            IRepoProcess pi        = hgHandler.GetApplyPatchProcess(repoPath, patchPath, null, 0, PatchMode.ApplyAsCommit, false); //getting error when stripping with hg for attic patches
             bool?        result    = ProcessUiManager.RunProcess(pi, Messages.HgAtticShelfApplySummary);
             // A null result is not treated as a failure; only an explicit false is logged.
             if (result.HasValue && !result.Value)
