@@ -3,7 +3,7 @@ using System.Linq;
 using System.Security;
 using SourceTree.Configuration;
 using SourceTree.Security;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 namespace SourceTree.Accounts.Windows
 {

@@ -9,7 +9,7 @@ using SourceTree.Security;
 using SourceTree.Api.Host;
 using SourceTree.Model;
 using SourceTree.Web;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 
 namespace SourceTree.Accounts

@@ -4,7 +4,7 @@ using SourceTree.Dvcss;
 using SourceTree.Model.Dvcss;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 namespace SourceTree.Utils
 {

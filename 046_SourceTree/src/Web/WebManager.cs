@@ -3,7 +3,7 @@ using SourceTree.Configuration;
 using SourceTree.Localisation;
 using SourceTree.Security;
 using slf4net;
-using SourceTreeShared;
+using SourceTree.Shared;
 using System;
 using System.ComponentModel.Composition;
 using System.Net;

@@ -22,7 +22,7 @@ namespace SourceTree.UI.View.Welcome
                 // Copies an already held password into the box when the view model is attached.
                 if (ViewModel.Password != null)
                 {
-                    Password.Password = SourceTreeShared.AuthenticationHelper.SecureStringToString(ViewModel.Password);
+                    Password.Password = SourceTree.Shared.AuthenticationHelper.SecureStringToString(ViewModel.Password);
                 }
 
                 // Weak subscription, so the view model's event does not keep this panel alive.
@@ -30,7 +30,7 @@ namespace SourceTree.UI.View.Welcome
                 {
                     if (ViewModel.Password != null)
                     {
-                        Password.Password = SourceTreeShared.AuthenticationHelper.SecureStringToString(ViewModel.Password);
+                        Password.Password = SourceTree.Shared.AuthenticationHelper.SecureStringToString(ViewModel.Password);
                     }
                     else
                     {

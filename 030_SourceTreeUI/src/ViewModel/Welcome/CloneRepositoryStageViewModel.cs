@@ -162,7 +162,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 			}
 			catch (Exception ex)
 			{
-			    NotificationsManager.ShowErrorDialog(Messages.CloneDirErrorTitle, string.Format(Messages.CloneDirErrorMsg, destination, SourceTreeShared.DebugTools.FullExceptionMessage(ex)));
+			    NotificationsManager.ShowErrorDialog(Messages.CloneDirErrorTitle, string.Format(Messages.CloneDirErrorMsg, destination, SourceTree.Shared.DebugTools.FullExceptionMessage(ex)));
 				return;
 			}
 
@@ -311,7 +311,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                     } else {
                         repo.AutodetectRemoteProjectLinks();
                     }
-                    RepositoryTabContainerViewModel.AddFreshClone(repo.Path, SourceTreeShared.RepoViewMode.Personalised, null);
+                    RepositoryTabContainerViewModel.AddFreshClone(repo.Path, SourceTree.Shared.RepoViewMode.Personalised, null);
                     // Next is called before StatusText is set, so that text is set on a stage
                     // already left.
                     Next();

@@ -18,7 +18,7 @@ using SourceTree.Notifications;
 using SourceTree.Security;
 using SourceTree.Utils;
 using SourceTree.ViewModel.Utils;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 namespace SourceTree.UI.ViewModel.Welcome
 {

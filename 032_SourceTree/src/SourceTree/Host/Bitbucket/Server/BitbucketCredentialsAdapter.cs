@@ -15,7 +15,7 @@ using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Security;
 using SourceTree.Utils;
-using SourceTreeShared;
+using SourceTree.Shared;
 using SourceTree.Api.Account.OAuth.TwoZero;
 using SourceTree.Api.Host.Model;
 using SourceTree.Api.Host;
