@@ -29,7 +29,8 @@ namespace SourceTree.Configuration
         {
             const string dictRegPath = @"SOFTWARE\Microsoft\Spelling\Dictionaries";
             // Opened writable because stale entries may be written back below.
-            var dictionariesKey = Registry.CurrentUser.OpenSubKey(dictRegPath, true);
+            // Only Windows has the registry and its spelling dictionaries.
+            var dictionariesKey = OperatingSystem.IsWindows() ? Registry.CurrentUser.OpenSubKey(dictRegPath, true) : null;
             if (dictionariesKey == null)
             {
                 return true;

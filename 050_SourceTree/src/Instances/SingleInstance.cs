@@ -140,7 +140,13 @@ namespace SourceTree.Instances
                     // can be added as the last entry.
                     while (_pipeStream.IsConnected)
                     {
-                        args.Add(sr.ReadLine());
+                        var line = sr.ReadLine();
+                        args.Add(line);
+
+                        // Elsewhere than Windows the pipe still reads as connected after the client
+                        // closes, so the end of the stream ends the read.
+                        if (line == null && !OperatingSystem.IsWindows())
+                            break;
                     }
 
                     SingleInstanceCalled?.Invoke(this, new SingleInstanceCallEventArgs(args));
