@@ -25,13 +25,13 @@ namespace SourceTree.Askpass.GcmPassThrough
         private static readonly Regex HgUsernamePromptRegex = new Regex(@"\s*Username:\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
-        private static readonly Regex AskCredentialRegex = new Regex(@"\s+(\S+)\s+for\s+'([^']+)':\s*$",
+        private static readonly Regex AskCredentialRegex = new Regex(@"\s*(\S+)\s+for\s+'([^']+)':\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         /// <summary>
         /// Group 1 is the quoted key path.
         /// </summary>
-        private static readonly Regex AskPassphraseRegex = new Regex(@"\s+Enter\s+passphrase\s+for\s+key\s+'([^']+)':\s*$",
+        private static readonly Regex AskPassphraseRegex = new Regex(@"\s*Enter\s+passphrase\s+for\s+key\s+'([^']+)':\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace SourceTree.Askpass.GcmPassThrough
 
             Match match = AskCredentialRegex.Match(prompt);
             if (match.Success
-                && "password".Equals(match.Captures[0].Value, StringComparison.InvariantCultureIgnoreCase))
+                && "password".Equals(match.Groups[1].Value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }
@@ -210,7 +210,7 @@ namespace SourceTree.Askpass.GcmPassThrough
 
             Match match = AskCredentialRegex.Match(prompt);
             if (match.Success
-                && "username".Equals(match.Captures[0].Value, StringComparison.InvariantCultureIgnoreCase))
+                && "username".Equals(match.Groups[1].Value, StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }
@@ -389,7 +389,7 @@ namespace SourceTree.Askpass.GcmPassThrough
         
         private static string GetUsernameFromPrompt(string prompt)
         {
-            MatchCollection matches = Regex.Matches(prompt, @"([^@]+)@[^']+'s password:", RegexOptions.Compiled);
+            MatchCollection matches = Regex.Matches(prompt, @"([^@/']+)@[^']+'(?:s password)?:", RegexOptions.Compiled);
             if (matches.Count > 0 && matches[0].Groups.Count >= 2)
             {
                 return matches[0].Groups[1].Value;
@@ -398,8 +398,8 @@ namespace SourceTree.Askpass.GcmPassThrough
         }
 
         /// <summary>
-        /// Returns the part before a trailing numeric port, e.g. "git.example:8443" gives
-        /// "git.example". A host without a port gives null.
+        /// Returns the user of a "user@host" value, e.g. "bob@git.example:8443" gives "bob". A host
+        /// without a user gives null.
         /// </summary>
         public static string GetUsernameFromHost(string host)
         {
@@ -408,7 +408,7 @@ namespace SourceTree.Askpass.GcmPassThrough
                 return null;
             }
 
-            MatchCollection matches = Regex.Matches(host, @"^([^:]+):\d+$");
+            MatchCollection matches = Regex.Matches(host, @"^([^@]+)@[^@]+$");
             if (matches.Count > 0 && matches[0].Groups.Count > 1)
             {
                 return matches[0].Groups[1].Value;
@@ -418,7 +418,7 @@ namespace SourceTree.Askpass.GcmPassThrough
 
         private static string GetHostFromPrompt(string prompt)
         {
-            MatchCollection matches = Regex.Matches(prompt, @"(?:Password|Username) for '([^']+)'");
+            MatchCollection matches = Regex.Matches(prompt, @"(?:Password|Username) for '(?:[^':]+://)?(?:[^@']+@)?([^'/]+)");
             if (matches.Count > 0 && matches[0].Groups.Count >= 2)
             {
                 return matches[0].Groups[1].Value;
