@@ -31,9 +31,9 @@ namespace GasKit
         /// </summary>
         public GasClient(HttpClient client)
         {
-            HealthCheck = RestService.For<IHealthCheckApi>(client);
-            Event = RestService.For<IEventApi>(client);
-            Events = RestService.For<IEventsApi>(client);
+            HealthCheck = RestService.For<IHealthCheckApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            Event = RestService.For<IEventApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            Events = RestService.For<IEventsApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
 
         public IHealthCheckApi HealthCheck { get; }

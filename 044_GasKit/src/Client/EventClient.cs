@@ -24,7 +24,7 @@ namespace GasKit.Client
                 baseUrl = baseUrl.Substring(0, baseUrl.LastIndexOf("/"));
             }
             // new Uri throws if the trimmed value is not an absolute URI.
-            Api = RestService.For<IEventApi>(new Uri(baseUrl).AbsoluteUri);
+            Api = RestService.For<IEventApi>(new Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 

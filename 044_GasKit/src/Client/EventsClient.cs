@@ -25,7 +25,7 @@ namespace GasKit.Client
                 baseUrl = baseUrl.Substring(0, baseUrl.LastIndexOf("/"));
             }
             // An invalid or relative URL throws a UriFormatException from here.
-            Api = RestService.For<IEventsApi>(new Uri(baseUrl).AbsoluteUri);
+            Api = RestService.For<IEventsApi>(new Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 

@@ -24,7 +24,7 @@ namespace GasKit.Client
                 baseUrl = baseUrl.Substring(0, baseUrl.LastIndexOf("/"));
             }
             // A non-absolute URL throws here.
-            Api = RestService.For<IHealthCheckApi>(new Uri(baseUrl).AbsoluteUri);
+            Api = RestService.For<IHealthCheckApi>(new Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 

@@ -24,12 +24,8 @@ namespace BitbucKitServer.Net.Api.Model.OneZero
         [JsonProperty("link")]
         public Dictionary<string, object> LegacyLinks { get; }
 
-        /// <summary>
-        /// Has no setter and is not set in the constructor, so it stays null unless a derived
-        /// constructor binds it.
-        /// </summary>
         [JsonProperty("id")]
-        public int? Id { get; }
+        public int? Id { get; private set; }
 
         [JsonIgnore]
         public bool IsLegacy => LegacyLinks != null;

@@ -9,9 +9,9 @@ namespace BitbucKitServer.Net.Api.Model.OneZero
         /// The attribute-named parameters map JSON keys whose names differ from the parameter
         /// names: "public", "link" and "cloneUrl".
         /// </summary>
-        public Repository(string slug, string name, string scmId, string state, string statusMessage,
-            bool? forkable, Project project, [JsonProperty("public")] bool? isPublic, Links links, [JsonProperty("link")] Dictionary<string, object> legacyLinks,
-            [JsonProperty("cloneUrl")] string legacyCloneUrl, string description) : base(links, legacyLinks)
+        public Repository(string slug = null, string name = null, string scmId = null, string state = null, string statusMessage = null,
+            bool? forkable = null, Project project = null, [JsonProperty("public")] bool? isPublic = null, Links links = null, [JsonProperty("link")] Dictionary<string, object> legacyLinks = null,
+            [JsonProperty("cloneUrl")] string legacyCloneUrl = null, string description = null) : base(links, legacyLinks)
         {
             Slug = slug;
             Name = name;

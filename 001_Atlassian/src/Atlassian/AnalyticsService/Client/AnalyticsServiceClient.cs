@@ -30,7 +30,7 @@ namespace Atlassian.AnalyticsService.Client
         public AnalyticsServiceClient(HttpClient client, string userAgent, JsonSerializerSettings settings)
         {
             Client = client ?? throw new ArgumentNullException(nameof(client));
-            BatchApi = RestService.For<IBatch>(Client);
+            BatchApi = RestService.For<IBatch>(Client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
             JsonConvert.DefaultSettings = () => settings;
         }

@@ -26,8 +26,8 @@ namespace BitbucKit.Net.Refit
         {
             // Both APIs share this one HttpClient, so its base address and any authentication
             // handler apply to user and users calls alike.
-            UserClient = RestService.For<IUserApi>(client);
-            UsersClient = RestService.For<IUsersApi>(client);
+            UserClient = RestService.For<IUserApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            UsersClient = RestService.For<IUsersApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
 
         /// <summary>

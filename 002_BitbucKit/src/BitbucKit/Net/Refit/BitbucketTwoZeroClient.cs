@@ -24,9 +24,9 @@ namespace BitbucKit.Net.Refit
         /// </summary>
         public BitbucketTwoZeroClient(System.Net.Http.HttpClient client)
         {
-            RepositoriesClient = RestService.For<IRepositoriesApi>(client);
-            UserClient = RestService.For<IUserApi>(client);
-            UsersClient = RestService.For<IUsersApi>(client);
+            RepositoriesClient = RestService.For<IRepositoriesApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            UserClient = RestService.For<IUserApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            UsersClient = RestService.For<IUsersApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace BitbucKit.Refit.Client.TwoZero
 
             // AbsoluteUri normalises the address. A relative or malformed URL throws
             // UriFormatException here, before any request is made.
-            Api = RestService.For<IRepositoriesApi>(new System.Uri(baseUrl).AbsoluteUri);
+            Api = RestService.For<IRepositoriesApi>(new System.Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 
@@ -33,7 +33,7 @@ namespace BitbucKit.Refit.Client.TwoZero
         {
             Require.ArgumentNotNull(() => client);
 
-            Api = RestService.For<IRepositoriesApi>(client);
+            Api = RestService.For<IRepositoriesApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 

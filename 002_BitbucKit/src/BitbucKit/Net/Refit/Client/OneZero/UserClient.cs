@@ -29,7 +29,7 @@ namespace BitbucKit.Net.Refit.Client.OneZero
                 // new Uri throws on a relative or malformed address, so a bad baseUrl fails here
                 // rather than on the first request.
                 Api = RestService.For<IUserApi>(
-                    new Uri(baseUrl).AbsoluteUri);
+                    new Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
                 // userAgent is not checked and is stored as given, then sent as the UserAgent
                 // header on each call.
                 UserAgent = userAgent;
@@ -45,7 +45,7 @@ namespace BitbucKit.Net.Refit.Client.OneZero
         {
             Require.ArgumentNotNull(() => client);
             {
-                Api = RestService.For<IUserApi>(client);
+                Api = RestService.For<IUserApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
                 UserAgent = userAgent;
             }
         }

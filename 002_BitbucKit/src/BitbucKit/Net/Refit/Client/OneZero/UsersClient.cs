@@ -29,7 +29,7 @@ namespace BitbucKit.Net.Refit.Client.OneZero
                 // new Uri throws on a relative or malformed address, so a bad baseUrl fails here
                 // rather than on the first request.
                 Api = RestService.For<IUsersApi>(
-                    new Uri(baseUrl).AbsoluteUri);
+                    new Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
                 // userAgent is not checked and is stored as given, then passed with every request.
                 UserAgent = userAgent;
             }
@@ -46,7 +46,7 @@ namespace BitbucKit.Net.Refit.Client.OneZero
             {
                 // Whatever base address and handlers the supplied client carries are used
                 // unchanged.
-                Api = RestService.For<IUsersApi>(client);
+                Api = RestService.For<IUsersApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
                 UserAgent = userAgent;
             }
         }

@@ -11,7 +11,7 @@ namespace BitbucKit.Net.Refit.Client.TwoZero
         /// parameters under those exact names.
         /// </summary>
         [Get("/repositories/{owner}")]
-        Task<BitbucketEntityCollection<Repository>> GetByOwner([Header("UserAgent")] string userAgent, [AliasAs("owner")] string owner, [AliasAs("page")] int? page, [AliasAs("pagelen")] int? pageLen, [AliasAs("q")] string query, [AliasAs("sort")] string sort);
+        Task<BitbucketEntityCollection<Repository>> GetByOwner([Header("UserAgent")] string userAgent, [AliasAs("owner")] string owner, [AliasAs("page")] int? page = null, [AliasAs("pagelen")] int? pageLen = null, [AliasAs("q")] string query = null, [AliasAs("sort")] string sort = null);
         [Get("/repositories/{owner}")]
         Task<string> GetByOwnerJson([Header("UserAgent")] string userAgent, [AliasAs("owner")] string owner, [AliasAs("page")] int? page, [AliasAs("pagelen")] int? pageLen, [AliasAs("q")] string query, [AliasAs("sort")] string sort);
 

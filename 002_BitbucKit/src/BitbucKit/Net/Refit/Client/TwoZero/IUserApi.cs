@@ -23,5 +23,7 @@ namespace BitbucKit.Net.Refit.Client.TwoZero
         /// </summary>
         [Get("/teams")]
         Task<BitbucketEntityCollection<UserProfile>> GetTeams([Header("UserAgent")] string userAgent, [AliasAs("role")] string role = "member");
+        [Get("/user/workspaces")]
+        Task<BitbucketEntityCollection<WorkspaceAccessResponse>> GetWorkspaces([Header("UserAgent")] string userAgent, [AliasAs("page")] int page, [AliasAs("pagelen")] int pageLen, [AliasAs("role")] string role);
     }
 }

@@ -17,7 +17,7 @@ namespace BitbucKit.Net.Refit.Client.TwoZero
                 baseUrl = baseUrl.Substring(0, baseUrl.Length - 1);
             
             // A relative or malformed URL throws UriFormatException at construction.
-            Api = RestService.For<IUserApi>(new System.Uri(baseUrl).AbsoluteUri);
+            Api = RestService.For<IUserApi>(new System.Uri(baseUrl).AbsoluteUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
 
@@ -25,7 +25,7 @@ namespace BitbucKit.Net.Refit.Client.TwoZero
         {
             Require.ArgumentNotNull(() => client);
 
-            Api = RestService.For<IUserApi>(client);
+            Api = RestService.For<IUserApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             UserAgent = userAgent;
         }
         private IUserApi Api { get; }
