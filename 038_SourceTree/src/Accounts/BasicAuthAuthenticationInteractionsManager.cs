@@ -11,7 +11,7 @@ using SourceTree.Api.Host;
 using SourceTree.Model;
 using SourceTree.Web;
 using SourceTree.Localisation;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 
 namespace SourceTree.Accounts
