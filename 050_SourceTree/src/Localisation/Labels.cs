@@ -86,6 +86,7 @@ namespace SourceTree.Localisation
         public static string Next { get; } = "Next";
         public static string No { get; } = "No";
         public static string NoStaging { get; } = "No staging";
+        public static string OAuth { get; } = "OAuth";
         public static string OAuthUnableToFindSecret { get; } = "Unable to find the OAuth token";
         public static string OK { get; } = "OK";
         public static string OnboardingAcceptEulaStageTitle { get; } = "Licence Agreement";
@@ -100,6 +101,7 @@ namespace SourceTree.Localisation
         public static string PATUnableToFindSecret { get; } = "Unable to find the personal access token";
         public static string PasswordLabel { get; } = "Password";
         public static string PasswordLoginFailed { get; } = "Password login failed";
+        public static string PersonalAccessToken { get; } = "Personal access token";
         public static string ProgressiveRolloutDetailsFormat { get; } = "Rollout: {0}%\nUpdate URL: {1}\nUser id file: {2}\nUser id: {3}";
         public static string ProxyServerHostName { get; } = "Proxy server host name";
         public static string Push { get; } = "Push";
