@@ -94,7 +94,8 @@ namespace Squirrel
 
         public UpdateManager(string urlOrPath, string applicationName = null, string rootDirectory = null)
         {
-            _updateUrlOrPath = urlOrPath ?? throw new ArgumentNullException(nameof(urlOrPath));
+            if (urlOrPath == null) throw new ArgumentNullException(nameof(urlOrPath));
+            _updateUrlOrPath = Uri.TryCreate(urlOrPath, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : urlOrPath;
             // Squirrel installs to <root>\<app>\app-x.y.z, so by default the app's name is the folder above the program's own.
             applicationName ??= new DirectoryInfo(Path.GetDirectoryName(UpdateExePath())).Name;
             rootDirectory ??= Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);

@@ -103,15 +103,20 @@ namespace System.Deployment.Application
             Task.Run(() =>
             {
                 Exception error = null;
+                UpdateCheckInfo info = null;
                 try
                 {
-                    var info = CheckForDetailedUpdate(false);
+                    info = CheckForDetailedUpdate(false);
                     cancel.Token.ThrowIfCancellationRequested();
-                    operation.Post(_ => UpdateProgressChanged?.Invoke(this, new DeploymentProgressChangedEventArgs(info.UpdateSizeBytes, info.UpdateSizeBytes)), null);
                 }
                 catch (OperationCanceledException) { }
                 catch (Exception e) { error = e; }
-                operation.PostOperationCompleted(_ => UpdateCompleted?.Invoke(this, new AsyncCompletedEventArgs(error, cancel.IsCancellationRequested, null)), null);
+                operation.PostOperationCompleted(_ =>
+                {
+                    if (info != null && error == null && !cancel.IsCancellationRequested)
+                        UpdateProgressChanged?.Invoke(this, new DeploymentProgressChangedEventArgs(info.UpdateSizeBytes, info.UpdateSizeBytes));
+                    UpdateCompleted?.Invoke(this, new AsyncCompletedEventArgs(error, cancel.IsCancellationRequested, null));
+                }, null);
             });
         }
 
