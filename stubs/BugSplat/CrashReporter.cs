@@ -27,8 +27,7 @@ namespace BugSplat
 
         private static void Report(object exception)
         {
-            if (_database == null) throw new InvalidOperationException("CrashReporter.Init has not been called.");
-            var folder = Path.Combine(Path.GetTempPath(), "BugSplat", _database, _application ?? "");
+            var folder = Path.Combine(Path.GetTempPath(), "BugSplat", _database ?? "", _application ?? "");
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, $"crash-{DateTime.UtcNow:yyyyMMdd-HHmmss-fff}-{Guid.NewGuid():N}.txt");
             File.WriteAllText(file, $"Database: {_database}{Environment.NewLine}Application: {_application}{Environment.NewLine}" +
