@@ -16,7 +16,6 @@ using SourceTree.Configuration;
 using SourceTree.Model;
 using SourceTree.Utils;
 using SourceTree.Web;
-using SourceTree.Model.Interface;
 using SourceTree.Api.Account;
 
 namespace SourceTree.Host.GitHub

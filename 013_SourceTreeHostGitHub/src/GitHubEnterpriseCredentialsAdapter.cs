@@ -6,7 +6,6 @@ using SourceTree.Api.Account.Basic;
 using SourceTree.Configuration;
 using SourceTree.Security;
 using SourceTree.Web;
-using SourceTree.Model.Interface;
 using SourceTree.Localisation;
 using SourceTree.Api.Account;
 

@@ -11,7 +11,6 @@ using SourceTree.Accounts;
 using SourceTree.Api.Host;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Api.Host.Scm.Model;
-using SourceTree.Api.Repositories;
 using SourceTree.Configuration;
 using SourceTree.Logging;
 using SourceTree.Localisation;

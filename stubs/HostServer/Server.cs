@@ -39,6 +39,7 @@ namespace HostServer
                 var web = builder.Build();
                 BitbucketCloud.Map(web, Store);
                 BitbucketServer.Map(web, Store);
+                GitHubEnterprise.Map(web, Store);
                 Analytics.Map(web, Store);
                 EventGateway.Map(web, Store);
                 web.StartAsync().GetAwaiter().GetResult();

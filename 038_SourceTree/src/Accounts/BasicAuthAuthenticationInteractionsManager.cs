@@ -119,7 +119,7 @@ namespace SourceTree.Accounts
         private bool PromptToRefreshSecret(IAccount account, ICredentialsServerConfiguration credentialsServerConfiguration)
         {
             // The prompt only asks; the password is saved below under every key of the account.
-            AuthenticationDetails details = this.InteractionsManager.PromptForSecret(account.Credentials.Id, string.Format(Labels.SourcetreeSecretPromptTitle, Labels.SchemeBasicAuth), string.Format(Messages.SourcetreeSecretPromptMessage, credentialsServerConfiguration.BaseUri, Labels.SchemeBasicAuth));
+            AuthenticationDetails details = this.InteractionsManager.PromptForSecret(account.Credentials.Username, string.Format(Labels.SourcetreeSecretPromptTitle, Labels.SchemeBasicAuth), string.Format(Messages.SourcetreeSecretPromptMessage, credentialsServerConfiguration.BaseUri, Labels.SchemeBasicAuth));
 
             // The password is stored only when the prompt succeeds. A cancelled prompt leaves any
             // stored secret as it was.

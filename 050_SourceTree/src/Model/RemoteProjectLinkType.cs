@@ -11,7 +11,6 @@ namespace SourceTree.Model
 
         Bitbucket = 1,
 
-        Stash = 3,
-        Project = 2
+        Stash = 3
     }
 }

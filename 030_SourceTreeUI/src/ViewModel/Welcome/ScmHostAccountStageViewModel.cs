@@ -476,6 +476,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 				Username = userDetailsResult.Result.Username;
 				account.Credentials.AvatarURL = userDetailsResult.Result.AvatarURL;
 				account.Credentials.DisplayName = userDetailsResult.Result.DisplayName;
+				account.Credentials.Id = userDetailsResult.Result.Id;
 
 				// assuming all accounts added in ScmHostAccountStage are "default" accounts
 				account.IsDefaultForType = true;

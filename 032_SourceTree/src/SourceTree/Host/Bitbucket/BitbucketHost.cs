@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Sourcetree.Api.Account.APIToken;
 using SourceTree.Configuration;
 using SourceTree.Exceptions;
-using SourceTree.Http;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Utils;
@@ -488,7 +487,7 @@ namespace SourceTree.Host.Bitbucket
 						name, null, null,
 						null, null,
 						null, null,
-						isPrivate,null, null, null);
+						isPrivate,null, null);
 
 				var result = await client.RepositoriesClient.Post(UserAgent, owner, name, newRepository);
 
@@ -811,7 +810,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public Uri GetProjectAvatarUri(IEnumerable<RepositoryRemoteProjectLink> remoteLinks)
 		{
-			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Project && !string.IsNullOrEmpty(l.Identifier));
+			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Bitbucket && !string.IsNullOrEmpty(l.Identifier));
 
 			if (avatarProjectLink == null) return null;
 

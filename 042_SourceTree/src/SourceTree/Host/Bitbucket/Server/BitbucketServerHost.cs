@@ -84,14 +84,13 @@ namespace SourceTree.Host.Bitbucket.Server
             try
             {
                 var client = GetClient(parameters.Account);
-                var page = 0;
+                var page = 1;
                 if (pageToRequest.HasValue)
                 {
                     page = pageToRequest.Value;
                 }
                 // Callers number pages from 1 and the API offset is zero-based, so page 1 maps to
-                // offset 0, page 3 to offset 60. With no page requested, page becomes -1 and the
-                // offset becomes -30.
+                // offset 0, page 3 to offset 60. With no page requested, the first page is read.
                 page = page - 1;
                 var applicationProperties = await GetApplicationProperties(parameters.Account);
                 // The slug rule depends on the server version, so application properties must be
@@ -99,10 +98,9 @@ namespace SourceTree.Host.Bitbucket.Server
                 var userslug = SlugifyUsername(owner, applicationProperties.Result.Version);
                 // The grouping login is passed as the project key after slugifying, and only
                 // repositories the account can read are requested, thirty per page.
-                Repositories repos = await client.ReposClient.GetRepositories(UserAgent, searchFor, userslug, "REPO_READ", "", RepoPageLimit, page * RepoPageLimit);
-                // The flag is named hasMore but takes the server's IsLastPage value, and a missing
-                // value counts as true.
-                hasMore = repos.IsLastPage ?? true;
+                var repos = await client.ReposClient.GetRepositories(UserAgent, searchFor, userslug, "REPO_READ", "", RepoPageLimit, page * RepoPageLimit);
+                // A missing IsLastPage counts as the last page.
+                hasMore = !(repos.IsLastPage ?? true);
                 repoList = repos.Values.Select(r => CreateHostedRepo(parameters, r)).ToList();
             }
             catch (Exception ex)
@@ -121,7 +119,7 @@ namespace SourceTree.Host.Bitbucket.Server
             try
             {
                 var client = GetClient(parameters.Account);
-                var page = 0;
+                var page = 1;
                 if (pageToRequest.HasValue)
                 {
                     page = pageToRequest.Value;
@@ -131,8 +129,8 @@ namespace SourceTree.Host.Bitbucket.Server
                 var userslug = SlugifyUsername(owner, applicationProperties.Result.Version);
                 // A leading "~" addresses the user's personal project by slug rather than a named
                 // project.
-                Repositories repos = await client.ReposClient.GetRepositories(UserAgent, searchFor, "~" + userslug, "REPO_READ", "", RepoPageLimit, page * RepoPageLimit);
-                hasMore = repos.IsLastPage ?? true;
+                var repos = await client.ReposClient.GetRepositories(UserAgent, searchFor, "~" + userslug, "REPO_READ", "", RepoPageLimit, page * RepoPageLimit);
+                hasMore = !(repos.IsLastPage ?? true);
                 repoList = repos.Values.Select(r => CreateHostedRepo(parameters, r)).ToList();
             }
             catch (Exception ex)
@@ -581,7 +579,7 @@ namespace SourceTree.Host.Bitbucket.Server
 
         public Uri GetProjectAvatarUri(IEnumerable<RepositoryRemoteProjectLink> remoteLinks)
         {
-            var projectLink = (remoteLinks.EmptyIfNull()).FirstOrDefault(r => r.Type == RemoteProjectLinkType.Project && !string.IsNullOrEmpty(r.Identifier));
+            var projectLink = (remoteLinks.EmptyIfNull()).FirstOrDefault(r => r.Type == RemoteProjectLinkType.Stash && !string.IsNullOrEmpty(r.Identifier));
             if (projectLink == null)
                 return null;
 
