@@ -1,5 +1,14 @@
 using System.Reflection;
 
+[assembly: AssemblyCompany(System.AssemblyVersionInformation.AssemblyCompany)]
+[assembly: AssemblyCopyright(System.AssemblyVersionInformation.AssemblyCopyright)]
+[assembly: AssemblyTrademark(System.AssemblyVersionInformation.AssemblyTrademark)]
+[assembly: AssemblyProduct(System.AssemblyVersionInformation.AssemblyProduct)]
+[assembly: AssemblyVersion(System.AssemblyVersionInformation.AssemblyVersion)]
+[assembly: AssemblyFileVersion(System.AssemblyVersionInformation.AssemblyFileVersion)]
+[assembly: AssemblyInformationalVersion(System.AssemblyVersionInformation.AssemblyInformationalVersion)]
+[assembly: AssemblyMetadata("SemVer", System.AssemblyVersionInformation.AssemblyMetadata_SemVer)]
+
 namespace System
 {
     /// <summary>
