@@ -6,6 +6,7 @@ using Atlassian.Utilities.Attributes;
 using ReactiveUI.Legacy;
 
 using SourceTree.Model;
+using SourceTree.Repositories;
 
 namespace SourceTree.Bookmarks
 {

@@ -5,7 +5,6 @@ using SourceTree.Configuration;
 using SourceTree.Diagnostics;
 using SourceTree.Download;
 using SourceTree.Excceptions;
-using SourceTree.Extensions;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;

@@ -1061,7 +1061,7 @@ namespace SourceTree.Model
 				// Settings are always written as JSON next to the base name; the plain file
 				// without an extension is only ever read, as legacy XML.
 				string newFilePath = $"{path}.json";
-				if (FileHelper.WriteFileAtomically(newFilePath, (s) => _configSerializer.Serialize(s, CustomSettings)))
+				if (FileHelper.WriteFileAtomically(newFilePath, (s) => { using (var writer = new StreamWriter(s)) _configSerializer.Serialize(writer, CustomSettings); }))
 				{
 					// The dirty flag is cleared only after a successful write, so a failed save is
 					// tried again on the next call.

@@ -155,7 +155,7 @@ namespace SourceTree.Repo
             return RepoProcessFactory.CreateRepoProcess(patchPath, workingDirectory, arguments, new StringDictionary(), nameof(GetGnuPatchProcess));
         }
 
-        static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerBase));
+        protected static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerBase));
 
         public IInteractionsManager InteractionsManager { get; }
         public IWebManager WebManager { get; }

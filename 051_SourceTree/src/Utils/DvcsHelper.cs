@@ -1,4 +1,3 @@
-using SourceTree.Api.Dvcs.Utils;
 using SourceTree.Configuration;
 using SourceTree.Model;
 using System;
@@ -186,14 +185,14 @@ namespace SourceTree.Utils
             string previousLine = "";
             var files = new List<DiffFile>();
 
-            // The index is advanced by GetNextLineFromString through its ref argument, or by the
+            // The index is advanced by GetNextLineFromString through its out argument, or by the
             // skip-ahead in the truncation branch, never by the loop header.
             for (int index = 0; index < diff.Length; )
             {
                 // A lineLimit of -1 means no limit.
                 if (lineLimit != -1 && totalLinesProcessed >= lineLimit)
                     break;
-                var line = FileHelper.GetNextLineFromString(diff, index, ref currentLineEnding, ref index);
+                var line = FileHelper.GetNextLineFromString(diff, index, out currentLineEnding, out index);
                 // The line is rebuilt with the detected line ending so that RawHunk keeps the
                 // ending style of the source text.
                 var rawLine = line + (currentLineEnding == LineEndingType.Unix ? "\n" : "\r\n");

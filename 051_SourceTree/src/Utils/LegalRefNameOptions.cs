@@ -11,6 +11,16 @@ namespace SourceTree.Utils
         Default = 0,
         SlashPostfix = 1,
         Spaces = 2,
-        NoSlashes = 3
+        NoSlashes = 4,
+        /// <summary>
+        /// The callers' names: slashes and dots are legal by default, a path (a flow prefix such as
+        /// "feature/") may end in a slash, and None allows neither slashes nor spaces.
+        /// </summary>
+        AllowSlashes = Default,
+        AllowDots = Default,
+        AllowPath = SlashPostfix,
+        AllowPathSeparators = SlashPostfix,
+        AllowTrailingSlash = SlashPostfix,
+        None = NoSlashes
     }
 }

@@ -12,8 +12,6 @@ using SourceTree.Applications;
 using SourceTree.Configuration;
 using SourceTree.Diagnostics;
 using SourceTree.Download;
-using SourceTree.Environments;
-using SourceTree.History.SideTree.Bookmarks;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;

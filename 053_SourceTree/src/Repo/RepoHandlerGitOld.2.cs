@@ -12,7 +12,6 @@ using SourceTree.Repositories;
 using SourceTree.Utils;
 using Microsoft.Extensions.Logging;
 using SourceTree.Shared;
-using SourceTree.Api.Configurations;
 using SourceTree.Model;
 
 namespace SourceTree.Repo

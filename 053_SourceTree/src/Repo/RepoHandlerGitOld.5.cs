@@ -730,7 +730,8 @@ namespace SourceTree.Repo
 
         public string GetLargeFileSupportInstallationStatusMessage(Version version)
         {
-            return version > new Version() ? Lang.GitLfsIsInstalled : Lang.GitLfsNeedsInstalling;
+            if (version <= new Version()) return Lang.GitLfsInstallationRequiredHeader;
+            return IsLargeFileSupportRecommendedVersionInstalled(version) ? string.Empty : Lang.GitLfsUpgradeRequiredHeader;
         }
 
         public bool LargeFilesInit(string path) => GitRun(path, "lfs", "install", "--local");
