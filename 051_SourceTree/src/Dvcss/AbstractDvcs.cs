@@ -202,13 +202,13 @@ namespace SourceTree.Dvcss
         }
 
         /// <summary>
-        /// Runs "where" from the temp folder so the result does not depend on the current
+        /// Runs "where" ("which" off Windows) from the temp folder so the result does not depend on the current
         /// directory; only the first line of output is used, so the first PATH match wins.
         /// </summary>
         public IDvcsInstallationConfiguration FindInstallationViaPathEnvVar()
         {
             var arguments = new List<string> { ExeName };
-            var process = RepoProcessFactory.CreateRepoProcess("where", Path.GetTempPath(), arguments, new StringDictionary(), "FindInstallationViaPathEnvVar");
+            var process = RepoProcessFactory.CreateRepoProcess(OperatingSystem.IsWindows() ? "where" : "which", Path.GetTempPath(), arguments, new StringDictionary(), "FindInstallationViaPathEnvVar");
             try
             {
                 process.Run(ProcessPriorityClass.Normal);

@@ -41,7 +41,7 @@ namespace SourceTree.Dvcss
         private static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(Git));
         public const string CanonicalName = "Git";
         public const string CanonicalAcronym = "git";
-        public const string Executable = "git.exe";
+        public static readonly string Executable = OperatingSystem.IsWindows() ? "git.exe" : "git";
         public const string InstalledTypeSettingName = "GitWhichOne";
         public const string SystemPathSettingName = "GitSystemPath";
 

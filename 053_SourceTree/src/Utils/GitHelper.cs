@@ -60,8 +60,8 @@ public static class GitHelper {
     public static string GetGitHomePath(string fullpath) {
         var path = string.Empty;
         // A path to git.exe is taken to sit in bin or cmd, so climbing two levels reaches the
-        // install root; for example "C:\Git\cmd\git.exe" gives "C:\Git".
-        if (fullpath.EndsWith("git.exe", StringComparison.InvariantCultureIgnoreCase)) {
+        // install root; for example "C:\Git\cmd\git.exe" gives "C:\Git" (and "/usr/bin/git" gives "/usr").
+        if (fullpath.EndsWith("git.exe", StringComparison.InvariantCultureIgnoreCase) || (!OperatingSystem.IsWindows() && fullpath.EndsWith("/git"))) {
             path = FileHelper.GetDirectoryName(fullpath);
             path = FileHelper.GetDirectoryName(path);
         } else if (fullpath.EndsWith("bin", StringComparison.InvariantCultureIgnoreCase) ||
