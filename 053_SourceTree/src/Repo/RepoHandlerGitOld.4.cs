@@ -888,7 +888,7 @@ namespace SourceTree.Repo
                 var parts = line.Split('\x1E');
                 if (parts.Length != 4) continue;
                 string name = parts[0], target = parts[1];
-                var type = LabelType.Generic;
+                var type = LabelType.Other;
                 if (name.StartsWith(refsHeadsConstant))
                 {
                     name = name.Substring(refsHeadsConstant.Length);

@@ -588,8 +588,8 @@ namespace SourceTree.Repo
         {
             var args = GetDefaultExeArgs(path, "diff");
             args.AddRange(new[] { "--no-color", "--no-ext-diff", "--binary" });
-            if (opts == DiffOptions.Cached) args.Add("--cached");
-            else if (opts != DiffOptions.IgnoreCachedDifferences) args.Add("HEAD");
+            if ((opts & DiffOptions.DiffContentMask) == DiffOptions.DiffIndexAgainstRepo) args.Add("--cached");
+            else if ((opts & DiffOptions.DiffContentMask) != DiffOptions.DiffTreeAgainstIndex) args.Add("HEAD");
             args.Add("--");
             args.AddRange(files);
             return RepoProcessFactory.CreateFileOutputRepoProcess(ExePath, path, args, CustomEnvironment, filename, nameof(GetCreatePatchProcess));
