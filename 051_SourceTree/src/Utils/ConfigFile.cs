@@ -57,7 +57,7 @@ namespace SourceTree.Utils
         /// <summary>
         /// Reads the file right away. A missing file or a failed read leaves the settings empty.
         /// </summary>
-        public ConfigFile(string filename, bool useSections, bool indentsContinue, bool ignoreComments = true, 
+        public ConfigFile(string filename, bool useSections = true, bool indentsContinue = true, bool ignoreComments = true, 
             LineEndingType defaultLineEndingType = LineEndingType.LF)
         {
             _filename = filename;

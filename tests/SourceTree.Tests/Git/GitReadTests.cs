@@ -138,6 +138,7 @@ namespace SourceTree.Tests.Git
 
             var module = F.NewRepo();
             F.Git(repo, "submodule", "add", "-q", module, "sub");
+            F.Git(repo, "commit", "-q", "-m", "submodule");
             var submodule = handler.ListSubmodules(repo).Single();
             Assert.Equal(("sub", module), (submodule.localPath, submodule.sourceOriginal));
             Assert.Equal(F.Git(module, "rev-parse", "HEAD"), submodule.commit);
