@@ -429,7 +429,7 @@ namespace SourceTree.Repo
         /// </summary>
         public IRepoProcess GetInteractiveRebaseProcess(string path, string sha, string _guid)
         {
-            var args = new List<string> { "-i", "--autostash" };
+            var args = new List<string> { "-i" };
             if (!string.IsNullOrEmpty(sha)) args.Add(sha);
             var process = GitProcess(path, "rebase", args);
             ServeRebaseEditor(process, _guid);
