@@ -51,8 +51,11 @@ namespace SourceTree.Tests.Git
             var dest = Path.Combine(F.NewFolder("dest"), "clone");
             var clone = H.GetCloneProcess(source, dest, H.GetCloneOptions("master"));
             var progress = false;
+            using var done = new System.Threading.ManualResetEventSlim();
             clone.ErrorOutputReceived += (s, e) => progress = true;
-            Assert.True(clone.Run(), clone.ErrorOutput);
+            clone.Completed += (s, e) => done.Set();
+            clone.Launch();
+            Assert.True(done.Wait(60000) && clone.Success, clone.ErrorOutput);
             Assert.True(progress);
             Assert.Equal("one\ntwo\n", GitFixture.Read(dest, "a.txt"));
             Assert.Equal(source, H.GetRemoteRepositories(dest)["origin"]);
@@ -313,6 +316,7 @@ namespace SourceTree.Tests.Git
             F.Commit(repo, "c.txt", "c", "mine");
             var push = H.GetPushProcesses(repo, "origin", new[] { Push("master") }).Single();
             Assert.False(push.Run());
+            Assert.NotEqual(0, push.ExitCode);
             Assert.Contains("rejected", push.ErrorOutput);
 
             F.Git(repo, "checkout", "-q", "-b", "other");
