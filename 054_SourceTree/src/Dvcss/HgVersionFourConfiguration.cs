@@ -65,11 +65,12 @@ namespace SourceTree.Dvcss
 
         public string ExeFolder{ get { return ".";}}
 
-        public string ExePath { get { return "hg.exe"; } }
+        public string ExePath { get { return Mercurial.Executable; } }
 
         /// <summary>
-        /// Only the leading text is compared, so any version string starting with "4" is accepted,
-        /// including "40.1". Null, empty and whitespace input give false.
+        /// Any version string starting with "4" is accepted, including "40.1", and so is any later
+        /// major version (the newest configuration serves them). Null, empty and whitespace input
+        /// give false.
         /// </summary>
         public bool IsCompatible(string versionString)
         {
@@ -78,7 +79,8 @@ namespace SourceTree.Dvcss
                 return false;
             }
 
-            if (!versionString.StartsWith(CompatibilityVersion))
+            if (!versionString.StartsWith(CompatibilityVersion)
+                && !(Version.TryParse(versionString, out var version) && version.Major > 4))
             {
                 return false;
             }

@@ -65,7 +65,7 @@ namespace SourceTree.Dvcss
 
         public string ExeFolder{ get { return ".";}}
 
-        public string ExePath { get { return "hg.exe"; } }
+        public string ExePath { get { return Mercurial.Executable; } }
 
         /// <summary>
         /// This is a prefix match, so "3.7" and "30" both pass. Null, empty and whitespace give

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -101,7 +102,7 @@ namespace SourceTree.Dvcss
 
         public const string CanonicalAcronym = "hg";
 
-        public const string Executable = "hg.exe";
+        public static readonly string Executable = OperatingSystem.IsWindows() ? "hg.exe" : "hg";
 
         public const string InstalledTypeSettingName = "HgWhichOne";
 
@@ -177,9 +178,24 @@ namespace SourceTree.Dvcss
                                      DvcsFlagNotificationsManager);
         }
 
+        /// <summary>
+        /// The file's own version where it carries one (hg.exe), else what "hg --version" prints.
+        /// </summary>
         public override string GetVersionNumber(string exePath)
         {
-            return ApplicationManager.GetVersionFromFile(exePath);
+            var version = ApplicationManager.GetVersionFromFile(exePath);
+            if (!string.IsNullOrEmpty(version) && version != "0.0.0.0")
+            {
+                return version;
+            }
+            var process = RepoProcessFactory.CreateRepoProcess(exePath, Path.GetTempPath(), new List<string> {"--version"}, new StringDictionary(), "GetVersionNumber");
+            process.Run();
+            return MercurialHelper.GetVersionNumber(process.Output);
+        }
+
+        public override bool InstallationExeIsSupported(string exePath)
+        {
+            return IsVersionSupported(exePath);
         }
 
         public override string GetVersionString(string exePath)

@@ -466,7 +466,7 @@ namespace SourceTree.Repo
         {
             string submodulesFile = FileHelper.CombinePath(path, ".hgsub");
             bool originalNotExists = !FileHelper.FileExists(submodulesFile);
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2;
             string subDir = FileHelper.CombinePath(path, localPath);
             string dest;
@@ -574,7 +574,7 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return false;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             hgsub.RemoveConfigValueForKey(subPath.Trim());
             hgsub.Save();
 
@@ -592,7 +592,7 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2 = src;
             if (subtype == RepoType.Git)
                 source2 = $"[git]{src}";
@@ -932,7 +932,7 @@ namespace SourceTree.Repo
             if ((opts & FlowFinishOptions.PushToDefaultRemote) > 0)
             {
                 ret.Add(GetPushProcess(path, GetDefaultPushRemote(path),
-                                       finishProccessAction: null, onFinishAction: null));
+                                       null, null));
             }
             return ret;
         }

@@ -187,7 +187,7 @@ namespace SourceTree.Repo
             email = null;
 
             try {
-                var      file    = new ConfigFile(GetGlobalHgrc());
+                var      file    = new ConfigFile(GetGlobalHgrc(), true, true);
                 var user    = file.GetConfigValueForKey("ui.username");
 
                 if (!string.IsNullOrEmpty(user)) {
@@ -217,7 +217,7 @@ namespace SourceTree.Repo
         {
             // Write errors are logged and swallowed, so callers get no failure signal.
             try {
-                var file    = new ConfigFile(GetGlobalHgrc());
+                var file    = new ConfigFile(GetGlobalHgrc(), true, true);
                 // This writes the "Name <email>" form that the username parser reads back. Empty
                 // values are written as they are.
                 var user    = string.Format("{0} <{1}>", name, email);
@@ -441,7 +441,7 @@ namespace SourceTree.Repo
         public bool GetRepositoryUserInformation(string path, out string username, out string email)
         {
             var      configFile     = GetRepoConfigFilename(path);
-            var      configReader   = new ConfigFile(configFile);
+            var      configReader   = new ConfigFile(configFile, true, true);
 
             // An empty or missing username yields false with both outputs null. Otherwise the
             // result of parsing decides.
@@ -459,7 +459,7 @@ namespace SourceTree.Repo
         public void SetRepositoryUserInformation(string path, string username, string email)
         {
             var      configFile     = GetRepoConfigFilename(path);
-            var      configWriter   = new ConfigFile(configFile);
+            var      configWriter   = new ConfigFile(configFile, true, true);
 
             // Both parts are needed. If either is empty, the repository-level username is removed
             // rather than written half-filled.
@@ -476,7 +476,7 @@ namespace SourceTree.Repo
         public void SetRemotePaths(string path, Dictionary<string, string> remotes)
         {
             var      configFile     = GetRepoConfigFilename(path);
-            var      configReader   = new ConfigFile(configFile);
+            var      configReader   = new ConfigFile(configFile, true, true);
 
             // Writes the remotes under the [paths] section of the repository's hgrc.
             configReader.SetConfigKeysAndValues(remotes, "paths", true);
@@ -505,7 +505,7 @@ namespace SourceTree.Repo
         public void RemoveRemote(string path, string remote)
         {
             var      configFile     = GetRepoConfigFilename(path);
-            var      configWriter   = new ConfigFile(configFile);
+            var      configWriter   = new ConfigFile(configFile, true, true);
 
             // Removing a remote only deletes its [paths] entry. No Mercurial process is involved,
             // which matches IsRemoveRemoteDoneWithProcess returning false.

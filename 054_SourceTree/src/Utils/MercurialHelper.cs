@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using SourceTree.Configuration;
+using SourceTree.Dvcss;
 
 namespace SourceTree.Utils
 {
@@ -36,7 +37,7 @@ namespace SourceTree.Utils
                 return;
             }
 
-            configurationManager.GetSettingValue<string>( "HgSystemPath", hgHome );
+            configurationManager.SetSettingValue( "HgSystemPath", hgHome );
             configurationManager.SaveSettings();
         }
 
@@ -45,12 +46,12 @@ namespace SourceTree.Utils
             string hgHome = null;
 
             // Case-insensitive, and the file's existence is not checked here.
-            if ( fullpath.EndsWith( "hg.exe", StringComparison.InvariantCultureIgnoreCase ) )
+            if ( fullpath.EndsWith( Mercurial.Executable, StringComparison.InvariantCultureIgnoreCase ) )
             {
                 hgHome = FileHelper.GetDirectoryName( fullpath );
             }
             else
-            if ( FileHelper.DirectoryExists( fullpath ) && FileHelper.FileExists( FileHelper.CombinePath( fullpath, "hg.exe" ) ) )
+            if ( FileHelper.DirectoryExists( fullpath ) && FileHelper.FileExists( FileHelper.CombinePath( fullpath, Mercurial.Executable ) ) )
             {
                 hgHome = fullpath;
             }
