@@ -479,7 +479,7 @@ namespace SourceTree.Repo
                     source2 = $"[git]{source}";
                     dest = FileHelper.CombinePath(subDir, ".git");
                     break;
-                case RepoType.Svn:
+                case RepoType.Subversion:
                     source2 = $"[svn]{source}";
                     dest = FileHelper.CombinePath(subDir, ".svn");
                     break;
@@ -514,7 +514,7 @@ namespace SourceTree.Repo
                 // since only Git has its own case here.
                 switch (subType)
                 {
-                    case RepoType.Hg:
+                    case RepoType.Mercurial:
                     default:
                         var hgopts = new HgCloneOptions
                                      {
@@ -596,7 +596,7 @@ namespace SourceTree.Repo
             string source2 = src;
             if (subtype == RepoType.Git)
                 source2 = $"[git]{src}";
-            else if (subtype == RepoType.Svn)
+            else if (subtype == RepoType.Subversion)
                 source2 = $"[svn]{src}";
             hgsub.SetConfigValue(localPath, source2);
             hgsub.Save();
@@ -636,7 +636,7 @@ namespace SourceTree.Repo
                             }
 
                             break;
-                        case RepoType.Hg:
+                        case RepoType.Mercurial:
                         default:
                             {
                                 var status = Summary(dir);
@@ -691,7 +691,7 @@ namespace SourceTree.Repo
                                 Logger.LogError($"Unable to complete Git action, GitHandler is null");
                             }
                             break;
-                        case RepoType.Hg:
+                        case RepoType.Mercurial:
                         default:
                             {
                                 outgoingCount = GetOutgoingChangesCount(dir, sub.sourceOriginal);
@@ -929,7 +929,7 @@ namespace SourceTree.Repo
             ret.Add(RepoProcessFactory.CreateRepoProcess(ExePath, path, args,
                                                          CustomEnvironment,
                                                          "GetFlowReleaseFinishProcesses"));
-            if ((opts & FlowFinishOptions.PushToDefaultRemote) > 0)
+            if ((opts & FlowFinishOptions.PushAfter) > 0)
             {
                 ret.Add(GetPushProcess(path, GetDefaultPushRemote(path),
                                        null, null));

@@ -95,7 +95,7 @@ namespace SourceTree.Repo
 
 			// The push is queued after finish, so it runs only once the finish process comes first
 			// in the returned order.
-			if (opts.HasFlag(FlowFinishOptions.UseRemote))
+			if (opts.HasFlag(FlowFinishOptions.PushAfter))
 				ret.Add(GetPushProcess(path, GetDefaultPushRemote(path), null, null, false));
 
 			return ret;
@@ -777,7 +777,7 @@ namespace SourceTree.Repo
 			var args = GetDefaultExeArgs(path, "import");
 			// Every mode other than Commit applies the patch to the working copy without
 			// committing.
-			if (applyMode != PatchMode.Commit)
+			if (applyMode != PatchMode.ApplyAsCommit)
 				args.Add("--no-commit");
 			// stripLevel is passed as -pN, so 1 removes one leading path component (a/ or b/).
 			args.Add($"-p{stripLevel}");

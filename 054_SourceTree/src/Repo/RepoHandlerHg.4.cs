@@ -50,8 +50,8 @@ namespace SourceTree.Repo
             new ReadOnlyDictionary<SearchMode, Func<string, IEnumerable<string>>>(
                 new Dictionary<SearchMode, Func<string, IEnumerable<string>>>
                 {
-                    {SearchMode.ByAuthor, GetSearchAuthorArgs},
-                    {SearchMode.ByCommitMessage, GetSearchCommitMessageArgs}
+                    {SearchMode.Author, GetSearchAuthorArgs},
+                    {SearchMode.CommitMessage, GetSearchCommitMessageArgs}
                 });
         private static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerHg));
         #endregion
@@ -88,7 +88,7 @@ namespace SourceTree.Repo
                 // The helper returns the next index through c, so each pass moves forward and the
                 // loop ends at the end of the text.
                 string line = FileHelper.GetNextLineFromString(text, c, out lineEnding, out c);
-                result += line + ((lineEnding == LineEndingType.LF) ? "\n" : "\r\n");
+                result += line + ((lineEnding == LineEndingType.Unix) ? "\n" : "\r\n");
 
                 // hunk is never assigned anything but null here, so every blank line is skipped.
                 if (hunk == null && line.Trim().Length == 0)

@@ -908,7 +908,7 @@ namespace SourceTree.Repo
         #region Remotes
         public IEnumerable<IRepoProcess> GetFetchProcesses(string path, string remote, string branch, bool prune, bool tags, bool forceFetchTags)
         {
-            return new List<IRepoProcess> {GetPullProcess(path, remote, HgPostPullMode.None, branch)};
+            return new List<IRepoProcess> {GetPullProcess(path, remote, HgPostPullMode.DoNothing, branch)};
         }
 
         /// <summary>

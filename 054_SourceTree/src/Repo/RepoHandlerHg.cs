@@ -65,7 +65,7 @@ namespace SourceTree.Repo
             }
 
             // 1. If we want to fetch only, it's quite easy (hg fetch)
-            if (postPullMode == HgPostPullMode.Fetch) {
+            if (postPullMode == HgPostPullMode.FetchExtension) {
                 var args = GetDefaultExeArgs(path, "fetch");
                 if (!string.IsNullOrEmpty(commit)) {
                     args.Add("-r");
@@ -107,7 +107,7 @@ namespace SourceTree.Repo
                 case HgPostPullMode.Rebase: // possibly rebase 
                     pullArgs.Add("--rebase");
                     break;
-                case HgPostPullMode.None: // pull without update
+                case HgPostPullMode.DoNothing: // pull without update
                     break;
             }
 
