@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using Microsoft.Extensions.Logging;
 using SourceTree.Applications;
 using SourceTree.Configuration;
 using SourceTree.Diagnostics;

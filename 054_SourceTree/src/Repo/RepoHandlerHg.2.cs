@@ -8,7 +8,6 @@ using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Repositories;
 using SourceTree.Utils;
-using FileInfo = SourceTree.Model.FileInfo;
 using Microsoft.Extensions.Logging;
 
 namespace SourceTree.Repo

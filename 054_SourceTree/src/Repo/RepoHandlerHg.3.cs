@@ -6,7 +6,6 @@ using System.Linq;
 using System.Security;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
-using Sourcetree.Api.Framework;
 using SourceTree.Dvcss;
 using SourceTree.Localisation;
 using SourceTree.Model;
@@ -56,7 +55,7 @@ namespace SourceTree.Repo
 		public IRepoProcess GetFlowHotfixStartProcess(string path, string name, string @base)
 		{
 			// Reject illegal names before any arguments are built, so a bad name never reaches hg.
-			if (!name.IsLegalName())
+			if (!DvcsHelper.IsLegalName(name))
 				return RepoProcessFactory.CreateInvalidProcess(string.Format(Messages.InvalidRefNameMsg, "name"));
 
 			var args = GetDefaultExeArgs(path, "flow");
@@ -78,7 +77,7 @@ namespace SourceTree.Repo
 
 		public IEnumerable<IRepoProcess> GetFlowHotfixFinishProcesses(string path, string name, string msg, FlowFinishOptions opts)
 		{
-			if (!name.IsLegalName())
+			if (!DvcsHelper.IsLegalName(name))
 				return new List<IRepoProcess>
 				{
 					RepoProcessFactory.CreateInvalidProcess(string.Format(Messages.InvalidRefNameMsg, "name"))
@@ -120,7 +119,7 @@ namespace SourceTree.Repo
 			{
 				// Empty prefixes are allowed. Non-empty ones may contain path separators but must
 				// otherwise be legal ref names, or no process is built.
-				if (!string.IsNullOrEmpty(flowPrefix.Value) && !flowPrefix.Value.IsLegalName(LegalRefNameOptions.AllowPathSeparators))
+				if (!string.IsNullOrEmpty(flowPrefix.Value) && !DvcsHelper.IsLegalName(flowPrefix.Value, LegalRefNameOptions.AllowPathSeparators))
 					return RepoProcessFactory.CreateInvalidProcess(string.Format(Messages.InvalidRefNameMsg, "flow prefix for " + flowPrefix.Key));
 			}
 

@@ -4,7 +4,6 @@ using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;
 using SourceTree.Repositories;
-using SourceTree.Repositories.Commands;
 using SourceTree.Utils;
 using System;
 using System.Collections.Concurrent;
@@ -150,7 +149,7 @@ namespace SourceTree.Repo
                         // A "continue" here or below drops the record before it is added. It also
                         // leaves currentRecord pointing at that record, so status lines that
                         // follow change a record that is not in the list.
-                        if (currentRecord.Filepath.EndsWith("/", false, true))
+                        if (currentRecord.Filepath.EndsWith("/", false, null))
                         {
                             // Directory diffs are worthless for our uses
                             continue;

@@ -8,7 +8,7 @@ using SourceTree.Download;
 using SourceTree.Configuration;
 using SourceTree.Model.Dvcss;
 using SourceTree.Utils;
-using SourceTreeShared;
+using SourceTree.Shared;
 
 namespace SourceTree.Dvcss.Extensions
 {
