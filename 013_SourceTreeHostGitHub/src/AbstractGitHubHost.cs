@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Octokit;
+using Repository = Octokit.Repository;
 using SourceTree.Accounts;
 using SourceTree.Api.Account.Basic;
 using SourceTree.Api.Host;

@@ -26,10 +26,10 @@ namespace HostServer
                 ? Page(c, store.ReposOf(g.Key).Where(r => store.CanRead(c.Caller(), r)).ToList(), r => Repo(store, r, c.Request))
                 : Error(404, "Not Found"));
             api.MapGet("/search/repositories", (HttpContext c, string q) => Search(store, c, q ?? ""));
-            api.MapPost("/user/repos", (HttpContext c) => Create(store, c, c.Caller().Name));
-            api.MapPost("/orgs/{org}/repos", (HttpContext c, string org) => store.FindGroup(org) is Group g
-                ? (store.IsMember(c.Caller(), g.Key) ? Create(store, c, g.Key) : Task.FromResult(Error(403, "You need admin access to the organization")))
-                : Task.FromResult(Error(404, "Not Found")));
+            api.MapPost("/user/repos", (Func<HttpContext, Task<IResult>>)(c => Create(store, c, c.Caller().Name)));
+            api.MapPost("/orgs/{org}/repos", async (HttpContext c, string org) => store.FindGroup(org) is Group g
+                ? (store.IsMember(c.Caller(), g.Key) ? await Create(store, c, g.Key) : Error(403, "You need admin access to the organization"))
+                : Error(404, "Not Found"));
         }
 
         private static List<Group> MemberOf(Store store, User u) => store.Locked(() => store.Groups.Where(g => g.Members.Any(m => Store.Same(m, u.Name))).ToList());

@@ -84,7 +84,7 @@ namespace SourceTree.Tests.Hosting
             var pullRequest = Host.GetPullRequestUri(_f.Url, "https://bbc-dan@bitbucket.example/team/repo.git", "feature/a&b", "0123456789abcdef");
             var web = Host.GetProjectWebUrl(account, new RepositoryRemoteProjectLink { Identifier = "team/repo" });
 
-            Assert.Equal($"{_f.Url}/team/repo/pull-request/new?source=feature%2Fa%26b", pullRequest.AbsoluteUri);
+            Assert.Equal($"{_f.Url}/team/repo/pull-request/new?source=feature%2fa%26b", pullRequest.AbsoluteUri);
             Assert.Equal($"{_f.Url}/team/repo", web);
         }
     }

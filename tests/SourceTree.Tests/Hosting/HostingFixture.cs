@@ -40,9 +40,10 @@ namespace SourceTree.Tests.Hosting
                 .Where(f => (f.Contains("SourceTree") || f.Contains("Sourcetree") || f.Contains("Atlassian")) && !f.StartsWith("SourceTree.Tests"))
                 .Select(f => Assembly.Load(AssemblyName.GetAssemblyName(Path.Combine(AppContext.BaseDirectory, f)))).ToList();
             var discovery = PartDiscovery.Combine(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: false), new AttributedPartDiscoveryV1(Resolver.DefaultInstance));
-            var parts = discovery.CreatePartsAsync(assemblies).GetAwaiter().GetResult()
-                .Merge(discovery.CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
-            Configuration = CompositionConfiguration.Create(ComposableCatalog.Create(Resolver.DefaultInstance).AddParts(parts).WithCompositionService());
+            var catalog = ComposableCatalog.Create(Resolver.DefaultInstance)
+                .AddParts(discovery.CreatePartsAsync(assemblies).GetAwaiter().GetResult())
+                .AddParts(discovery.CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
+            Configuration = CompositionConfiguration.Create(catalog.WithCompositionService());
             Exports = Configuration.CreateExportProviderFactory().CreateExportProvider();
             var settings = Exports.GetExportedValue<IConfigurationManager>();
             settings.SetSettingValue("BitbucketHostApiBaseUrl", Url + "/");

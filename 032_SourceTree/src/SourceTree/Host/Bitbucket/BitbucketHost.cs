@@ -31,6 +31,7 @@ using BitbucKit.Net.Refit;
 using SourceTree.Localisation;
 using Refit;
 using BitbucKit.Net.Api.Model.TwoZero;
+using Repository = BitbucKit.Net.Api.Model.TwoZero.Repository;
 
 namespace SourceTree.Host.Bitbucket
 {
@@ -41,7 +42,7 @@ namespace SourceTree.Host.Bitbucket
 	[Export(typeof(ISingleInstanceHost))]
 	[Export(typeof(IScmHost))]
 	[Export("bitbucket", typeof(IScmHost))]
-	public class BitbucketHost : IScmHost
+	public class BitbucketHost : IScmHost, ISingleInstanceHost
 	{
         #region  Fields
 

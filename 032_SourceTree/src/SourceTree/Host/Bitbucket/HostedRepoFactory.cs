@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition;
 using BitbucKit.Net.Api.Model.TwoZero;
+using Repository = BitbucKit.Net.Api.Model.TwoZero.Repository;
 using Microsoft.Extensions.Logging;
 using SourceTree.Api.Host.Model;
 using SourceTree.Api.Host.Scm.Model;

@@ -1,4 +1,5 @@
 using BitbucKitServer.Net.Api.Model.OneZero;
+using Repository = BitbucKitServer.Net.Api.Model.OneZero.Repository;
 using Microsoft.Extensions.Logging;
 using Refit;
 using SourceTree.Accounts;
