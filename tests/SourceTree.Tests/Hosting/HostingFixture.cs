@@ -72,11 +72,11 @@ namespace SourceTree.Tests.Hosting
         }
 
         /// <summary>One page through HostingHandler, as the repository list asks for it.</summary>
-        public static async Task<PaginatedCollection<HostedRepo>> Page(IAccount account, HostedUserGrouping grouping, int page)
+        public static async Task<PaginatedCollection<HostedRepo>> Page(IAccount account, HostedUserGrouping grouping, int page, string searchFor = null)
         {
             PaginatedCollection<HostedRepo> result = null;
             var parameters = new HostingRepoListParams(account) { SelectedGrouping = grouping };
-            var outcome = await HostingHandler.GetRepositories(parameters, (p, r) => (result = r.Result) != null, page, null, default);
+            var outcome = await HostingHandler.GetRepositories(parameters, (p, r) => (result = r.Result) != null, page, searchFor, default);
             Assert.True(outcome.Item1);
             return result;
         }
