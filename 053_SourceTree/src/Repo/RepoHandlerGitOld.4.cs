@@ -48,7 +48,7 @@ namespace SourceTree.Repo
         #region Arguments, environment and running git
 
         public IEnumerable<string> VerboseCommandAllowlist =>
-            _verboseCommandAllowlist ?? (_verboseCommandAllowlist = new[] { "fetch", "pull", "push", "ls-remote" });
+            _verboseCommandAllowlist ?? (_verboseCommandAllowlist = new[] { "clone", "fetch", "pull", "push" });
 
         /// <summary>
         /// Environment added to every git process: what the installed Git extensions ask for.
@@ -91,15 +91,13 @@ namespace SourceTree.Repo
         }
 
         /// <summary>
-        /// Default arguments, then the large-file arguments (if any), then the command; commands on the
-        /// verbose list also get "-v".
+        /// Default arguments, then the large-file arguments (if any), then the command.
         /// </summary>
         private List<string> GetDefaultGitArgs(string path, string cmd, List<string> gitLfsArgs)
         {
             var args = GetDefaultExeArgs(path);
             if (gitLfsArgs != null) args.AddRange(gitLfsArgs);
             args.Add(cmd);
-            if (VerboseCommandAllowlist.Contains(cmd)) args.Add("-v");
             return args;
         }
 

@@ -122,6 +122,7 @@ namespace SourceTree.Tests.Git
             Assert.Equal(new[] { "feature", "master" }, handler.GetBranches(repo).OrderBy(b => b));
             Assert.Contains("origin/master", handler.GetRemoteBranches(repo));
             Assert.Equal(bare, handler.GetRemoteRepositories(repo)["origin"]);
+            Assert.Equal(("master", "master"), (handler.GetRemoteBranchesForUrl(bare).Single(), handler.GetDefaultBranch(bare)));
             var tracking = handler.GetTrackingBranchesForPull(repo)["master"];
             Assert.Equal(("origin", 1u, 1u), (tracking.Remote, tracking.Ahead, tracking.Behind));
             var aheadBehind = handler.GetBranchesWithCommitsAheadBehind(repo)["master"];
