@@ -22,6 +22,7 @@ using SourceTree.Utils;
 using SourceTree.Web;
 using Sourcetree.Analytics.Emau.Model;
 using Timer = System.Timers.Timer;
+using Event = Atlassian.AnalyticsService.Client.Model.Event;
 namespace Sourcetree.Analytics.Emau
 {
     /// <summary>
@@ -62,6 +63,7 @@ namespace Sourcetree.Analytics.Emau
         private TimeSpan? _loopInterval;
         private readonly Lazy<IOnboardingManager> _onboardingManager;
         private TimeSpan? _submissionInterval;
+        private readonly Timer _submissionTimer;
 
         private string _userId;
         private readonly IWebManager _webManager;
@@ -108,9 +110,7 @@ namespace Sourcetree.Analytics.Emau
 
             _onboardingManager = onboardingManager;
 
-            // This checks onboardingManager again, so a null instanceManager is stored without an
-            // exception.
-            if (onboardingManager == null)
+            if (instanceManager == null)
             {
                 throw new ArgumentNullException(nameof(instanceManager));
             }
@@ -133,6 +133,9 @@ namespace Sourcetree.Analytics.Emau
                 Library = new Library(),
                 UserAgent = HostUserAgent
             };
+
+            _submissionTimer = new Timer(LoopInterval.TotalMilliseconds) { AutoReset = false };
+            _submissionTimer.Elapsed += _submissionTimer_Elapsed;
         }
 
         /// <summary>
@@ -286,6 +289,14 @@ namespace Sourcetree.Analytics.Emau
 
         public async Task LaunchMauSubmission()
         {
+            if (IsRunning)
+            {
+                return;
+            }
+
+            TokenSource = new CancellationTokenSource();
+            Token = TokenSource.Token;
+            _submissionTimer.Start();
         }
 
         /// <summary>
@@ -312,6 +323,7 @@ namespace Sourcetree.Analytics.Emau
             if (Token != null && !Token.Value.IsCancellationRequested)
             {
                 Logger.LogDebug("Rescheduled MAU submission check for [{0}] from now", LoopInterval);
+                _submissionTimer.Start();
             }
             else
             {
@@ -483,12 +495,15 @@ namespace Sourcetree.Analytics.Emau
 
         public async Task PauseMauSubmission()
         {
-            
+            CancelSubmission();
+            _submissionTimer.Stop();
         }
 
         public async Task StopMauSubmission()
         {
-            
+            CancelSubmission();
+            _submissionTimer.Stop();
+            _cache.Persist();
         }
 
         /// <summary>

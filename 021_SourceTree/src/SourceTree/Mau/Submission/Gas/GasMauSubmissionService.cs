@@ -144,6 +144,17 @@ namespace SourceTree.Mau.Submission.Gas
             Submit();
         }
 
+        // The heartbeat reschedules itself through the dispatcher and has no running state to pause or stop.
+        public Task PauseMauSubmission()
+        {
+            return Task.CompletedTask;
+        }
+
+        public Task StopMauSubmission()
+        {
+            return Task.CompletedTask;
+        }
+
         #endregion
         
         #region Other Methods
@@ -184,8 +195,7 @@ namespace SourceTree.Mau.Submission.Gas
         public GasClient GetClient()
         {
             var httpHandler = new HttpClientHandler() {Proxy = WebManager.GetCustomProxy()};
-            // The base address is always the default constant, not the GasUrl property.
-            var httpClient = new HttpClient(httpHandler) { BaseAddress = new Uri(DefaultGasUrl) };
+            var httpClient = new HttpClient(httpHandler) { BaseAddress = new Uri(GasUrl) };
             return new GasClient(httpClient);
         }
         #endregion
