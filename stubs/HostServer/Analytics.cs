@@ -12,11 +12,20 @@ namespace HostServer
     {
         private static readonly string[] Types = { "SegmentEvent", "identify", "page", "screen", "track" };
 
+        /// <summary>Anonymous ids whose next import is answered 503, as when the service is down.</summary>
+        public static readonly HashSet<string> RefuseOnce = new HashSet<string>();
+
         public static void Map(WebApplication app, Store store)
         {
             app.MapPost("/api/v1/import", async (HttpContext c) =>
             {
                 var body = await Server.Body(c.Request);
+                bool refused;
+                lock (RefuseOnce) refused = (body?["batch"] as JsonArray)?.Any(e => RefuseOnce.Remove((string)e?["anonymousId"] ?? "")) == true;
+                if (refused)
+                {
+                    return Results.Json(new { success = false, timestamp = Server.Millis(DateTime.UtcNow), status = 503, error = "Service Unavailable", message = "Try again later" }, statusCode: 503);
+                }
                 var errors = Validate(body);
                 if (errors.Count > 0)
                 {
@@ -31,7 +40,7 @@ namespace HostServer
             });
         }
 
-        /// <summary>A batch needs events, each with messageId, a known type, anonymousId or userId, and a name for screen and track.</summary>
+        /// <summary>A batch needs events, each with messageId, a known type, anonymousId or userId, a name for screen, and a name or event for track.</summary>
         private static Dictionary<string, string> Validate(JsonNode body)
         {
             var errors = new Dictionary<string, string>();
@@ -48,7 +57,7 @@ namespace HostServer
                 if (string.IsNullOrEmpty((string)e?["messageId"])) errors[$"batch[{i}].messageId"] = "must not be empty";
                 if (!Types.Contains(type)) errors[$"batch[{i}].type"] = "must be one of " + string.Join(", ", Types);
                 if (string.IsNullOrEmpty((string)e?["anonymousId"]) && string.IsNullOrEmpty((string)e?["userId"])) errors[$"batch[{i}].userId"] = "anonymousId or userId is required";
-                if ((type == "screen" || type == "track") && string.IsNullOrWhiteSpace((string)e?["name"])) errors[$"batch[{i}].name"] = "must not be empty";
+                if ((type == "screen" || (type == "track" && string.IsNullOrWhiteSpace((string)e?["event"]))) && string.IsNullOrWhiteSpace((string)e?["name"])) errors[$"batch[{i}].name"] = "must not be empty";
             }
             return errors;
         }
