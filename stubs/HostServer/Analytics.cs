@@ -24,7 +24,7 @@ namespace HostServer
                 lock (RefuseOnce) refused = (body?["batch"] as JsonArray)?.Any(e => RefuseOnce.Remove((string)e?["anonymousId"] ?? "")) == true;
                 if (refused)
                 {
-                    return Results.Json(new { success = false, timestamp = Server.Millis(DateTime.UtcNow), status = 503, error = "Service Unavailable", message = "Try again later" }, statusCode: 503);
+                    return Results.Json(new { success = false, validationErrors = new Dictionary<string, string>(), timestamp = Server.Millis(DateTime.UtcNow), status = 503, error = "Service Unavailable", message = "Try again later" }, statusCode: 503);
                 }
                 var errors = Validate(body);
                 if (errors.Count > 0)
