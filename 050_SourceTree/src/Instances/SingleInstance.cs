@@ -111,8 +111,9 @@ namespace SourceTree.Instances
             {
                 // One server instance in message mode, opened asynchronously so that waiting for a
                 // client does not block the caller.
-                _pipeStream = new NamedPipeServerStream(ApplicationGuid, PipeDirection.In, 1, PipeTransmissionMode.Message,
-                    PipeOptions.Asynchronous);
+                // Message mode exists only on Windows; elsewhere the pipe carries a byte stream.
+                _pipeStream = new NamedPipeServerStream(ApplicationGuid, PipeDirection.In, 1,
+                    OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 _asyncResult = _pipeStream.BeginWaitForConnection(PipeConnectionReceived, null);
                 Logger.LogDebug("SingleInstance waiting for connection: iar is {0}", _asyncResult == null ? "null" : "not null");
             }
@@ -139,7 +140,13 @@ namespace SourceTree.Instances
                     // can be added as the last entry.
                     while (_pipeStream.IsConnected)
                     {
-                        args.Add(sr.ReadLine());
+                        var line = sr.ReadLine();
+                        args.Add(line);
+
+                        // Elsewhere than Windows the pipe still reads as connected after the client
+                        // closes, so the end of the stream ends the read.
+                        if (line == null && !OperatingSystem.IsWindows())
+                            break;
                     }
 
                     SingleInstanceCalled?.Invoke(this, new SingleInstanceCallEventArgs(args));
