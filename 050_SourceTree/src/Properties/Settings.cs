@@ -92,5 +92,16 @@ namespace SourceTree.Properties
         [UserScopedSetting, DefaultSettingValue("False")] public bool UseFixedWidthCommitFont { get => (bool)this[nameof(UseFixedWidthCommitFont)]; set => this[nameof(UseFixedWidthCommitFont)] = value; }
         [UserScopedSetting] public bool WindowsCredentialsManagerSecretMigrationDone { get => (bool)this[nameof(WindowsCredentialsManagerSecretMigrationDone)]; set => this[nameof(WindowsCredentialsManagerSecretMigrationDone)] = value; }
         [UserScopedSetting] public DateTime AasLastSubmitted { get => (DateTime)this[nameof(AasLastSubmitted)]; set => this[nameof(AasLastSubmitted)] = value; }
+        [UserScopedSetting, DefaultSettingValue("https://analytics-service.example/")] public string AasBaseUrl { get => (string)this[nameof(AasBaseUrl)]; set => this[nameof(AasBaseUrl)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string AasEnvTypeName { get => (string)this[nameof(AasEnvTypeName)]; set => this[nameof(AasEnvTypeName)] = value; }
+        [UserScopedSetting] public int AasLoopIntervalSeconds { get => (int)this[nameof(AasLoopIntervalSeconds)]; set => this[nameof(AasLoopIntervalSeconds)] = value; }
+        [UserScopedSetting] public int AasSubmissionIntervalSeconds { get => (int)this[nameof(AasSubmissionIntervalSeconds)]; set => this[nameof(AasSubmissionIntervalSeconds)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string AnalyticsGatewayAnalyticsServerUrl { get => (string)this[nameof(AnalyticsGatewayAnalyticsServerUrl)]; set => this[nameof(AnalyticsGatewayAnalyticsServerUrl)] = value; }
+        [UserScopedSetting] public int AnalyticsHeartBeatIntervalMinutes { get => (int)this[nameof(AnalyticsHeartBeatIntervalMinutes)]; set => this[nameof(AnalyticsHeartBeatIntervalMinutes)] = value; }
+        [UserScopedSetting] public int AnalyticsSubmissionIntervalMinutes { get => (int)this[nameof(AnalyticsSubmissionIntervalMinutes)]; set => this[nameof(AnalyticsSubmissionIntervalMinutes)] = value; }
+        [UserScopedSetting] public int FileStatusStagingViewMode { get => (int)this[nameof(FileStatusStagingViewMode)]; set => this[nameof(FileStatusStagingViewMode)] = value; }
+        [UserScopedSetting] public int FileStatusViewMode { get => (int)this[nameof(FileStatusViewMode)]; set => this[nameof(FileStatusViewMode)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string OptionalEMaulLogFile { get => (string)this[nameof(OptionalEMaulLogFile)]; set => this[nameof(OptionalEMaulLogFile)] = value; }
     }
 }
