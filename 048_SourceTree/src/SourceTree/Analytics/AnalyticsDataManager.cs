@@ -1103,25 +1103,25 @@ namespace SourceTree.Analytics
             int? bookmarkCount = BookmarkManager?.Bookmarks?.Count;
 
             return new HostSystemStateInformation(
-                recordedDateTime: localiseTime,
-                platformName: osVersion,
-                platformUniqueId: "",
-                clientCulture: CultureInfo.CurrentCulture,
-                displayedUiLanguage: language,
-                appVersion: version,
+                timeStamp: localiseTime,
+                osVersion: osVersion,
+                resolution: "",
+                cultureInfo: CultureInfo.CurrentCulture,
+                sourceTreeLanguage: language,
+                version: version,
                 totalGitCount: totalGitCount,
                 totalHgCount: totalHgCount,
                 gitSvnInteropCount: gitSvnInteropCount,
                 hgSvnInteropCount: hgSvnInteropCount,
                 remoteCounts: remoteCounts,
-                statusView: statusView,
-                stagingView: stagingView,
+                fsViewMode: statusView,
+                stagingMode: stagingView,
                 owners: owners,
-                customActions: customActionsCount ?? 0,
-                gitConfiguration: gitConfiguration,
-                hgConfiguration: hgConfiguration,
+                customActionCount: customActionsCount ?? 0,
+                embeddedOrSystemGit: gitConfiguration,
+                embeddedOrSystemHg: hgConfiguration,
                 bookmarkCount: bookmarkCount ?? 0,
-                dvcsVersions: dvcsVersions
+                dvcsVersionDetails: dvcsVersions
             );
         }
 

@@ -68,6 +68,11 @@ namespace SourceTree.Analytics
             return true;
         }
 
+        public bool UploadFile(string localFilePath, string date, string remoteFileName)
+        {
+            return true;
+        }
+
         public bool InitialiseCache(HostSystemStateInformation hostSystemStateInformation)
         {
             return true;
