@@ -6,7 +6,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using SourceTree.Analytics;
-using SourceTree.Instances;
 using SourceTree.Model;
 using Xunit;
 
@@ -30,6 +29,7 @@ namespace SourceTree.Tests.Analytics
             refused.Save(true);
             Assert.Empty(Directory.GetFiles(AnalyticsWorld.DataFolder, "Analytics*.db"));
 
+            AnalyticsWorld.Config.SetSettingValue("Language", "fr-FR");
             var manager = AnalyticsWorld.Compose(true, typeof(RecordingSubmitter)).GetExportedValue<IAnalyticsDataManager>();
             ((IAnalyticsService)manager).Initialize();
             manager.AddInteraction("repo_open", args);
@@ -39,7 +39,8 @@ namespace SourceTree.Tests.Analytics
             Assert.Equal($"{today},{path},0,2", File.ReadAllText(Path.Combine(AnalyticsWorld.DataFolder, "AnalyticsInteractions.db")).Trim());
             Assert.StartsWith(today + ",", File.ReadAllText(Path.Combine(AnalyticsWorld.DataFolder, "AnalyticsUsage.db")));
             Assert.Equal(("commit", "Click"), (RecordingSubmitter.Stored.Single().Key, RecordingSubmitter.Stored.Single().Value["Action"]));
-            Assert.Equal("embedded", RecordingSubmitter.State.EmbeddedOrSystemGit);
+            AnalyticsWorld.Config.SetSettingValue("Language", "");
+            Assert.Equal("fr-FR", RecordingSubmitter.State.SourceTreeLanguage);
 
             ((IAnalyticsService)manager).ForceSubmission();
             Assert.Contains("repository_interactions_git=1", RecordingSubmitter.Submitted);
@@ -49,10 +50,9 @@ namespace SourceTree.Tests.Analytics
         [Fact]
         public void HeartBeatSendsOneUserActivityEventOnceTheIntervalHasPassed()
         {
-            var parts = AnalyticsWorld.Compose(true);
-            var user = parts.GetExportedValue<IInstanceManager>().AnonymousId;
-            var service = parts.GetExportedValue<IAnalyticsService>();
+            var service = AnalyticsWorld.Compose(true).GetExportedValue<IAnalyticsService>();
             AnalyticsWorld.Config.SetSettingValue("LastCheckedNews", DateTime.Now.AddHours(-1));
+            AnalyticsWorld.Config.SaveSettings();
             var before = AnalyticsWorld.Received("\"UserActivity\"").Count;
 
             TestDispatcher.Delays.Clear();
@@ -61,11 +61,12 @@ namespace SourceTree.Tests.Analytics
             Assert.Equal(before, AnalyticsWorld.Received("\"UserActivity\"").Count);
 
             AnalyticsWorld.Config.SetSettingValue("LastCheckedNews", DateTime.Now.AddHours(-13));
+            AnalyticsWorld.Config.SaveSettings();
             service.LaunchHeartBeat();
             AnalyticsWorld.WaitFor(() => AnalyticsWorld.Received("\"UserActivity\"").Count > before);
             var sent = AnalyticsWorld.Received("\"UserActivity\"").Skip(before).Single();
             Assert.Contains($"\"email_id\":\"{Hash}\"", sent);
-            Assert.Contains($"\"user\":\"{user.ToLower()}\"", sent);
+            Assert.Contains($"\"user\":\"{AnalyticsWorld.AnonymousId}\"", sent);
             Assert.True(DateTime.Now - AnalyticsWorld.Config.GetSettingValue("LastCheckedNews", DateTime.MinValue) < TimeSpan.FromMinutes(1));
             ((AnalyticsDataManager)service).MauSubmissionServices.ToList().ForEach(s => s.StopMauSubmission().Wait());
         }
@@ -73,9 +74,8 @@ namespace SourceTree.Tests.Analytics
         [Fact]
         public void EMauPostsABatchAndSendsARefusedOneWithTheNext()
         {
-            var parts = AnalyticsWorld.Compose(true);
-            var emau = parts.GetExportedValue<IMauSubmissionService>("EMauSubmissionService");
-            var id = parts.GetExportedValue<IInstanceManager>().AnonymousId;
+            var emau = AnalyticsWorld.Compose(true).GetExportedValue<IMauSubmissionService>("EMauSubmissionService");
+            var id = AnalyticsWorld.AnonymousId;
             var cache = Path.Combine(AnalyticsWorld.Config.SourceTreeDataFolder, "EMauCache.bson");
             File.Delete(cache);
             var before = AnalyticsWorld.Received(id).Count;

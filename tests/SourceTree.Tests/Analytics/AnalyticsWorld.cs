@@ -23,6 +23,7 @@ using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.Web;
 using Xunit;
+using Action = System.Action;
 
 namespace SourceTree.Tests.Analytics
 {
@@ -78,6 +79,7 @@ namespace SourceTree.Tests.Analytics
     public class AnalyticsWorld
     {
         public const string Email = "alice@example.com";
+        public static readonly string AnonymousId = Guid.NewGuid().ToString();
         public static Repository Repo;
 
         public static string DataFolder => Config.ApplicationDataFolder;
@@ -86,6 +88,10 @@ namespace SourceTree.Tests.Analytics
 
         [Export]
         public IWebManager WebManager { get; } = Double<IWebManager>.Of(("get_ApplicationUserAgent", a => "SourceTree-Tests"), ("get_HostUserAgent", a => "SourceTree-Tests"));
+
+        /// <summary>050's instance manager takes the process-wide single-instance mutex, so a double gives the id.</summary>
+        [Export]
+        public IInstanceManager InstanceManager { get; } = Double<IInstanceManager>.Of(("get_AnonymousId", a => AnonymousId));
 
         [Export]
         public IOnboardingManager OnboardingManager { get; } = Double<IOnboardingManager>.Of(("get_Completed", a => false));
@@ -103,7 +109,7 @@ namespace SourceTree.Tests.Analytics
         public ICustomActionsManager CustomActionsManager { get; } = Double<ICustomActionsManager>.Of();
 
         [Export]
-        public IDvcsManager DvcsManager { get; } = Double<IDvcsManager>.Of(("get_Dvcses", a => new List<IDvcs>()));
+        public IDvcsManager DvcsManager { get; } = Double<IDvcsManager>.Of(("get_Dvcses", a => new List<Model.Dvcss.IDvcs>()));
 
         private static readonly IAccount Identity = Double<IAccount>.Of(("get_Credentials", a => Credentials));
         private static readonly IUserCredentials Credentials = Double<IUserCredentials>.Of(("get_Email", a => Email));
@@ -114,15 +120,15 @@ namespace SourceTree.Tests.Analytics
             var url = HostServer.Server.Start() + "/";
             Config.SetSettingValue("AnalyticsGatewayAnalyticsServerUrl", url);
             Config.SetSettingValue("AasBaseUrl", url);
-            Config.SetSettingValue("RunMultipleInstances", true);
             Config.SetSettingValue("AnalyticsHasAgreed", agreed);
             Config.SetSettingValue<DateTime?>("AnalyticsLastUploadDate", null);
+            Config.SaveSettings();
             Credentials.EmailHash = null;
             foreach (var file in new[] { "AnalyticsUsage.db", "AnalyticsInteractions.db" }) File.Delete(Path.Combine(DataFolder, file));
 
             var discovery = PartDiscovery.Combine(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: false), new AttributedPartDiscoveryV1(Resolver.DefaultInstance));
             var assemblies = new[] { typeof(HashingService), typeof(AnalyticsDataManager), typeof(Mau.Submission.Gas.GasMauSubmissionService), typeof(Sourcetree.Analytics.Emau.EMauSubmissionService) }.Select(t => t.Assembly);
-            var types = new[] { typeof(DefaultConfigurationManager), typeof(DefaultInstanceManager), typeof(DefaultHostManager), typeof(TestDispatcher), typeof(AnalyticsWorld) }.Concat(more);
+            var types = new[] { typeof(DefaultConfigurationManager), typeof(DefaultHostManager), typeof(TestDispatcher), typeof(AnalyticsWorld) }.Concat(more);
             var catalog = ComposableCatalog.Create(Resolver.DefaultInstance)
                 .AddParts(discovery.CreatePartsAsync(assemblies).Result)
                 .AddParts(discovery.CreatePartsAsync(types.ToArray()).Result);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 using TimeZoneConverter;
 
@@ -32,7 +33,8 @@ namespace Atlassian.AnalyticsService.Client.Converters
             try
             {
                 // Throws for zones that have no IANA mapping; then nothing is written.
-                var iana = TZConvert.WindowsToIana(tz.Id);
+                // Off Windows the zone's id is already an IANA id.
+                var iana = TZConvert.KnownIanaTimeZoneNames.Contains(tz.Id) ? tz.Id : TZConvert.WindowsToIana(tz.Id);
                 writer.WriteValue(iana);
             }
             catch (Exception)
