@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using Microsoft.Extensions.Logging;
 using SourceTree.Applications;
 using SourceTree.Configuration;
 using SourceTree.Diagnostics;
@@ -101,7 +103,7 @@ namespace SourceTree.Dvcss
 
         public const string CanonicalAcronym = "hg";
 
-        public const string Executable = "hg.exe";
+        public static readonly string Executable = OperatingSystem.IsWindows() ? "hg.exe" : "hg";
 
         public const string InstalledTypeSettingName = "HgWhichOne";
 
@@ -177,9 +179,24 @@ namespace SourceTree.Dvcss
                                      DvcsFlagNotificationsManager);
         }
 
+        /// <summary>
+        /// The file's own version where it carries one (hg.exe), else what "hg --version" prints.
+        /// </summary>
         public override string GetVersionNumber(string exePath)
         {
-            return ApplicationManager.GetVersionFromFile(exePath);
+            var version = ApplicationManager.GetVersionFromFile(exePath);
+            if (!string.IsNullOrEmpty(version) && version != "0.0.0.0")
+            {
+                return version;
+            }
+            var process = RepoProcessFactory.CreateRepoProcess(exePath, Path.GetTempPath(), new List<string> {"--version"}, new StringDictionary(), "GetVersionNumber");
+            process.Run();
+            return MercurialHelper.GetVersionNumber(process.Output);
+        }
+
+        public override bool InstallationExeIsSupported(string exePath)
+        {
+            return IsVersionSupported(exePath);
         }
 
         public override string GetVersionString(string exePath)

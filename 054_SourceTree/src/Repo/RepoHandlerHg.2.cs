@@ -8,7 +8,6 @@ using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Repositories;
 using SourceTree.Utils;
-using FileInfo = SourceTree.Model.FileInfo;
 using Microsoft.Extensions.Logging;
 
 namespace SourceTree.Repo
@@ -466,7 +465,7 @@ namespace SourceTree.Repo
         {
             string submodulesFile = FileHelper.CombinePath(path, ".hgsub");
             bool originalNotExists = !FileHelper.FileExists(submodulesFile);
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2;
             string subDir = FileHelper.CombinePath(path, localPath);
             string dest;
@@ -574,7 +573,7 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return false;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             hgsub.RemoveConfigValueForKey(subPath.Trim());
             hgsub.Save();
 
@@ -592,7 +591,7 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2 = src;
             if (subtype == RepoType.Git)
                 source2 = $"[git]{src}";
@@ -932,7 +931,7 @@ namespace SourceTree.Repo
             if ((opts & FlowFinishOptions.PushAfter) > 0)
             {
                 ret.Add(GetPushProcess(path, GetDefaultPushRemote(path),
-                                       finishProccessAction: null, onFinishAction: null));
+                                       null, null));
             }
             return ret;
         }
