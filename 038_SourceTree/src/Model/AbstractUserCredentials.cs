@@ -23,6 +23,8 @@ namespace SourceTree.Model
 
         public string Email { get; set; }
 
+        public string EmailHash { get; set; }
+
         public string AvatarURL { get; set; }
 
         public IAuthenticationScheme AuthenticationScheme { get; }

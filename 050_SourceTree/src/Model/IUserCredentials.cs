@@ -14,6 +14,8 @@ namespace SourceTree.Model
 
         string Email { get; set; }
 
+        string EmailHash { get; set; }
+
         IAuthenticationScheme AuthenticationScheme { get; }
 
         string AvatarURL { get; set; }
