@@ -66,7 +66,7 @@ using SourceTree.Api.Host;
 using SourceTree.Foundation;
 using SourceTree.Api.Account.Models;
 using SourceTree.Windows;
-using Sourcetree.Composition.VSMef.Net48;
+using Sourcetree.Composition.VSMef.Net471;
 using SourceTree.Composition;
 using System.Preferences;
 using SourceTree.ViewModel.UrlActions;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
+using ExportProvider = Microsoft.VisualStudio.Composition.ExportProvider;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -36,8 +36,8 @@ namespace Sourcetree.Composition.VSMef.Net471
             // composition cache.
             var path = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
             _cachePath = Path.GetDirectoryName(path);
-            _compositionCachePath = _cachePath + "\\Composition.cache";
-            _assembliesCachePath = _cachePath + "\\Assemblies.cache";
+            _compositionCachePath = Path.Combine(_cachePath, "Composition.cache");
+            _assembliesCachePath = Path.Combine(_cachePath, "Assemblies.cache");
             try
             {
                 var assemblies = GetAssemblies(parentInstance);
@@ -136,8 +136,8 @@ namespace Sourcetree.Composition.VSMef.Net471
 
             string dirname = assemblyPath;
             // The part folder is the folder that holds the host assembly. The path is cut at the
-            // last backslash.
-            dirname = dirname.Substring(0, dirname.LastIndexOf('\\'));
+            // last directory separator.
+            dirname = dirname.Substring(0, dirname.LastIndexOf(Path.DirectorySeparatorChar));
 
             DesktopBridge.Helpers helpers = new DesktopBridge.Helpers();
             foreach (string file in Directory.EnumerateFiles(dirname, "*.dll", SearchOption.TopDirectoryOnly))
