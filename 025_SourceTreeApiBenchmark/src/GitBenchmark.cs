@@ -21,7 +21,7 @@ namespace SourceTree.Api.Benchmark
         {
             // A null repository and a non-git one are rejected the same way, so every benchmark
             // step can assume git handler calls are valid.
-            if (repo == null || repo.RepoType != Repository.VCS.Git)
+            if (repo == null || repo.RepoType != RepoType.Git)
                 throw new ArgumentException("Repository must be using git");
 
             _repo = repo;
