@@ -62,6 +62,7 @@ namespace SourceTree.Properties
         [UserScopedSetting, DefaultSettingValue("False")] public bool IsURIAssociated { get => (bool)this[nameof(IsURIAssociated)]; set => this[nameof(IsURIAssociated)] = value; }
         [UserScopedSetting] public DateTime LastCheckedNews { get => (DateTime)this[nameof(LastCheckedNews)]; set => this[nameof(LastCheckedNews)] = value; }
         [UserScopedSetting] public DateTime? LastInteractionTime { get => (DateTime?)this[nameof(LastInteractionTime)]; set => this[nameof(LastInteractionTime)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string LastSSHKeyPath { get => (string)this[nameof(LastSSHKeyPath)]; set => this[nameof(LastSSHKeyPath)] = value; }
         [UserScopedSetting] public bool LegacyAccountPersistenceServiceLoadEnabled { get => (bool)this[nameof(LegacyAccountPersistenceServiceLoadEnabled)]; set => this[nameof(LegacyAccountPersistenceServiceLoadEnabled)] = value; }
         [UserScopedSetting] public DiffMergeTool MergeTool { get => (DiffMergeTool)this[nameof(MergeTool)]; set => this[nameof(MergeTool)] = value; }
@@ -89,6 +90,8 @@ namespace SourceTree.Properties
         [UserScopedSetting, DefaultSettingValue("False")] public bool SuppressWarningOnEmptyCommit { get => (bool)this[nameof(SuppressWarningOnEmptyCommit)]; set => this[nameof(SuppressWarningOnEmptyCommit)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool SuppressWarningOnPushGitSvn { get => (bool)this[nameof(SuppressWarningOnPushGitSvn)]; set => this[nameof(SuppressWarningOnPushGitSvn)] = value; }
         [UserScopedSetting] public bool SuppressWarningsOnHgAttic { get => (bool)this[nameof(SuppressWarningsOnHgAttic)]; set => this[nameof(SuppressWarningsOnHgAttic)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string UpdateSquirrelOverrideInstallationFolder { get => (string)this[nameof(UpdateSquirrelOverrideInstallationFolder)]; set => this[nameof(UpdateSquirrelOverrideInstallationFolder)] = value; }
+        [UserScopedSetting, DefaultSettingValue("update/windows/ga")] public string UpdateURL { get => (string)this[nameof(UpdateURL)]; set => this[nameof(UpdateURL)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool UseFixedWidthCommitFont { get => (bool)this[nameof(UseFixedWidthCommitFont)]; set => this[nameof(UseFixedWidthCommitFont)] = value; }
         [UserScopedSetting] public bool WindowsCredentialsManagerSecretMigrationDone { get => (bool)this[nameof(WindowsCredentialsManagerSecretMigrationDone)]; set => this[nameof(WindowsCredentialsManagerSecretMigrationDone)] = value; }
         [UserScopedSetting] public DateTime AasLastSubmitted { get => (DateTime)this[nameof(AasLastSubmitted)]; set => this[nameof(AasLastSubmitted)] = value; }

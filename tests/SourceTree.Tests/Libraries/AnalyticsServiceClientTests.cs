@@ -15,7 +15,7 @@ namespace SourceTree.Tests.Libraries
         public async Task BatchIsImportedAndARefusedOneComesBackThroughErrorResponseHelper()
         {
             var client = new AnalyticsServiceClient(Server.Start(), "SourceTree-Tests");
-            var track = new Event { AnonymousId = Guid.NewGuid(), Type = EventType.Track, Name = "repository cloned", Properties = new Properties { Action = "cloned", ActionSubject = "repository" } };
+            var track = new Event { AnonymousId = Guid.NewGuid(), Type = EventType.Track, Name = "repository cloned", Properties = new Atlassian.AnalyticsService.Client.Model.Properties { Action = "cloned", ActionSubject = "repository" } };
 
             var response = await client.Post(new Batch { Events = new List<Event> { track }, SentAt = DateTime.UtcNow, Context = new Context() });
             Assert.True(response.Success);

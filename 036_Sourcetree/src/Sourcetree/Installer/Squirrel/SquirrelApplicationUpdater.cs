@@ -181,8 +181,8 @@ namespace Sourcetree.Installer.Squirrel
                     return;
                 }
 
-                var prevVersionUserConfig = prevVersionFolder.FullName + "\\" + fileName;
-                var userConfig = newFolder.FullName + "\\" + fileName;
+                var prevVersionUserConfig = Path.Combine(prevVersionFolder.FullName, fileName);
+                var userConfig = Path.Combine(newFolder.FullName, fileName);
 
                 if (!FileHelper.FileExists(prevVersionUserConfig))
                 {

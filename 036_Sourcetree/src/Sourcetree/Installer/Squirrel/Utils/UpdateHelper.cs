@@ -59,8 +59,8 @@ namespace Sourcetree.Installer.Squirrel.Utils
             { 
                 var updateUrl = this.ConfigurationManager.GetSettingValue<string>("UpdateURL", "update/windows/ga");
 
-                /* Check if the URL is relative or absolute */
-                if (updateUrl.Contains(":"))
+                /* Check if the URL is relative or absolute (a drive letter, a scheme, or a rooted path where paths have no drive) */
+                if (updateUrl.Contains(":") || (!OperatingSystem.IsWindows() && Path.IsPathRooted(updateUrl)))
                 {
                     return updateUrl;
                 }

@@ -1,0 +1,68 @@
+using System;
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading.Tasks;
+using Sourcetree.Composition.VSMef.Net471;
+using Xunit;
+
+namespace SourceTree.Tests.Composition
+{
+    [Collection("User config")]
+    public class CompositionTests
+    {
+        [Fact]
+        public async Task ProgramAssembliesCompose_CacheIsWrittenThenReused()
+        {
+            var cache = Path.Combine(ProgramRoot.CacheFolder, "Composition.cache");
+            File.Delete(cache);
+
+            var first = await ProgramRoot.Compose();
+            Assert.NotNull(first.ConfigurationManager);
+            Assert.True(File.Exists(cache));
+            var written = File.GetLastWriteTimeUtc(cache);
+
+            var second = await ProgramRoot.Compose();
+            Assert.NotNull(second.ConfigurationManager);
+            Assert.Equal(written, File.GetLastWriteTimeUtc(cache));
+        }
+    
+        [Fact]
+        public async Task PartWhoseImportHasNoExport_FailsCompositionWithTheReason()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "SourceTree.Tests.BrokenPart.dll");
+            var builder = new PersistedAssemblyBuilder(new AssemblyName("SourceTree.Tests.BrokenPart"), typeof(object).Assembly);
+            var module = builder.DefineDynamicModule("SourceTree.Tests.BrokenPart");
+            var missing = module.DefineType("IMissingService", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+            var part = module.DefineType("BrokenPart", TypeAttributes.Public);
+            part.SetCustomAttribute(new CustomAttributeBuilder(typeof(ExportAttribute).GetConstructor(Type.EmptyTypes), Array.Empty<object>()));
+            var ctor = part.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { missing });
+            ctor.SetCustomAttribute(new CustomAttributeBuilder(typeof(ImportingConstructorAttribute).GetConstructor(Type.EmptyTypes), Array.Empty<object>()));
+            var il = ctor.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Ret);
+            var root = module.DefineType("Root", TypeAttributes.Public);
+            root.DefineDefaultConstructor(MethodAttributes.Public);
+            missing.CreateType();
+            part.CreateType();
+            root.CreateType();
+            builder.Save(path);
+
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.False(await new VSMefCompositionManager().Compose(Activator.CreateInstance(Assembly.LoadFrom(path).GetType("Root"))));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("BrokenPart", output.ToString());
+            Assert.Contains("IMissingService", output.ToString());
+        }
+    }
+}
