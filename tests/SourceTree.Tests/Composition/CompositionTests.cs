@@ -20,11 +20,12 @@ namespace SourceTree.Tests.Composition
 
             var first = await ProgramRoot.Compose();
             Assert.NotNull(first.ConfigurationManager);
+            Assert.NotNull(first.ApplicationUpdater);
             Assert.True(File.Exists(cache));
             var written = File.GetLastWriteTimeUtc(cache);
 
             var second = await ProgramRoot.Compose();
-            Assert.NotNull(second.ConfigurationManager);
+            Assert.NotNull(second.ApplicationUpdater);
             Assert.Equal(written, File.GetLastWriteTimeUtc(cache));
         }
     

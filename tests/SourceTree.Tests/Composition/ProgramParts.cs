@@ -40,6 +40,9 @@ namespace SourceTree.Tests.Composition
         [Import]
         public IConfigurationManager ConfigurationManager { get; private set; }
 
+        [Import(AllowDefault = true)]
+        public Sourcetree.Installation.IApplicationUpdater ApplicationUpdater { get; private set; }
+
         public static string CacheFolder => Path.GetDirectoryName(System.Configuration.ConfigurationManager
             .OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath);
 
