@@ -98,8 +98,8 @@ namespace SourceTree.Api.Benchmark
                         // getting hardware info
                         progress.Report(new BenchmarkProgress(90, "Getting hardware stats"));
                         // The WMI queries run after all git steps, so their cost never enters any
-                        // git timing.
-                        benchmarkResult.HardwareStats = HardwareInfoProvider.GetHardwareBenchmark().ToList();
+                        // git timing. WMI answers only on Windows; elsewhere there are no hardware stats.
+                        benchmarkResult.HardwareStats = (OperatingSystem.IsWindows() ? HardwareInfoProvider.GetHardwareBenchmark() : Enumerable.Empty<IBenchmarkStat>()).ToList();
 
                         progress.Report(new BenchmarkProgress(100, "Finished"));
 

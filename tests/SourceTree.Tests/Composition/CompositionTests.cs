@@ -21,6 +21,7 @@ namespace SourceTree.Tests.Composition
             var first = await ProgramRoot.Compose();
             Assert.NotNull(first.ConfigurationManager);
             Assert.NotNull(first.ApplicationUpdater);
+            Assert.NotNull(first.ApiTokenAuthentication);
             Assert.True(File.Exists(cache));
             var written = File.GetLastWriteTimeUtc(cache);
 

@@ -1,12 +1,16 @@
 using System.ComponentModel.Composition;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Sourcetree.Composition.VSMef.Net471;
+using SourceTree.Applications;
 using SourceTree.Configuration;
+using SourceTree.Diagnostics;
+using SourceTree.Download;
 using SourceTree.Notifications;
 using SourceTree.Scheduler;
-using SourceTree.Tests.Core;
+using SourceTree.Security;
+using SourceTree.Tests.Git;
+using SourceTree.Web;
 using Xunit;
 
 namespace SourceTree.Tests.Composition
@@ -20,16 +24,19 @@ namespace SourceTree.Tests.Composition
     }
 
     /// <summary>
-    /// The services the WPF assemblies export (notifications, UI dispatcher), standing in for them when the
+    /// The services only the desktop program (the WPF folders) exports, standing in for them when the
     /// program's non-WPF assemblies are composed.
     /// </summary>
-    public class WpfServiceStandIns
+    public class DesktopServiceStandIns
     {
-        [Export(typeof(INotificationsManager))]
-        public INotificationsManager Notifications => DispatchProxy.Create<INotificationsManager, CoreParts.RecordingProxy>();
-
-        [Export(typeof(IDispatcher))]
-        public IDispatcher Dispatcher => DispatchProxy.Create<IDispatcher, CoreParts.RecordingProxy>();
+        [Export] public INotificationsManager Notifications => Empty.Of<INotificationsManager>();
+        [Export] public IDispatcher Dispatcher => Empty.Of<IDispatcher>();
+        [Export] public IInteractionsManager Interactions => Empty.Of<IInteractionsManager>();
+        [Export] public IWebManager Web => Empty.Of<IWebManager>();
+        [Export] public IDownloadManager Downloads => Empty.Of<IDownloadManager>();
+        [Export] public IApplicationManager Applications => Empty.Of<IApplicationManager>();
+        [Export] public IFailureHandler FailureHandler => Empty.Of<IFailureHandler>();
+        [Export] public ISshKeyManager SshKeys => Empty.Of<ISshKeyManager>();
     }
 
     /// <summary>
@@ -42,6 +49,12 @@ namespace SourceTree.Tests.Composition
 
         [Import(AllowDefault = true)]
         public Sourcetree.Installation.IApplicationUpdater ApplicationUpdater { get; private set; }
+
+        /// <summary>
+        /// Exported in the System.Composition style (the two imports above: System.ComponentModel.Composition).
+        /// </summary>
+        [Import("apitoken")]
+        public SourceTree.Accounts.IRemoteHostAuthenticationManager ApiTokenAuthentication { get; private set; }
 
         public static string CacheFolder => Path.GetDirectoryName(System.Configuration.ConfigurationManager
             .OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath);
