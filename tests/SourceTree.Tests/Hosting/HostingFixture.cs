@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -42,7 +41,7 @@ namespace SourceTree.Tests.Hosting
             var discovery = PartDiscovery.Combine(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: false), new AttributedPartDiscoveryV1(Resolver.DefaultInstance));
             var catalog = ComposableCatalog.Create(Resolver.DefaultInstance)
                 .AddParts(discovery.CreatePartsAsync(assemblies).GetAwaiter().GetResult())
-                .AddParts(discovery.CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
+                .AddParts(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: true).CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
             Configuration = CompositionConfiguration.Create(catalog.WithCompositionService());
             Exports = Configuration.CreateExportProviderFactory().CreateExportProvider();
             var settings = Exports.GetExportedValue<IConfigurationManager>();
@@ -87,8 +86,12 @@ namespace SourceTree.Tests.Hosting
     {
     }
 
-    [Export(typeof(IWebManager))]
-    public class StandInWebManager : IWebManager
+    /// <summary>
+    /// Internal and in the System.Composition style, so that only this fixture (which asks for
+    /// non-public parts) composes it, not a composition of the test assembly.
+    /// </summary>
+    [System.Composition.Export(typeof(IWebManager))]
+    internal class StandInWebManager : IWebManager
     {
         public string HostUserAgent => "SourceTree-Tests";
         public string ApplicationUserAgent => "SourceTree-Tests/1.0";
@@ -103,8 +106,8 @@ namespace SourceTree.Tests.Hosting
     }
 
     /// <summary>Nobody answers a prompt in a test.</summary>
-    [Export(typeof(IInteractionsManager))]
-    public class StandInInteractionsManager : IInteractionsManager
+    [System.Composition.Export(typeof(IInteractionsManager))]
+    internal class StandInInteractionsManager : IInteractionsManager
     {
         public AuthenticationDetails PromptForUsernameAndSecret(string title, string message) => new AuthenticationDetails();
         public AuthenticationDetails PromptForSecret(string username, string title, string message) => new AuthenticationDetails();
