@@ -104,7 +104,6 @@ namespace SourceTree.Properties
         [UserScopedSetting] public int AnalyticsSubmissionIntervalMinutes { get => (int)this[nameof(AnalyticsSubmissionIntervalMinutes)]; set => this[nameof(AnalyticsSubmissionIntervalMinutes)] = value; }
         [UserScopedSetting] public int FileStatusStagingViewMode { get => (int)this[nameof(FileStatusStagingViewMode)]; set => this[nameof(FileStatusStagingViewMode)] = value; }
         [UserScopedSetting] public int FileStatusViewMode { get => (int)this[nameof(FileStatusViewMode)]; set => this[nameof(FileStatusViewMode)] = value; }
-        [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string OptionalEMaulLogFile { get => (string)this[nameof(OptionalEMaulLogFile)]; set => this[nameof(OptionalEMaulLogFile)] = value; }
     }
 }
