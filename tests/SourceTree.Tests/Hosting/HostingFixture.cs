@@ -44,6 +44,16 @@ namespace SourceTree.Tests.Hosting
                 .AddParts(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: true).CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
             Configuration = CompositionConfiguration.Create(catalog.WithCompositionService());
             Exports = Configuration.CreateExportProviderFactory().CreateExportProvider();
+            PointBitbucketAtTheServer();
+            Exports.GetExportedValue<IConfigurationManager>().SaveSettings();
+        }
+
+        /// <summary>
+        /// The settings are shared with every test that saves or reloads them, so they are set again
+        /// (and saved once) before the hosts are used.
+        /// </summary>
+        private void PointBitbucketAtTheServer()
+        {
             var settings = Exports.GetExportedValue<IConfigurationManager>();
             settings.SetSettingValue("BitbucketHostApiBaseUrl", Url + "/");
             settings.SetSettingValue("BitbucketHostBaseUrl", Url);
@@ -59,7 +69,11 @@ namespace SourceTree.Tests.Hosting
 
         public ISecretManager Secrets => Exports.GetExportedValue<ISecretManager>("windowscredentialmanager");
 
-        public IScmHost Host(string displayName) => Exports.GetExportedValue<IHostManager>().GetHost<IScmHost>(displayName);
+        public IScmHost Host(string displayName)
+        {
+            PointBitbucketAtTheServer();
+            return Exports.GetExportedValue<IHostManager>().GetHost<IScmHost>(displayName);
+        }
 
         /// <summary>An account as the account wizard makes one: the host's instance, the scheme's credentials, the scheme's manager saving the secret.</summary>
         public ScmAccount AddAccount(IScmHost host, string url, string username, string secret)
