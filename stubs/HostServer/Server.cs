@@ -40,6 +40,7 @@ namespace HostServer
                 BitbucketCloud.Map(web, Store);
                 BitbucketServer.Map(web, Store);
                 GitHubEnterprise.Map(web, Store);
+                OAuth.Map(web, Store);
                 Analytics.Map(web, Store);
                 EventGateway.Map(web, Store);
                 web.StartAsync().GetAwaiter().GetResult();

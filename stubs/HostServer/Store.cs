@@ -8,7 +8,7 @@ namespace HostServer
 {
     public class User
     {
-        public string Name, Password, Token, DisplayName, Email;
+        public string Name, Password, Token, DisplayName, Email, RefreshToken;
         public int Id;
         public Guid Uuid = Guid.NewGuid();
         public List<string> Follows = new List<string>();

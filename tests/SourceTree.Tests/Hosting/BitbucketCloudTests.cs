@@ -44,6 +44,29 @@ namespace SourceTree.Tests.Hosting
             await Assert.ThrowsAnyAsync<RestApiException>(() => Host.CheckLogin(account, "wrong"));
         }
 
+        /// <summary>
+        /// An OAuth account with no access token stored is renewed through the "oauth2.0" manager
+        /// with its refresh token; a refused refresh token is deleted so the user is asked again.
+        /// </summary>
+        [Fact]
+        public async Task AnOAuthAccountIsRenewedWithItsRefreshTokenAndADeadOneIsDropped()
+        {
+            var user = _f.Store.AddUser("bbc-eve", "pw-eve");
+            user.RefreshToken = Guid.NewGuid().ToString("N");
+            var account = new ScmAccount(Host.CreateInstance(_f.Url), new SourceTree.Api.Account.OAuth.TwoZero.OAuthTwoZeroCredentials("bbc-eve"), true);
+            var category = account.HostInstance.RestCredentialsCategory;
+            _f.Secrets.SaveSecretByCategory(category, account.Id + "/refresh_token", "bbc-eve", user.RefreshToken);
+
+            Assert.True((await Host.CheckLogin(account)).Success);
+            Assert.Equal(user.Token, _f.Secrets.ReadSecretByCategory(category, account.Id).ToUnsecureString());
+
+            _f.Secrets.DeleteSecretByCategory(category, account.Id);
+            _f.Secrets.SaveSecretByCategory(category, account.Id + "/refresh_token", "bbc-eve", "revoked");
+            var refused = await Assert.ThrowsAnyAsync<RestApiException>(() => Host.CheckLogin(account));
+            Assert.IsType<OAuthAuthenticationException>(refused.InnerException.InnerException);
+            Assert.Null(_f.Secrets.ReadSecretByCategory(category, account.Id + "/refresh_token"));
+        }
+
         [Fact]
         public async Task RepositoriesAreListedPageByPageForTheUserAndForAWorkspace()
         {

@@ -367,13 +367,14 @@ namespace SourceTree.Host.Bitbucket
         /// </summary>
         private void DeleteRefreshSecret(IAccount account)
         {
-            // The token is deleted under every secret key of the account, not only the REST
-            // category, which GetRefreshSecret uses for its read.
+            // The token is deleted under every secret key of the account and under the account id,
+            // where GetRefreshSecret reads it.
             var keys = account.GetSecretKeys().ToList();
             foreach (var key in keys)
             {
                 SecretManager.DeleteSecretByCategory(key.Item1, key.Item2 + "/refresh_token");
             }
+            SecretManager.DeleteSecretByCategory(account.HostInstance.RestCredentialsCategory, account.Id + "/refresh_token");
         }
 
         private string GetRefreshSecret(IAccount account)
