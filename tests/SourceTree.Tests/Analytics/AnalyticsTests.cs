@@ -42,7 +42,9 @@ namespace SourceTree.Tests.Analytics
             AnalyticsWorld.Config.SetSettingValue("Language", "");
             Assert.Equal("fr-FR", RecordingSubmitter.State.SourceTreeLanguage);
 
+            var emau = AnalyticsWorld.Received("ui viewed").Count;
             ((IAnalyticsService)manager).ForceSubmission();
+            AnalyticsWorld.WaitFor(() => AnalyticsWorld.Received("ui viewed").Count > emau);
             Assert.Contains("repository_interactions_git=1", RecordingSubmitter.Submitted);
             Assert.Contains("all_active_repos_daily=0", RecordingSubmitter.Submitted);
         }
@@ -67,7 +69,7 @@ namespace SourceTree.Tests.Analytics
             var sent = AnalyticsWorld.Received("\"UserActivity\"").Skip(before).Single();
             Assert.Contains($"\"email_id\":\"{Hash}\"", sent);
             Assert.Contains($"\"user\":\"{AnalyticsWorld.AnonymousId}\"", sent);
-            Assert.True(DateTime.Now - AnalyticsWorld.Config.GetSettingValue("LastCheckedNews", DateTime.MinValue) < TimeSpan.FromMinutes(1));
+            AnalyticsWorld.WaitFor(() => DateTime.Now - AnalyticsWorld.Config.GetSettingValue("LastCheckedNews", DateTime.MinValue) < TimeSpan.FromMinutes(1));
             ((AnalyticsDataManager)service).MauSubmissionServices.ToList().ForEach(s => s.StopMauSubmission().Wait());
         }
 
@@ -75,7 +77,7 @@ namespace SourceTree.Tests.Analytics
         public void EMauPostsABatchAndSendsARefusedOneWithTheNext()
         {
             var emau = AnalyticsWorld.Compose(true).GetExportedValue<IMauSubmissionService>("EMauSubmissionService");
-            var id = AnalyticsWorld.AnonymousId;
+            var id = new[] { AnalyticsWorld.AnonymousId, "ui viewed" };
             var cache = Path.Combine(AnalyticsWorld.Config.SourceTreeDataFolder, "EMauCache.bson");
             File.Delete(cache);
             var before = AnalyticsWorld.Received(id).Count;
@@ -84,7 +86,7 @@ namespace SourceTree.Tests.Analytics
             AnalyticsWorld.WaitFor(() => AnalyticsWorld.Received(id).Count == before + 1);
             Assert.Contains($"\"userId\":\"{Hash}\"", AnalyticsWorld.Received(id).Last());
 
-            lock (HostServer.Analytics.RefuseOnce) HostServer.Analytics.RefuseOnce.Add(id);
+            lock (HostServer.Analytics.RefuseOnce) HostServer.Analytics.RefuseOnce.Add(AnalyticsWorld.AnonymousId);
             emau.ForceSubmission();
             AnalyticsWorld.WaitFor(() => { emau.StopMauSubmission().Wait(); return File.Exists(cache); });
             Assert.Equal(before + 1, AnalyticsWorld.Received(id).Count);

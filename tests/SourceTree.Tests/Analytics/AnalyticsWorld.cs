@@ -137,9 +137,9 @@ namespace SourceTree.Tests.Analytics
             return configuration.CreateExportProviderFactory().CreateExportProvider();
         }
 
-        public static List<string> Received(string text)
+        public static List<string> Received(params string[] texts)
         {
-            lock (HostServer.Server.Store.Received) return HostServer.Server.Store.Received.Where(r => r.Contains(text)).ToList();
+            lock (HostServer.Server.Store.Received) return HostServer.Server.Store.Received.Where(r => texts.All(r.Contains)).ToList();
         }
 
         public static void WaitFor(Func<bool> condition)
