@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Octokit;
+using Repository = Octokit.Repository;
 using SourceTree.Accounts;
 using SourceTree.Api.Account.Basic;
 using SourceTree.Api.Host;
@@ -16,7 +17,6 @@ using SourceTree.Configuration;
 using SourceTree.Model;
 using SourceTree.Utils;
 using SourceTree.Web;
-using SourceTree.Model.Interface;
 using SourceTree.Api.Account;
 
 namespace SourceTree.Host.GitHub
