@@ -15,7 +15,7 @@ namespace SourceTree.Tests.Updater
         {
             var root = await ProgramRoot.Compose();
             var settings = root.ConfigurationManager;
-            var before = settings.GetSettingValue("DefaultFullName", string.Empty);
+            var before = (settings.GetSettingValue("DefaultFullName", string.Empty), settings.GetSettingValue("ApplicationVersion", string.Empty));
             var userConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
             var previous = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(userConfig)), "3.4.32.0");
             try
@@ -36,8 +36,8 @@ namespace SourceTree.Tests.Updater
             finally
             {
                 Directory.Delete(previous, true);
-                settings.SetSettingValue("DefaultFullName", before);
-                settings.SetSettingValue("ApplicationVersion", string.Empty);
+                settings.SetSettingValue("DefaultFullName", before.Item1);
+                settings.SetSettingValue("ApplicationVersion", before.Item2);
                 settings.SaveSettings();
             }
         }
