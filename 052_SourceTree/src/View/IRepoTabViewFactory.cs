@@ -5,7 +5,6 @@ using SourceTree.ViewModel;
 using SourceTree.ViewModel.Repositories;
 using ReactiveUI;
 using SourceTree.ViewModel.Flow;
-using SourceTree.ViewModel.Repo.CreateRepo;
 
 namespace SourceTree.View {
     [ExperimentalApi]

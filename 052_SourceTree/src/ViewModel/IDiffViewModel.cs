@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using Atlassian.Utilities;
 using Atlassian.Utilities.Attributes;
-using SourceTree.Interfaces.UI;
 using SourceTree.Model;
-using SourceTree.Cache;
-using SourceTree.SourceTreeRenderer.Journal;
 using System.Windows;
-using SourceTree.Localisation.Code.Service.Strings;
 using SourceTree.Repositories;
-using SourceTree.Services;
 using ReactiveUI;
 using System.Reactive;
 

@@ -1,14 +1,9 @@
 using System;
-using SourceTree.Localisation.Code.Service.Strings;
 using SourceTree.Model;
 using SourceTree.Repositories;
-using System.Management.Instrumentation;
-using SourceTree.Extensions.Auth;
 using SourceTree.Preferences;
 using ReactiveUI;
 using System.Reactive.Subjects;
-using SourceTree.Synchronization.Manager;
-using SourceTree.Clients;
 using SourceTree.ViewModel.Repositories;
 using System.Reactive.Linq;
 using System.Windows;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SourceTree.Tools;
 
 namespace SourceTree.View.Dialogs
 {

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SourceTree.Api.Dvcs.Base.Git;
-using SourceTree.Api.Framework.Logging;
 using SourceTree.ViewModel.Dialogs;
 
 namespace SourceTree.View.Dialogs

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using SourceTree.Base;
 using SourceTree.Model;
 using SourceTree.Scheduler;
 using SourceTree.View.Controls;

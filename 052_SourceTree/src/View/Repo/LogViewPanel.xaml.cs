@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SourceTree.Util;
 using SourceTree.ViewModel;
 
 namespace SourceTree.View.Repo

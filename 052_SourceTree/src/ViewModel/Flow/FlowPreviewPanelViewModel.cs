@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using SourceTree.Diagnostics;
 using SourceTree.Model;
-using SourceTree.Model.Settings;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.Utils;

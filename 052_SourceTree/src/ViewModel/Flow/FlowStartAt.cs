@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using Atlassian.Utilities;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
-using SourceTree.ViewModel.History;
 using IDataErrorInfo=System.ComponentModel.IDataErrorInfo;
 
 namespace SourceTree.ViewModel.Flow

@@ -30,7 +30,6 @@ using SourceTree.ViewModel.Repositories;
 using GraphHelper = SourceTree.Scheduler.GraphHelper;
 using SourceTree.ViewModel.Utils;
 using SourceTree.Utils;
-using SourceTree.Utils.Extensions;
 
 #pragma warning disable 1591
 

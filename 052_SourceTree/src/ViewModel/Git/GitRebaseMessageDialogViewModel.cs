@@ -14,7 +14,6 @@ using SourceTree.Notifications;
 using SourceTree.Repositories;
 using SourceTree.Diagnostics;
 using SourceTree.Scheduler;
-using SourceTree.View.Changelog;
 using SourceTree.View.ChangeSets;
 using SourceTree.View.Container;
 using SourceTree.View.Diff;

@@ -26,7 +26,6 @@ using SourceTree.Notifications;
 using SourceTree.Properties;
 using SourceTree.Repo;
 using SourceTree.Repositories;
-using SourceTree.Repositories.Commit;
 using SourceTree.Scheduler;
 using SourceTree.Shared;
 using SourceTree.Utils;
