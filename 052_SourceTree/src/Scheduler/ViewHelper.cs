@@ -30,7 +30,7 @@ namespace SourceTree.Scheduler
         /// <summary>
         /// Lazy pre-order walk: each node is yielded before its descendants.
         /// </summary>
-        public static IEnumerable<FileStatusTreeViewNode> FlattenFileRecords(IEnumerable<FileStatusTreeViewNode> nodes)
+        public static IEnumerable<FileStatusTreeViewNode> FlattenFileRecords(this IEnumerable<FileStatusTreeViewNode> nodes)
         {
             foreach (FileStatusTreeViewNode node in nodes)
             {
@@ -46,7 +46,7 @@ namespace SourceTree.Scheduler
             }
         }
 
-        public static IEnumerable<FileStatusRecord> GetTreeSelectedFileRecords(IEnumerable<FileStatusTreeViewNode> nodes)
+        public static IEnumerable<FileStatusRecord> GetTreeSelectedFileRecords(this IEnumerable<FileStatusTreeViewNode> nodes)
         {
             List<FileStatusRecord> selectedFiles = new List<FileStatusRecord>();
 

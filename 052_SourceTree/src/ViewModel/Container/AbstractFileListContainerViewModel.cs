@@ -37,6 +37,8 @@ public abstract class AbstractFileListContainerViewModel : CommandSink, IFileLis
 
     public abstract void RaiseCheckedFileStateChangedEvent();
 
+    public abstract IEnumerable<FileStatusRecord> AllFileRecords();
+
     public abstract void RaiseFileSelectionDoubleClicked(object sender, EventArgs eventArgs);
 
 

@@ -361,7 +361,7 @@ namespace SourceTree.ViewModel.Container
         /// staged records, then working-copy records, keeping only File and NewFile types, so
         /// folders are dropped. A record present in both collections appears twice.
         /// </summary>
-        public IEnumerable<Model.FileStatusRecord> AllFileRecords()
+        public override IEnumerable<Model.FileStatusRecord> AllFileRecords()
         {
             var files = new List<Model.FileStatusRecord>();
             if (StagingViewMode != FileStatusStagingViewMode.FlatList)

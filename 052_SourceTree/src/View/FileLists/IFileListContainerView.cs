@@ -1,0 +1,9 @@
+namespace SourceTree.View.FileLists
+{
+    /// <summary>
+    /// A view that shows a file list container view model.
+    /// </summary>
+    public interface IFileListContainerView
+    {
+    }
+}
