@@ -35,5 +35,15 @@ namespace System.Interfaces
             // Blocks until the dialog closes.
             view.ShowDialog();
         }
+
+        /// <summary>
+        /// Shows a window built by the caller as a dialog over the active window and returns its
+        /// result.
+        /// </summary>
+        public static bool? ShowDialog(Window view)
+        {
+            view.Owner ??= System.Windows.Application.Current.Windows.Cast<Window>().SingleOrDefault(x => x.IsActive && x != view);
+            return view.ShowDialog();
+        }
     }
 }

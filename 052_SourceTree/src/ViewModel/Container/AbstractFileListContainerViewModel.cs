@@ -15,7 +15,6 @@ using SourceTree.View;
 using SourceTree.View.FileLists;
 using SourceTree.View.Process;
 using SourceTree.ViewModel.FileLists;
-using SourceTree.ViewModel.Process;
 using SourceTree.ViewModel.Repositories;
 using SourceTree.ViewModel.Utils;
 
