@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace SourceTree.View.Dialogs
+{
+    public partial class GitPushDialog : UserControl
+    {
+        public GitPushDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
