@@ -527,7 +527,7 @@ namespace SourceTree.ViewModel
                     mode = SubmoduleCheckDialogViewModel.Mode.CommitAndPush;
                 }
 
-                SubmoduleCheckDialogViewModel submodCheckDialog = new SubmoduleCheckDialogViewModel(Repo, mode, _extraSubmodCommits, SubmoduleDialogCompleted, RepositoryTabContainerViewModel, CustomActionsManager, SchedulerManager, RepositoryManager, AnalyticsDataManager, TraceManager, SourceTreeDispatcher, AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager, FileListContainerViewManager, DiffViewManager, ChangeSetViewManager, ConfigurationManager, ProcessDialogViewManager, NotificationsManager);
+                SubmoduleCheckDialogViewModel submodCheckDialog = new SubmoduleCheckDialogViewModel(Repo, mode, _extraSubmodCommits, SubmoduleDialogCompleted, RepositoryTabContainerViewModel, CustomActionsManager, SchedulerManager, RepositoryManager, TraceManager, SourceTreeDispatcher, AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager, FileListContainerViewManager, DiffViewManager, ChangeSetViewManager, ConfigurationManager, ProcessDialogViewManager, NotificationsManager);
                 DialogContainer.PushDialog(submodCheckDialog);
             }
             else

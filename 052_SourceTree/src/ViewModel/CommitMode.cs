@@ -7,6 +7,8 @@ namespace SourceTree.ViewModel
     {
         StagedChanges,
         SelectedFiles,
-        Auto
+        Auto,
+        StagedFiles = StagedChanges,
+        AllFiles = SelectedFiles
     }
 }

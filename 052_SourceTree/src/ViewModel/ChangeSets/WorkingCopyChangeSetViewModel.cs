@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using ReactiveUI;
 using SourceTree.Accounts;
 using SourceTree.Configuration;
 using SourceTree.CustomActions;

@@ -243,8 +243,8 @@ namespace SourceTree.ViewModel.Git
     public override async Task InitAsync()
     {
       // Listing remotes runs off the UI thread; the lookups further down are queued the same way.
-      var remotes = await Task.Run(() => Repo.Handler.GetRemoteRepositories(repositoryPath: Repo.Path));
-      var svnInterop = Repo.Handler.HasSvnInterop(repositoryPath: Repo.Path);
+      var remotes = await Task.Run(() => Repo.Handler.GetRemoteRepositories(path: Repo.Path));
+      var svnInterop = Repo.Handler.HasSvnInterop(path: Repo.Path);
       var defaultRemote = svnInterop ? "Subversion" : "origin";
 
       _remotePaths.Clear();
@@ -273,8 +273,8 @@ namespace SourceTree.ViewModel.Git
       // remote comes from defaultRemote instead.
       if (!svnInterop)
       {
-        currentBranch = await Task.Run(() => Repo.Handler.CurrentBranch(repositoryPath: Repo.Path));
-        var trackingList = await Task.Run(() => Repo.Handler.GetTrackingBranchesForPull(repositoryPath: Repo.Path));
+        currentBranch = await Task.Run(() => Repo.Handler.CurrentBranch(path: Repo.Path));
+        var trackingList = await Task.Run(() => Repo.Handler.GetTrackingBranchesForPull(path: Repo.Path));
         hasTrackingInfo = !string.IsNullOrWhiteSpace(currentBranch) && trackingList.TryGetValue(currentBranch, out trackingInfo)
              && !string.IsNullOrWhiteSpace(trackingInfo.Remote) && RemoteNameList.Contains(trackingInfo.Remote);
       }
@@ -365,14 +365,14 @@ namespace SourceTree.ViewModel.Git
         {
           Task.Run(() =>
           {
-            var pushBranches = Repo.Handler.GetBranchesForPush(repositoryPath: Repo.Path, remoteName: remote);
+            var pushBranches = Repo.Handler.GetBranchesForPush(path: Repo.Path, remote: remote);
             branchList.AddRange(pushBranches);
           }),
           Task.Run(() =>
           {
             // Strips the remote name and its slash. For example, "origin/main" with remote
             // "origin" drops 6 + 1 characters and leaves "main".
-            var branches = from branch in Repo.Handler.GetRemoteBranches(repositoryPath: Repo.Path)
+            var branches = from branch in Repo.Handler.GetRemoteBranches(path: Repo.Path)
               where branch.StartsWith(remote)
               select branch.Remove(0, remote.Length + 1);
             remoteBranchList.AddRange(branches);
@@ -451,8 +451,8 @@ namespace SourceTree.ViewModel.Git
         }
         else
         {
-          // Every other branch is unticked and its tracking choice reset to null.
-          b.Track = null;
+          // Every other branch is unticked and its tracking choice cleared.
+          b.Track = false;
           b.Push = false;
         }
       }
@@ -496,7 +496,7 @@ namespace SourceTree.ViewModel.Git
           if (!branch.LocalBranch.Equals(Labels.CurrentBranch))
             branchName = branch.LocalBranch;
         }
-        pushProcesses.AddRange(Repo.Handler.GetSvnDCommitProcesses(repositoryPath: Repo.Path, branch: branchName));
+        pushProcesses.AddRange(Repo.Handler.GetSvnDCommitProcesses(path: Repo.Path, dcommitbranch: branchName));
       }
       else
       {
@@ -518,8 +518,8 @@ namespace SourceTree.ViewModel.Git
           })
           .ToList();
 
-        pushProcesses.AddRange(Repo.Handler.GetPushProcesses(repositoryPath: Repo.Path, remoteName: remoteName,
-          branches: branchEntries, forcePush: ForcePush));
+        pushProcesses.AddRange(Repo.Handler.GetPushProcesses(path: Repo.Path, remote: remoteName,
+          branches: branchEntries, force: ForcePush));
       }
 
       // If no process was produced, no progress dialog opens and this dialog stays up.
@@ -543,7 +543,7 @@ namespace SourceTree.ViewModel.Git
 
       if (returnCode == ReturnCodeOk)
       {
-        RepositoryManager.CheckRemoteForUpdates(Repo, ShowDialogOnException: true, backgroundCheck: false);
+        RepositoryManager.CheckRemoteForUpdates(Repo, true, false);
         Finish(returnCode);
       }
     }
@@ -553,7 +553,7 @@ namespace SourceTree.ViewModel.Git
       // The submodule check is opt-in through a setting. When it applies, the push runs only after
       // that dialog returns OK.
       if (ConfigurationManager.GetSettingValue("GitCheckSubmodulesOnCommit", false) &&
-          Repo.Handler.HasSubmodules(repositoryPath: Repo.Path))
+          Repo.Handler.HasSubmodules(path: Repo.Path))
       {
         var submoduleCheckDlg = new SubmoduleCheckDialogViewModel(Repo, SubmoduleCheckDialogViewModel.Mode.Push, null,
           SubmoduleDialogCompleted, RepositoryTabContainerViewModel, CustomActionsManager, SchedulerManager, RepositoryManager, TraceManager, SourceTreeDispatcher, AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager, FileListContainerViewManager, DiffViewManager, ChangeSetViewManager, ConfigurationManager, ProcessDialogViewManager, NotificationsManager);

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Interfaces;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
@@ -159,7 +160,7 @@ namespace SourceTree.ViewModel.UrlActions
             // shows whether the preselected existing repository is Git.
             _isGitRepo = this.WhenAnyValue(vm => vm.CloneRepoType)
                              .Select(repoType => repoType == RepoType.Git)
-                             .ToProperty(this, vm => vm.IsGitRepo, checkoutExisting);
+                             .ToProperty(this, vm => vm.IsGitRepo, initialValue: checkoutExisting);
 
             PickAnotherCommand = ReactiveCommand.Create(PickAnother);
 
