@@ -5,7 +5,6 @@ using SourceTree.Configuration;
 using SourceTree.Diagnostics;
 using SourceTree.Download;
 using SourceTree.Excceptions;
-using SourceTree.Extensions;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;
@@ -203,13 +202,13 @@ namespace SourceTree.Dvcss
         }
 
         /// <summary>
-        /// Runs "where" from the temp folder so the result does not depend on the current
+        /// Runs "where" ("which" off Windows) from the temp folder so the result does not depend on the current
         /// directory; only the first line of output is used, so the first PATH match wins.
         /// </summary>
         public IDvcsInstallationConfiguration FindInstallationViaPathEnvVar()
         {
             var arguments = new List<string> { ExeName };
-            var process = RepoProcessFactory.CreateRepoProcess("where", Path.GetTempPath(), arguments, new StringDictionary(), "FindInstallationViaPathEnvVar");
+            var process = RepoProcessFactory.CreateRepoProcess(OperatingSystem.IsWindows() ? "where" : "which", Path.GetTempPath(), arguments, new StringDictionary(), "FindInstallationViaPathEnvVar");
             try
             {
                 process.Run(ProcessPriorityClass.Normal);
@@ -551,7 +550,7 @@ namespace SourceTree.Dvcss
         {
             // Only an explicit System setting blocks the embedded copy; Undefined is the default
             // here, so a fresh install tries embedded.
-            if (ToolLocation.System == ConfigurationManager.GetSettingValue<ToolLocation>(settingNameInstallType, ToolLocation.Undefined))
+            if (ToolLocation.System == ConfigurationManager.GetSettingValue<ToolLocation>(settingNameInstallType, ToolLocation.Detect))
             {
                 Logger.LogDebug("Unable to enable embedded installation. System installation is selected.");
                 return false;

@@ -469,7 +469,7 @@ namespace SourceTree.Model
 				{ RepoType.Git,  GitDirName },
 				{ RepoType.Mercurial,  HgDirName },
 				{ RepoType.None, ".none" },
-				{ RepoType.Svn, GitDirName }
+				{ RepoType.Subversion, GitDirName }
 			};
 
 		private static List<string> PossibleIconFiles =
@@ -1061,7 +1061,7 @@ namespace SourceTree.Model
 				// Settings are always written as JSON next to the base name; the plain file
 				// without an extension is only ever read, as legacy XML.
 				string newFilePath = $"{path}.json";
-				if (FileHelper.WriteFileAtomically(newFilePath, (s) => _configSerializer.Serialize(s, CustomSettings)))
+				if (FileHelper.WriteFileAtomically(newFilePath, (s) => { using (var writer = new StreamWriter(s)) _configSerializer.Serialize(writer, CustomSettings); }))
 				{
 					// The dirty flag is cleared only after a successful write, so a failed save is
 					// tried again on the next call.
@@ -1660,7 +1660,7 @@ namespace SourceTree.Model
 				case RepoType.Mercurial:
 					builder.AppendLine(String.Format("{0} {1}", SourceTree.Localisation.Labels.RepositoryType, "Mercurial"));
 					break;
-				case RepoType.Svn:
+				case RepoType.Subversion:
 					builder.AppendLine(String.Format("{0} {1}", SourceTree.Localisation.Labels.RepositoryType, "Subversion"));
 					break;
 			}

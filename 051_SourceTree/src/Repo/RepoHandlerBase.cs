@@ -145,7 +145,7 @@ namespace SourceTree.Repo
             if (dryRun)
                 arguments.Add("--dry-run");
 
-            if (opts.HasFlag(DiffOptions.IgnoreWhiteSpace))
+            if (opts.HasFlag(DiffOptions.IgnoreWhitespace))
                 arguments.Add("--ignore-whitespace");
 
             // -i must come directly before the patch file name, so these two adds stay together
@@ -155,7 +155,7 @@ namespace SourceTree.Repo
             return RepoProcessFactory.CreateRepoProcess(patchPath, workingDirectory, arguments, new StringDictionary(), nameof(GetGnuPatchProcess));
         }
 
-        static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerBase));
+        protected static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerBase));
 
         public IInteractionsManager InteractionsManager { get; }
         public IWebManager WebManager { get; }

@@ -8,7 +8,6 @@ using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Repositories;
 using SourceTree.Utils;
-using FileInfo = SourceTree.Model.FileInfo;
 using Microsoft.Extensions.Logging;
 
 namespace SourceTree.Repo
@@ -466,7 +465,7 @@ namespace SourceTree.Repo
         {
             string submodulesFile = FileHelper.CombinePath(path, ".hgsub");
             bool originalNotExists = !FileHelper.FileExists(submodulesFile);
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2;
             string subDir = FileHelper.CombinePath(path, localPath);
             string dest;
@@ -479,7 +478,7 @@ namespace SourceTree.Repo
                     source2 = $"[git]{source}";
                     dest = FileHelper.CombinePath(subDir, ".git");
                     break;
-                case RepoType.Svn:
+                case RepoType.Subversion:
                     source2 = $"[svn]{source}";
                     dest = FileHelper.CombinePath(subDir, ".svn");
                     break;
@@ -514,7 +513,7 @@ namespace SourceTree.Repo
                 // since only Git has its own case here.
                 switch (subType)
                 {
-                    case RepoType.Hg:
+                    case RepoType.Mercurial:
                     default:
                         var hgopts = new HgCloneOptions
                                      {
@@ -574,7 +573,7 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return false;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             hgsub.RemoveConfigValueForKey(subPath.Trim());
             hgsub.Save();
 
@@ -592,11 +591,11 @@ namespace SourceTree.Repo
             if (!FileHelper.FileExists(submodulesFile))
                 return;
 
-            ConfigFile hgsub = new ConfigFile(submodulesFile);
+            ConfigFile hgsub = new ConfigFile(submodulesFile, false, false);
             string source2 = src;
             if (subtype == RepoType.Git)
                 source2 = $"[git]{src}";
-            else if (subtype == RepoType.Svn)
+            else if (subtype == RepoType.Subversion)
                 source2 = $"[svn]{src}";
             hgsub.SetConfigValue(localPath, source2);
             hgsub.Save();
@@ -636,7 +635,7 @@ namespace SourceTree.Repo
                             }
 
                             break;
-                        case RepoType.Hg:
+                        case RepoType.Mercurial:
                         default:
                             {
                                 var status = Summary(dir);
@@ -691,7 +690,7 @@ namespace SourceTree.Repo
                                 Logger.LogError($"Unable to complete Git action, GitHandler is null");
                             }
                             break;
-                        case RepoType.Hg:
+                        case RepoType.Mercurial:
                         default:
                             {
                                 outgoingCount = GetOutgoingChangesCount(dir, sub.sourceOriginal);
@@ -929,10 +928,10 @@ namespace SourceTree.Repo
             ret.Add(RepoProcessFactory.CreateRepoProcess(ExePath, path, args,
                                                          CustomEnvironment,
                                                          "GetFlowReleaseFinishProcesses"));
-            if ((opts & FlowFinishOptions.PushToDefaultRemote) > 0)
+            if ((opts & FlowFinishOptions.PushAfter) > 0)
             {
                 ret.Add(GetPushProcess(path, GetDefaultPushRemote(path),
-                                       finishProccessAction: null, onFinishAction: null));
+                                       null, null));
             }
             return ret;
         }

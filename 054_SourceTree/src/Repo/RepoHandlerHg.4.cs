@@ -4,7 +4,6 @@ using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;
 using SourceTree.Repositories;
-using SourceTree.Repositories.Commands;
 using SourceTree.Utils;
 using System;
 using System.Collections.Concurrent;
@@ -50,8 +49,8 @@ namespace SourceTree.Repo
             new ReadOnlyDictionary<SearchMode, Func<string, IEnumerable<string>>>(
                 new Dictionary<SearchMode, Func<string, IEnumerable<string>>>
                 {
-                    {SearchMode.ByAuthor, GetSearchAuthorArgs},
-                    {SearchMode.ByCommitMessage, GetSearchCommitMessageArgs}
+                    {SearchMode.Author, GetSearchAuthorArgs},
+                    {SearchMode.CommitMessage, GetSearchCommitMessageArgs}
                 });
         private static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(RepoHandlerHg));
         #endregion
@@ -88,7 +87,7 @@ namespace SourceTree.Repo
                 // The helper returns the next index through c, so each pass moves forward and the
                 // loop ends at the end of the text.
                 string line = FileHelper.GetNextLineFromString(text, c, out lineEnding, out c);
-                result += line + ((lineEnding == LineEndingType.LF) ? "\n" : "\r\n");
+                result += line + ((lineEnding == LineEndingType.Unix) ? "\n" : "\r\n");
 
                 // hunk is never assigned anything but null here, so every blank line is skipped.
                 if (hunk == null && line.Trim().Length == 0)
@@ -150,7 +149,7 @@ namespace SourceTree.Repo
                         // A "continue" here or below drops the record before it is added. It also
                         // leaves currentRecord pointing at that record, so status lines that
                         // follow change a record that is not in the list.
-                        if (currentRecord.Filepath.EndsWith("/", false, true))
+                        if (currentRecord.Filepath.EndsWith("/", false, null))
                         {
                             // Directory diffs are worthless for our uses
                             continue;

@@ -200,7 +200,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public IHostInstance CreateInstance (Uri uri)
 		{
-			return this.CreateScmInstance (uri, Protocol.Unknown);
+			return this.CreateScmInstance (uri, Protocol.HTTPS);
 		}
 
 		public async Task<HostCallResult<PaginatedCollection<HostedRepo>>> ListRepositoriesForGroupings(HostingRepoListParams parameters, HostedUserGrouping grouping, int? pageToRequest, string searchFor)
@@ -811,7 +811,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public Uri GetProjectAvatarUri(IEnumerable<RepositoryRemoteProjectLink> remoteLinks)
 		{
-			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.ProjectRoot && !string.IsNullOrEmpty(l.Identifier));
+			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Project && !string.IsNullOrEmpty(l.Identifier));
 
 			if (avatarProjectLink == null) return null;
 
