@@ -500,7 +500,7 @@ namespace SourceTree.ViewModel
                             if (string.IsNullOrEmpty(test)==false)
                             {
                                 string basePathPotential = FileHelper.GetDirectoryName(test);
-                                basePathPotential=WindowsOSHelper.GetRelativePath(basePathPotential, Repo.Path);
+                                basePathPotential=WindowsOSHelper.GetRelativePath(Repo.Path, basePathPotential);
 
                                 confirmedStrip=true;
                                 stripLevel=level;

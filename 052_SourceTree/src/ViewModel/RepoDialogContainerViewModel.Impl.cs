@@ -21,7 +21,7 @@ namespace SourceTree.ViewModel
             mdl.DialogContainer = this;
             _stack.Remove(mdl);
             _stack.Add(mdl);
-            Changed();
+            RaiseStackChanged();
             mdl.InitAsync();
         }
 
@@ -31,7 +31,7 @@ namespace SourceTree.ViewModel
                 return null;
             var top = _stack[_stack.Count - 1];
             _stack.RemoveAt(_stack.Count - 1);
-            Changed();
+            RaiseStackChanged();
             return top;
         }
 
@@ -39,7 +39,7 @@ namespace SourceTree.ViewModel
 
         public bool IsDialogTopOfTheStack(AbstractDialogViewModel mdl) => mdl != null && ReferenceEquals(PeekDialog(), mdl);
 
-        private void Changed()
+        private void RaiseStackChanged()
         {
             this.RaisePropertyChanged(nameof(CurrentVM));
             this.RaisePropertyChanged(nameof(HasDialog));

@@ -135,7 +135,7 @@ namespace SourceTree.ViewModel.Bookmarks
                 BookmarkManager.Bookmarks.Remove(node);
             folder.AddChild(node);
             folder.IsExpanded = true;
-            Changed();
+            SaveAndRefresh();
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace SourceTree.ViewModel.Bookmarks
             node.Parent.Children.Remove(node);
             node.Parent = null;
             BookmarkManager.Bookmarks.Add(node);
-            Changed();
+            SaveAndRefresh();
         }
 
         public void FinishRename(TreeViewNode node, string name)
@@ -158,7 +158,7 @@ namespace SourceTree.ViewModel.Bookmarks
             if (!string.IsNullOrWhiteSpace(name))
                 node.Name = name.Trim();
             node.IsEditing = false;
-            Changed();
+            SaveAndRefresh();
         }
 
         /// <summary>
@@ -184,11 +184,11 @@ namespace SourceTree.ViewModel.Bookmarks
             folder.IsSelected = true;
             folder.IsEditing = true;
             SelectedFolder = folder;
-            Changed();
+            SaveAndRefresh();
             OnFolderCreated?.Invoke(this, EventArgs.Empty);
         }
 
-        private void Changed()
+        private void SaveAndRefresh()
         {
             BookmarkManager.SaveBookmarks();
             this.RaisePropertyChanged(nameof(Items));
