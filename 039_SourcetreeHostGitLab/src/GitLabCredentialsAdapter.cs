@@ -4,7 +4,7 @@ using System.Composition;
 using System.Threading.Tasks;
 using GitLabApiClient;
 using Microsoft.Extensions.Logging;
-using Sourcetree.Api.Account.Basic;
+using SourceTree.Api.Account.Basic;
 using Sourcetree.Api.Account.Pat;
 using SourceTree.Accounts;
 using SourceTree.Api.Host;

@@ -41,6 +41,8 @@ namespace HostServer
                 BitbucketServer.Map(web, Store);
                 Analytics.Map(web, Store);
                 EventGateway.Map(web, Store);
+                GitLab.Map(web, Store);
+                AzureDevOps.Map(web, Store);
                 web.StartAsync().GetAwaiter().GetResult();
                 Url = web.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/');
                 app = web;

@@ -10,7 +10,7 @@ namespace SourceTree.Utils
 		/// <summary>
 		/// Items is kept exactly as passed, so a lazy sequence is enumerated per read.
 		/// </summary>
-		public PaginatedCollection(IEnumerable<T> items, bool hasMore)
+		public PaginatedCollection(IEnumerable<T> items, bool hasMore = false)
 		{
 			Items = items;
 			HasMore = hasMore;

@@ -240,12 +240,9 @@ namespace Sourcetree.Host.Msft.TeamServices
             }
         }
 
-        /// <summary>
-        /// baseUri is ignored and an empty base URL is passed on.
-        /// </summary>
         public IScmHostInstance CreateScmInstance(Uri baseUri, Protocol protocol)
         {
-            return CreateScmInstance(string.Empty, protocol);
+            return CreateScmInstance(baseUri.AbsoluteUri, protocol);
         }
 
         public async Task<HostCallResult<IUserCredentials>> GetCurrentUserDetails(IAccount account)
@@ -389,22 +386,22 @@ namespace Sourcetree.Host.Msft.TeamServices
         {
             if (repo != null)
             {
-                return new HostedRepo(account: account,
+                return new HostedRepo(acc: account,
                                name:repo.Name,
-                               fullName:repo.Name,
-                               dvcs: "git",
+                               slug:repo.Name,
+                               scmId: "git",
                                remoteName: "origin",
-                               cloneUrlHttps: repo.RemoteUrl,
-                               cloneUrlHttp: repo.RemoteUrl,
-                               cloneUrlSsh:repo.SshUrl,
+                               webUrl: repo.RemoteUrl,
+                               httpsUrl: repo.RemoteUrl,
+                               sshUrl:repo.SshUrl,
                                repo.ProjectReference.Name,
                                repo.ProjectReference.Name,
                                null,
                                string.Empty,
                                isPrivate:false,
-                               parentCloneUrlHttps:null,
-                               description:null,
-                               status:null
+                               displayName:null,
+                               iconURL:null,
+                               language:null
                                );
             }
 

@@ -18,6 +18,11 @@ namespace Sourcetree.Host.Msft.TeamServices
             return GenerateFromBaseException(message, exception, account);
         }
 
+        public bool CanRetry(Exception exception, IAccount account)
+        {
+            return false;
+        }
+
         private RestApiException GenerateFromBaseException(string message, Exception exception, IAccount account)
         {
             BaseExceptionWrapper baseExceptionWrapper = new BaseExceptionWrapper(exception);

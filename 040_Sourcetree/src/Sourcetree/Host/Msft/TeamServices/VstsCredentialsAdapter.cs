@@ -33,7 +33,7 @@ namespace Sourcetree.Host.Msft.TeamServices
         private ILogger Logger { get; } = ApplicationLogging.CreateLogger<VstsCredentialsAdapter>();
 
         [ImportingConstructor]
-        public VstsCredentialsAdapter(ISecretManager secretManager)
+        public VstsCredentialsAdapter([Import("windowscredentialmanager")] ISecretManager secretManager)
         {
             _secretManager = secretManager ?? throw new ArgumentNullException(nameof(secretManager));
         }

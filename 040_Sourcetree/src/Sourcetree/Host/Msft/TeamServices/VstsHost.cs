@@ -13,10 +13,9 @@ namespace Sourcetree.Host.Msft.TeamServices
 {
     /// <summary>
     /// Exported under several contracts, including the "vsts" name, so the container can resolve it
-    /// as a generic host, as a single-instance host or by name.
+    /// as a generic host or by name.
     /// </summary>
     [Export(typeof(IHost))]
-    [Export(typeof(ISingleInstanceHost))]
     [Export(typeof(IScmHost))]
     [Export("vsts", typeof(IScmHost))]
     public class VstsHost : AbstractMsftHost
