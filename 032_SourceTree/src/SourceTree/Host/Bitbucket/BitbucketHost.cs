@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Sourcetree.Api.Account.APIToken;
 using SourceTree.Configuration;
 using SourceTree.Exceptions;
-using SourceTree.Http;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Utils;
@@ -32,6 +31,7 @@ using BitbucKit.Net.Refit;
 using SourceTree.Localisation;
 using Refit;
 using BitbucKit.Net.Api.Model.TwoZero;
+using Repository = BitbucKit.Net.Api.Model.TwoZero.Repository;
 
 namespace SourceTree.Host.Bitbucket
 {
@@ -42,7 +42,7 @@ namespace SourceTree.Host.Bitbucket
 	[Export(typeof(ISingleInstanceHost))]
 	[Export(typeof(IScmHost))]
 	[Export("bitbucket", typeof(IScmHost))]
-	public class BitbucketHost : IScmHost
+	public class BitbucketHost : IScmHost, ISingleInstanceHost
 	{
         #region  Fields
 
@@ -488,7 +488,7 @@ namespace SourceTree.Host.Bitbucket
 						name, null, null,
 						null, null,
 						null, null,
-						isPrivate,null, null, null);
+						isPrivate,null, null);
 
 				var result = await client.RepositoriesClient.Post(UserAgent, owner, name, newRepository);
 
@@ -811,7 +811,7 @@ namespace SourceTree.Host.Bitbucket
 
 		public Uri GetProjectAvatarUri(IEnumerable<RepositoryRemoteProjectLink> remoteLinks)
 		{
-			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Project && !string.IsNullOrEmpty(l.Identifier));
+			var avatarProjectLink = remoteLinks.EmptyIfNull().FirstOrDefault(l => l.Type == RemoteProjectLinkType.Bitbucket && !string.IsNullOrEmpty(l.Identifier));
 
 			if (avatarProjectLink == null) return null;
 
