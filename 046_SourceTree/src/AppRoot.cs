@@ -522,7 +522,7 @@ namespace SourceTree
 					if ( arg.StartsWith( "sourcetree://cloneRepo/", StringComparison.OrdinalIgnoreCase ) )
 						arg = arg.Substring( 23 );
 					else if ( arg.StartsWith( "github-windows://openRepo/", StringComparison.OrdinalIgnoreCase ) )
-						arg = arg.Substring( 22 );
+						arg = arg.Substring( 26 );
 
 					if ( !IsAllowedExternalCloneScheme( arg ) )
 					{
@@ -837,7 +837,7 @@ namespace SourceTree
 				var repoLink = args[1];
 				if ( RepositoryTabContainerViewModel != null ) RepositoryTabContainerViewModel.AddCloneNew( repoLink );
 			}
-			else if ( instanceCommandString.Equals( InstanceCommands.InstanceCloneWithLinkCommand ) && args.Count > 1 )
+			else if ( instanceCommandString.Equals( InstanceCommands.InstanceCloneWithLinkCommand ) && args.Count > 2 )
 			{
 				if ( Application.Current.MainWindow != null ) Application.Current.MainWindow.Activate();
 

@@ -25,6 +25,7 @@ namespace SourceTree.Localisation
         public static string BasicAuthUnableToFindSecret { get; } = "Unable to find the password";
         public static string Branch { get; } = "Branch";
         public static string Cancel { get; } = "Cancel";
+        public static string Close { get; } = "Close";
         public static string CancelButton { get; } = "Cancel";
         public static string CheckForUpdates { get; } = "Check for Updates";
         public static string CheckingSubmodules { get; } = "Checking submodules...";

@@ -27,6 +27,7 @@ namespace SourceTree.Localisation
         public static string CheckoutUrlLocalBranchExistsTitle { get; } = "Local branch exists";
         public static string ClickHereForMoreDetails { get; } = "Click here for more details.";
         public static string CloneCheckingSource { get; } = "Checking source...";
+        public static string CommandFailedFormat { get; } = "{0} failed with exit code {1}.";
         public static string CloneDirErrorMsg { get; } = "Could not create the folder {0}: {1}";
         public static string CloneDirErrorTitle { get; } = "Unable to create folder";
         public static string CloneDirNotEmptyMsg { get; } = "The folder {0} is not empty.";

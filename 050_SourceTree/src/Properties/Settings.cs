@@ -91,6 +91,14 @@ namespace SourceTree.Properties
         [UserScopedSetting] public bool SuppressWarningsOnHgAttic { get => (bool)this[nameof(SuppressWarningsOnHgAttic)]; set => this[nameof(SuppressWarningsOnHgAttic)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool UseFixedWidthCommitFont { get => (bool)this[nameof(UseFixedWidthCommitFont)]; set => this[nameof(UseFixedWidthCommitFont)] = value; }
         [UserScopedSetting] public bool WindowsCredentialsManagerSecretMigrationDone { get => (bool)this[nameof(WindowsCredentialsManagerSecretMigrationDone)]; set => this[nameof(WindowsCredentialsManagerSecretMigrationDone)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string DiffCustomCmd { get => (string)this[nameof(DiffCustomCmd)]; set => this[nameof(DiffCustomCmd)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string DiffToolArgs { get => (string)this[nameof(DiffToolArgs)]; set => this[nameof(DiffToolArgs)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string DiffToolPath { get => (string)this[nameof(DiffToolPath)]; set => this[nameof(DiffToolPath)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string MergeCustomArgs { get => (string)this[nameof(MergeCustomArgs)]; set => this[nameof(MergeCustomArgs)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string MergeCustomCmd { get => (string)this[nameof(MergeCustomCmd)]; set => this[nameof(MergeCustomCmd)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string MergeToolArgs { get => (string)this[nameof(MergeToolArgs)]; set => this[nameof(MergeToolArgs)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string MergeToolPath { get => (string)this[nameof(MergeToolPath)]; set => this[nameof(MergeToolPath)] = value; }
+        [UserScopedSetting] public StringCollection UserPickedApps { get => (StringCollection)this[nameof(UserPickedApps)]; set => this[nameof(UserPickedApps)] = value; }
         [UserScopedSetting] public DateTime AasLastSubmitted { get => (DateTime)this[nameof(AasLastSubmitted)]; set => this[nameof(AasLastSubmitted)] = value; }
     }
 }
