@@ -7,9 +7,9 @@ using System.Threading;
 namespace SourceTree.Repositories
 {
 	/// <summary>
-	/// Watches each repository folder and raises one RepoUpdated per burst of file events: changes
-	/// inside the .git/.hg folder update the log (the index and dirstate the working copy too),
-	/// changes elsewhere the working copy unless the repository's filter ignores the file.
+	/// Watches each repository folder and raises one RepoUpdated per burst of the file events its
+	/// filter keeps: changes inside the .git/.hg folder update the log (the index and dirstate the
+	/// working copy), changes elsewhere the working copy.
 	/// </summary>
 	public class RepoMonitor : IRepoMonitor
 	{
@@ -126,9 +126,7 @@ namespace SourceTree.Repositories
 					return;
 				var parts = Path.GetRelativePath(_path, fullPath).Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 				var inStore = parts[0] == ".git" || parts[0] == ".hg";
-				if (inStore && parts.Length == 1)
-					return;
-				if (!inStore && _ignore != null && _ignore(fullPath))
+				if (inStore && parts.Length == 1 || Ignored(fullPath))
 					return;
 				var wcFile = !inStore || parts.Length == 2 && (parts[1] == "index" || parts[1] == "dirstate");
 				lock (this)
@@ -137,6 +135,18 @@ namespace SourceTree.Repositories
 					_pending.WorkingCopyUpdated |= wcFile;
 					_pending.LogUpdated |= inStore && !wcFile;
 					_timer.Change(Quiet, Timeout.InfiniteTimeSpan);
+				}
+			}
+
+			private bool Ignored(string fullPath)
+			{
+				try
+				{
+					return _ignore != null && _ignore(fullPath);
+				}
+				catch (Exception)
+				{
+					return false;
 				}
 			}
 
