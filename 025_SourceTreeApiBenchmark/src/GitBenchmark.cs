@@ -21,7 +21,7 @@ namespace SourceTree.Api.Benchmark
         {
             // A null repository and a non-git one are rejected the same way, so every benchmark
             // step can assume git handler calls are valid.
-            if (repo == null || repo.RepoType != Repository.VCS.Git)
+            if (repo == null || repo.RepoType != RepoType.Git)
                 throw new ArgumentException("Repository must be using git");
 
             _repo = repo;
@@ -98,8 +98,8 @@ namespace SourceTree.Api.Benchmark
                         // getting hardware info
                         progress.Report(new BenchmarkProgress(90, "Getting hardware stats"));
                         // The WMI queries run after all git steps, so their cost never enters any
-                        // git timing.
-                        benchmarkResult.HardwareStats = HardwareInfoProvider.GetHardwareBenchmark().ToList();
+                        // git timing. WMI answers only on Windows; elsewhere there are no hardware stats.
+                        benchmarkResult.HardwareStats = (OperatingSystem.IsWindows() ? HardwareInfoProvider.GetHardwareBenchmark() : Enumerable.Empty<IBenchmarkStat>()).ToList();
 
                         progress.Report(new BenchmarkProgress(100, "Finished"));
 
