@@ -34,9 +34,6 @@ namespace SourceTree.Tests.Composition
         [Export] public IInteractionsManager Interactions => Empty.Of<IInteractionsManager>();
         [Export] public IWebManager Web => Empty.Of<IWebManager>();
         [Export] public IDownloadManager Downloads => Empty.Of<IDownloadManager>();
-        [Export] public IApplicationManager Applications => Empty.Of<IApplicationManager>();
-        [Export] public IFailureHandler FailureHandler => Empty.Of<IFailureHandler>();
-        [Export] public ISshKeyManager SshKeys => Empty.Of<ISshKeyManager>();
     }
 
     /// <summary>
