@@ -98,7 +98,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>A submission service that keeps what the analytics manager hands it.</summary>
-    [Export(typeof(IAnalyticsSubmissionService))]
+    [Export(typeof(IAnalyticsSubmissionService)), PartNotDiscoverable]
     public class RecordingSubmitter : IAnalyticsSubmissionService
     {
         public static HostSystemStateInformation State;

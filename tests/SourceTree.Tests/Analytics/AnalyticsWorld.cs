@@ -55,7 +55,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>Runs short delays (the 2 s heartbeat start) and records the long ones (reschedules) without running them.</summary>
-    [Export(typeof(IDispatcher))]
+    [Export(typeof(IDispatcher)), PartNotDiscoverable]
     public class TestDispatcher : IDispatcher
     {
         public static readonly ConcurrentQueue<TimeSpan> Delays = new ConcurrentQueue<TimeSpan>();
@@ -76,6 +76,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>The application's WPF-side managers the analytics parts import, and the composition as 037 builds it.</summary>
+    [PartNotDiscoverable]
     public class AnalyticsWorld
     {
         public const string Email = "alice@example.com";
