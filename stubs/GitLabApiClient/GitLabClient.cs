@@ -39,7 +39,7 @@ namespace GitLabApiClient
         /// <summary>Trades a user name and password for an OAuth token (POST /oauth/token at the server's root) and uses it from then on.</summary>
         public async Task<AccessTokenResponse> LoginAsync(string username, string password, string scope = "api")
         {
-            var root = new Uri(new Uri(HostUrl), "/oauth/token");
+            var root = new Uri(new Uri(HostUrl), "../../oauth/token");
             var body = new AccessTokenRequest { GrantType = "password", Username = username, Password = password, Scope = scope };
             var response = await Send(new HttpRequestMessage(HttpMethod.Post, root) { Content = Json(body) });
             var token = JsonConvert.DeserializeObject<AccessTokenResponse>(response);
