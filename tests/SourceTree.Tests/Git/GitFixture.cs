@@ -124,7 +124,10 @@ namespace SourceTree.Tests.Git
         }
     }
 
-    [CollectionDefinition("git")]
+    /// <summary>
+    /// Runs apart from the other tests: composing Git saves the program's settings, which other tests read back.
+    /// </summary>
+    [CollectionDefinition("git", DisableParallelization = true)]
     public class GitCollection : ICollectionFixture<GitFixture>
     {
     }
