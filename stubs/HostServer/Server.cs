@@ -39,8 +39,12 @@ namespace HostServer
                 var web = builder.Build();
                 BitbucketCloud.Map(web, Store);
                 BitbucketServer.Map(web, Store);
+                GitHubEnterprise.Map(web, Store);
+                OAuth.Map(web, Store);
                 Analytics.Map(web, Store);
                 EventGateway.Map(web, Store);
+                GitLab.Map(web, Store);
+                AzureDevOps.Map(web, Store);
                 web.StartAsync().GetAwaiter().GetResult();
                 Url = web.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/');
                 app = web;

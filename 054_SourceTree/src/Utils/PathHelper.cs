@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SourceTree.Utils
@@ -5,15 +6,15 @@ namespace SourceTree.Utils
     public static class PathHelper
     {
         /// <summary>
-        /// Writes a path with this system's directory separator and without a trailing one; an empty path stays empty.
+        /// A leading "~" becomes the user's home folder and separators become the platform's own
+        /// (backslashes on Windows); an empty path stays empty.
         /// </summary>
         public static string StandardisePath(string path)
         {
-            if (string.IsNullOrEmpty(path))
-                return path;
-
-            string standard = path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
-            return standard.Length > 1 ? standard.TrimEnd(Path.DirectorySeparatorChar) : standard;
+            if (string.IsNullOrEmpty(path)) return path;
+            if (path.StartsWith("~"))
+                path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + path.Substring(1);
+            return path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
         }
     }
 }
