@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SourceTree.Tests.Analytics
 {
-    [Collection("Analytics")]
+    [Collection("User config")]
     public class AnalyticsTests
     {
         private static readonly string Hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(AnalyticsWorld.Email))).ToLowerInvariant();
@@ -98,7 +98,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>A submission service that keeps what the analytics manager hands it.</summary>
-    [Export(typeof(IAnalyticsSubmissionService))]
+    [Export(typeof(IAnalyticsSubmissionService)), PartNotDiscoverable]
     public class RecordingSubmitter : IAnalyticsSubmissionService
     {
         public static HostSystemStateInformation State;

@@ -27,11 +27,6 @@ using Action = System.Action;
 
 namespace SourceTree.Tests.Analytics
 {
-    [CollectionDefinition("Analytics", DisableParallelization = true)]
-    public class AnalyticsCollection
-    {
-    }
-
     /// <summary>Interface double: members answer from Answers by name, properties keep what is set, the rest give defaults.</summary>
     public class Double<T> : DispatchProxy
     {
@@ -55,7 +50,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>Runs short delays (the 2 s heartbeat start) and records the long ones (reschedules) without running them.</summary>
-    [Export(typeof(IDispatcher))]
+    [Export(typeof(IDispatcher)), PartNotDiscoverable]
     public class TestDispatcher : IDispatcher
     {
         public static readonly ConcurrentQueue<TimeSpan> Delays = new ConcurrentQueue<TimeSpan>();
@@ -76,6 +71,7 @@ namespace SourceTree.Tests.Analytics
     }
 
     /// <summary>The application's WPF-side managers the analytics parts import, and the composition as 037 builds it.</summary>
+    [PartNotDiscoverable]
     public class AnalyticsWorld
     {
         public const string Email = "alice@example.com";

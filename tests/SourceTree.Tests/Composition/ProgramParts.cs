@@ -37,6 +37,11 @@ namespace SourceTree.Tests.Composition
         [Export] public IApplicationManager Applications => Empty.Of<IApplicationManager>();
         [Export] public IFailureHandler FailureHandler => Empty.Of<IFailureHandler>();
         [Export] public ISshKeyManager SshKeys => Empty.Of<ISshKeyManager>();
+        [Export] public SourceTree.Accounts.IAccountManager Accounts => Empty.Of<SourceTree.Accounts.IAccountManager>();
+        [Export] public SourceTree.Repositories.IRepositoryManager Repositories => Empty.Of<SourceTree.Repositories.IRepositoryManager>();
+        [Export] public SourceTree.Bookmarks.IBookmarkManager Bookmarks => Empty.Of<SourceTree.Bookmarks.IBookmarkManager>();
+        [Export] public SourceTree.CustomActions.ICustomActionsManager CustomActions => Empty.Of<SourceTree.CustomActions.ICustomActionsManager>();
+        [Export] public SourceTree.Onboarding.IOnboardingManager Onboarding => Empty.Of<SourceTree.Onboarding.IOnboardingManager>();
     }
 
     /// <summary>

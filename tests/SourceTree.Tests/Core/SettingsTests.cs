@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SourceTree.Tests.Core
 {
+    [Collection("User config")]
     public class SettingsTests
     {
         [Fact]

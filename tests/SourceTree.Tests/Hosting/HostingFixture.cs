@@ -87,7 +87,7 @@ namespace SourceTree.Tests.Hosting
     {
     }
 
-    [Export(typeof(IWebManager))]
+    [Export(typeof(IWebManager)), PartNotDiscoverable]
     public class StandInWebManager : IWebManager
     {
         public string HostUserAgent => "SourceTree-Tests";
@@ -103,7 +103,7 @@ namespace SourceTree.Tests.Hosting
     }
 
     /// <summary>Nobody answers a prompt in a test.</summary>
-    [Export(typeof(IInteractionsManager))]
+    [Export(typeof(IInteractionsManager)), PartNotDiscoverable]
     public class StandInInteractionsManager : IInteractionsManager
     {
         public AuthenticationDetails PromptForUsernameAndSecret(string title, string message) => new AuthenticationDetails();
