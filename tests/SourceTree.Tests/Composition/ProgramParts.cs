@@ -34,6 +34,10 @@ namespace SourceTree.Tests.Composition
         [Export] public IInteractionsManager Interactions => Empty.Of<IInteractionsManager>();
         [Export] public IWebManager Web => Empty.Of<IWebManager>();
         [Export] public IDownloadManager Downloads => Empty.Of<IDownloadManager>();
+        [Export] public SourceTree.Accounts.IAccountManager Accounts => Empty.Of<SourceTree.Accounts.IAccountManager>();
+        [Export] public SourceTree.Repositories.IRepositoryManager Repositories => Empty.Of<SourceTree.Repositories.IRepositoryManager>();
+        [Export] public SourceTree.CustomActions.ICustomActionsManager CustomActions => Empty.Of<SourceTree.CustomActions.ICustomActionsManager>();
+        [Export] public SourceTree.Onboarding.IOnboardingManager Onboarding => Empty.Of<SourceTree.Onboarding.IOnboardingManager>();
     }
 
     /// <summary>
