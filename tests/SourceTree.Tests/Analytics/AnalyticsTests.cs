@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SourceTree.Tests.Analytics
 {
-    [Collection("Analytics")]
+    [Collection("User config")]
     public class AnalyticsTests
     {
         private static readonly string Hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(AnalyticsWorld.Email))).ToLowerInvariant();

@@ -27,11 +27,6 @@ using Action = System.Action;
 
 namespace SourceTree.Tests.Analytics
 {
-    [CollectionDefinition("Analytics", DisableParallelization = true)]
-    public class AnalyticsCollection
-    {
-    }
-
     /// <summary>Interface double: members answer from Answers by name, properties keep what is set, the rest give defaults.</summary>
     public class Double<T> : DispatchProxy
     {
