@@ -206,8 +206,8 @@ namespace SourceTree.Accounts
                 return null;
             }
 
-            // For a valid basic account this yields one key, the account id. Ids come from
-            // Username through BasicAuthCredentials.Id.
+            // For a valid basic account this yields one key, the account id, made from the
+            // username and the host's domain.
             return new List<string>() { account.Id };
         }
 

@@ -4,13 +4,10 @@ namespace SourceTree.Model
     using Web;
 
     /// <summary>
-    /// Base for the credentials of one user under one authentication scheme; the id is the
-    /// username until the host reports its own.
+    /// Base for the credentials of one user under one authentication scheme.
     /// </summary>
     public abstract class AbstractUserCredentials : IUserCredentials
     {
-        private string _id;
-
         protected AbstractUserCredentials(string username, IAuthenticationScheme authenticationScheme)
         {
             this.Username = username;
@@ -29,11 +26,10 @@ namespace SourceTree.Model
 
         public IAuthenticationScheme AuthenticationScheme { get; }
 
-        public string Id
-        {
-            get => this._id ?? this.Username;
-            set => this._id = value;
-        }
+        /// <summary>
+        /// The host's own id for the user, once the host has reported it.
+        /// </summary>
+        public string Id { get; set; }
 
         public abstract object Clone();
 
