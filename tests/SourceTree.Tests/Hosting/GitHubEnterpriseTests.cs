@@ -1,11 +1,14 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SourceTree.Api.Host;
 using SourceTree.Api.Host.Model;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Exceptions;
 using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Utils;
+using SourceTree.ViewModel.Hosted;
 using Xunit;
 
 namespace SourceTree.Tests.Hosting
@@ -55,6 +58,27 @@ namespace SourceTree.Tests.Hosting
             var org = (await Host.ListGroupingsForUser(new HostingRepoListParams(account), null)).Result.Items.Single();
             var tool = (await HostingFixture.Page(account, org, 1)).Items.Single();
             Assert.Equal(("tool", "ghe-org", true, $"{_f.Url}/ghe-org/tool.git"), (tool.Name, tool.Group, tool.IsPrivate, tool.HttpsCloneUrl));
+        }
+
+        [Fact]
+        public async Task TheHostedProjectsListGetsEveryPageOfOwnFollowedAndOrganisationRepositoriesUntilTheCallbackStops()
+        {
+            _f.Store.AddUser("ghe-eve", "pw-eve").Follows.Add("ghe-org2/watched");
+            var account = _f.AddAccount(Host, _f.Url + "/", "ghe-eve", "pw-eve");
+            for (var i = 0; i < 31; i++) _f.Store.AddRepo("ghe-eve", "own" + i);
+            _f.Store.AddGroup("ghe-org2", "Org", "ghe-eve");
+            _f.Store.AddRepo("ghe-org2", "watched");
+            _f.Store.AddRepo("ghe-org2", "other");
+            var handler = new HostingHandler(null, null, _f.Exports.GetExportedValue<IHostManager>());
+
+            var pages = new List<string[]>();
+            Assert.True(await handler.GetRepositories(new HostingRepoListParams(account), (p, r) => { pages.Add(r.Result.Select(x => x.Name).ToArray()); return true; }));
+            Assert.Equal(new[] { 30, 1, 1, 2 }, pages.Select(p => p.Length));
+            Assert.Equal(new[] { "watched" }, pages[2]);
+
+            var calls = 0;
+            Assert.False(await handler.GetRepositories(new HostingRepoListParams(account), (p, r) => ++calls < 0));
+            Assert.Equal(1, calls);
         }
 
         [Fact]
