@@ -33,24 +33,21 @@ namespace SourceTree.Tests.Composition
         [Fact]
         public async Task PartWhoseImportHasNoExport_FailsCompositionWithTheReason()
         {
-            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "SourceTree.Tests.BrokenPart.dll");
-            var builder = new PersistedAssemblyBuilder(new AssemblyName("SourceTree.Tests.BrokenPart"), typeof(object).Assembly);
-            var module = builder.DefineDynamicModule("SourceTree.Tests.BrokenPart");
-            var missing = module.DefineType("IMissingService", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
-            var part = module.DefineType("BrokenPart", TypeAttributes.Public);
-            part.SetCustomAttribute(new CustomAttributeBuilder(typeof(ExportAttribute).GetConstructor(Type.EmptyTypes), Array.Empty<object>()));
-            var ctor = part.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { missing });
-            ctor.SetCustomAttribute(new CustomAttributeBuilder(typeof(ImportingConstructorAttribute).GetConstructor(Type.EmptyTypes), Array.Empty<object>()));
-            var il = ctor.GetILGenerator();
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
-            il.Emit(OpCodes.Ret);
-            var root = module.DefineType("Root", TypeAttributes.Public);
-            root.DefineDefaultConstructor(MethodAttributes.Public);
-            missing.CreateType();
-            part.CreateType();
-            root.CreateType();
-            builder.Save(path);
+            var path = PartAssembly.Save(Directory.CreateTempSubdirectory().FullName, "SourceTree.Tests.BrokenPart", module =>
+            {
+                var missing = module.DefineType("IMissingService", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+                var part = module.DefineType("BrokenPart", TypeAttributes.Public);
+                part.SetCustomAttribute(PartAssembly.Attribute<ExportAttribute>());
+                var ctor = part.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { missing });
+                ctor.SetCustomAttribute(PartAssembly.Attribute<ImportingConstructorAttribute>());
+                var il = ctor.GetILGenerator();
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Call, typeof(object).GetConstructor(Type.EmptyTypes));
+                il.Emit(OpCodes.Ret);
+                var root = module.DefineType("Root", TypeAttributes.Public);
+                root.DefineDefaultConstructor(MethodAttributes.Public);
+                return new[] { missing, part, root };
+            });
 
             var output = new StringWriter();
             var console = Console.Out;

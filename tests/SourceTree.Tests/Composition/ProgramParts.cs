@@ -1,12 +1,20 @@
+using System;
 using System.ComponentModel.Composition;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading.Tasks;
 using Sourcetree.Composition.VSMef.Net471;
+using SourceTree.Accounts;
 using SourceTree.Applications;
+using SourceTree.Bookmarks;
 using SourceTree.Configuration;
+using SourceTree.CustomActions;
 using SourceTree.Diagnostics;
 using SourceTree.Download;
 using SourceTree.Notifications;
+using SourceTree.Onboarding;
+using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.Security;
 using SourceTree.Tests.Git;
@@ -24,26 +32,22 @@ namespace SourceTree.Tests.Composition
     }
 
     /// <summary>
-    /// The services only the desktop program (the WPF folders) exports, standing in for them when the
-    /// program's non-WPF assemblies are composed.
-    /// </summary>
-    public class DesktopServiceStandIns
-    {
-        [Export] public INotificationsManager Notifications => Empty.Of<INotificationsManager>();
-        [Export] public IDispatcher Dispatcher => Empty.Of<IDispatcher>();
-        [Export] public IInteractionsManager Interactions => Empty.Of<IInteractionsManager>();
-        [Export] public IWebManager Web => Empty.Of<IWebManager>();
-        [Export] public IDownloadManager Downloads => Empty.Of<IDownloadManager>();
-        [Export] public IApplicationManager Applications => Empty.Of<IApplicationManager>();
-        [Export] public IFailureHandler FailureHandler => Empty.Of<IFailureHandler>();
-        [Export] public ISshKeyManager SshKeys => Empty.Of<ISshKeyManager>();
-    }
-
-    /// <summary>
-    /// Imports as AppRoot does; composed from the assemblies beside the test assembly.
+    /// Imports as AppRoot does. Composed by 037 from a folder as the program's: the program assemblies of the test
+    /// folder (not the test assembly, whose parts are other tests' doubles) and a part assembly made here holding the
+    /// root and stand-ins for the services only the desktop program (the WPF folders) exports.
     /// </summary>
     public class ProgramRoot
     {
+        private static readonly Type[] DesktopServices =
+        {
+            typeof(INotificationsManager), typeof(IDispatcher), typeof(IInteractionsManager), typeof(IWebManager),
+            typeof(IDownloadManager), typeof(IApplicationManager), typeof(IFailureHandler), typeof(ISshKeyManager),
+            typeof(IAccountManager), typeof(IRepositoryManager), typeof(IBookmarkManager), typeof(ICustomActionsManager),
+            typeof(IOnboardingManager)
+        };
+
+        private static readonly Lazy<Type> RootType = new Lazy<Type>(MakeRootAssembly);
+
         [Import]
         public IConfigurationManager ConfigurationManager { get; private set; }
 
@@ -54,16 +58,61 @@ namespace SourceTree.Tests.Composition
         /// Exported in the System.Composition style (the two imports above: System.ComponentModel.Composition).
         /// </summary>
         [Import("apitoken")]
-        public SourceTree.Accounts.IRemoteHostAuthenticationManager ApiTokenAuthentication { get; private set; }
+        public IRemoteHostAuthenticationManager ApiTokenAuthentication { get; private set; }
 
         public static string CacheFolder => Path.GetDirectoryName(System.Configuration.ConfigurationManager
             .OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath);
 
         public static async Task<ProgramRoot> Compose()
         {
-            var root = new ProgramRoot();
+            var root = (ProgramRoot)Activator.CreateInstance(RootType.Value);
             Assert.True(await new VSMefCompositionManager().Compose(root));
             return root;
+        }
+
+        private static Type MakeRootAssembly()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                if (Path.GetFileName(file) != "SourceTree.Tests.dll")
+                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var path = PartAssembly.Save(folder, "SourceTree.Tests.ProgramRoot", module =>
+            {
+                var root = module.DefineType("ProgramRoot", TypeAttributes.Public, typeof(ProgramRoot));
+                root.DefineDefaultConstructor(MethodAttributes.Public);
+                var standIns = module.DefineType("DesktopServiceStandIns", TypeAttributes.Public);
+                standIns.DefineDefaultConstructor(MethodAttributes.Public);
+                foreach (var service in DesktopServices)
+                {
+                    var get = standIns.DefineMethod("get_" + service.Name, MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig, service, Type.EmptyTypes);
+                    var il = get.GetILGenerator();
+                    il.Emit(OpCodes.Call, typeof(Empty).GetMethod(nameof(Empty.Of)).MakeGenericMethod(service));
+                    il.Emit(OpCodes.Ret);
+                    var property = standIns.DefineProperty(service.Name, PropertyAttributes.None, service, null);
+                    property.SetGetMethod(get);
+                    property.SetCustomAttribute(PartAssembly.Attribute<ExportAttribute>());
+                }
+                return new[] { root, standIns };
+            });
+            return Assembly.LoadFrom(path).GetType("ProgramRoot");
+        }
+    }
+
+    internal static class PartAssembly
+    {
+        public static CustomAttributeBuilder Attribute<T>() where T : Attribute => new CustomAttributeBuilder(typeof(T).GetConstructor(Type.EmptyTypes), Array.Empty<object>());
+
+        /// <summary>
+        /// Saves an assembly of the types define adds and returns (each is completed here) to folder and returns its path.
+        /// </summary>
+        public static string Save(string folder, string name, Func<ModuleBuilder, TypeBuilder[]> define)
+        {
+            var builder = new PersistedAssemblyBuilder(new AssemblyName(name), typeof(object).Assembly);
+            foreach (var type in define(builder.DefineDynamicModule(name)))
+                type.CreateType();
+            var path = Path.Combine(folder, name + ".dll");
+            builder.Save(path);
+            return path;
         }
     }
 }
