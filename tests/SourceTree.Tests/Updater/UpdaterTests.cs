@@ -15,8 +15,8 @@ namespace SourceTree.Tests.Updater
         {
             var root = await ProgramRoot.Compose();
             var settings = root.ConfigurationManager;
-            var before = (settings.GetSettingValue("DefaultFullName", string.Empty), settings.GetSettingValue("ApplicationVersion", string.Empty));
             var userConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
+            var found = File.Exists(userConfig) ? File.ReadAllBytes(userConfig) : null;
             var previous = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(userConfig)), "3.4.32.0");
             try
             {
@@ -36,9 +36,9 @@ namespace SourceTree.Tests.Updater
             finally
             {
                 Directory.Delete(previous, true);
-                settings.SetSettingValue("DefaultFullName", before.Item1);
-                settings.SetSettingValue("ApplicationVersion", before.Item2);
-                settings.SaveSettings();
+                if (found == null) File.Delete(userConfig);
+                else File.WriteAllBytes(userConfig, found);
+                settings.ReloadSettings();
             }
         }
 
