@@ -6,11 +6,9 @@ using System.Reflection.Emit;
 using System.Threading.Tasks;
 using Sourcetree.Composition.VSMef.Net471;
 using SourceTree.Accounts;
-using SourceTree.Applications;
 using SourceTree.Bookmarks;
 using SourceTree.Configuration;
 using SourceTree.CustomActions;
-using SourceTree.Diagnostics;
 using SourceTree.Download;
 using SourceTree.Notifications;
 using SourceTree.Onboarding;
@@ -41,8 +39,7 @@ namespace SourceTree.Tests.Composition
         private static readonly Type[] DesktopServices =
         {
             typeof(INotificationsManager), typeof(IDispatcher), typeof(IInteractionsManager), typeof(IWebManager),
-            typeof(IDownloadManager), typeof(IApplicationManager), typeof(IFailureHandler), typeof(ISshKeyManager),
-            typeof(IAccountManager), typeof(IRepositoryManager), typeof(IBookmarkManager), typeof(ICustomActionsManager),
+            typeof(IDownloadManager), typeof(IAccountManager), typeof(IRepositoryManager), typeof(IBookmarkManager), typeof(ICustomActionsManager),
             typeof(IOnboardingManager)
         };
 

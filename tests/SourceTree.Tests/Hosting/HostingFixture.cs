@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -42,9 +41,19 @@ namespace SourceTree.Tests.Hosting
             var discovery = PartDiscovery.Combine(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: false), new AttributedPartDiscoveryV1(Resolver.DefaultInstance));
             var catalog = ComposableCatalog.Create(Resolver.DefaultInstance)
                 .AddParts(discovery.CreatePartsAsync(assemblies).GetAwaiter().GetResult())
-                .AddParts(discovery.CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
+                .AddParts(new AttributedPartDiscovery(Resolver.DefaultInstance, isNonPublicSupported: true).CreatePartsAsync(new[] { typeof(StandInWebManager), typeof(StandInInteractionsManager) }).GetAwaiter().GetResult());
             Configuration = CompositionConfiguration.Create(catalog.WithCompositionService());
             Exports = Configuration.CreateExportProviderFactory().CreateExportProvider();
+            PointBitbucketAtTheServer();
+            Exports.GetExportedValue<IConfigurationManager>().SaveSettings();
+        }
+
+        /// <summary>
+        /// The settings are shared with every test that saves or reloads them, so they are set again
+        /// (and saved once) before the hosts are used.
+        /// </summary>
+        private void PointBitbucketAtTheServer()
+        {
             var settings = Exports.GetExportedValue<IConfigurationManager>();
             settings.SetSettingValue("BitbucketHostApiBaseUrl", Url + "/");
             settings.SetSettingValue("BitbucketHostBaseUrl", Url);
@@ -60,7 +69,11 @@ namespace SourceTree.Tests.Hosting
 
         public ISecretManager Secrets => Exports.GetExportedValue<ISecretManager>("windowscredentialmanager");
 
-        public IScmHost Host(string displayName) => Exports.GetExportedValue<IHostManager>().GetHost<IScmHost>(displayName);
+        public IScmHost Host(string displayName)
+        {
+            PointBitbucketAtTheServer();
+            return Exports.GetExportedValue<IHostManager>().GetHost<IScmHost>(displayName);
+        }
 
         /// <summary>An account as the account wizard makes one: the host's instance, the scheme's credentials, the scheme's manager saving the secret.</summary>
         public ScmAccount AddAccount(IScmHost host, string url, string username, string secret)
@@ -87,8 +100,12 @@ namespace SourceTree.Tests.Hosting
     {
     }
 
-    [Export(typeof(IWebManager))]
-    public class StandInWebManager : IWebManager
+    /// <summary>
+    /// Internal and in the System.Composition style, so that only this fixture (which asks for
+    /// non-public parts) composes it, not a composition of the test assembly.
+    /// </summary>
+    [System.Composition.Export(typeof(IWebManager))]
+    internal class StandInWebManager : IWebManager
     {
         public string HostUserAgent => "SourceTree-Tests";
         public string ApplicationUserAgent => "SourceTree-Tests/1.0";
@@ -103,8 +120,8 @@ namespace SourceTree.Tests.Hosting
     }
 
     /// <summary>Nobody answers a prompt in a test.</summary>
-    [Export(typeof(IInteractionsManager))]
-    public class StandInInteractionsManager : IInteractionsManager
+    [System.Composition.Export(typeof(IInteractionsManager))]
+    internal class StandInInteractionsManager : IInteractionsManager
     {
         public AuthenticationDetails PromptForUsernameAndSecret(string title, string message) => new AuthenticationDetails();
         public AuthenticationDetails PromptForSecret(string username, string title, string message) => new AuthenticationDetails();

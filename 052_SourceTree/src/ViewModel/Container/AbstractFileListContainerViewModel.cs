@@ -9,17 +9,12 @@ using SourceTree.CustomActions;
 using SourceTree.Diagnostics;
 using SourceTree.Dvcss;
 using SourceTree.Model;
-using SourceTree.Model.State;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.View;
-using SourceTree.View.Common;
 using SourceTree.View.FileLists;
 using SourceTree.View.Process;
-using SourceTree.ViewModel.DragAndDrop;
 using SourceTree.ViewModel.FileLists;
-using SourceTree.ViewModel.PostflightActions;
-using SourceTree.ViewModel.Process;
 using SourceTree.ViewModel.Repositories;
 using SourceTree.ViewModel.Utils;
 
@@ -40,6 +35,8 @@ public abstract class AbstractFileListContainerViewModel : CommandSink, IFileLis
     public abstract bool IsDisplayingWorkingCopy { get; }
 
     public abstract void RaiseCheckedFileStateChangedEvent();
+
+    public abstract IEnumerable<FileStatusRecord> AllFileRecords();
 
     public abstract void RaiseFileSelectionDoubleClicked(object sender, EventArgs eventArgs);
 
