@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Threading.Tasks;
@@ -32,7 +34,7 @@ namespace SourceTree.Tests.Composition
     /// <summary>
     /// Imports as AppRoot does. Composed by 037 from a folder as the program's: the program assemblies of the test
     /// folder (not the test assembly, whose parts are other tests' doubles) and a part assembly made here holding the
-    /// root and stand-ins for the services only the desktop program (the WPF folders) exports.
+    /// root and stand-ins for those of the desktop program's services that only its WPF folders implement.
     /// </summary>
     public class ProgramRoot
     {
@@ -70,16 +72,22 @@ namespace SourceTree.Tests.Composition
         private static Type MakeRootAssembly()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
+            var programTypes = new List<Type>();
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-                if (Path.GetFileName(file) != "SourceTree.Tests.dll")
-                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            {
+                var name = Path.GetFileName(file);
+                if (name == "SourceTree.Tests.dll") continue;
+                File.Copy(file, Path.Combine(folder, name));
+                if (name.Contains("SourceTree") || name.Contains("Sourcetree") || name.Contains("Atlassian"))
+                    programTypes.AddRange(Assembly.LoadFrom(file).GetTypes());
+            }
             var path = PartAssembly.Save(folder, "SourceTree.Tests.ProgramRoot", module =>
             {
                 var root = module.DefineType("ProgramRoot", TypeAttributes.Public, typeof(ProgramRoot));
                 root.DefineDefaultConstructor(MethodAttributes.Public);
                 var standIns = module.DefineType("DesktopServiceStandIns", TypeAttributes.Public);
                 standIns.DefineDefaultConstructor(MethodAttributes.Public);
-                foreach (var service in DesktopServices)
+                foreach (var service in DesktopServices.Where(s => !programTypes.Any(t => !t.IsAbstract && s.IsAssignableFrom(t))))
                 {
                     var get = standIns.DefineMethod("get_" + service.Name, MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig, service, Type.EmptyTypes);
                     var il = get.GetILGenerator();
