@@ -9,6 +9,12 @@ namespace SourceTree.View.FileLists
 {
     public abstract class AbstractFileListContainerView : UserControl, IFileListContainerView
     {
+        protected AbstractFileListContainerView()
+        {
+            // The container view model answers the file commands raised in its lists.
+            SetBinding(Utils.CommandSinkBinding.CommandSinkProperty, new System.Windows.Data.Binding());
+        }
+
         protected abstract IFileStatusRecord GetFileRecord(DependencyObject dependencyObject);
 
         /// <summary>
