@@ -94,9 +94,11 @@ namespace SourceTree.ViewModel
             IChangeSetViewManager changesetViewManager,
             INotificationsManager notificationsManager, 
             CommitMode commitMode = CommitMode.Auto, 
-            IEnumerable<string> preCheckFiles = null)
+            IEnumerable<string> preCheckFiles = null,
+            IRepositoryTabContainerViewModel repositoryTabContainerViewModel = null)
             : base(repo, completionAction, customActionsManager, schedulerManager, repositoryManager, analyticsDataManager, traceManager, sourceTreeDispatcher, accountManager, failureHandler, dvcsManager, repositoryMonitorManager, fileListViewManager, fileListContainerViewManager, diffViewManager, configurationManager, processDialogViewManager, changesetViewManager, notificationsManager)
         {
+            RepositoryTabContainerViewModel = repositoryTabContainerViewModel;
             if (SourceTree.Properties.Settings.Default.UseFixedWidthCommitFont)
             {
                 _commitTextFontFamily = new FontFamily("Consolas");  // Consolas is MS standard font for Visual Studio
