@@ -28,7 +28,7 @@ namespace SourceTree.Tests.Core
                 Assert.Contains("Ada Lovelace", File.ReadAllText(file));
 
                 Assert.Equal(42, settings.GetSettingValue("NoSuchSetting", 42));
-                Assert.Equal(-1, settings.GetSettingValue("HgWhichOne", -1));
+                Assert.Equal(-1, settings.GetSettingValue("NPSCancelCount", -1));
                 Assert.Equal("fallback", settings.GetSettingValue<string>("ProxyServer", "fallback", string.IsNullOrEmpty));
             }
             finally
