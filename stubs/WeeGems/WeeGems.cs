@@ -9,3 +9,8 @@ namespace WeeGems.Require
 {
     internal static class NamespaceHolder { }
 }
+
+namespace WeeGems.Threading
+{
+    internal static class NamespaceHolder { }
+}

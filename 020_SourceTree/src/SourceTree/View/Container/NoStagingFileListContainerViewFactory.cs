@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using SourceTree.Accounts;
-using SourceTree.Api.Account.Auth;
 using SourceTree.CustomActions;
 using SourceTree.Diagnostics;
 using SourceTree.Dvcss;

@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SourceTree.Model;
-using SourceTree.Model.Monitoring;
 using SourceTree.Utils;
 using SourceTree.View.FileLists;
-using SourceTree.View.Shared;
 using SourceTree.ViewModel.ChangeSets;
 using SourceTree.ViewModel.Container;
 
