@@ -171,6 +171,13 @@ namespace SourceTree.Repo
         public IDvcsFlagNotificationsManager DvcsFlagNotificationsManager { get; }
         public IDvcs Dvcs { get; }
 
+        /// <summary>Pushes the flag notification of the given type this DVCS exports, if any.</summary>
+        public void PushDvcsFlagNotification(Type notificationType)
+        {
+            var notification = DvcsFlagNotificationsManager.GetNotification(notificationType, Dvcs);
+            if (notification != null) NotificationsManager?.PushFlagNotification(notification);
+        }
+
         public IDvcsInstallationConfiguration Configuration => Dvcs.CurrentInstallationConfiguration;
 
         /// <summary>

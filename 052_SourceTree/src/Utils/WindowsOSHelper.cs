@@ -69,6 +69,8 @@ namespace SourceTree.Utils
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
+        public static void OpenWebBrowser(Uri uri, INotificationsManager notificationsManager) => OpenWebBrowser(uri?.ToString(), notificationsManager);
+
         public static void OpenWebBrowser(string url, INotificationsManager notificationsManager)
         {
             try

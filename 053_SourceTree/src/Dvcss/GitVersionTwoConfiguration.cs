@@ -14,6 +14,7 @@ namespace SourceTree.Dvcss
     {
         public const string RequiredGitFlowVersion = "1.9.0";
         public const string EmbeddedVersion = "2.39.1";
+        public const string DefaultFullVersion = EmbeddedVersion;
 
         [ImportingConstructor]
         public GitVersionTwoConfiguration(IConfigurationManager configurationManager) : base(configurationManager)

@@ -492,6 +492,11 @@ namespace SourceTree.Repo
 
         public IRepoProcess GetFlowInitProcess(string path)
         {
+            var flowVersion = GetFlowVersion(path);
+            if (flowVersion <= new Version())
+                PushDvcsFlagNotification(typeof(Notifications.IFlowRequiresInstallationNotification));
+            else if (!IsFlowRecommendedVersionInstalled(flowVersion))
+                PushDvcsFlagNotification(typeof(Notifications.IFlowRequiresUpgradingNotification));
             // NOTE: we don't allow whitespace so nothing needs escaping.
             var prefixes = GetFlowPrefixes(path);
             foreach (var kvp in prefixes)

@@ -24,6 +24,8 @@ namespace SourceTree.Repo
     public partial class RepoHandlerGitOld
     {
         public const string RequiredGitLfsVersion = "2.0.0";
+        public const string BundlesGitLfsVersion = "3.3.0";
+        public const string BundlesGitFlowVersion = "1.12.3";
         private const string RebaseEditorName = "stree_gri";
 
         /// <summary>
@@ -726,7 +728,15 @@ namespace SourceTree.Repo
 
         public bool IsLargeFileSupportRecommendedVersionInstalled(Version version) => version >= new Version(RequiredGitLfsVersion);
 
-        public bool CheckLargeFilesInstalled(bool fixAndpromptUser) => IsLargeFileSupportInstalled();
+        public bool CheckLargeFilesInstalled(bool fixAndpromptUser)
+        {
+            var version = GetLargeFileSupportVersion();
+            if (fixAndpromptUser && version <= new Version())
+                PushDvcsFlagNotification(typeof(Notifications.ILargeFileSupportRequiresInstallationNotification));
+            else if (fixAndpromptUser && !IsLargeFileSupportRecommendedVersionInstalled(version))
+                PushDvcsFlagNotification(typeof(Notifications.ILargeFileSupportRequiresUpgradingNotification));
+            return version > new Version();
+        }
 
         public string GetLargeFileSupportInstallationStatusMessage(Version version)
         {
@@ -734,7 +744,7 @@ namespace SourceTree.Repo
             return IsLargeFileSupportRecommendedVersionInstalled(version) ? string.Empty : Lang.GitLfsUpgradeRequiredHeader;
         }
 
-        public bool LargeFilesInit(string path) => GitRun(path, "lfs", "install", "--local");
+        public bool LargeFilesInit(string path) => CheckLargeFilesInstalled(true) && GitRun(path, "lfs", "install", "--local");
 
         /// <summary>
         /// The patterns "git lfs track" lists, without the attributes file each comes from.

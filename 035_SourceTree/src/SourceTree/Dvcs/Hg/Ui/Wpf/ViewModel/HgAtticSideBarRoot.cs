@@ -142,7 +142,7 @@ namespace SourceTree.Dvcs.Hg.Ui.Wpf.ViewModel
         {
             List<TreeViewNode> children = new List<TreeViewNode>();
             // For a non-Mercurial repository this returns an empty list, with no root node at all.
-            if (repository.RepoType != RepoType.mercurial)
+            if (repository.RepoType != RepoType.Mercurial)
             {
                 return children;
             }

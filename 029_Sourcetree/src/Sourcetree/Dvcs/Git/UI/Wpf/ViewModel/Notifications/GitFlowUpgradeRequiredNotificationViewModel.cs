@@ -13,7 +13,7 @@ namespace Sourcetree.Dvcs.Git.UI.Wpf.ViewModel.Notifications
 {
     /// <inheritdoc cref="IFlowRequiresUpgradingNotification"/>
     [Export(typeof(IDvcsFlagNotification))]
-    [Export(typeof(IFlowRequiresInstallationNotification))]
+    [Export(typeof(IFlowRequiresUpgradingNotification))]
     [TypeConverter(typeof(ViewModelToViewConverter<GitFlowUpgradeRequiredNotificationViewModel, SimpleGitNotificationView>))]
     public class GitFlowUpgradeRequiredNotificationViewModel : AbstractSimpleGitNotificationViewModel, IFlowRequiresUpgradingNotification
     {
