@@ -167,7 +167,7 @@ namespace SourceTree.Analytics.NPS
 
         public bool IsEnabled {
             get {
-                return _configurationManager.GetSettingValue(NPSOptOutSettingName, true);
+                return !_configurationManager.GetSettingValue(NPSOptOutSettingName, false);
             }
         }
 

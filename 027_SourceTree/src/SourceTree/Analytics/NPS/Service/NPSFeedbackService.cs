@@ -60,7 +60,7 @@ namespace SourceTree.Analytics.NPS.Service
                 BaseAddress = new Uri(configurationManager.GetSettingValue(NPSURLSettingName, "https://survey-bridge.example"))
 			};
 
-			_npsService = RestService.For<INPSService>(client);
+			_npsService = RestService.For<INPSService>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
             var anonUserUIdString = configurationManager.GetSettingValue(NPSAnonUserUidSettingName, "");
             // A missing or unparsable ID is replaced and saved, so the same ID is reused across
