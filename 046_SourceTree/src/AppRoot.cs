@@ -320,6 +320,14 @@ namespace SourceTree
                 return;
             }
 
+            if (CrashAnalyticsService != null)
+            {
+                var app = System.Reflection.Assembly.GetEntryAssembly()?.GetName();
+                CrashAnalyticsService.Initialize(app?.Name ?? "SourceTree", app?.Version ?? new Version());
+                AppDomain.CurrentDomain.UnhandledException += CrashAnalyticsService.UnhandledExceptionHandler;
+                Application.Current.DispatcherUnhandledException += CrashAnalyticsService.DispatcherUnhandledExceptionHandler;
+            }
+
             // Can't just upgrade settings at ApplicationUpdate-time...
             UpgradeUserConfig();
 
@@ -1384,6 +1392,9 @@ namespace SourceTree
 
         [Import(AllowDefault = true)]
         public Api.Analytics.IAnalyticsService AnalyticsService { get; private set; }
+
+        [Import(AllowDefault = true)]
+        public Analytics.IWindowsCrashAnalyticsService CrashAnalyticsService { get; private set; }
 
         #endregion
 
