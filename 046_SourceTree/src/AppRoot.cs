@@ -1008,6 +1008,9 @@ namespace SourceTree
             RepositoryTabContainerViewModel?.ReopenTabs();
 
             AnalyticsService?.LaunchHeartBeat();
+            NPSService?.Initialize();
+            NPSService?.LaunchHeartBeat();
+            NPSService?.LaunchSetUsedInHour(true);
 
             // Open a new repo in a tab on startup
             if ( InstanceManager != null && InstanceManager.StartNewInstance )
@@ -1395,6 +1398,9 @@ namespace SourceTree
 
         [Import(AllowDefault = true)]
         public Analytics.IWindowsCrashAnalyticsService CrashAnalyticsService { get; private set; }
+
+        [Import(AllowDefault = true)]
+        public Analytics.IAnalyticsNPSService NPSService { get; private set; }
 
         #endregion
 
