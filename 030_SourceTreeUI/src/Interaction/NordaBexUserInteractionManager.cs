@@ -4,7 +4,6 @@ using SourceTree.Api.Account.OAuth.TwoZero;
 using SourceTree.Api.Host;
 using SourceTree.Api.Host.Identity;
 using SourceTree.Api.Host.Interaction;
-using SourceTree.Host.NordaBex;
 using SourceTree.Api.Account;
 using SourceTree.Host.Nordabex;
 using SourceTree.Accounts;

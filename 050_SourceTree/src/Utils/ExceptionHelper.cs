@@ -10,7 +10,7 @@ namespace SourceTree.Utils
     /// </summary>
     public static class ExceptionHelper
     {
-        public static string GetErrorDetails(Exception exception)
+        public static string GetErrorDetails(this Exception exception)
         {
             if (exception is RemoteHostException remote && !string.IsNullOrWhiteSpace(remote.Details))
                 return remote.Details;

@@ -79,19 +79,19 @@ namespace SourceTree.UI.View.Welcome
 			// Built only after every argument has passed the checks above.
 			DataContext = new WelcomeWizardWindowViewModel
 			(
-				BookmarkManager: BookmarkManager,
-				InteractionsManager: interactionsManager,
-				WebManager: WebManager,
-				SourceTreeDispatcher: SourceTreeDispatcher,
-				ConfigurationManager: ConfigurationManager,
-				AccountManager: AccountManager,
-				RepositoryManager: RepositoryManager,
-				DvcsManager: DvcsManager,
-				RepoProcessFactory: RepoProcessFactory,
-				DownloadManager: DownloadManager,
-				HostManager: HostManager,
-				HostUiManager: HostUiManager,
-				NotificationsManager: NotificationsManager,
+				BookmarkManager,
+				interactionsManager,
+				WebManager,
+				SourceTreeDispatcher,
+				ConfigurationManager,
+				AccountManager,
+				RepositoryManager,
+				DvcsManager,
+				RepoProcessFactory,
+				DownloadManager,
+				HostManager,
+				HostUiManager,
+				NotificationsManager,
 				stages: stages
 			);
 

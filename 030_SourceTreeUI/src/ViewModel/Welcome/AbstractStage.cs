@@ -3,6 +3,8 @@ using SourceTree.Configuration;
 using SourceTree.Logging;
 using SourceTree.Notifications;
 using SourceTree.Repositories;
+using SourceTree.Analytics;
+using SourceTree.ViewModel.Utils;
 using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
@@ -40,7 +42,7 @@ namespace SourceTree.UI.ViewModel.Welcome
     /// <summary>
     /// Base for wizard stages; it orders stages and tracks their progress state.
     /// </summary>
-    public abstract class AbstractStage : ReactiveObject, IStage, IComparable
+    public abstract class AbstractStage : CommandSink, IStage, IComparable
     {
         private static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(AbstractStage));
 
@@ -70,6 +72,14 @@ namespace SourceTree.UI.ViewModel.Welcome
             
             InProgress = false;
             Completed = false;
+        }
+
+        public AbstractStage(
+            INotificationsManager notificationsManager,
+            IConfigurationManager configurationManager,
+            IAnalyticsDataManager analyticsDataManager) : this(notificationsManager, configurationManager)
+        {
+            AnalyticsDataManager = analyticsDataManager;
         }
 
         public int CompareTo(object obj)
@@ -119,5 +129,7 @@ namespace SourceTree.UI.ViewModel.Welcome
         public IConfigurationManager ConfigurationManager { get; }
 
         public INotificationsManager NotificationsManager { get; }
+
+        public IAnalyticsDataManager AnalyticsDataManager { get; }
     }
 }

@@ -10,6 +10,7 @@ using SourceTree.Licence;
 using SourceTree.Localisation;
 using SourceTree.Notifications;
 using SourceTree.Utils;
+using SourceTree.ViewModel.Utils;
 using System.Configuration;
 using SourceTree.UI.View.Welcome;
 
@@ -58,9 +59,9 @@ namespace SourceTree.UI.ViewModel.Welcome
 
             //NextButtonEnabled
             _nextButtonEnabled = this.WhenAnyValue(vm => vm.AgreedToEULA)
-                    .ToProperty(this, vm => vm.NextButtonEnabled, false);
+                    .ToProperty(this, vm => vm.NextButtonEnabled, initialValue: false);
 
-            LinkCommand = ReactiveCommand.Create();
+            LinkCommand = ReactiveCommand.Create<object, object>(param => param);
             LinkCommand.Subscribe(param =>
                 {
                     var targetUri = param as Uri;
@@ -98,7 +99,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 
         #region Commands
 
-        public ReactiveCommand<object> LinkCommand { get; }
+        public ReactiveCommand<object, object> LinkCommand { get; }
 
         #endregion
 
@@ -128,9 +129,10 @@ namespace SourceTree.UI.ViewModel.Welcome
             Complete(true);
         }
 
-        public override void Activated()
+        public override System.Threading.Tasks.Task Activated()
         {
             InProgress = true;
+            return System.Threading.Tasks.Task.CompletedTask;
         }
         public override string Title => Labels.OnboardingAcceptEulaStageTitle;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Data;
 using WeeGems;
-using WeeGems.Text;
 using SourceTree.Accounts;
 using SourceTree.Analytics;
 using SourceTree.Bookmarks;
@@ -22,7 +21,6 @@ using SourceTree.ViewModel.Repositories;
 using SourceTree.ViewModel.Utils;
 using SourceTree.Web;
 using SourceTree.Utils.Command;
-using SourceTree.Api.Dvcs.Git;
 
 namespace SourceTree.UI.ViewModel.Welcome
 {
@@ -94,7 +92,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             get { return Labels.OnboardingCloneRepositoryStageTitle; }
         }
 
-        public override bool SkipAllowed
+        public override bool CanSkip
         {
             get { return true; }
         }
@@ -137,7 +135,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 	    /// Reads the repository and folder stored by the selection step, checks the folder, then
 	    /// starts the clone. InProgress stays set on every early return.
 	    /// </summary>
-	    public override void Activated()
+	    public override System.Threading.Tasks.Task Activated()
 	    {
 			InProgress = true;
 			AnalyticsDataManager.AddInteraction("clone", "Source", "Welcome Wizard");
@@ -157,13 +155,13 @@ namespace SourceTree.UI.ViewModel.Welcome
 				if (fileExists && System.IO.Directory.GetFiles(destination).Length > 0)
 				{
 					NotificationsManager.ShowNotificationDialog(Messages.CloneDirNotEmptyTitle, string.Format(Messages.CloneDirNotEmptyMsg, destination));
-					return;
+					return System.Threading.Tasks.Task.CompletedTask;
 				}
 			}
 			catch (Exception ex)
 			{
 			    NotificationsManager.ShowErrorDialog(Messages.CloneDirErrorTitle, string.Format(Messages.CloneDirErrorMsg, destination, SourceTree.Shared.DebugTools.FullExceptionMessage(ex)));
-				return;
+				return System.Threading.Tasks.Task.CompletedTask;
 			}
 
 			// Makes sure the parent of the destination exists; the clone itself creates the
@@ -171,10 +169,11 @@ namespace SourceTree.UI.ViewModel.Welcome
 			if (!FileHelper.EnsurePathExists(FileHelper.GetDirectoryName(destination)))
 			{
                 NotificationsManager.ShowErrorDialog(Messages.CloneDirErrorTitle, string.Format(Messages.CloneDirErrorMsg, destination, "Unknown error"));
-                return;
+                return System.Threading.Tasks.Task.CompletedTask;
             }
 
             StartClone();
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public bool CloneInProgress
@@ -299,14 +298,14 @@ namespace SourceTree.UI.ViewModel.Welcome
                 {
                     // Repo type is found from the fresh clone on disk, not from the ScmId used to
                     // pick the clone handler.
-                    var repo = new Repository(AccountManager, RepositoryManager, DvcsManager.GetRepositoryHandler(RepositoryManager.DetermineRepoType(destination)), destination);
+                    var repo = new Repository(AccountManager, RepositoryManager, DvcsManager.GetRepositoryHandler(RepositoryManager.DetermineRepoType(destination)), ConfigurationManager, destination, Dispatcher);
                     var l = SelectedRepository.GetRemoteProjectLink();
                     BookmarkManager.AddBookmark(repo, SourceTree.Utils.Extensions.LastPathComponent(destination), null);
                     // Uses the host's project link when there is one, otherwise detects links from
                     // the remotes.
                     if (null != l)
                     {
-                        repo.RemoteProjectLinks = new System.Collections.Generic.List<RepositoryRemoteProjectLink>() { l };
+                        repo.RemoteProjectLinks.Add(l);
                         repo.SaveConfig();
                     } else {
                         repo.AutodetectRemoteProjectLinks();
@@ -314,7 +313,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                     RepositoryTabContainerViewModel.AddFreshClone(repo.Path, SourceTree.Shared.RepoViewMode.Personalised, null);
                     // Next is called before StatusText is set, so that text is set on a stage
                     // already left.
-                    Next();
+                    Complete(true);
                     this.StatusText = string.Format("Successfully cloned {0} {1}", source, destination);
 
                     EnableNext();
@@ -328,14 +327,14 @@ namespace SourceTree.UI.ViewModel.Welcome
             }
             
             // failed, back to last stage
-            Previous();
+            Complete(false);
         }
 
         #endregion
 
         #region IStage implementation
 
-        public override bool ValidateInteractively()
+        public bool ValidateInteractively()
         {
             return Validate();
         }
@@ -343,16 +342,22 @@ namespace SourceTree.UI.ViewModel.Welcome
         /// <summary>
         /// Blocks leaving the step while a clone runs.
         /// </summary>
-        public override bool Validate()
+        public bool Validate()
         {
             return CloneInProgress == false;
         }
 
-        public override System.Threading.Tasks.Task<bool> Finish()
+        public override void Finish()
         {
+            if (!ValidateInteractively()) return;
             Complete(true);
-            return System.Threading.Tasks.Task.FromResult(result: true);
         }
+
+        private bool _nextEnabled;
+
+        public override bool NextButtonEnabled => _nextEnabled;
+
+        private void EnableNext() => SetProperty(ref _nextEnabled, Validate(), nameof(NextButtonEnabled));
 
         #endregion
     }

@@ -102,7 +102,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                     await this.FinishSuccessfulDownloadAsync (downloadKey).ConfigureAwait (true);
                 });
 
-            _installOptions.AddRange (DvcsManager.Dvcses.Where (d => d.RepoType != RepoType.None)
+            _installOptions.AddRange (DvcsManager.Dvcses.Where (d => d.RepoType != SourceTree.Model.RepoType.None)
                 .Select (d => new DVCSInstallItem (d)));
 
             _installOptions.Connect ()
@@ -450,7 +450,7 @@ namespace SourceTree.UI.ViewModel.Welcome
         {
             InProgress = true;
 
-            return _installOptions.Items.ForEachAsync (Environment.ProcessorCount, dvcs => dvcs.InitAsync(), CancellationToken.None);
+            return Parallel.ForEachAsync (_installOptions.Items, new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, async (dvcs, ct) => await dvcs.InitAsync());
         }
 
         public IDownloadManager DownloadManager { get; }

@@ -14,8 +14,9 @@ namespace SourceTree.UI.ViewModel.Welcome
 	{
 		private static readonly ILogger Logger = LoggerFactory.GetLogger(typeof(InstallationStageViewModel));
 
-		public void Activated()
+		public Task Activated()
 		{
+			return Task.CompletedTask;
 		}
 
 		public bool ValidateInteractively()
@@ -23,12 +24,11 @@ namespace SourceTree.UI.ViewModel.Welcome
 			return true;
 		}
 
-		public Task<bool> Finish()
+		public void Finish()
 		{
-			return Task.FromResult(true);
 		}
 
-		public void Cancel()
+		public void Skip()
 		{
 		}
 

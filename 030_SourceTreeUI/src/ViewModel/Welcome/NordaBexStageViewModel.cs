@@ -307,7 +307,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             {
                 // For OAuth hosts DomainURL may be null or empty here.
                 var scmInstance = scmHost.CreateScmInstance(DomainURL, Protocol.HTTPS);
-                var account = new ScmAccount(scmInstance, credentials);
+                var account = new ScmAccount(scmInstance, credentials, true);
                 try
                 {
                     await LoginToAuthAccount(authUIOption, credentials, scmHost, scmInstance, account, ct);
@@ -366,7 +366,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                     // Falls back to the username when the host gives no e-mail.
                     Email = string.IsNullOrEmpty(userDetailsResult.Email) ? userDetailsResult.Username : userDetailsResult.Email;
 
-                    IdentityAccount = new IdentityAccount(scmInstance, credentials);
+                    IdentityAccount = new IdentityAccount(scmInstance, credentials, true);
 
                     // Fills the credential e-mail from the host details only when it is blank, so
                     // an existing value wins.

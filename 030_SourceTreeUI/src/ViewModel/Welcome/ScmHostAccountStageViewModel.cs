@@ -76,7 +76,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 
 		public override string Title => Localisation.Labels.OnboardingScmHostAccountStageTitle;
 
-		public override bool SkipAllowed => true; // let the customer skip account setup
+		public override bool CanSkip => true; // let the customer skip account setup
 
 		public ObservableCollection<IHostUiOption> Hosts { get; private set; }
 
@@ -330,15 +330,16 @@ namespace SourceTree.UI.ViewModel.Welcome
 			}
 		}
 
-		public override void Activated()
+		public override Task Activated()
 		{
 			InProgress = true;
+			return Task.CompletedTask;
 		}
 
 		/// <summary>
 		/// Same checks as Validate, but each failure is shown to the user as an error dialog.
 		/// </summary>
-		public override bool ValidateInteractively()
+		public bool ValidateInteractively()
 		{
 			if (UsernameIsRequired && string.IsNullOrWhiteSpace(username))
 			{
@@ -370,7 +371,7 @@ namespace SourceTree.UI.ViewModel.Welcome
 		/// <summary>
 		/// Silent version of ValidateInteractively, with no dialogs.
 		/// </summary>
-		public override bool Validate()
+		public bool Validate()
 		{
 			if (UsernameIsRequired && string.IsNullOrWhiteSpace(username))
 			{
@@ -395,11 +396,23 @@ namespace SourceTree.UI.ViewModel.Welcome
 		}
 
 
-		public override async Task<bool> Finish()
+		public override void Finish()
+		{
+			if (!Completed && ValidateInteractively())
+				_ = FinishAsync();
+		}
+
+		private bool _nextEnabled;
+
+		public override bool NextButtonEnabled => _nextEnabled;
+
+		private void EnableNext() => SetProperty(ref _nextEnabled, Validate(), nameof(NextButtonEnabled));
+
+		private async Task<bool> FinishAsync()
 		{
 			// Disabled for the whole check so a second Finish cannot start while this one is
 			// awaiting.
-			NextButtonEnabled = false;
+			SetProperty(ref _nextEnabled, false, nameof(NextButtonEnabled));
 
 			var account = CreateAccount(SelectedHost.Host, url, username);
 			PasswordCheckInProgress = true;
@@ -587,11 +600,12 @@ namespace SourceTree.UI.ViewModel.Welcome
 			return account;
 		}
 
-		public override void Cancel()
+		public override void Skip()
 		{
 			// Ends any pending secret prompt that is waiting on this token.
 			_cancelTokenSource.Cancel();
 			AnalyticsDataManager.AddInteraction("remote_account_stage_skipped", new[] {"Source", "Welcome Wizard"});
+			Complete(true);
 		}
 	}
 }

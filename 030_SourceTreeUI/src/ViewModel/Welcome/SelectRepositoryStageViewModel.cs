@@ -87,6 +87,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             AccountManager = accountManager;
 
             _repositories = new SmartCollection<HostedRepo>();
+            RegisterCommands();
         }
 
         #endregion
@@ -99,7 +100,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             get { return Labels.OnboardingSelectRepositoryStageTitle; }
         }
 
-        public override bool SkipAllowed
+        public override bool CanSkip
         {
             get { return true; }
         }
@@ -175,25 +176,26 @@ namespace SourceTree.UI.ViewModel.Welcome
             private set { SetProperty(ref _validationError, value); }
         }
 
-        public override void Cancel()
+        public override void Skip()
         {
             AnalyticsDataManager.AddInteraction("clone_stage_skipped", "Source", "Welcome Wizard");
+            Complete(true);
         }
 
         /// <summary>
         /// Fetch runs on the thread pool; the callback marshals list updates back to the
         /// dispatcher.
         /// </summary>
-        public override void Activated()
+        public override Task Activated()
         {
             InProgress = true;
-			System.Threading.Tasks.Task.Run(() =>
+			return System.Threading.Tasks.Task.Run(() =>
 			{
 				return FetchRepositories();
 			});
         }
 
-        public override bool ValidateInteractively()
+        public bool ValidateInteractively()
         {
             return true;
         }
@@ -202,7 +204,7 @@ namespace SourceTree.UI.ViewModel.Welcome
         /// Needs an existing, completely empty folder and a picked repo. Unlike the clone step,
         /// this also rejects folders that hold only subfolders.
         /// </summary>
-        public override bool Validate()
+        public bool Validate()
         {
             var valid = !string.IsNullOrWhiteSpace(Destination)
                         && FileHelper.DirectoryExists(Destination)
@@ -223,22 +225,27 @@ namespace SourceTree.UI.ViewModel.Welcome
         /// <summary>
         /// Stores the choices under the keys the clone step reads in its Activated.
         /// </summary>
-        public override Task<bool> Finish()
+        public override void Finish()
         {
+            if (!ValidateInteractively()) return;
             CancelHostedQueries = true;
             ConfigurationManager.SetTempValue("OnboardingCloneSelectedRepo", SelectedRepository);
             ConfigurationManager.SetTempValue("OnboardingCloneDestination", Destination);
             Complete(true);
-            return System.Threading.Tasks.Task.FromResult(result: true);
         }
+
+        private bool _nextEnabled;
+
+        public override bool NextButtonEnabled => _nextEnabled;
+
+        private void EnableNext() => SetProperty(ref _nextEnabled, Validate(), nameof(NextButtonEnabled));
 
         #endregion
 
         #region Command Registration
 
-        protected override void RegisterCommands()
+        private void RegisterCommands()
         {
-            base.RegisterCommands();
 
             RegisterCommand(RoutedCommands.DestinationCommand, p => true, p => BrowseDest());
         }

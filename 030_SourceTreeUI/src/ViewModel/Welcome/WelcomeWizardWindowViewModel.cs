@@ -1,3 +1,4 @@
+using System;
 using ReactiveUI;
 using SourceTree.Accounts;
 using SourceTree.Api.Host;
@@ -21,7 +22,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using System.Runtime.Remoting.Lifetime;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
