@@ -11,10 +11,11 @@ using SourceTree.Logging;
 namespace SourceTree.UI.ViewModel.Welcome
 {
 	/// <summary>
-	/// Exported under the "graphical" name, both as this class and as IHostUiManager.
+	/// Exported under the "graphical" name, both as this class and as IHostUiManager, and as the unnamed IHostUiManager.
 	/// </summary>
 	[Export("graphical")]
 	[Export("graphical", typeof(IHostUiManager))]
+	[Export(typeof(IHostUiManager))]
 	public class GraphicalHostUiManager : IHostUiManager
 	{
 		private static readonly ILogger Logger = ApplicationLogging.GetLogger(typeof(GraphicalHostUiManager));
