@@ -22,7 +22,6 @@ using SourceTree.Dvcss;
 using SourceTree.Instances;
 using SourceTree.Interfaces.DiffMergeTools;
 using SourceTree.Logging;
-using SourceTree.Installation;
 using SourceTree.Model;
 using SourceTree.Model.Dvcss;
 using SourceTree.Notifications;
@@ -40,7 +39,6 @@ using SourceTree.View.ChangeSets;
 using SourceTree.View.Container;
 using SourceTree.View.Diff;
 using SourceTree.View.FileLists;
-using SourceTree.VisualStudio;
 using SourceTree.ViewModel.Repositories;
 using SourceTree.Web;
 using KnownFolder = Microsoft.WindowsAPICodePack.Shell.KnownFolder;
@@ -49,23 +47,17 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Threading;
 using Sourcetree.Installer.Squirrel.Utils;
-using SourceTree.Notification;
-using SourceTree.Api.Analytics;
+using SourceTree.Analytics;
 using SourceTree.View.Process;
 using SourceTree.Host.Bitbucket;
 using SourceTree.Api.Account;
-using SourceTree.Accounts.Secrets;
 using SourceTree.Exceptions;
-using SourceTree.Xml;
 using System.Configuration;
 using System.Interfaces;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using SourceTree.Api.Host.View.Hosted;
 using SourceTree.Api.Host;
-using SourceTree.Foundation;
-using SourceTree.Api.Account.Models;
-using SourceTree.Windows;
 using Sourcetree.Composition.VSMef.Net471;
 using SourceTree.Composition;
 using System.Preferences;
@@ -86,7 +78,7 @@ namespace SourceTree
 	    private bool _hasShownMainWindow = false;
 	    private bool _terminating;
 
-        public UpdateHelper _updateHelper;
+        public Utils.UpdateHelper _updateHelper;
         private ICompositionManager _compositionManager;
 	    
 
@@ -1383,7 +1375,7 @@ namespace SourceTree
         public UI.Theme.Wpf.Theme.IThemeService ThemeService { get; private set; }
 
         [Import(AllowDefault = true)]
-        public Api.Analytics.IAnalyticsService AnalyticsService { get; private set; }
+        public SourceTree.Analytics.IAnalyticsService AnalyticsService { get; private set; }
 
         #endregion
 

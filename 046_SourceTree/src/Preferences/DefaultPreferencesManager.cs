@@ -10,7 +10,6 @@ using SourceTree.Dvcss;
 using SourceTree.Scheduler;
 using SourceTree.Web;
 using System.Windows;
-using SourceTree.CustomActions.UI;
 using SourceTree.Instances;
 using SourceTree.Interfaces.DiffMergeTools;
 using SourceTree.Model;

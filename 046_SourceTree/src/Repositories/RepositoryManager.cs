@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using Microsoft.Extensions.Logging;
 using SourceTree.Accounts;
-using SourceTree.Auth;
 using SourceTree.Configuration;
 using SourceTree.Dvcss;
 using SourceTree.Localisation;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.WindowsAPICodePack.ApplicationServices;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using Sourcetree.Api.Feature.Notifications;
 
 namespace SourceTree.View
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using SourceTree.CustomActions;
 using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Notifications;

@@ -6,7 +6,6 @@ using SourceTree.Api.Host.Model;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Api.Host.Scm.Model;
 using SourceTree.Api.Host.View.Hosted;
-using SourceTree.AppRoot;
 using SourceTree.Instances;
 using SourceTree.Localisation;
 using SourceTree.Model;
@@ -78,64 +77,64 @@ namespace SourceTree.ViewModel.Hosted
 			// opening account settings and starting a refresh.
 			LoadAccounts();
 
-			CreateRepoCommand = ReactiveCommand.CreateAsyncTask(async _ =>
+			CreateRepoCommand = ReactiveCommand.CreateFromTask(async () =>
 			{
 				await CreateRepo();
 			});
 
 			// Clone needs a selection and is off in pick mode, the reverse of Confirm.
-			CloneCommand = ReactiveCommand.Create(this.WhenAny(vm => vm.IsPickRepoForCallerMode, vm => vm.SelectedRepository, (pickRepoMode, selectedRepo) => !pickRepoMode.Value && selectedRepo.Value != null));
+			CloneCommand = ReactiveCommand.Create(() => { }, this.WhenAny(vm => vm.IsPickRepoForCallerMode, vm => vm.SelectedRepository, (pickRepoMode, selectedRepo) => !pickRepoMode.Value && selectedRepo.Value != null));
 			CloneCommand.Subscribe(_ =>
 			{
 				Clone();
 			});
 
-			ConfirmCommand = ReactiveCommand.Create(this.WhenAny(vm => vm.SelectedRepository, vm => vm.IsPickRepoForCallerMode, (repo, pickRepoMode) => repo.Value != null && pickRepoMode.Value));
+			ConfirmCommand = ReactiveCommand.Create(() => { }, this.WhenAny(vm => vm.SelectedRepository, vm => vm.IsPickRepoForCallerMode, (repo, pickRepoMode) => repo.Value != null && pickRepoMode.Value));
 			ConfirmCommand.Subscribe(_ =>
 			{
 				Confirm();
 			});
 
-			CloseOrCancelCommand = ReactiveCommand.Create(this.WhenAny(vm => vm.IsPickRepoForCallerMode, (pickRepoMode) => pickRepoMode.Value));
+			CloseOrCancelCommand = ReactiveCommand.Create(() => { }, this.WhenAny(vm => vm.IsPickRepoForCallerMode, (pickRepoMode) => pickRepoMode.Value));
 			CloseOrCancelCommand.Subscribe(_ =>
 			{
 				CloseOrCancel();
 			});
 
-			CopyProjectUrlCommand = ReactiveCommand.Create();
+			CopyProjectUrlCommand = ReactiveCommand.Create(() => { });
 			CopyProjectUrlCommand.Subscribe(_ =>
 			{
 				CopyProjectUrl();
 			});
 
-			CopyCloneUrlCommand = ReactiveCommand.Create();
+			CopyCloneUrlCommand = ReactiveCommand.Create(() => { });
 			CopyCloneUrlCommand.Subscribe(_ =>
 			{
 				CopyCloneUrl();
 			});
 
-			OpenInBrowserCommand = ReactiveCommand.Create();
+			OpenInBrowserCommand = ReactiveCommand.Create(() => { });
 			OpenInBrowserCommand.Subscribe(_ =>
 			{
 				OpenInBrowser();
 			});
 
-			EditAccountsCommand = ReactiveCommand.CreateAsyncTask(async (_) =>
+			EditAccountsCommand = ReactiveCommand.CreateFromTask(async () =>
 			{
 				await EditAccounts();
 			});
 
-			RefreshCommand = ReactiveCommand.CreateAsyncTask(async (_) =>
+			RefreshCommand = ReactiveCommand.CreateFromTask(async () =>
 			{
 				await Refresh();
 			});
 
-			FilterSearchCommand = ReactiveCommand.Create();
+			FilterSearchCommand = ReactiveCommand.Create(() => { });
 			// The 200 ms throttle runs the filter once typing pauses, not on every keystroke.
 			this.ObservableForProperty(vm => vm.SearchText)
 				.Throttle(TimeSpan.FromMilliseconds(200)).Subscribe(_ =>
 				{
-					FilterSearchCommand.Execute(null);
+					FilterSearchCommand.Execute().Subscribe();
 				});
 
 			// Tracks only RefreshCommand, so a refresh started from the constructor, EditAccounts
@@ -147,7 +146,7 @@ namespace SourceTree.ViewModel.Hosted
 			// account settings.
 			if (!_accounts.Any())
 			{
-				EditAccountsCommand.Execute(null);
+				EditAccountsCommand.Execute().Subscribe();
 			}
 			else
 			{
@@ -195,23 +194,23 @@ namespace SourceTree.ViewModel.Hosted
 
 
 
-		public ReactiveCommand<Unit> RefreshCommand { get; }
+		public ReactiveCommand<Unit, Unit> RefreshCommand { get; }
 
-		public ReactiveCommand<Unit> EditAccountsCommand { get; }
+		public ReactiveCommand<Unit, Unit> EditAccountsCommand { get; }
 
-		public ReactiveCommand<object> CloseOrCancelCommand { get; }
+		public ReactiveCommand<Unit, Unit> CloseOrCancelCommand { get; }
 
-		public ReactiveCommand<object> ConfirmCommand { get; }
+		public ReactiveCommand<Unit, Unit> ConfirmCommand { get; }
 
-		public ReactiveCommand<object> CloneCommand { get; }
+		public ReactiveCommand<Unit, Unit> CloneCommand { get; }
 
-		public ReactiveCommand<object> OpenInBrowserCommand { get; }
+		public ReactiveCommand<Unit, Unit> OpenInBrowserCommand { get; }
 
-		public ReactiveCommand<object> CopyCloneUrlCommand { get; }
+		public ReactiveCommand<Unit, Unit> CopyCloneUrlCommand { get; }
 
-		public ReactiveCommand<object> CopyProjectUrlCommand { get; }
+		public ReactiveCommand<Unit, Unit> CopyProjectUrlCommand { get; }
 
-		public ReactiveCommand<Unit> CreateRepoCommand { get; }
+		public ReactiveCommand<Unit, Unit> CreateRepoCommand { get; }
 
 
 		public IInstanceManager InstanceManager { get; }
@@ -250,7 +249,7 @@ namespace SourceTree.ViewModel.Hosted
 		private readonly ObservableAsPropertyHelper<bool> _hostQueriesInProgress;
 		public bool HostQueriesInProgress { get { return _hostQueriesInProgress.Value; } }
 
-		public ReactiveCommand<object> FilterSearchCommand { get; }
+		public ReactiveCommand<Unit, Unit> FilterSearchCommand { get; }
 
 		private void LoadAccounts()
 		{
