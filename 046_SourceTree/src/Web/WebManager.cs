@@ -226,5 +226,29 @@ namespace SourceTree.Web
         private static readonly ILogger logger = LoggerFactory.GetLogger(typeof(WebManager));
         public static readonly string SecretGroupName = string.Format("{0}-proxy", "sourcetree");
         #endregion
+    
+
+        public string ApplicationName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "SourceTree";
+
+        public string ApplicationVersion => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0.0.0";
+
+        public string ApplicationUserAgent => $"{ApplicationName}/{ApplicationVersion}";
+
+        public string HostUserAgent => $"{ApplicationUserAgent} ({Environment.OSVersion.VersionString})";
+
+        public async System.Threading.Tasks.Task<byte[]> GetFileAsync(Uri requestUri, string authenticationHeaderValue)
+        {
+            using (var handler = new HttpClientHandler())
+            {
+                ConfigureCustomProxy(handler);
+                using (var client = new HttpClient(handler))
+                {
+                    client.DefaultRequestHeaders.UserAgent.TryParseAdd(HostUserAgent);
+                    if (authenticationHeaderValue != null)
+                        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", authenticationHeaderValue);
+                    return await client.GetByteArrayAsync(requestUri);
+                }
+            }
+        }
     }
 }

@@ -57,7 +57,7 @@ namespace SourceTree.View.Controls
         {
             // The handler is removed from whichever window is the main window at unload time; if
             // that is not the window it was added to, the subscription stays.
-            var mainWindow = System.Windows.Application.Current.MainWindow as SourceTree.Controls.PerMonitorDpiWindow;
+            var mainWindow = System.Windows.Application.Current.MainWindow as SourceTree.UI.Theme.Wpf.Controls.PerMonitorDpiWindow;
             if (mainWindow != null)
             {
                 mainWindow.DPIChanged -= DpiWindow_DPIChanged;
@@ -69,7 +69,7 @@ namespace SourceTree.View.Controls
             // Loaded runs once only, yet Unloaded removes the handler on every unload, so after a
             // reload the control no longer hears DPI changes.
             Loaded -= LogLabelControl_Loaded;
-            var mainWindow = System.Windows.Application.Current.MainWindow as SourceTree.Controls.PerMonitorDpiWindow;
+            var mainWindow = System.Windows.Application.Current.MainWindow as SourceTree.UI.Theme.Wpf.Controls.PerMonitorDpiWindow;
             if (mainWindow != null)
             {
                 mainWindow.DPIChanged += DpiWindow_DPIChanged;
@@ -80,7 +80,7 @@ namespace SourceTree.View.Controls
         /// We need to explicitly know when the DPI changes when bound to an Image
         /// since WPF isn't notifiying us that the image changed.
         /// </summary>
-        void DpiWindow_DPIChanged(double dpi, SourceTree.Controls.PerMonitorDpiWindow sender)
+        void DpiWindow_DPIChanged(double dpi, SourceTree.UI.Theme.Wpf.Controls.PerMonitorDpiWindow sender)
         {
             // Re-reads the bound Icon value so it is set again and the icon converted afresh; with
             // no binding on Icon this does nothing.
