@@ -1,3 +1,5 @@
+using System;
+using System.Interfaces;
 using System.ComponentModel.Composition;
 using System.Preferences;
 using Microsoft.Extensions.Logging;

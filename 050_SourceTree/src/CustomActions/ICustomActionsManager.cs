@@ -8,5 +8,7 @@ namespace SourceTree.CustomActions
     public interface ICustomActionsManager
     {
         List<CustomAction> CustomActions { get; }
+
+        void SaveCustomActions(List<CustomAction> list, string folder = null);
     }
 }

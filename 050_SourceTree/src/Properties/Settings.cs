@@ -69,6 +69,12 @@ namespace SourceTree.Properties
         [UserScopedSetting] public DateTime NextNPSPrompt { get => (DateTime)this[nameof(NextNPSPrompt)]; set => this[nameof(NextNPSPrompt)] = value; }
         [UserScopedSetting, DefaultSettingValue("https://id.atlassian.com")] public string NordaBexHostBaseUrl { get => (string)this[nameof(NordaBexHostBaseUrl)]; set => this[nameof(NordaBexHostBaseUrl)] = value; }
         [UserScopedSetting] public bool NotificationGettingStartedShown { get => (bool)this[nameof(NotificationGettingStartedShown)]; set => this[nameof(NotificationGettingStartedShown)] = value; }
+        [UserScopedSetting, DefaultSettingValue("NaN")] public double MainWindowHeight { get => (double)this[nameof(MainWindowHeight)]; set => this[nameof(MainWindowHeight)] = value; }
+        [UserScopedSetting, DefaultSettingValue("NaN")] public double MainWindowLeft { get => (double)this[nameof(MainWindowLeft)]; set => this[nameof(MainWindowLeft)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string MainWindowScreenDeviceName { get => (string)this[nameof(MainWindowScreenDeviceName)]; set => this[nameof(MainWindowScreenDeviceName)] = value; }
+        [UserScopedSetting, DefaultSettingValue("Normal")] public string MainWindowState { get => (string)this[nameof(MainWindowState)]; set => this[nameof(MainWindowState)] = value; }
+        [UserScopedSetting, DefaultSettingValue("NaN")] public double MainWindowTop { get => (double)this[nameof(MainWindowTop)]; set => this[nameof(MainWindowTop)] = value; }
+        [UserScopedSetting, DefaultSettingValue("NaN")] public double MainWindowWidth { get => (double)this[nameof(MainWindowWidth)]; set => this[nameof(MainWindowWidth)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string NPSAnonUId { get => (string)this[nameof(NPSAnonUId)]; set => this[nameof(NPSAnonUId)] = value; }
         [UserScopedSetting] public int NPSCancelCount { get => (int)this[nameof(NPSCancelCount)]; set => this[nameof(NPSCancelCount)] = value; }
         [UserScopedSetting] public DateTime NPSNextRetrySubmitAttempt { get => (DateTime)this[nameof(NPSNextRetrySubmitAttempt)]; set => this[nameof(NPSNextRetrySubmitAttempt)] = value; }

@@ -69,6 +69,64 @@ namespace SourceTree.Utils
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
+        public enum WindowsVersion
+        {
+            Unknown,
+            Version7,
+            Version8,
+            Version81,
+            Version10
+        }
+
+        public static WindowsVersion GetWindowsVersion()
+        {
+            var v = Environment.OSVersion.Version;
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return WindowsVersion.Unknown;
+            if (v.Major >= 10)
+                return WindowsVersion.Version10;
+            if (v.Major == 6 && v.Minor >= 3)
+                return WindowsVersion.Version81;
+            if (v.Major == 6 && v.Minor == 2)
+                return WindowsVersion.Version8;
+            return v.Major == 6 && v.Minor == 1 ? WindowsVersion.Version7 : WindowsVersion.Unknown;
+        }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern IntPtr SetThreadDpiAwarenessContext(IntPtr dpiContext);
+
+        /// <summary>Lets a system dialog draw unscaled: the calling thread becomes DPI-unaware.</summary>
+        public static void SetDPIProcessUnaware()
+        {
+            if (GetWindowsVersion() >= WindowsVersion.Version10)
+                SetThreadDpiAwarenessContext(new IntPtr(-1));
+        }
+
+        public static void SetDPIProcessPerMonitor()
+        {
+            if (GetWindowsVersion() >= WindowsVersion.Version10)
+                SetThreadDpiAwarenessContext(new IntPtr(-3));
+        }
+
+        /// <summary>
+        /// Registers the sourcetree: URL scheme for the current user, opened by this program with -url.
+        /// </summary>
+        public static void SetURIAssociation(bool displaySuccess)
+        {
+            string exe = Process.GetCurrentProcess().MainModule.FileName;
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\sourcetree"))
+            {
+                key.SetValue(string.Empty, "URL:sourcetree");
+                key.SetValue("URL Protocol", string.Empty);
+                using (var command = key.CreateSubKey(@"shell\open\command"))
+                    command.SetValue(string.Empty, $"\"{exe}\" -url \"%1\"");
+            }
+            if (displaySuccess)
+                MessageBox.Show(GetCurrentWindow(), "sourcetree:// links now open in this program.");
+        }
+
+        public static void OpenWebBrowser(Uri uri, INotificationsManager notificationsManager) => OpenWebBrowser(uri.AbsoluteUri, notificationsManager);
+
         public static void OpenWebBrowser(string url, INotificationsManager notificationsManager)
         {
             try

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SourceTree.Api.Host;
+using SourceTree.Api.Host.Scm;
 using SourceTree.Localisation;
 using SourceTree.Model;
 

@@ -1,3 +1,4 @@
+using System.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
