@@ -972,10 +972,10 @@ namespace SourceTree
                     if (mergeTool != null && ToolConfigurationIsValid(mergeTool) &&
                         Properties.Settings.Default.AllowModifyConfigFiles)
                     {
-                        var trustExitCode = repoHandler.GetGlobalConfig("mergetool.sourcetree.trustExitCode");
+                        var trustExitCode = repoHandler.GetGlobalConfig("mergetool.sourcetree.trustExitCode", null);
                         bool.TryParse(trustExitCode, out var trustExitCodeResult);
 
-                        var keepBackup = repoHandler.GetGlobalConfig("mergetool.sourcetree.keepBackup");
+                        var keepBackup = repoHandler.GetGlobalConfig("mergetool.sourcetree.keepBackup", null);
                         bool.TryParse(keepBackup, out var keepBackupResult);
 
                         repoHandler.ConfigureMergeTool((mergeTool.ToolPath ?? string.Empty),
@@ -1081,7 +1081,7 @@ namespace SourceTree
 		{
 			if ( Dispatcher != null && Dispatcher.Thread != Thread.CurrentThread )
 			{
-				Dispatcher.Invoke( (Action) (() => ShutdownImmediately( exitCode )) );
+				Dispatcher.Invoke( (System.Action) (() => ShutdownImmediately( exitCode )) );
 				return;
 			}
 

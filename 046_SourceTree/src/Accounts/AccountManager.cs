@@ -135,7 +135,7 @@ namespace SourceTree.Accounts
                 }
 
                 string fullnameString = null, emailString = null;
-                repositoryHandler.GetGlobalUserDetails(ref fullnameString, ref emailString);
+                repositoryHandler.GetGlobalUserDetails(out fullnameString, out emailString);
                 // A later DVCS may fill in whichever value an earlier one left empty. A value
                 // already found can still be overwritten by a later DVCS until both are set.
                 if (!string.IsNullOrEmpty(fullnameString))

@@ -395,7 +395,7 @@ namespace SourceTree.Security
                     string[] lastKeys = lastKeyPath.Split(new char[] { ';' });
                     foreach (string lastKey in lastKeys)
                     {
-                        if (!string.IsNullOrEmpty(lastKey) && FileHelper.FileExists(lastKey) && !lastKey.EndsWith(".ppk", true, true))
+                        if (!string.IsNullOrEmpty(lastKey) && FileHelper.FileExists(lastKey) && !lastKey.EndsWith(".ppk", StringComparison.OrdinalIgnoreCase))
                         {
                             AddOpenSshKeyImpl(lastKey);
                             gotLastKeys = true;

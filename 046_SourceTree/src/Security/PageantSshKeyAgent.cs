@@ -93,7 +93,7 @@ namespace SourceTree.Security
                 string lastKeyPath = Settings.Default.LastSSHKeyPath;
                 // Unlike OpenSSH, the whole setting is treated as one path. A ';'-separated list
                 // fails the existence check.
-                if (!string.IsNullOrEmpty(lastKeyPath) && FileHelper.FileExists(lastKeyPath) && lastKeyPath.EndsWith(".ppk", true, true))
+                if (!string.IsNullOrEmpty(lastKeyPath) && FileHelper.FileExists(lastKeyPath) && lastKeyPath.EndsWith(".ppk", StringComparison.OrdinalIgnoreCase))
                 {
                     keyfile = lastKeyPath;
                     if (promptForKeyIfBlank)

@@ -151,7 +151,7 @@ namespace SourceTree.Utils
                         continue;
                     }
                     
-                    ((IExternalDiffSupport)dvcs.GetHandler()).ConfigureDiffTool(filename);
+                    ((IExternalDiffSupport)dvcs.GetHandler()).ConfigureDiffTool(filename, string.Empty);
                 }
             }
             else
@@ -307,7 +307,7 @@ namespace SourceTree.Utils
                         continue;
                     }
 
-                    ((IMergeSupport)dvcs.GetHandler()).ConfigureMergeTool(filename, args);
+                    ((IMergeSupport)dvcs.GetHandler()).ConfigureMergeTool(filename, args, false, false);
                 }
             }
             else

@@ -62,5 +62,26 @@ namespace SourceTree.Utils
 
         public static bool IsVisibleOnAnyScreen(Window window, System.Drawing.Rectangle rectangle) =>
             WinForms.Screen.AllScreens.Any(s => s.WorkingArea.IntersectsWith(rectangle));
+        public static T DeserializeFromString<T>(string text) where T : class
+        {
+            try
+            {
+                using (var reader = new System.IO.StringReader(text))
+                    return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
+
+        public static string SerializeToString<T>(this T value)
+        {
+            using (var writer = new System.IO.StringWriter())
+            {
+                new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
     }
 }

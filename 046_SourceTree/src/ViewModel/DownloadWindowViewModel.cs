@@ -157,7 +157,7 @@ namespace SourceTree.ViewModel
             _webClient.CancelAsync();
             _webClient.Dispose();
             if (_extractFileProcess != null && _extractFileProcess.isRunning())
-                _extractFileProcess.Terminate(warnIfNotRunning: false);
+                _extractFileProcess.Terminate(false);
             DialogResult = false;
         }
 
@@ -231,11 +231,11 @@ namespace SourceTree.ViewModel
             // 7z "x" keeps folder paths, -o sets the output folder (no space after the switch),
             // and -y answers yes to every prompt, including overwrites.
             _extractFileProcess = RepoProcessFactory.CreateRepoProcess(
-                executable: FileHelper.CombinePath(InstallationHelper.ToolsDirectory, "7z.exe"),
-                workingDirectory: FileHelper.GetDirectoryName(source),
-                arguments: new List<string> {"x", $"-o{target}", "-y", source},
-                environment: new StringDictionary(),
-                actionName: "Extract"
+                cmd: FileHelper.CombinePath(InstallationHelper.ToolsDirectory, "7z.exe"),
+                workingDir: FileHelper.GetDirectoryName(source),
+                args: new List<string> {"x", $"-o{target}", "-y", source},
+                customEnvironment: new StringDictionary(),
+                callerContext: "Extract"
                 );
             _extractFileProcess.OutputReceived += ExtractOnOutputReceived;
 

@@ -171,9 +171,9 @@ namespace SourceTree.View.Hosted
             HostedRepo hostedRepo = ProjectsListView.SelectedItem as HostedRepo;
             // Uses the selected item, so a double-click on empty space still clones whatever row
             // is selected.
-            if (null != hostedRepo && null != ViewModel && ViewModel.CloneCommand.CanExecute(hostedRepo))
+            if (null != hostedRepo && null != ViewModel && ((System.Windows.Input.ICommand)ViewModel.CloneCommand).CanExecute(hostedRepo))
             {
-                ViewModel.CloneCommand.Execute(hostedRepo);
+                ViewModel.CloneCommand.Execute().Subscribe();
             }
         }
     }

@@ -6,6 +6,7 @@ using SourceTree.Api.Host.Model;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Api.Host.Scm.Model;
 using SourceTree.Api.Host.View.Hosted;
+using static SourceTree.AppRoot;
 using SourceTree.Instances;
 using SourceTree.Localisation;
 using SourceTree.Model;
@@ -140,7 +141,7 @@ namespace SourceTree.ViewModel.Hosted
 			// Tracks only RefreshCommand, so a refresh started from the constructor, EditAccounts
 			// or CreateRepo does not turn this flag on.
 			_hostQueriesInProgress = this.WhenAnyObservable(vm => vm.RefreshCommand.IsExecuting)
-				.ToProperty(this, vm => vm.HostQueriesInProgress, false);
+				.ToProperty(this, vm => vm.HostQueriesInProgress, initialValue: false);
 
 			// With no hosted accounts nothing can be listed, so the user is sent straight to
 			// account settings.
@@ -296,7 +297,7 @@ namespace SourceTree.ViewModel.Hosted
 							Messages.HostLoginErrorTitle,
 							string.Format(Messages.HostLoginErrorMsg, parameters.Account.HostInstance.Host.DisplayName, ExceptionHelper.GetErrorAdvice(ex)),
 							ExceptionHelper.GetErrorDetails(ex),
-							ExceptionHelper.GetRemedialCommand(ex)))
+							ExceptionHelper.GetRemedialCommand(ex)).Value)
 						{
 							Refresh();
 						}
