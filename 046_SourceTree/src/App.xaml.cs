@@ -217,7 +217,7 @@ public partial class App : IStyleConnector
 		{
 			// The clear button lives in the SearchBoxStyle template, so its visual parent TextBox
 			// is the box to clear.
-			var wdp = sender.GetVisualParent<TextBox>();
+			var wdp = SourceTree.UI.Theme.Wpf.Utilities.SourceTreeVisualTreeHelper.GetVisualParent<TextBox>(sender);
 			wdp.Text = string.Empty;
 		}
 	}

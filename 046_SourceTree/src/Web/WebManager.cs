@@ -130,7 +130,7 @@ namespace SourceTree.Web
 
         public void PromptForProxyCredentials()
         {
-            var details = InteractionsManager.PromptForUsernameAndPassword(Labels.ProxyServerHostName, WebManager.SecretGroupName, MakeSecretKey, null, null);
+            var details = InteractionsManager.PromptForUsernameAndSecret(Labels.ProxyServerHostName, string.Empty);
             if (!details.Success)
             {
                 return;
