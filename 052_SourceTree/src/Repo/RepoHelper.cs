@@ -95,6 +95,116 @@ namespace SourceTree.Repo
         /// The folder a clone of the URL goes to by default: the default project folder (else the
         /// home folder) and the URL's last part without ".git".
         /// </summary>
+        /// <summary>
+        /// Bitbucket or GitHub by the clone URL's host (https or ssh form); None for any other host.
+        /// </summary>
+        public static RemoteProjectLinkType GetRemoteProjectLinkTypeFromCloneUrl(string url)
+        {
+            string host = GetCloneUrlHostAndPath(url, out _);
+            if (host == null)
+                return RemoteProjectLinkType.None;
+            if (host.Equals("bitbucket.org", StringComparison.OrdinalIgnoreCase))
+                return RemoteProjectLinkType.Bitbucket;
+            return host.Equals("github.com", StringComparison.OrdinalIgnoreCase) ? RemoteProjectLinkType.GitHub : RemoteProjectLinkType.None;
+        }
+
+        /// <summary>
+        /// Owner and repository of a clone URL ("https://host/owner/repo.git", "git@host:owner/repo.git");
+        /// projLink is "owner/repo", empty when the path has no two parts.
+        /// </summary>
+        public static void GetRemoteProjectLinkDetailsFromCloneUrl(string url, out string owner, out string repo, out string projLink)
+        {
+            owner = repo = projLink = string.Empty;
+            if (GetCloneUrlHostAndPath(url, out string path) == null)
+                return;
+            var parts = path.Trim('/').Split('/');
+            if (parts.Length < 2)
+                return;
+            owner = parts[parts.Length - 2];
+            repo = parts[parts.Length - 1];
+            if (repo.EndsWith(".git", StringComparison.OrdinalIgnoreCase))
+                repo = repo.Substring(0, repo.Length - 4);
+            projLink = owner + "/" + repo;
+        }
+
+        /// <summary>
+        /// The link of a project on the host of one of the accounts, or null when no account's host serves it.
+        /// </summary>
+        public static RepositoryRemoteProjectLink GetRemoteProjectLinkFromCloneUrl(string url, IEnumerable<IAccount> accounts)
+        {
+            string host = GetCloneUrlHostAndPath(url, out _);
+            var account = host == null ? null : accounts?.FirstOrDefault(a => host.Equals(a.HostInstance?.Domain, StringComparison.OrdinalIgnoreCase));
+            if (account == null)
+                return null;
+            GetRemoteProjectLinkDetailsFromCloneUrl(url, out _, out _, out string projLink);
+            if (string.IsNullOrEmpty(projLink))
+                return null;
+            return new RepositoryRemoteProjectLink
+            {
+                Type = GetRemoteProjectLinkTypeFromCloneUrl(url) == RemoteProjectLinkType.None ? RemoteProjectLinkType.Stash : GetRemoteProjectLinkTypeFromCloneUrl(url),
+                BaseUrl = account.HostInstance.BaseUrl,
+                AccountId = account.Id,
+                Identifier = projLink,
+                Username = account.Credentials?.Username,
+                CloneUrl = url
+            };
+        }
+
+        /// <summary>
+        /// The query parameters of a program link ("sourcetree://cloneRepo?cloneUrl=...&amp;ref=..."), unescaped;
+        /// the part before "?" is given as "action".
+        /// </summary>
+        public static Dictionary<string, string> ParseParametersFromCloneURL(string url)
+        {
+            var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            int schemeEnd = url.IndexOf("://", StringComparison.Ordinal);
+            string rest = schemeEnd < 0 ? url : url.Substring(schemeEnd + 3);
+            int query = rest.IndexOf('?');
+            result["action"] = (query < 0 ? rest : rest.Substring(0, query)).Trim('/');
+            if (query < 0)
+                return result;
+            foreach (var pair in rest.Substring(query + 1).Split('&'))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0)
+                    result[Uri.UnescapeDataString(pair.Substring(0, eq))] = Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The project link named by a program link's parameters: cloneUrl, type (bitbucket, github, stash), baseUrl.
+        /// </summary>
+        public static RepositoryRemoteProjectLink ParseFromCloneUrlParameters(Dictionary<string, string> parameters)
+        {
+            parameters.TryGetValue("cloneUrl", out string cloneUrl);
+            parameters.TryGetValue("type", out string type);
+            parameters.TryGetValue("baseUrl", out string baseUrl);
+            var link = new RepositoryRemoteProjectLink { CloneUrl = cloneUrl, BaseUrl = string.IsNullOrEmpty(baseUrl) ? null : baseUrl };
+            link.Type = Enum.TryParse(type, true, out RemoteProjectLinkType t) ? t : GetRemoteProjectLinkTypeFromCloneUrl(cloneUrl ?? string.Empty);
+            GetRemoteProjectLinkDetailsFromCloneUrl(cloneUrl ?? string.Empty, out _, out _, out string projLink);
+            link.Identifier = projLink;
+            return link;
+        }
+
+        private static string GetCloneUrlHostAndPath(string url, out string path)
+        {
+            path = null;
+            if (string.IsNullOrEmpty(url))
+                return null;
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && !string.IsNullOrEmpty(uri.Host))
+            {
+                path = uri.AbsolutePath;
+                return uri.Host;
+            }
+            int at = url.IndexOf('@');
+            int colon = url.IndexOf(':', at + 1);
+            if (colon < 0)
+                return null;
+            path = url.Substring(colon + 1);
+            return url.Substring(at + 1, colon - at - 1);
+        }
+
         public static string GetDefaultCloneDestination(string cloneUrl, IConfigurationManager configurationManager = null)
         {
             var root = Settings.Default.DefaultProjectFolder;
