@@ -32,6 +32,41 @@ namespace SourceTree.Scheduler
             return Invoke(() => TaskDialog.Show(options));
         }
 
+        public static TaskDialogResult ShowMessageBoxWithRadioButtons(string title, string message, string[] radioButtons, TaskDialogCommonButtons buttons, VistaTaskDialogIcon icon)
+        {
+            var options = new TaskDialogOptions
+            {
+                Owner = WindowsOSHelper.GetCurrentWindow(),
+                Title = title,
+                MainInstruction = title,
+                Content = message,
+                MainIcon = icon,
+                CommonButtons = buttons,
+                RadioButtons = radioButtons
+            };
+            return Invoke(() => TaskDialog.Show(options));
+        }
+
+        /// <summary>
+        /// One command button per choice; CommandButtonResult is the chosen one's index, null when closed without one.
+        /// </summary>
+        public static TaskDialogResult ShowMessageBoxWithCommandButtonsFooter(string title, string mainInstruction, string message, string footer,
+            string[] commandButtons, VistaTaskDialogIcon icon)
+        {
+            var options = new TaskDialogOptions
+            {
+                Owner = WindowsOSHelper.GetCurrentWindow(),
+                Title = title,
+                MainInstruction = mainInstruction,
+                Content = message,
+                FooterText = footer,
+                MainIcon = icon,
+                CommonButtons = TaskDialogCommonButtons.Close,
+                CommandButtons = commandButtons
+            };
+            return Invoke(() => TaskDialog.Show(options));
+        }
+
         /// <summary>
         /// Asks unless the user chose not to be asked again; then the affirmative answer is taken.
         /// The "do not show again" choice is handed to suppressChanged.
