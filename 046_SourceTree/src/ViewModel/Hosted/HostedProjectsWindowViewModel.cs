@@ -411,11 +411,11 @@ namespace SourceTree.ViewModel.Hosted
 				if (remoteProjectLink != null)
 				{
 					// The project link is passed only when one exists; otherwise null is passed.
-					Current.Clone(null, SelectedRepository.GetCloneUrl(), remoteProjectLink);
+					Current.RepositoryTabContainerViewModel.AddCloneNew(SelectedRepository.GetCloneUrl(), remoteProjectLink);
 				}
 				else
 				{
-					Current.Clone(null, SelectedRepository.GetCloneUrl(), null);
+					Current.RepositoryTabContainerViewModel.AddCloneNew(SelectedRepository.GetCloneUrl(), null);
 				}
 			}
 		}
