@@ -1,3 +1,5 @@
+using System;
+using System.Interfaces;
 using System.ComponentModel.Composition;
 using System.Preferences;
 using Microsoft.Extensions.Logging;
@@ -10,7 +12,6 @@ using SourceTree.Dvcss;
 using SourceTree.Scheduler;
 using SourceTree.Web;
 using System.Windows;
-using SourceTree.CustomActions.UI;
 using SourceTree.Instances;
 using SourceTree.Interfaces.DiffMergeTools;
 using SourceTree.Model;
