@@ -76,5 +76,7 @@ namespace SourceTree.Model
             get => _checked;
             set => SetProperty(ref _checked, value);
         }
+
+        public bool CheckboxEnabled { get; set; } = true;
     }
 }
