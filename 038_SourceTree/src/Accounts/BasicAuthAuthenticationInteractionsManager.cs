@@ -12,6 +12,7 @@ using SourceTree.Model;
 using SourceTree.Web;
 using SourceTree.Localisation;
 using SourceTree.Shared;
+using SourceTree.Utils;
 
 
 namespace SourceTree.Accounts
@@ -242,11 +243,10 @@ namespace SourceTree.Accounts
                 return null;
             }
 
-            // Reading uses the single RestCredentialsCategory and account id, while saving and
-            // deleting go through every pair from account.GetSecretKeys().
-            var key = account.Id;
+            // Read under the RestCredentialsCategory pair that saving writes: the host's URL with the username.
+            var key = CredentialHelper.GenerateCredentialsKey(account.Credentials?.Username, account.HostInstance.BaseUrl);
 
-            // An empty or whitespace id never reaches the store and is treated as having no
+            // An empty key (no base URL) never reaches the store and is treated as having no
             // secret.
             if (String.IsNullOrWhiteSpace(key))
             {
@@ -254,7 +254,7 @@ namespace SourceTree.Accounts
                 return null;
             }
 
-            // A null HostInstance throws here. Only a null account or a blank id is checked above.
+            // A null HostInstance throws above. Only a null account or a blank key is checked.
             return SecretManager.ReadSecretByCategory(account.HostInstance.RestCredentialsCategory, key);
         }
 

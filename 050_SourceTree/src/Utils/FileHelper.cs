@@ -49,14 +49,12 @@ namespace SourceTree.Utils
         }
 
         /// <summary>
-        /// The path of fullPath below basePath, or null when it is not below it; a relative fullPath
-        /// is taken from basePath.
+        /// The path of fullPath below basePath ("." for basePath itself), or null when it is not below
+        /// it; a relative fullPath is taken from basePath.
         /// </summary>
         public static string GetRelativePath(string basePath, string fullPath)
         {
             var relative = Path.GetRelativePath(Path.GetFullPath(basePath), Path.GetFullPath(fullPath, Path.GetFullPath(basePath)));
-            if (relative == "." )
-                return string.Empty;
             return relative.StartsWith("..") || Path.IsPathRooted(relative) ? null : relative;
         }
 

@@ -162,5 +162,15 @@ namespace SourceTree.Tests.Git
             Assert.Equal(1, DvcsHelper.ParseDiffToModel(output, 10, new DiffEnvironment(), config).Single().LinesAdded);
             Assert.Equal("a.txt:Modified", handler.GetCommitFileChanges(repo, sha).Select(r => $"{r.Filepath}:{r.Status}").Single());
         }
+
+        [Fact]
+        public void FileWatchingSkipsIgnoredFilesAtTheRoot()
+        {
+            var repo = F.NewRepo();
+            GitFixture.Write(repo, ".gitignore", "*.log\n");
+            var repository = new Repository(null, null, F.Handler(repo), F.Container.GetExportedValue<SourceTree.Configuration.IConfigurationManager>(), null) { Path = repo };
+            Assert.False(repository.IgnoreChangesToThisFilePath(Path.Combine(repo, "a.txt")));
+            Assert.True(repository.IgnoreChangesToThisFilePath(Path.Combine(repo, "b.log")));
+        }
     }
 }

@@ -34,6 +34,13 @@ namespace SourceTree.Tests.Hosting
             Assert.Equal(new[] { "Basic" }, Offered(Labels.HostStashName));
         }
 
+        [Fact]
+        public void ABasicAccountFindsTheSecretItsManagerSaved()
+        {
+            var account = _f.AddAccount(_f.Host(Labels.HostStashName), _f.Url, "keys", "pw");
+            Assert.True(_f.Exports.GetExportedValue<IAuthenticationUIManager>().GetAuthenticationManager(account).AccountHasSecret(account));
+        }
+
         /// <summary>
         /// Legacy secrets are DPAPI ciphertext, readable on Windows only: there the one in the file
         /// is copied; elsewhere the file starts empty. Either way the run is recorded, and a second
