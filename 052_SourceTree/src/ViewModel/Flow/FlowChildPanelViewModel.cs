@@ -45,6 +45,14 @@ namespace SourceTree.ViewModel.Flow
             NotificationsManager = notificationsManager;
         }
 
+        protected FlowChildPanelViewModel(FlowContainerDialogViewModel container)
+            : this(container, container.CustomActionsManager, container.SchedulerManager, container.RepositoryManager, container.TraceManager,
+                container.SourceTreeDispatcher, container.AccountManager, container.FailureHandler, container.DvcsManager, container.RepositoryMonitorManager,
+                container.FileListViewManager, container.FileListContainerViewManager, container.DiffViewManager, container.ConfigurationManager,
+                container.ProcessDialogViewManager, container.ChangeSetViewManager, container.NotificationsManager)
+        {
+        }
+
         public FlowContainerDialogViewModel Container { get; }
         public ICustomActionsManager CustomActionsManager { get; }
         public ISchedulerManager SchedulerManager { get; }

@@ -81,13 +81,9 @@ namespace SourceTree.ViewModel.Flow
                 case FlowMode.FinishFeature:
                 case FlowMode.FinishRelease:
                 case FlowMode.FinishHotfix:
-                    return new FlowFinishPanelViewModel(Repo, mode, this, CustomActionsManager, SchedulerManager, RepositoryManager, TraceManager,
-                        SourceTreeDispatcher, AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager,
-                        FileListContainerViewManager, DiffViewManager, ConfigurationManager, ProcessDialogViewManager, ChangeSetViewManager, NotificationsManager);
+                    return new FlowFinishPanelViewModel(Repo, mode, this);
                 default:
-                    return new FlowChoosePanelViewModel(Repo, this, CustomActionsManager, SchedulerManager, RepositoryManager, TraceManager,
-                        SourceTreeDispatcher, AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager,
-                        FileListContainerViewManager, DiffViewManager, ConfigurationManager, ProcessDialogViewManager, ChangeSetViewManager, NotificationsManager);
+                    return new FlowChoosePanelViewModel(Repo, this);
             }
         }
     }

@@ -5,21 +5,9 @@ using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
 using ReactiveUI;
-using SourceTree.Accounts;
-using SourceTree.Configuration;
-using SourceTree.CustomActions;
-using SourceTree.Diagnostics;
-using SourceTree.Dvcss;
 using SourceTree.Model;
-using SourceTree.Notifications;
 using SourceTree.Repositories;
-using SourceTree.Scheduler;
-using SourceTree.View.ChangeSets;
-using SourceTree.View.Container;
-using SourceTree.View.Diff;
-using SourceTree.View.FileLists;
 using SourceTree.View.Flow;
-using SourceTree.View.Process;
 using SourceTree.ViewModel.Utils;
 
 namespace SourceTree.ViewModel.Flow
@@ -38,15 +26,8 @@ namespace SourceTree.ViewModel.Flow
         private bool _pushAfter;
         private bool _forceDelete;
 
-        public FlowFinishPanelViewModel(Repository repo, FlowMode mode, FlowContainerDialogViewModel container, ICustomActionsManager customActionsManager,
-            ISchedulerManager schedulerManager, IRepositoryManager repositoryManager, ITraceManager traceManager, IDispatcher dispatcher,
-            IAccountManager accountManager, IFailureHandler failureHandler, IDvcsManager dvcsManager, IRepositoryMonitorManager repositoryMonitorManager,
-            IFileListViewManager fileListViewManager, IFileListContainerViewManager fileListContainerViewManager, IDiffViewManager diffViewManager,
-            IConfigurationManager configurationManager, IProcessDialogViewManager processDialogViewManager, IChangeSetViewManager changeSetViewManager,
-            INotificationsManager notificationsManager)
-            : base(container, customActionsManager, schedulerManager, repositoryManager, traceManager, dispatcher, accountManager, failureHandler, dvcsManager,
-                repositoryMonitorManager, fileListViewManager, fileListContainerViewManager, diffViewManager, configurationManager, processDialogViewManager,
-                changeSetViewManager, notificationsManager)
+        public FlowFinishPanelViewModel(Repository repo, FlowMode mode, FlowContainerDialogViewModel container)
+            : base(container)
         {
             _repo = repo;
             _mode = mode;
