@@ -83,6 +83,7 @@ namespace SourceTree.Localisation
         public static string NPSTitle { get; } = "How likely are you to recommend Sourcetree?";
         public static string NewBranchMenu { get; } = "New Branch...";
         public static string NewRemoteMenu { get; } = "New Remote...";
+        public static string NewTab { get; } = "New tab";
         public static string NewTagMenu { get; } = "New Tag...";
         public static string Next { get; } = "Next";
         public static string No { get; } = "No";

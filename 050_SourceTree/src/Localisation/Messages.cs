@@ -147,6 +147,8 @@ namespace SourceTree.Localisation
         public static string NoFilesToCommitMessage { get; } = "There are no changes to commit.";
         public static string NoStagedChangesCommitAllMsg { get; } = "Nothing is staged. Commit all changes?";
         public static string NoStagedChangesCommitAllTitle { get; } = "Nothing staged";
+        public static string NoRemotesMsg { get; } = "This repository has no remotes. Add one in the repository settings.";
+        public static string NoRemotesTitle { get; } = "No remotes";
         public static string NotAValidRepoMsg { get; } = "{0} is not a valid repository.";
         public static string NotAValidRepoTitle { get; } = "Not a repository";
         public static string NotAValidSourcePathURL { get; } = "This is not a valid source path or URL";
@@ -181,6 +183,8 @@ namespace SourceTree.Localisation
         public static string PickParentTitle { get; } = "Pick parent";
         public static string PushFromCommitFailedMsg { get; } = "The commit succeeded but the push failed.";
         public static string PushFromCommitFailedTitle { get; } = "Push failed";
+        public static string RebaseInProgressMsg { get; } = "A rebase is in progress. Continue or abort it first.";
+        public static string RebaseInProgressTitle { get; } = "Rebase in progress";
         public static string ReleaseNotes { get; } = "Release notes";
         public static string RemoteHostDataFormatErrorDetails { get; } = "The remote host returned data in an unexpected format.";
         public static string RemoteProjectLinkBaseURLInvalid { get; } = "The base URL of the project link is not valid.";

@@ -79,6 +79,8 @@ namespace SourceTree.Properties
         [UserScopedSetting] public int NPSCancelCount { get => (int)this[nameof(NPSCancelCount)]; set => this[nameof(NPSCancelCount)] = value; }
         [UserScopedSetting] public DateTime NPSNextRetrySubmitAttempt { get => (DateTime)this[nameof(NPSNextRetrySubmitAttempt)]; set => this[nameof(NPSNextRetrySubmitAttempt)] = value; }
         [UserScopedSetting] public bool NPSOptOut { get => (bool)this[nameof(NPSOptOut)]; set => this[nameof(NPSOptOut)] = value; }
+        [UserScopedSetting] public StringCollection OpenTabs { get => (StringCollection)this[nameof(OpenTabs)]; set => this[nameof(OpenTabs)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string OpenTabsSelected { get => (string)this[nameof(OpenTabsSelected)]; set => this[nameof(OpenTabsSelected)] = value; }
         [UserScopedSetting] public bool OfferToCreateBookmarks { get => (bool)this[nameof(OfferToCreateBookmarks)]; set => this[nameof(OfferToCreateBookmarks)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string PortableDataFolder { get => (string)this[nameof(PortableDataFolder)]; set => this[nameof(PortableDataFolder)] = value; }
         [UserScopedSetting] public StringCollection PreviousCommitMessages { get => (StringCollection)this[nameof(PreviousCommitMessages)]; set => this[nameof(PreviousCommitMessages)] = value; }

@@ -79,6 +79,11 @@ namespace SourceTree.ViewModel
             }
         }
 
+        /// <summary>
+        /// The hosted project the source belongs to; a successful clone is linked to it.
+        /// </summary>
+        public RepositoryRemoteProjectLink RemoteProjectLink { get; set; }
+
         public string Destination
         {
             get => _destination;
@@ -140,7 +145,15 @@ namespace SourceTree.ViewModel
                 window.Owner = WindowsOSHelper.GetCurrentWindow();
                 windowViewModel.BeginProcess($"Cloning from {Source} to {Destination}", new List<IRepoProcess> { process }, false);
                 if (System.Interfaces.DialogFactoryAbstract.ShowDialog(window) == true)
+                {
+                    if (RemoteProjectLink != null)
+                    {
+                        var repo = RepositoryManager.GetRepositoryForPath(Destination);
+                        repo.RemoteProjectLinks.Add(RemoteProjectLink);
+                        repo.SaveConfig();
+                    }
                     RepositoryTabContainerViewModel.AddFreshClone(Destination);
+                }
             }
             finally
             {

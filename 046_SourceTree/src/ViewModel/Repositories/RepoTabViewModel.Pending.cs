@@ -12,29 +12,6 @@ namespace SourceTree.ViewModel.Repositories
     public partial class RepoTabViewModel
     {
 
-        // ---- pending: core (22) ----
-        public IRepoDialogContainer DialogContainer { get; set; }
-        public ILogViewModel LogVM { get; set; }
-        public RepoViewMode CurrentRepoView {get; set;}
-        public bool OpenedFromClone { get; set; }
-        public void NavigateToView(RepoViewMode atView, string viewData) => throw new NotImplementedException();
-        public bool IsSameRepository(string repoPath) => throw new NotImplementedException();
-        public Task<int> BeginNewProcessDialogAsync(IEnumerable<IRepoProcess> processes, string summaryText, bool wcWillUpdate, bool logWillUpdate) => throw new NotImplementedException();
-        public Task<int> BeginNewProcessDialogAsync(IEnumerable<IRepoProcess> processes, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool forceFullOutput) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IRepoProcess process, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool refreshRemotes, Action<int> postAction, bool forceFullOutput) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IRepoProcess process, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool refreshRemotes, Action<int> postAction) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IRepoProcess process, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool refreshRemotes) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IRepoProcess process, string summaryText, bool wcWillUpdate, bool logWillUpdate) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IEnumerable<IRepoProcess> procs, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool refreshRemotes, Action<int> postAction, bool forceFullOutput) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IEnumerable<IRepoProcess> procs, string summaryText, bool wcWillUpdate, bool logWillUpdate, bool refreshRemotes, Action<int> postAction) => throw new NotImplementedException();
-        public void BeginNewProcessDialog(IEnumerable<IRepoProcess> processes, string summaryText, bool wcWillUpdate, bool logWillUpdate) => throw new NotImplementedException();
-        public void SaveState() => throw new NotImplementedException();
-        public void Activate() => throw new NotImplementedException();
-        public void Deactivate() => throw new NotImplementedException();
-        public void Refresh(bool clearContents) => throw new NotImplementedException();
-        public void NotifyNoRemotes() => throw new NotImplementedException();
-        public bool CheckRebaseBeforeAction() => throw new NotImplementedException();
-
         // ---- pending: wc (69) ----
         public void ShowCommitInLog(string theCommit, bool b, bool b1) => throw new NotImplementedException();
         public void ShowCommitInLog(string theCommit, bool b) => throw new NotImplementedException();
@@ -166,11 +143,6 @@ namespace SourceTree.ViewModel.Repositories
         public bool CanExecuteReverseCommit() => throw new NotImplementedException();
         public void GitLfsEditTracking() => throw new NotImplementedException();
         public void BenchmarkRepo() => throw new NotImplementedException();
-        public string TabTitle { get; set; }
-        public string RepositoryTooltip { get; set; }
-        public string TabIcon => throw new NotImplementedException();
-        public void Dispose() => throw new NotImplementedException();
-        public bool Equals(string other) => throw new NotImplementedException();
 
         // ---- pending: side (36) ----
         public void DisplayStash(string data) => throw new NotImplementedException();
