@@ -161,10 +161,9 @@ namespace SourceTree.ViewModel.Repositories
                 return false;
             }
 
-            var repo = RepositoryManager.GetRepositoryForPath(path);
-            RepositoriesInTabs[repo.Path] = repo;
-            tab = RepoTabViewFactory.GenerateViewModel(repo, this);
-            tab.NavigateToView(atView, viewData);
+            tab = CreateRepoTab(path);
+            if (atView != RepoViewMode.None || viewData != null)
+                tab.NavigateToView(atView, viewData);
             var index = SelectedTabIndex;
             if (SelectedTab is NewTabViewModel newTab)
             {
@@ -178,6 +177,13 @@ namespace SourceTree.ViewModel.Repositories
             }
             SelectedTabIndex = index;
             return true;
+        }
+
+        private IRepoTabViewModel CreateRepoTab(string path)
+        {
+            var repo = RepositoryManager.GetRepositoryForPath(path);
+            RepositoriesInTabs[repo.Path] = repo;
+            return RepoTabViewFactory.GenerateViewModel(repo, this);
         }
 
         public void OpenNewTab() => AddNewTab();
@@ -257,14 +263,14 @@ namespace SourceTree.ViewModel.Repositories
         {
             foreach (var path in Settings.Default.OpenTabs?.Cast<string>().ToList() ?? new List<string>())
             {
-                if (FileHelper.DirectoryExists(path) && RepositoryManager.IsRepo(path))
-                    OpenRepoInTab(path);
+                if (FileHelper.DirectoryExists(path) && RepositoryManager.IsRepo(path) && GetRepoTabViewModel(path) == null)
+                    Tabs.Add(CreateRepoTab(path));
             }
-            var selected = GetRepoTabViewModel(Settings.Default.OpenTabsSelected);
-            if (selected != null)
-                SelectedTabIndex = Tabs.IndexOf(selected);
-            if (Tabs.Count == 0)
+            var selected = GetRepoTabViewModel(Settings.Default.OpenTabsSelected) ?? Tabs.FirstOrDefault();
+            if (selected == null)
                 OpenNewTab();
+            else
+                SelectedTabIndex = Tabs.IndexOf(selected);
         }
 
         public void SaveOpenTabs()
