@@ -26,6 +26,10 @@ namespace SourceTree.ViewModel.Repositories
         private object _currentViewModel;
         private string _tabTitle;
         private string _repositoryTooltip;
+        private WorkingCopyChangeSetViewModel _fileStatusVM;
+        private ILogViewModel _logVM;
+        private SearchViewModel _searchVM;
+        private StashViewModel _stashVM;
 
         public RepoTabViewModel(Repository repo, RepositoryTabContainerViewModel container)
         {
@@ -62,14 +66,38 @@ namespace SourceTree.ViewModel.Repositories
 
         public string TabIcon => Repo.IconPath;
 
-        // The tab's views, each made the first time it is shown.
-        public WorkingCopyChangeSetViewModel FileStatusVM { get; private set; }
+        // The tab's views, each made when first asked for.
+        public WorkingCopyChangeSetViewModel FileStatusVM
+        {
+            get
+            {
+                if (_fileStatusVM == null)
+                {
+                    _fileStatusVM = AppRoot.Current.ChangeSetViewManager.GenerateViewModel<WorkingCopyChangeSetViewModel>(Repo, Container, true);
+                    _fileStatusVM.RefreshStatus();
+                }
+                return _fileStatusVM;
+            }
+        }
 
-        public ILogViewModel LogVM { get; set; }
+        public ILogViewModel LogVM
+        {
+            get
+            {
+                if (_logVM == null)
+                {
+                    var log = new LogViewModel(Repo, AppRoot.Current.Dispatcher, this);
+                    _logVM = log;
+                    _ = log.InitAsync();
+                }
+                return _logVM;
+            }
+            set => _logVM = value;
+        }
 
-        public SearchViewModel SearchVM { get; private set; }
+        public SearchViewModel SearchVM => _searchVM ??= new SearchViewModel(Repo, this);
 
-        public StashViewModel StashVM { get; private set; }
+        public StashViewModel StashVM => _stashVM ??= new StashViewModel(Repo, AppRoot.Current.DiffViewManager.GenerateViewModel(Repo, false, false, Container));
 
         /// <summary>
         /// The view model of the view shown now; the panel presents it through its TypeConverter.
@@ -92,33 +120,21 @@ namespace SourceTree.ViewModel.Repositories
                 if (value == _currentRepoView && CurrentViewModel != null)
                     return;
                 if (_currentRepoView == RepoViewMode.Stash)
-                    StashVM?.Deactivate();
-                var app = AppRoot.Current;
+                    _stashVM?.Deactivate();
                 switch (value)
                 {
                     case RepoViewMode.FileStatus:
-                        if (FileStatusVM == null)
-                        {
-                            FileStatusVM = app.ChangeSetViewManager.GenerateViewModel<WorkingCopyChangeSetViewModel>(Repo, Container, true);
-                            FileStatusVM.RefreshStatus();
-                        }
                         CurrentViewModel = FileStatusVM;
                         break;
                     case RepoViewMode.Search:
-                        CurrentViewModel = SearchVM ??= new SearchViewModel(Repo, this);
+                        CurrentViewModel = SearchVM;
                         break;
                     case RepoViewMode.Stash:
-                        CurrentViewModel = StashVM ??= new StashViewModel(Repo, app.DiffViewManager.GenerateViewModel(Repo, false, false, Container));
+                        CurrentViewModel = StashVM;
                         StashVM.Activate();
                         break;
                     default:
                         value = RepoViewMode.Log;
-                        if (LogVM == null)
-                        {
-                            var log = new LogViewModel(Repo, app.Dispatcher, this);
-                            LogVM = log;
-                            _ = log.InitAsync();
-                        }
                         CurrentViewModel = LogVM;
                         break;
                 }
@@ -253,17 +269,17 @@ namespace SourceTree.ViewModel.Repositories
         public void Deactivate()
         {
             IsActive = false;
-            StashVM?.Deactivate();
+            _stashVM?.Deactivate();
             AppRoot.Current.RepositoryMonitorManager?.DeactivatedTab(Repo.Path);
         }
 
         public void Refresh(bool clearContents)
         {
-            if (FileStatusVM != null)
-                _ = FileStatusVM.RefreshFileList(clearContents);
-            if (LogVM is LogViewModel log)
+            if (_fileStatusVM != null)
+                _ = _fileStatusVM.RefreshFileList(clearContents);
+            if (_logVM is LogViewModel log)
                 _ = log.Refresh();
-            StashVM?.Refresh(clearContents);
+            _stashVM?.Refresh(clearContents);
             OnRefreshed(clearContents);
         }
 
@@ -273,8 +289,8 @@ namespace SourceTree.ViewModel.Repositories
         private void RefreshViews(bool workingCopy, bool log)
         {
             if (workingCopy)
-                FileStatusVM?.RefreshStatus();
-            if (log && LogVM is LogViewModel logVM)
+                _fileStatusVM?.RefreshStatus();
+            if (log && _logVM is LogViewModel logVM)
                 _ = logVM.Refresh();
             if (workingCopy || log)
                 OnRefreshed(false);
@@ -312,7 +328,7 @@ namespace SourceTree.ViewModel.Repositories
         {
             Repo.Updated -= OnRepoUpdated;
             Repo.IncomingOutgoingUpdated -= OnIncomingOutgoingUpdated;
-            StashVM?.Deactivate();
+            _stashVM?.Deactivate();
         }
 
         /// <summary>
