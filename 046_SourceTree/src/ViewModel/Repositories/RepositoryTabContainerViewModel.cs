@@ -125,10 +125,7 @@ namespace SourceTree.ViewModel.Repositories
 
         public void AddFreshClone(string path, RepoViewMode atView = RepoViewMode.None, string viewData = null)
         {
-            OpenRepoInTab(path, atView, viewData);
-            var tab = GetRepoTabViewModel(path);
-            if (tab != null)
-                tab.OpenedFromClone = true;
+            OpenRepoInTab(path, atView, viewData, true);
         }
 
         public bool OpenRepoInTab(string path) => OpenRepoInTab(path, RepoViewMode.None, null);
@@ -145,11 +142,17 @@ namespace SourceTree.ViewModel.Repositories
         /// </summary>
         public bool OpenRepoInTab(string path, RepoViewMode atView = RepoViewMode.None, string viewData = null)
         {
+            return OpenRepoInTab(path, atView, viewData, false);
+        }
+
+        private bool OpenRepoInTab(string path, RepoViewMode atView, string viewData, bool fromClone)
+        {
             if (string.IsNullOrEmpty(path))
                 return false;
             var tab = GetRepoTabViewModel(path);
             if (tab != null)
             {
+                tab.OpenedFromClone |= fromClone;
                 SelectedTabIndex = Tabs.IndexOf(tab);
                 if (atView != RepoViewMode.None || viewData != null)
                     tab.NavigateToView(atView, viewData);
@@ -162,6 +165,7 @@ namespace SourceTree.ViewModel.Repositories
             }
 
             tab = CreateRepoTab(path);
+            tab.OpenedFromClone = fromClone;
             if (atView != RepoViewMode.None || viewData != null)
                 tab.NavigateToView(atView, viewData);
             var index = SelectedTabIndex;
