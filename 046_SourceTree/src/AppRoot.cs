@@ -1382,6 +1382,9 @@ namespace SourceTree
         [ImportMany]
         public IEnumerable<IInFocusProcess> InFocusProcesses { get; private set; }
 
+        [ImportMany]
+        public IEnumerable<ViewModel.ISideBarRoot> SideBarRoots { get; private set; }
+
         [Import]
         public UI.Theme.Wpf.Theme.IThemeService ThemeService { get; private set; }
 

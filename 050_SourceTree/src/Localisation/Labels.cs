@@ -25,6 +25,7 @@ namespace SourceTree.Localisation
         public static string BasicAuthUnableToFindSecret { get; } = "Unable to find the password";
         public static string Branch { get; } = "Branch";
         public static string Cancel { get; } = "Cancel";
+        public static string CheckoutRemoteBranchTitle { get; } = "New local branch name";
         public static string Close { get; } = "Close";
         public static string CancelButton { get; } = "Cancel";
         public static string CheckForUpdates { get; } = "Check for Updates";
@@ -110,6 +111,7 @@ namespace SourceTree.Localisation
         public static string RefreshAuthenticationSecretButtonLabelFormat { get; } = "Refresh {0}";
         public static string RemoteHostConnectivityError { get; } = "Unable to connect to the remote host";
         public static string RemoteHostDataFormatError { get; } = "Unexpected data from the remote host";
+        public static string RenameBranchTitle { get; } = "Rename branch";
         public static string RepoMovedOrDeleted { get; } = "This repository has been moved or deleted";
         public static string RepositoryType { get; } = "Repository type";
         public static string RestartNow { get; } = "Restart Now";
@@ -118,6 +120,7 @@ namespace SourceTree.Localisation
         public static string SchemeBasicAuth { get; } = "Basic";
         public static string ScmHostUnableToListRepositoriesForUser { get; } = "Unable to list the repositories of this user";
         public static string SidebarApplyStashMenu { get; } = "Apply Stash";
+        public static string SidebarBookmarks { get; } = "BOOKMARKS";
         public static string SidebarBranches { get; } = "BRANCHES";
         public static string SidebarChangeSourceURL { get; } = "Change Source URL...";
         public static string SidebarCheckoutMenu { get; } = "Checkout";
@@ -140,14 +143,19 @@ namespace SourceTree.Localisation
         public static string SidebarRemoteFetchMenu { get; } = "Fetch from {0}";
         public static string SidebarRemotePullMenu { get; } = "Pull from {0}";
         public static string SidebarRemotePushMenu { get; } = "Push to {0}";
+        public static string SidebarRemotes { get; } = "REMOTES";
         public static string SidebarRenameMenu { get; } = "Rename {0}...";
         public static string SidebarShelves { get; } = "SHELVED";
+        public static string SidebarStashes { get; } = "STASHES";
         public static string SidebarSubmodules { get; } = "SUBMODULES";
         public static string SidebarSubrepos { get; } = "SUBREPOSITORIES";
+        public static string SidebarSubtrees { get; } = "SUBTREES";
+        public static string SidebarTags { get; } = "TAGS";
         public static string SidebarTrackNone { get; } = "None";
         public static string SidebarTrackRemoteBranchMenu { get; } = "Track Remote Branch";
         public static string SidebarUnshelveMenu { get; } = "Unshelve";
         public static string SidebarUpdateMenu { get; } = "Update";
+        public static string SidebarWorkspace { get; } = "WORKSPACE";
         public static string SourcetreeSecretPromptTitle { get; } = "Enter your {0}";
         public static string SplitViewStaging { get; } = "Split view staging";
         public static string StagingFiles { get; } = "Staging files...";

@@ -417,7 +417,7 @@ namespace SourceTree.ViewModel {
 	/// Groups the results of one sidebar load so nodes, remotes, remote branches and submodules are
 	/// handed over together.
 	/// </summary>
-	internal struct SidebarFetchData {
+	public struct SidebarFetchData {
 		public IEnumerable<TreeViewNode> SidebarNodes;
 		/// <summary>
 		/// Remotes are keyed by string, so each name appears at most once.

@@ -172,42 +172,5 @@ namespace SourceTree.ViewModel.Repositories
         public void Dispose() => throw new NotImplementedException();
         public bool Equals(string other) => throw new NotImplementedException();
 
-        // ---- pending: side (36) ----
-        public void DisplayStash(string data) => throw new NotImplementedException();
-        public void DisplayStash(string data, IRepoProcess diffProcess) => throw new NotImplementedException();
-        public void CheckoutBranch(string fullName, string data) => throw new NotImplementedException();
-        public void CheckoutRemoteBranch(string fullName) => throw new NotImplementedException();
-        public void CheckoutTag(string fullName) => throw new NotImplementedException();
-        public void CheckoutBookmark(string fullName) => throw new NotImplementedException();
-        public void OpenSubmodule(SubmoduleRecord record) => throw new NotImplementedException();
-        public void EditSubtree(SubtreeLink data) => throw new NotImplementedException();
-        public void DeleteRemote(string fullName) => throw new NotImplementedException();
-        public void DeleteRemoteBranch(string fullName) => throw new NotImplementedException();
-        public void DeleteSubtree(SubtreeLink data) => throw new NotImplementedException();
-        public void CreatePullRequestNoPromptIfNotAhead(string fullName, string remote, string remoteBranch) => throw new NotImplementedException();
-        public void CreatePullRequest(string fullName, string remote, string remoteBranch) => throw new NotImplementedException();
-        public void DeleteSubmodule(string fullName) => throw new NotImplementedException();
-        public void ChangeSubmoduleSource(SubmoduleRecord data) => throw new NotImplementedException();
-        public void PullSubtree(SubtreeLink data) => throw new NotImplementedException();
-        public void MergeSimplePrompt(string fullName, string data) => throw new NotImplementedException();
-        public void RebaseSimplePrompt(string fullName, string data) => throw new NotImplementedException();
-        public void PullFromRemoteBranch(string remote, string data) => throw new NotImplementedException();
-        public void PushBranch(string fullName, string remote, string remoteBranch) => throw new NotImplementedException();
-        public void SetTrackingBranch(string fullName, string remoteBranch) => throw new NotImplementedException();
-        public void DiffAgainstCurrent(string data) => throw new NotImplementedException();
-        public void RenameBranch(string fullName) => throw new NotImplementedException();
-        public void ResetHgNewBranch(string fullName) => throw new NotImplementedException();
-        public void DeleteBranch(string fullName, string data) => throw new NotImplementedException();
-        public void TagDetails(string fullName) => throw new NotImplementedException();
-        public void PushTag(string fullName, string remote) => throw new NotImplementedException();
-        public void DeleteTag(string fullName) => throw new NotImplementedException();
-        public void FetchRemote(string fullName, string branch = null) => throw new NotImplementedException();
-        public void PullRemote(string fullName) => throw new NotImplementedException();
-        public void PushRemote(string fullName) => throw new NotImplementedException();
-        public void ApplyStash(string name, string data) => throw new NotImplementedException();
-        public void DeleteStash(string name, string data) => throw new NotImplementedException();
-        public void PushSubtree(SubtreeLink data) => throw new NotImplementedException();
-        public void SubtreeDetails(SubtreeLink data) => throw new NotImplementedException();
-        public bool CanAddSubmodule => throw new NotImplementedException();
     }
 }
