@@ -54,7 +54,7 @@ namespace SourceTree.ViewModel.Repositories
 
         public void CheckoutBookmark(string fullName) => CheckoutBranch(fullName, null);
 
-        public void OpenSubmodule(SubmoduleRecord record) => Container.AddOrActivate(Path.Combine(Repo.Path, record.localPath));
+        public void OpenSubmodule(SubmoduleRecord record) => Container.AddOrActivate(Path.GetFullPath(Path.Combine(Repo.Path, record.localPath)));
 
         public void EditSubtree(SubtreeLink data) =>
             PushSidebarDialog(new GitAddEditSubtreeDialogViewModel(Repo, SidebarDialogCompleted, data, App.CustomActionsManager, App.SchedulerManager, App.RepositoryManager, App.TraceManager,
