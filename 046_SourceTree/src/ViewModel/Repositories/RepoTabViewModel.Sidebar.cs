@@ -19,28 +19,24 @@ namespace SourceTree.ViewModel.Repositories
     public partial class RepoTabViewModel
     {
         private SidebarViewModel _sidebarVM;
-        private StashViewModel _stashVM;
 
         public SidebarViewModel SidebarVM => _sidebarVM ?? (_sidebarVM = new SidebarViewModel(this));
 
-        public StashViewModel StashVM => _stashVM ?? (_stashVM = new StashViewModel(Repo, AppRoot.Current.DiffViewManager.GenerateViewModel(Repo, false, false, Container)));
-
         public bool CanAddSubmodule => Repo.Handler != null;
-
-        partial void OnActivated();
-
-        partial void OnRefreshed(bool clearContents);
 
         partial void OnActivated() => _ = SidebarVM.Refresh();
 
         partial void OnRefreshed(bool clearContents) => _ = SidebarVM.Refresh();
 
-        public void DisplayStash(string data) => DisplayStash(data, null);
+        public void DisplayStash(string data) => NavigateToView(RepoViewMode.Stash, data);
 
+        /// <summary>
+        /// A plug-in's stash comes with the process that prints its diff.
+        /// </summary>
         public void DisplayStash(string data, IRepoProcess diffProcess)
         {
+            NavigateToView(RepoViewMode.Stash, null);
             StashVM.DisplayStash(data, diffProcess);
-            NavigateToView(RepoViewMode.Stash, data);
         }
 
         public void CheckoutBranch(string fullName, string data) =>
