@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -12,6 +13,7 @@ using SourceTree.Notifications;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.Utils;
+using SourceTree.View.Repo;
 using SourceTree.View.Process;
 using SourceTree.ViewModel.Repositories;
 using SourceTree.ViewModel.Utils;
@@ -22,6 +24,7 @@ namespace SourceTree.ViewModel
 	/// The diff panel of a repository tab: runs the handler's diff for the files asked for and
 	/// shows the parsed files and their hunks.
 	/// </summary>
+	[TypeConverter(typeof(ViewModelToViewConverter<DiffViewModel, DiffViewPanel>))]
 	public class DiffViewModel : CommandSink, IDiffViewModel
 	{
 		private const int ContextLevel = 3;
