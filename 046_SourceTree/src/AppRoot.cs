@@ -1320,6 +1320,9 @@ namespace SourceTree
 		public IDiffMergeToolsManager DiffMergeToolsManager { get; private set; }
 
 		[Import]
+		public IAnalyticsDataManager AnalyticsDataManager { get; private set; }
+
+		[Import]
 		public IAccountManager AccountManager { get; private set; }
 
 		[Import]

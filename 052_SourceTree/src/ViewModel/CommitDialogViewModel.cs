@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Extensions.Logging;
@@ -48,6 +49,7 @@ namespace SourceTree.ViewModel
         private int _commitProcessCount;
         private List<string> _extraSubmodCommits;
         private string _origAuthor;
+        private readonly IEnumerable<string> _preCheckFiles;
 
         private bool _signOff;
         private string _commitMessage = string.Empty;
@@ -99,6 +101,7 @@ namespace SourceTree.ViewModel
             : base(repo, completionAction, customActionsManager, schedulerManager, repositoryManager, analyticsDataManager, traceManager, sourceTreeDispatcher, accountManager, failureHandler, dvcsManager, repositoryMonitorManager, fileListViewManager, fileListContainerViewManager, diffViewManager, configurationManager, processDialogViewManager, changesetViewManager, notificationsManager)
         {
             RepositoryTabContainerViewModel = repositoryTabContainerViewModel;
+            _preCheckFiles = preCheckFiles;
             if (SourceTree.Properties.Settings.Default.UseFixedWidthCommitFont)
             {
                 _commitTextFontFamily = new FontFamily("Consolas");  // Consolas is MS standard font for Visual Studio
@@ -399,6 +402,17 @@ namespace SourceTree.ViewModel
             set { SetProperty(ref _columnGuideWidth, value); }
         }
 
+
+        /// <summary>
+        /// The files the dialog was opened for start checked once the list has been read.
+        /// </summary>
+        public override async Task InitAsync()
+        {
+            if (_preCheckFiles == null)
+                return;
+            await FileStatusVM.RefreshFileList(false);
+            FileStatusVM.CheckFiles(_preCheckFiles);
+        }
 
         /**
          * Local initialization 
