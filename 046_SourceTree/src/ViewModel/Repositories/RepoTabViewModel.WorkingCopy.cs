@@ -140,11 +140,19 @@ namespace SourceTree.ViewModel.Repositories
 
         #region Log
 
+        /// <summary>
+        /// Shows the log with the commit selected; b asks for the full log (every branch).
+        /// </summary>
         public void ShowCommitInLog(string theCommit, bool b, bool b1)
         {
-            if (b || CurrentRepoView != RepoViewMode.Log)
-                CurrentRepoView = RepoViewMode.Log;
-            LogVM?.SelectCommit(theCommit);
+            CurrentRepoView = RepoViewMode.Log;
+            if (b && LogVM is LogViewModel log && log.Branch != null)
+            {
+                log.Branch = null;
+                log.Refresh().ContinueWith(t => log.SelectCommit(theCommit), TaskScheduler.FromCurrentSynchronizationContext());
+            }
+            else
+                LogVM?.SelectCommit(theCommit);
         }
 
         public void ShowCommitInLog(string theCommit, bool b) => ShowCommitInLog(theCommit, b, false);
@@ -498,7 +506,7 @@ namespace SourceTree.ViewModel.Repositories
             var unstaged = records.Where(r => !IsStaged(r)).Select(r => r.Filepath).Distinct().ToList();
             DialogContainer.PushDialog(new CreatePatchDialogViewModel(PopDialogAndRun<CreatePatchDialogViewModel>(d => commits.Count > 0
                     ? Repo.Handler.GetCreatePatchProcesses(Repo.Path, commits, d.Filename, d.FilePerCommit)
-                    : Repo.Handler.GetCreatePatchProcesses(Repo.Path, staged, unstaged, d.Filename), "Creating patch", false, false),
+                    : Repo.Handler.GetCreatePatchProcesses(Repo.Path, staged.Count > 0 ? staged : null, unstaged.Count > 0 ? unstaged : null, d.Filename), "Creating patch", false, false),
                 Path.Combine(Repo.Path, Repo.Name + ".patch"), commits.Count > 0));
         }
 
