@@ -26,11 +26,6 @@ namespace SourceTree.ViewModel.Repositories
         #region Selection
 
         /// <summary>
-        /// The working copy's file status view, kept by the change-set manager for this repository.
-        /// </summary>
-        private WorkingCopyChangeSetViewModel FileStatusView => Services.ChangeSetViewManager?.GenerateViewModel<WorkingCopyChangeSetViewModel>(Repo, Container);
-
-        /// <summary>
         /// The changed files of the commits selected in the log.
         /// </summary>
         private CommitChangeSetViewModel CommitView => LogVM == null ? null : Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
@@ -52,16 +47,18 @@ namespace SourceTree.ViewModel.Repositories
                     case CommitDialogViewModel commit: return commit.FileStatusVM;
                     case CommitDialog2ViewModel commit2: return commit2.ChangeSetViewModel;
                     case DiscardDialogViewModel discard: return discard.FileStatusVM;
-                    case null: return CurrentRepoView == RepoViewMode.FileStatus ? FileStatusView : null;
+                    case null: return CurrentRepoView == RepoViewMode.FileStatus ? FileStatusVM : null;
                     default: return null;
                 }
             }
         }
 
+        private bool InStash => TopDialog == null && CurrentRepoView == RepoViewMode.Stash;
+
         private List<FileStatusRecord> SelectedRecords(bool recursive)
         {
             var records = WorkingCopyView?.SelectedFileRecords(recursive)
-                          ?? (InLog ? CommitView?.SelectedFileRecords(recursive) : TopDialog?.SelectedFileRecords(recursive));
+                          ?? (InLog ? CommitView?.SelectedFileRecords(recursive) : InStash ? StashVM?.SelectedFileRecords(recursive) : TopDialog?.SelectedFileRecords(recursive));
             return (records ?? Enumerable.Empty<FileStatusRecord>()).Where(r => r != null && !string.IsNullOrEmpty(r.Filepath)).ToList();
         }
 
@@ -88,7 +85,7 @@ namespace SourceTree.ViewModel.Repositories
 
         public IEnumerable<string> SelectedFiles(bool b) => SelectedPaths(b);
 
-        public bool IsStagingViewEnabled() => TopDialog?.IsStagingViewEnabled() ?? FileStatusView?.StagingViewEnabled == true;
+        public bool IsStagingViewEnabled() => TopDialog?.IsStagingViewEnabled() ?? FileStatusVM?.StagingViewEnabled == true;
 
         #endregion
 
@@ -145,14 +142,12 @@ namespace SourceTree.ViewModel.Repositories
         /// </summary>
         public void ShowCommitInLog(string theCommit, bool b, bool b1)
         {
-            CurrentRepoView = RepoViewMode.Log;
+            NavigateToView(RepoViewMode.Log, theCommit);
             if (b && LogVM is LogViewModel log && log.Branch != null)
             {
                 log.Branch = null;
                 log.Refresh().ContinueWith(t => log.SelectCommit(theCommit), TaskScheduler.FromCurrentSynchronizationContext());
             }
-            else
-                LogVM?.SelectCommit(theCommit);
         }
 
         public void ShowCommitInLog(string theCommit, bool b) => ShowCommitInLog(theCommit, b, false);
@@ -382,6 +377,8 @@ namespace SourceTree.ViewModel.Repositories
                 WorkingCopyView.ExternalDiff();
             else if (InLog && SelectedCommit != null)
                 SelectedPaths(false).ForEach(f => Repo.Handler.GetExternalDiffProcess(Repo.Path, f, SelectedCommit)?.Launch());
+            else if (InStash)
+                StashVM?.ExternalDiff();
             else
                 TopDialog?.ExternalDiff();
         }
