@@ -28,7 +28,7 @@ namespace SourceTree.ViewModel.Repositories
         /// <summary>
         /// The changed files of the commits selected in the log.
         /// </summary>
-        private CommitChangeSetViewModel CommitView => LogVM == null ? null : Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
+        private CommitChangeSetViewModel CommitView => Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
 
         private AbstractDialogViewModel TopDialog => DialogContainer?.CurrentVM;
 
@@ -161,7 +161,7 @@ namespace SourceTree.ViewModel.Repositories
                 .FirstOrDefault(l => l.Value.Any(label => label.Type == LabelType.Branch && label.Label == localBranch)).Value?
                 .FirstOrDefault(label => label.Label == localBranch);
             if (tip != null)
-                ShowCommitInLog(tip.CommitSHA ?? tip.Revision, true);
+                ShowCommitInLog(tip.CommitSHA ?? tip.Revision, false);
         }
 
         public bool CanExecuteLogSelected() => SelectedRecords(false).Count == 1;
