@@ -13,18 +13,21 @@ using SourceTree.ViewModel.Utils;
 namespace SourceTree.ViewModel.Git
 {
     /// <summary>
-    /// Edits the Git LFS tracked patterns; on OK the caller tracks Added and untracks Removed.
+    /// Edits the Git LFS tracked patterns (patternsToAdd are offered added); on OK the caller tracks Added and untracks Removed.
     /// </summary>
     [TypeConverter(typeof(ViewModelToViewConverter<GitLfsTrackDialogViewModel, GitLfsTrackDialog>))]
     public class GitLfsTrackDialogViewModel : AbstractDialogViewModel
     {
         private readonly List<string> _tracked = new List<string>();
+        private readonly List<string> _patternsToAdd;
         private string _newPattern;
         private string _selectedPattern;
 
-        public GitLfsTrackDialogViewModel(Repository repo, Action<AbstractDialogViewModel, int> completionAction) : base(completionAction)
+        public GitLfsTrackDialogViewModel(Repository repo, Action<AbstractDialogViewModel, int> completionAction, IEnumerable<string> patternsToAdd = null)
+            : base(completionAction)
         {
             Repo = repo;
+            _patternsToAdd = patternsToAdd?.ToList() ?? new List<string>();
             AddCommand = new RelayCommand(p => Add(), p => !string.IsNullOrWhiteSpace(NewPattern));
             RemoveCommand = new RelayCommand(p => Patterns.Remove(SelectedPattern), p => SelectedPattern != null);
             OkCommand = new RelayCommand(p => Finish(ReturnCodeOk));
@@ -62,7 +65,7 @@ namespace SourceTree.ViewModel.Git
         public override async Task InitAsync()
         {
             _tracked.AddRange(await Task.Run(() => Repo.Handler.GetLargeFilesTracked(Repo.Path) ?? Enumerable.Empty<string>()));
-            foreach (var pattern in _tracked)
+            foreach (var pattern in _tracked.Concat(_patternsToAdd).Distinct())
                 Patterns.Add(pattern);
         }
 
