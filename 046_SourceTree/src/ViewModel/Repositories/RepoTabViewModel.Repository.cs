@@ -276,7 +276,7 @@ namespace SourceTree.ViewModel.Repositories
         private void OpenTag(string commit) =>
             DialogContainer.PushDialog(new TagDialogViewModel(Repo, commit, RunOnOk<TagDialogViewModel>(d => new[] { d.GetTagProcess() }, "Adding tag")));
 
-        public bool CanExecuteResetToCommit() => SelectedRow != null;
+        public bool CanExecuteResetToCommit() => IsGit && SelectedRow != null;
 
         public void ResetToCommit()
         {
