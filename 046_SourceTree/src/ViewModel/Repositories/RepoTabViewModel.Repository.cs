@@ -28,8 +28,6 @@ namespace SourceTree.ViewModel.Repositories
     {
         private const int Ok = AbstractDialogViewModel.ReturnCodeOk;
         private static readonly ConcurrentDictionary<string, RepoTabViewModel> RebasingTabs = new ConcurrentDictionary<string, RepoTabViewModel>();
-        private string _tabTitle;
-        private string _repositoryTooltip;
 
         private static AppRoot App => AppRoot.Current;
 
@@ -38,28 +36,6 @@ namespace SourceTree.ViewModel.Repositories
         private LogRow SelectedRow => LogVM?.SelectedLogRows?.Count() == 1 ? LogVM.SelectedLogRows.First() : null;
 
         private bool IsGit => Repo.RepoType == RepoType.Git;
-
-        public string TabTitle
-        {
-            get => _tabTitle ?? Repo.Name;
-            set => this.RaiseAndSetIfChanged(ref _tabTitle, value);
-        }
-
-        public string RepositoryTooltip
-        {
-            get => _repositoryTooltip ?? Repo.Path;
-            set => this.RaiseAndSetIfChanged(ref _repositoryTooltip, value);
-        }
-
-        public string TabIcon => Handler?.SmallIcon;
-
-        public bool Equals(string other) => IsSameRepository(other);
-
-        public void Dispose()
-        {
-            foreach (var rebase in RebasingTabs.Where(r => r.Value == this).ToList())
-                RebasingTabs.TryRemove(rebase.Key, out _);
-        }
 
         #region Dialog plumbing
 
