@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using ReactiveUI;
 using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Properties;
