@@ -243,8 +243,6 @@ namespace SourceTree.ViewModel.Repositories
             _ = SidebarVM.Refresh();
         }
 
-        private static AppRoot App => AppRoot.Current;
-
         private bool ConfirmSidebarDelete(string name) =>
             App.NotificationsManager.ShowNotificationDialogWithYesConfirmation(Messages.ConfirmDeleteTitle, string.Format(Messages.ConfirmDeleteMsg, name));
 
