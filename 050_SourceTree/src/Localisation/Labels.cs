@@ -43,6 +43,7 @@ namespace SourceTree.Localisation
         public static string DetailsMenu { get; } = "Details...";
         public static string DiffAgainstCurrent { get; } = "Diff Against Current";
         public static string DiscardMenu { get; } = "Discard...";
+        public static string DontAskAgain { get; } = "Don't ask me again";
         public static string EditPassword { get; } = "Edit Password";
         public static string EditPasswordHeader { get; } = "Enter the password for {0} on {1}";
         public static string EditSubtreeTitle { get; } = "Edit Subtree";
