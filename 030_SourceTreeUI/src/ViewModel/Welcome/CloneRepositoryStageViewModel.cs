@@ -141,7 +141,13 @@ namespace SourceTree.UI.ViewModel.Welcome
 			AnalyticsDataManager.AddInteraction("clone", "Source", "Welcome Wizard");
 
 			SelectedRepository = ConfigurationManager.GetTempValue<SourceTree.Api.Host.Scm.Model.HostedRepo>("OnboardingCloneSelectedRepo");
-			// Throws if the temp value is missing, since SelectedRepository would be null.
+			// A skipped selection leaves no repository: there is nothing to clone.
+			if (SelectedRepository == null)
+			{
+				Complete(true);
+				EnableNext();
+				return System.Threading.Tasks.Task.CompletedTask;
+			}
 			source = SelectedRepository.GetCloneUrl();
 
 			// GetFullPath throws on a null or malformed path, and that happens outside the try
