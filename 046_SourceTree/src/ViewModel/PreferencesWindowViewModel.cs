@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -10,11 +11,13 @@ using SourceTree.Configuration;
 using SourceTree.CustomActions;
 using SourceTree.Dvcss;
 using SourceTree.Interfaces.DiffMergeTools;
+using SourceTree.Model;
 using SourceTree.Notifications;
 using SourceTree.Preferences;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
 using SourceTree.Security;
+using SourceTree.Shared;
 using SourceTree.Utils;
 using SourceTree.View.Preferences;
 using SourceTree.View.Utils;
@@ -45,13 +48,22 @@ namespace SourceTree.ViewModel
             PreferencesUpdatesViewModel = preferencesUpdateService;
             AuthenticationViewModel = new PreferencesAuthenticationViewModel(accountManager, notificationsManager, webManager, dispatcher,
                 interactionsManager, hostManager, hostUiManager, authenticationUiManager, secretManager, configurationManager);
+            GitViewModel = new PreferencesDvcsViewModel(applicationManager, configurationManager, dispatcher, dvcsManager, notificationsManager, RepoType.Git, "GitSystemPath");
+            HgViewModel = new PreferencesDvcsViewModel(applicationManager, configurationManager, dispatcher, dvcsManager, notificationsManager, RepoType.Mercurial, "HgSystemPath");
+            DiffTool = diffMergeToolsManager.DiffTool;
+            MergeTool = diffMergeToolsManager.MergeTool;
             CustomActions = new ObservableCollection<CustomAction>(customActionsManager.CustomActions.Select(a => (CustomAction)a.Clone()));
             SelectedTabIndex = tabIndex;
 
             AddCustomActionCommand = new RelayCommand(p => EditCustomAction(new CustomAction(), true));
             EditCustomActionCommand = new RelayCommand(p => EditCustomAction(SelectedCustomAction, false), p => SelectedCustomAction != null);
             RemoveCustomActionCommand = new RelayCommand(p => CustomActions.Remove(SelectedCustomAction), p => SelectedCustomAction != null);
-            OkCommand = new RelayCommand(p => customActionsManager.SaveCustomActions(CustomActions.ToList()));
+            OkCommand = new RelayCommand(p =>
+            {
+                customActionsManager.SaveCustomActions(CustomActions.ToList());
+                diffMergeToolsManager.SaveConfig(DiffTool, MergeTool);
+                configurationManager.SaveSettings();
+            });
         }
 
         public ICustomActionsManager CustomActionsManager { get; }
@@ -63,6 +75,20 @@ namespace SourceTree.ViewModel
         public IPreferencesUpdateService PreferencesUpdatesViewModel { get; }
 
         public PreferencesAuthenticationViewModel AuthenticationViewModel { get; }
+
+        public PreferencesDvcsViewModel GitViewModel { get; }
+
+        public PreferencesDvcsViewModel HgViewModel { get; }
+
+        public IEnumerable<IDiffMergeTool> DiffTools => DiffMergeToolsManager.DiffMergeTools.Where(t => t.IsDiffTool && t.IsSelectable);
+
+        public IEnumerable<IDiffMergeTool> MergeTools => DiffMergeToolsManager.DiffMergeTools.Where(t => t.IsMergeTool && t.IsSelectable);
+
+        public IDiffMergeTool DiffTool { get; set; }
+
+        public IDiffMergeTool MergeTool { get; set; }
+
+        public Array ProxyModes => Enum.GetValues(typeof(ProxyMode));
 
         public ObservableCollection<CustomAction> CustomActions { get; }
 

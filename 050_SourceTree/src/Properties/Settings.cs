@@ -84,6 +84,9 @@ namespace SourceTree.Properties
         [UserScopedSetting] public StringCollection PreviousCommitMessages { get => (StringCollection)this[nameof(PreviousCommitMessages)]; set => this[nameof(PreviousCommitMessages)] = value; }
         [UserScopedSetting] public bool ProxyBasicAuth { get => (bool)this[nameof(ProxyBasicAuth)]; set => this[nameof(ProxyBasicAuth)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string ProxyBasicAuthUserName { get => (string)this[nameof(ProxyBasicAuthUserName)]; set => this[nameof(ProxyBasicAuthUserName)] = value; }
+        [UserScopedSetting, DefaultSettingValue("OperatingSystem")] public ProxyMode ProxyServerMode { get => (ProxyMode)this[nameof(ProxyServerMode)]; set => this[nameof(ProxyServerMode)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ProxyServer { get => (string)this[nameof(ProxyServer)]; set => this[nameof(ProxyServer)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int ProxyPort { get => (int)this[nameof(ProxyPort)]; set => this[nameof(ProxyPort)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool PushOnCommit { get => (bool)this[nameof(PushOnCommit)]; set => this[nameof(PushOnCommit)] = value; }
         [UserScopedSetting] public bool RunMultipleInstances { get => (bool)this[nameof(RunMultipleInstances)]; set => this[nameof(RunMultipleInstances)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool ShowCommitColumnGuide { get => (bool)this[nameof(ShowCommitColumnGuide)]; set => this[nameof(ShowCommitColumnGuide)] = value; }
