@@ -391,6 +391,7 @@ namespace SourceTree
                 );
 
             Application.Current.MainWindow.Show();
+            DoWindowStartupTasks();
             _hasShownMainWindow = true;
 
             Dispatcher.InvokeDelayedAction(TimeSpan.FromMinutes(5), () => KillOrphanedGitProcesses(false));

@@ -1,6 +1,10 @@
+using System.Windows;
 using System.Windows.Controls;
 using Microsoft.WindowsAPICodePack.ApplicationServices;
 using Microsoft.WindowsAPICodePack.Taskbar;
+using SourceTree.View.Hosted;
+using SourceTree.ViewModel;
+using SourceTree.ViewModel.Hosted;
 
 namespace SourceTree.View
 {
@@ -15,5 +19,26 @@ namespace SourceTree.View
             // beyond that.
             this.InitializeComponent();
         }
+
+        private static AppRoot Root => AppRoot.Current;
+
+        private void CloneNew_Click(object sender, RoutedEventArgs e) => Root.RepositoryTabContainerViewModel.AddCloneNew();
+
+        private void HostedProjects_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = new HostedProjectsWindowViewModel(Root.InstanceManager, Root.InteractionsManager, Root.WebManager, Root.Dispatcher, Root.AccountManager,
+                Root.HostManager, Root.HostUiManager, Root.AuthenticationUiManager, Root.NotificationsManager, Root.PreferencesManager, false);
+            new HostedProjectsWindow(Root.Dispatcher) { DataContext = vm, Owner = Window.GetWindow(this) }.Show();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e) => Window.GetWindow(this)?.Close();
+
+        private void Options_Click(object sender, RoutedEventArgs e) => Root.PreferencesManager.OpenPreferences(Window.GetWindow(this));
+
+        private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
+            => new CheckForUpdatesWindow { DataContext = new CheckForUpdatesViewModel(Root.NotificationsManager), Owner = Window.GetWindow(this) }.ShowDialog();
+
+        private void About_Click(object sender, RoutedEventArgs e)
+            => new AboutWindow { DataContext = new AboutWindowViewModel(Root.NotificationsManager), Owner = Window.GetWindow(this) }.ShowDialog();
     }
 }

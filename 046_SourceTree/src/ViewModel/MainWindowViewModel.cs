@@ -29,6 +29,7 @@ using System.Preferences;
 using WinForms = System.Windows.Forms;
 using SourceTree.Controls;
 using SourceTree.Bookmarks;
+using SourceTree.ViewModel.Bookmarks;
 using SourceTree.Notifications;
 
 namespace SourceTree.ViewModel
@@ -58,7 +59,10 @@ namespace SourceTree.ViewModel
 			PreferencesManager = preferencesManager;
 			RepoProcessFactory = repoProcessFactory;
 			BookmarkManager = bookmarkManager;
+			BookmarksPanelViewModel = new BookmarksPanelViewModel(bookmarkManager, repositoryManager, repositoryTabContainerViewModel);
 		}
+
+		public BookmarksPanelViewModel BookmarksPanelViewModel { get; }
 
 		public IRepositoryTabContainerViewModel RepositoryTabContainerViewModel { get; }
 
