@@ -1000,6 +1000,13 @@ namespace SourceTree
             // Note: Should only be a single thread opening tabs (and if it isn't, it won't work)
             RepositoryTabContainerViewModel?.ReopenTabs();
 
+            // The opt-in prompt, unless the welcome wizard's EULA stage already asked.
+            if (ConfigurationManager.GetSettingValue("AnalyticsDisplayOptIn", false))
+            {
+                new View.Analytics.AnalyticsWindow { DataContext = new ViewModel.Analytics.AnalyticsWindowViewModel(AnalyticsService), Owner = Application.Current.MainWindow }.ShowDialog();
+                ConfigurationManager.SetSettingValue("AnalyticsDisplayOptIn", false);
+            }
+
             AnalyticsService?.LaunchHeartBeat();
             NPSService?.Initialize();
             NPSService?.LaunchHeartBeat();

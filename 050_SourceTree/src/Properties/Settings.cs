@@ -19,7 +19,7 @@ namespace SourceTree.Properties
         [UserScopedSetting] public bool AllowBareRepositories { get => (bool)this[nameof(AllowBareRepositories)]; set => this[nameof(AllowBareRepositories)] = value; }
         [UserScopedSetting, DefaultSettingValue("True")] public bool AllowModifyConfigFiles { get => (bool)this[nameof(AllowModifyConfigFiles)]; set => this[nameof(AllowModifyConfigFiles)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool AllowUncertifiedSSLRequests { get => (bool)this[nameof(AllowUncertifiedSSLRequests)]; set => this[nameof(AllowUncertifiedSSLRequests)] = value; }
-        [UserScopedSetting] public bool AnalyticsDisplayOptIn { get => (bool)this[nameof(AnalyticsDisplayOptIn)]; set => this[nameof(AnalyticsDisplayOptIn)] = value; }
+        [UserScopedSetting, DefaultSettingValue("True")] public bool AnalyticsDisplayOptIn { get => (bool)this[nameof(AnalyticsDisplayOptIn)]; set => this[nameof(AnalyticsDisplayOptIn)] = value; }
         [UserScopedSetting] public bool AnalyticsHasAgreed { get => (bool)this[nameof(AnalyticsHasAgreed)]; set => this[nameof(AnalyticsHasAgreed)] = value; }
         [UserScopedSetting] public DateTime? AnalyticsLastUploadDate { get => (DateTime?)this[nameof(AnalyticsLastUploadDate)]; set => this[nameof(AnalyticsLastUploadDate)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string AnonymousID { get => (string)this[nameof(AnonymousID)]; set => this[nameof(AnonymousID)] = value; }
