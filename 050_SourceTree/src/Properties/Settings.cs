@@ -15,7 +15,7 @@ namespace SourceTree.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting, DefaultSettingValue("False")] public bool AgreedToEULA { get => (bool)this[nameof(AgreedToEULA)]; set => this[nameof(AgreedToEULA)] = value; }
-        [UserScopedSetting] public int AgreedToEULAVersion { get => (int)this[nameof(AgreedToEULAVersion)]; set => this[nameof(AgreedToEULAVersion)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int AgreedToEULAVersion { get => (int)this[nameof(AgreedToEULAVersion)]; set => this[nameof(AgreedToEULAVersion)] = value; }
         [UserScopedSetting] public bool AllowBareRepositories { get => (bool)this[nameof(AllowBareRepositories)]; set => this[nameof(AllowBareRepositories)] = value; }
         [UserScopedSetting, DefaultSettingValue("True")] public bool AllowModifyConfigFiles { get => (bool)this[nameof(AllowModifyConfigFiles)]; set => this[nameof(AllowModifyConfigFiles)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool AllowUncertifiedSSLRequests { get => (bool)this[nameof(AllowUncertifiedSSLRequests)]; set => this[nameof(AllowUncertifiedSSLRequests)] = value; }
