@@ -391,6 +391,7 @@ namespace SourceTree
                 );
 
             Application.Current.MainWindow.Show();
+            DoWindowStartupTasks();
             _hasShownMainWindow = true;
 
             Dispatcher.InvokeDelayedAction(TimeSpan.FromMinutes(5), () => KillOrphanedGitProcesses(false));
@@ -998,6 +999,13 @@ namespace SourceTree
 
             // Note: Should only be a single thread opening tabs (and if it isn't, it won't work)
             RepositoryTabContainerViewModel?.ReopenTabs();
+
+            // The opt-in prompt, unless the welcome wizard's EULA stage already asked.
+            if (ConfigurationManager.GetSettingValue("AnalyticsDisplayOptIn", false))
+            {
+                new View.Analytics.AnalyticsWindow { DataContext = new ViewModel.Analytics.AnalyticsWindowViewModel(AnalyticsService), Owner = Application.Current.MainWindow }.ShowDialog();
+                ConfigurationManager.SetSettingValue("AnalyticsDisplayOptIn", false);
+            }
 
             AnalyticsService?.LaunchHeartBeat();
             NPSService?.Initialize();

@@ -15,11 +15,11 @@ namespace SourceTree.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting, DefaultSettingValue("False")] public bool AgreedToEULA { get => (bool)this[nameof(AgreedToEULA)]; set => this[nameof(AgreedToEULA)] = value; }
-        [UserScopedSetting] public int AgreedToEULAVersion { get => (int)this[nameof(AgreedToEULAVersion)]; set => this[nameof(AgreedToEULAVersion)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int AgreedToEULAVersion { get => (int)this[nameof(AgreedToEULAVersion)]; set => this[nameof(AgreedToEULAVersion)] = value; }
         [UserScopedSetting] public bool AllowBareRepositories { get => (bool)this[nameof(AllowBareRepositories)]; set => this[nameof(AllowBareRepositories)] = value; }
         [UserScopedSetting, DefaultSettingValue("True")] public bool AllowModifyConfigFiles { get => (bool)this[nameof(AllowModifyConfigFiles)]; set => this[nameof(AllowModifyConfigFiles)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool AllowUncertifiedSSLRequests { get => (bool)this[nameof(AllowUncertifiedSSLRequests)]; set => this[nameof(AllowUncertifiedSSLRequests)] = value; }
-        [UserScopedSetting] public bool AnalyticsDisplayOptIn { get => (bool)this[nameof(AnalyticsDisplayOptIn)]; set => this[nameof(AnalyticsDisplayOptIn)] = value; }
+        [UserScopedSetting, DefaultSettingValue("True")] public bool AnalyticsDisplayOptIn { get => (bool)this[nameof(AnalyticsDisplayOptIn)]; set => this[nameof(AnalyticsDisplayOptIn)] = value; }
         [UserScopedSetting] public bool AnalyticsHasAgreed { get => (bool)this[nameof(AnalyticsHasAgreed)]; set => this[nameof(AnalyticsHasAgreed)] = value; }
         [UserScopedSetting] public DateTime? AnalyticsLastUploadDate { get => (DateTime?)this[nameof(AnalyticsLastUploadDate)]; set => this[nameof(AnalyticsLastUploadDate)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string AnonymousID { get => (string)this[nameof(AnonymousID)]; set => this[nameof(AnonymousID)] = value; }
@@ -86,6 +86,9 @@ namespace SourceTree.Properties
         [UserScopedSetting] public StringCollection PreviousCommitMessages { get => (StringCollection)this[nameof(PreviousCommitMessages)]; set => this[nameof(PreviousCommitMessages)] = value; }
         [UserScopedSetting] public bool ProxyBasicAuth { get => (bool)this[nameof(ProxyBasicAuth)]; set => this[nameof(ProxyBasicAuth)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string ProxyBasicAuthUserName { get => (string)this[nameof(ProxyBasicAuthUserName)]; set => this[nameof(ProxyBasicAuthUserName)] = value; }
+        [UserScopedSetting, DefaultSettingValue("OperatingSystem")] public ProxyMode ProxyServerMode { get => (ProxyMode)this[nameof(ProxyServerMode)]; set => this[nameof(ProxyServerMode)] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string ProxyServer { get => (string)this[nameof(ProxyServer)]; set => this[nameof(ProxyServer)] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int ProxyPort { get => (int)this[nameof(ProxyPort)]; set => this[nameof(ProxyPort)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool PushOnCommit { get => (bool)this[nameof(PushOnCommit)]; set => this[nameof(PushOnCommit)] = value; }
         [UserScopedSetting] public bool RunMultipleInstances { get => (bool)this[nameof(RunMultipleInstances)]; set => this[nameof(RunMultipleInstances)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool ShowCommitColumnGuide { get => (bool)this[nameof(ShowCommitColumnGuide)]; set => this[nameof(ShowCommitColumnGuide)] = value; }
