@@ -147,6 +147,9 @@ namespace Sourcetree.Composition.VSMef.Net471
                 if (helpers.IsRunningAsUwp() && _appxMEFExcludeList.Contains(Path.GetFileNameWithoutExtension(file)))
                     continue;
                 string filename = Path.GetFileName(file);
+                // On .NET the host is itself a .dll in this folder; it is already in the list.
+                if (file == assemblyPath)
+                    continue;
                 // Only files whose names contain one of these marker strings are loaded. Contains
                 // is case-sensitive, hence both spellings.
                 if (!(filename.Contains("Sourcetree") || filename.Contains("SourceTree")) && !filename.Contains("Atlassian"))
