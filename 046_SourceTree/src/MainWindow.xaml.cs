@@ -136,6 +136,15 @@ namespace SourceTree
 				SystemCommands.RestoreWindow(this);
 			}, (s, e) => e.CanExecute = this.ResizeMode == ResizeMode.CanResize || this.ResizeMode == ResizeMode.CanResizeWithGrip));
 
+			// The sidebar's menus raise these on the focused element (or the menu item); they bubble up to
+			// the window and run on the selected tab through the toolbar's commands.
+			var viewModel = (MainWindowViewModel)this.DataContext;
+			foreach (var (routed, command) in new (RoutedCommand, ICommand)[] { (RoutedCommands.CommitAllCommand, viewModel.CommitAllCommand),
+				(RoutedCommands.DiscardCommand, viewModel.DiscardCommand), (RoutedCommands.BranchCommand, viewModel.BranchCommand), (RoutedCommands.TagCommand, viewModel.TagCommand),
+				(RoutedCommands.RepoSettingsCommand, viewModel.RepoSettingsCommand), (RoutedCommands.AddSubmoduleCommand, viewModel.AddSubmoduleCommand),
+				(RoutedCommands.AddLinkSubtreeCommand, viewModel.AddLinkSubtreeCommand) })
+				this.CommandBindings.Add(new CommandBinding(routed, (s, e) => command.Execute(e.Parameter), (s, e) => e.CanExecute = command.CanExecute(e.Parameter)));
+
 			this.ClearTypeHack = true;
 			this.BookmarksSidebar.OnPinned += BookmarksSidebar_OnPinned;
 			this.BookmarksSidebar.OnUnpinned += BookmarksSidebar_OnUnpinned;

@@ -22,6 +22,7 @@ using SourceTree.UI.Native;
 using SourceTree.UI.Theme.Wpf.Controls;
 using SourceTree.Utils;
 using SourceTree.View.Repo;
+using SourceTree.View.Utils;
 using SourceTree.ViewModel;
 using SourceTree.ViewModel.Repositories;
 using SourceTree.Web;
@@ -60,7 +61,78 @@ namespace SourceTree.ViewModel
 			RepoProcessFactory = repoProcessFactory;
 			BookmarkManager = bookmarkManager;
 			BookmarksPanelViewModel = new BookmarksPanelViewModel(bookmarkManager, repositoryManager, repositoryTabContainerViewModel);
+			CommitCommand = TabCommand(t => t.Commit());
+			CommitAllCommand = TabCommand(t => t.CommitAll());
+			PullCommand = TabCommand(t => t.Pull());
+			PushCommand = TabCommand(t => t.Push());
+			FetchCommand = TabCommand(t => t.Fetch(), t => t.CanExecuteFetch());
+			BranchCommand = TabCommand(t => t.Branch());
+			MergeCommand = TabCommand(t => t.Merge());
+			StashCommand = TabCommand(t => t.CreateStash(), t => t.CanExecuteCreateStash());
+			DiscardCommand = TabCommand(t => t.Discard(), t => t.CanExecuteDiscard());
+			TagCommand = TabCommand(t => t.Tag());
+			FlowCommand = TabCommand(t => { if (RepositoryTabContainerViewModel.CheckAndInformUserIfFlowIsNotInstalled()) t.FlowNextAction(); });
+			TerminalCommand = TabCommand(t => t.Terminal());
+			ExplorerCommand = TabCommand(t => t.ShowRepoFolderInExplorer());
+			RepoSettingsCommand = TabCommand(t => t.RepoSettings());
+			RepoDetailsCommand = TabCommand(t => t.RepoDetails());
+			AddSubmoduleCommand = TabCommand(t => t.AddSubmodule(), t => t.CanAddSubmodule);
+			AddLinkSubtreeCommand = TabCommand(t => t.AddLinkSubtree());
+			CreatePatchCommand = TabCommand(t => t.CreatePatch());
+			ApplyPatchCommand = TabCommand(t => t.ApplyPatch());
+			ArchiveCommand = TabCommand(t => t.Archive());
+			InteractiveRebaseCommand = TabCommand(t => t.InteractiveRebase());
+			GitLfsInitCommand = LfsCommand(t => t.GitLfsInit(), t => t.CanExecuteGitLfsInit());
+			GitLfsEditTrackingCommand = LfsCommand(t => t.GitLfsEditTracking(), t => t.CanExecuteGitLfsOperation());
+			GitLfsFetchCommand = LfsCommand(t => t.GitLfsFetch(), t => t.CanExecuteGitLfsOperation());
+			GitLfsPullCommand = LfsCommand(t => t.GitLfsPull(), t => t.CanExecuteGitLfsOperation());
+			GitLfsCheckoutCommand = LfsCommand(t => t.GitLfsCheckout(), t => t.CanExecuteGitLfsOperation());
+			GitLfsPruneCommand = LfsCommand(t => t.GitLfsPrune(), t => t.CanExecuteGitLfsOperation());
+			BenchmarkCommand = TabCommand(t => t.BenchmarkRepo());
+			CloseTabCommand = new RelayCommand(p => RepositoryTabContainerViewModel.CloseCurrentTab());
 		}
+
+		private IRepoTabViewModel SelectedTab => RepositoryTabContainerViewModel.SelectedRepoTabViewModel;
+
+		/// <summary>
+		/// A command run on the selected repository tab; disabled while no repository tab is selected or
+		/// the tab's own test says no. The container re-queries it when the selection changes.
+		/// </summary>
+		private ICommand TabCommand(Action<IRepoTabViewModel> execute, Func<IRepoTabViewModel, bool> canExecute = null)
+			=> new RelayCommand(p => execute(SelectedTab), p => SelectedTab != null && (canExecute == null || canExecute(SelectedTab)));
+
+		private ICommand LfsCommand(Action<IRepoTabViewModel> execute, Func<IRepoTabViewModel, bool> canExecute)
+			=> TabCommand(t => { if (RepositoryTabContainerViewModel.CheckAndInformUserIfLargeFileSupportIsNotInstalled()) execute(t); }, canExecute);
+
+		public ICommand CommitCommand { get; }
+		public ICommand CommitAllCommand { get; }
+		public ICommand PullCommand { get; }
+		public ICommand PushCommand { get; }
+		public ICommand FetchCommand { get; }
+		public ICommand BranchCommand { get; }
+		public ICommand MergeCommand { get; }
+		public ICommand StashCommand { get; }
+		public ICommand DiscardCommand { get; }
+		public ICommand TagCommand { get; }
+		public ICommand FlowCommand { get; }
+		public ICommand TerminalCommand { get; }
+		public ICommand ExplorerCommand { get; }
+		public ICommand RepoSettingsCommand { get; }
+		public ICommand RepoDetailsCommand { get; }
+		public ICommand AddSubmoduleCommand { get; }
+		public ICommand AddLinkSubtreeCommand { get; }
+		public ICommand CreatePatchCommand { get; }
+		public ICommand ApplyPatchCommand { get; }
+		public ICommand ArchiveCommand { get; }
+		public ICommand InteractiveRebaseCommand { get; }
+		public ICommand GitLfsInitCommand { get; }
+		public ICommand GitLfsEditTrackingCommand { get; }
+		public ICommand GitLfsFetchCommand { get; }
+		public ICommand GitLfsPullCommand { get; }
+		public ICommand GitLfsCheckoutCommand { get; }
+		public ICommand GitLfsPruneCommand { get; }
+		public ICommand BenchmarkCommand { get; }
+		public ICommand CloseTabCommand { get; }
 
 		public BookmarksPanelViewModel BookmarksPanelViewModel { get; }
 
