@@ -25,6 +25,7 @@ namespace SourceTree.ViewModel
         private ObservableCollection<LogRow> _logRows = new ObservableCollection<LogRow>();
         private List<LogRow> _selectedLogRows = new List<LogRow>();
         private bool _isLoading;
+        private string _pendingCommit;
 
         public LogViewModel(Repository repository, IDispatcher dispatcher, IRepoTabBaseViewModel repoTab = null)
         {
@@ -81,7 +82,13 @@ namespace SourceTree.ViewModel
                     return list;
                 });
                 LogRows = new ObservableCollection<LogRow>(rows);
-                LogSelectionChanged();
+                IsLoading = false;
+                var pending = _pendingCommit;
+                _pendingCommit = null;
+                if (pending != null)
+                    SelectCommit(pending);
+                else
+                    LogSelectionChanged();
             }
             catch (Exception ex)
             {
@@ -104,6 +111,12 @@ namespace SourceTree.ViewModel
         {
             if (string.IsNullOrEmpty(commitSha))
                 return;
+            // While the rows are still being read, the commit is selected once they are in.
+            if (IsLoading)
+            {
+                _pendingCommit = commitSha;
+                return;
+            }
             foreach (var row in LogRows)
                 row.IsSelected = row.CommitSHA != null && (row.CommitSHA.StartsWith(commitSha, StringComparison.OrdinalIgnoreCase)
                                                            || commitSha.StartsWith(row.CommitSHA, StringComparison.OrdinalIgnoreCase));

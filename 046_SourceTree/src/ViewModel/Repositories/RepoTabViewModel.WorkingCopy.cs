@@ -25,10 +25,12 @@ namespace SourceTree.ViewModel.Repositories
 
         #region Selection
 
+        private CommitChangeSetViewModel _commitView;
+
         /// <summary>
-        /// The changed files of the commits selected in the log.
+        /// The changed files of the commits selected in the log; the log panel shows it.
         /// </summary>
-        private CommitChangeSetViewModel CommitView => Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
+        public CommitChangeSetViewModel CommitView => _commitView ??= Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
 
         private AbstractDialogViewModel TopDialog => DialogContainer?.CurrentVM;
 
