@@ -173,6 +173,16 @@ namespace SourceTree.Notifications
             });
         }
 
+        /// <summary>
+        /// Dismisses a flag notification (which records its setting) and takes it off the list, whether
+        /// or not it raises DismissRequested itself.
+        /// </summary>
+        public async Task DismissFlagNotification(IFlagNotification notification, bool forever = false)
+        {
+            await notification.Dismiss(forever);
+            Dismissed(notification, EventArgs.Empty);
+        }
+
         private void Dismissed(object sender, EventArgs e)
         {
             var notification = (IFlagNotification)sender;

@@ -43,11 +43,13 @@ namespace SourceTree.Tests.App
             public bool CanDismissForever => true;
             public bool DismissedForever => false;
             public string DismissForeverSettingName { get; set; }
+            public bool Silent { get; set; }
             public event EventHandler DismissRequested;
 
             public Task Dismiss(bool forever = false)
             {
-                DismissRequested?.Invoke(this, EventArgs.Empty);
+                if (!Silent)
+                    DismissRequested?.Invoke(this, EventArgs.Empty);
                 return Task.CompletedTask;
             }
         }
@@ -75,6 +77,18 @@ namespace SourceTree.Tests.App
             Assert.True(await shown.Task);
             Assert.Equal(1, manager.FlagNotificationCount);
             Assert.False(manager.PushFlagNotificationConditional(new Flag(), () => false, null, 0));
+        }
+
+        [Fact]
+        public async Task FlagDismissedFromTheFlagLeavesTheListThoughItRaisesNothing()
+        {
+            using var container = AppParts.Compose(out var dialogs);
+            var manager = (NotificationsManagerBase)container.GetExportedValue<INotificationsManager>();
+            var flag = new Flag { Silent = true };
+
+            manager.PushFlagNotification(flag);
+            await manager.DismissFlagNotification(flag);
+            Assert.Equal(0, manager.FlagNotificationCount);
         }
 
         [Fact]
