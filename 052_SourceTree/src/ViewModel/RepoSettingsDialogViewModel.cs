@@ -46,7 +46,8 @@ namespace SourceTree.ViewModel
         {
             Remotes = new ObservableCollection<KeyValuePair<string, string>>(Repo.Handler.GetRemoteRepositories(Repo.Path));
             CommitTextLinks = new ObservableCollection<CommitTextLink>(Repo.CommitTextLinks ?? new List<CommitTextLink>());
-            EditRemoteCommand = new RelayCommand(p => EditRemote(), p => SelectedRemote.HasValue);
+            AddRemoteCommand = new RelayCommand(p => EditRemote(null));
+            EditRemoteCommand = new RelayCommand(p => EditRemote(SelectedRemote), p => SelectedRemote.HasValue);
             // CommitTextLink (051) carries no fields yet, so a selected link has nothing to edit.
             EditCommitTextReplacementCommand = new RelayCommand(p => { }, p => false);
             ConfirmCommand = new RelayCommand(p => Confirm());
@@ -69,6 +70,8 @@ namespace SourceTree.ViewModel
             set => this.RaiseAndSetIfChanged(ref _selectedCommitTextLink, value);
         }
 
+        public ICommand AddRemoteCommand { get; }
+
         public ICommand EditRemoteCommand { get; }
 
         public ICommand EditCommitTextReplacementCommand { get; }
@@ -78,24 +81,25 @@ namespace SourceTree.ViewModel
         public ICommand CancelCommand { get; }
 
         /// <summary>
-        /// Asks for the selected remote's new URL and keeps it in the list until Confirm writes them.
+        /// Asks for a new remote's name and URL, or an existing one's new URL, and keeps it in the list
+        /// until Confirm writes them.
         /// </summary>
-        private void EditRemote()
+        private void EditRemote(KeyValuePair<string, string>? remote)
         {
-            var remote = SelectedRemote.Value;
-            var input = new InputDialogViewModel(Repo, (dlg, returnCode) =>
+            DialogContainer.PushDialog(new RemoteDetailsDialogViewModel(remote?.Key, remote?.Value, (dlg, returnCode) =>
             {
                 DialogContainer.PopDialog();
-                var url = (dlg as InputDialogViewModel)?.TextValue;
-                if (returnCode != ReturnCodeOk || string.IsNullOrWhiteSpace(url))
+                if (returnCode != ReturnCodeOk)
                     return;
-                int index = Remotes.IndexOf(remote);
-                Remotes[index] = new KeyValuePair<string, string>(remote.Key, url.Trim());
-                SelectedRemote = Remotes[index];
-            }, remote.Key, remote.Value, remote.Key, CustomActionsManager, SchedulerManager, RepositoryManager, TraceManager, SourceTreeDispatcher,
-                AccountManager, FailureHandler, DvcsManager, RepositoryMonitorManager, FileListViewManager, FileListContainerViewManager, DiffViewManager,
-                ConfigurationManager, ProcessDialogViewManager, ChangeSetViewManager, NotificationsManager);
-            DialogContainer.PushDialog(input);
+                var details = (RemoteDetailsDialogViewModel)dlg;
+                var edited = new KeyValuePair<string, string>(details.RemoteName.Trim(), details.RemoteUrl.Trim());
+                int index = remote.HasValue ? Remotes.IndexOf(remote.Value) : -1;
+                if (index < 0)
+                    Remotes.Add(edited);
+                else
+                    Remotes[index] = edited;
+                SelectedRemote = edited;
+            }));
         }
 
         private void Confirm()
