@@ -71,7 +71,14 @@ namespace SourceTree.ViewModel
 			StashCommand = TabCommand(t => t.CreateStash(), t => t.CanExecuteCreateStash());
 			DiscardCommand = TabCommand(t => t.Discard(), t => t.CanExecuteDiscard());
 			TagCommand = TabCommand(t => t.Tag());
-			FlowCommand = TabCommand(t => { if (RepositoryTabContainerViewModel.CheckAndInformUserIfFlowIsNotInstalled()) t.FlowNextAction(); });
+			FlowCommand = FlowTabCommand(t => t.FlowNextAction());
+			FlowInitialiseCommand = FlowTabCommand(t => t.FlowInitialise(), t => t.CanExecuteFlowInitialise());
+			FlowStartFeatureCommand = FlowTabCommand(t => t.FlowStartFeature(), t => t.CanExecuteFlowStartFinish());
+			FlowFinishFeatureCommand = FlowTabCommand(t => t.FlowFinishFeature(), t => t.CanExecuteFlowStartFinish());
+			FlowStartReleaseCommand = FlowTabCommand(t => t.FlowStartRelease(), t => t.CanExecuteFlowStartFinish());
+			FlowFinishReleaseCommand = FlowTabCommand(t => t.FlowFinishRelease(), t => t.CanExecuteFlowStartFinish());
+			FlowStartHotfixCommand = FlowTabCommand(t => t.FlowStartHotfix(), t => t.CanExecuteFlowStartFinish());
+			FlowFinishHotfixCommand = FlowTabCommand(t => t.FlowFinishHotfix(), t => t.CanExecuteFlowStartFinish());
 			TerminalCommand = TabCommand(t => t.Terminal());
 			ExplorerCommand = TabCommand(t => t.ShowRepoFolderInExplorer());
 			RepoSettingsCommand = TabCommand(t => t.RepoSettings());
@@ -101,6 +108,9 @@ namespace SourceTree.ViewModel
 		private ICommand TabCommand(Action<IRepoTabViewModel> execute, Func<IRepoTabViewModel, bool> canExecute = null)
 			=> new RelayCommand(p => execute(SelectedTab), p => SelectedTab != null && (canExecute == null || canExecute(SelectedTab)));
 
+		private ICommand FlowTabCommand(Action<IRepoTabViewModel> execute, Func<IRepoTabViewModel, bool> canExecute = null)
+			=> TabCommand(t => { if (RepositoryTabContainerViewModel.CheckAndInformUserIfFlowIsNotInstalled()) execute(t); }, canExecute);
+
 		private ICommand LfsCommand(Action<IRepoTabViewModel> execute, Func<IRepoTabViewModel, bool> canExecute)
 			=> TabCommand(t => { if (RepositoryTabContainerViewModel.CheckAndInformUserIfLargeFileSupportIsNotInstalled()) execute(t); }, canExecute);
 
@@ -115,6 +125,13 @@ namespace SourceTree.ViewModel
 		public ICommand DiscardCommand { get; }
 		public ICommand TagCommand { get; }
 		public ICommand FlowCommand { get; }
+		public ICommand FlowInitialiseCommand { get; }
+		public ICommand FlowStartFeatureCommand { get; }
+		public ICommand FlowFinishFeatureCommand { get; }
+		public ICommand FlowStartReleaseCommand { get; }
+		public ICommand FlowFinishReleaseCommand { get; }
+		public ICommand FlowStartHotfixCommand { get; }
+		public ICommand FlowFinishHotfixCommand { get; }
 		public ICommand TerminalCommand { get; }
 		public ICommand ExplorerCommand { get; }
 		public ICommand RepoSettingsCommand { get; }
