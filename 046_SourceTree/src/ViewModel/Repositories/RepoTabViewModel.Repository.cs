@@ -471,7 +471,8 @@ namespace SourceTree.ViewModel.Repositories
 
         public void BenchmarkRepo()
         {
-            DialogContainer.PushDialog(new GitBenchmarkViewModel(Repo, DialogClosed, App.CustomActionsManager, App.SchedulerManager,
+            // The benchmark finishes on its own thread and changes nothing: close it on the UI thread, without a refresh.
+            DialogContainer.PushDialog(new GitBenchmarkViewModel(Repo, (dlg, returnCode) => App.Dispatcher.Invoke(() => DialogContainer.PopDialog()), App.CustomActionsManager, App.SchedulerManager,
                 App.RepositoryManager, App.TraceManager, App.Dispatcher, App.AccountManager, App.FailureHandler, App.DvcsManager,
                 App.RepositoryMonitorManager, App.FileListViewManager, App.FileListContainerViewManager, App.DiffViewManager,
                 App.ConfigurationManager, App.ProcessDialogViewManager, App.ChangeSetViewManager, App.NotificationsManager));
