@@ -497,7 +497,8 @@ namespace SourceTree.ViewModel.Repositories
         /// </summary>
         public void CreatePatch()
         {
-            var commits = InLog ? SelectedCommits(false).ToList() : new List<string>();
+            // The log lists the newest first; the patch takes the oldest first, so it applies in order.
+            var commits = InLog ? SelectedCommits(false).Reverse().ToList() : new List<string>();
             var records = commits.Count > 0 ? new List<FileStatusRecord>() : SelectedRecords(true);
             if (commits.Count == 0 && records.Count == 0)
                 records = WorkingCopyView?.AllFileRecords().ToList() ?? new List<FileStatusRecord>();
