@@ -30,7 +30,7 @@ namespace SourceTree.ViewModel.Repositories
         /// <summary>
         /// The changed files of the commits selected in the log; the log panel shows it.
         /// </summary>
-        public CommitChangeSetViewModel CommitView => _commitView ??= Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container);
+        public CommitChangeSetViewModel CommitView => _commitView ??= Services.ChangeSetViewManager?.GenerateViewModel<CommitChangeSetViewModel>(Repo, Container, true);
 
         private AbstractDialogViewModel TopDialog => DialogContainer?.CurrentVM;
 
