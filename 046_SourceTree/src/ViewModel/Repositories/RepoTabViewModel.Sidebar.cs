@@ -24,7 +24,11 @@ namespace SourceTree.ViewModel.Repositories
 
         public bool CanAddSubmodule => Repo.Handler != null;
 
-        partial void OnActivated() => _ = SidebarVM.Refresh();
+        partial void OnActivated()
+        {
+            _ = SidebarVM.Refresh();
+            _ = RefreshSummaryFlags();
+        }
 
         partial void OnRefreshed(bool clearContents) => _ = SidebarVM.Refresh();
 
