@@ -82,9 +82,6 @@ namespace SourceTree.ViewModel.Repositories
             return false;
         }
 
-        // The menus test the cached flow and LFS flags; reading a flag off the UI thread runs the summary and refreshes both.
-        private Task RefreshSummaryFlags() => Task.Run(() => { Repo.ForceCheckSummaryFlags(); return Repo.IsUsingFlow; });
-
         private void Run(IEnumerable<IRepoProcess> processes, string summaryText, bool refreshRemotes = false) =>
             BeginNewProcessDialog(processes.Where(p => p != null).ToList(), summaryText, true, true, refreshRemotes, null);
 
@@ -373,7 +370,7 @@ namespace SourceTree.ViewModel.Repositories
 
         private void OpenFlow(FlowMode mode)
         {
-            DialogContainer.PushDialog(new FlowContainerDialogViewModel(Repo, mode, Container, (dlg, returnCode) => { DialogClosed(dlg, returnCode); _ = RefreshSummaryFlags(); }, App.CustomActionsManager, App.SchedulerManager,
+            DialogContainer.PushDialog(new FlowContainerDialogViewModel(Repo, mode, Container, DialogClosed, App.CustomActionsManager, App.SchedulerManager,
                 App.RepositoryManager, App.TraceManager, App.Dispatcher, App.AccountManager, App.FailureHandler, App.DvcsManager,
                 App.RepositoryMonitorManager, App.FileListViewManager, App.FileListContainerViewManager, App.DiffViewManager,
                 App.ConfigurationManager, App.ProcessDialogViewManager, App.ChangeSetViewManager, App.NotificationsManager));
@@ -424,7 +421,7 @@ namespace SourceTree.ViewModel.Repositories
         {
             if (!await Task.Run(job))
                 App.NotificationsManager.ShowNotificationDialog("Git LFS", failedMessage);
-            await RefreshSummaryFlags();
+            await Task.Run(() => Repo.ForceCheckSummaryFlags());
             Refresh(false);
         }
 

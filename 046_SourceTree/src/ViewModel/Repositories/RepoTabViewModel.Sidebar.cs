@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using SourceTree.Localisation;
 using SourceTree.Model;
 using SourceTree.Properties;
@@ -24,13 +25,17 @@ namespace SourceTree.ViewModel.Repositories
 
         public bool CanAddSubmodule => Repo.Handler != null;
 
-        partial void OnActivated()
+        partial void OnActivated() => OnRefreshed(false);
+
+        /// <summary>
+        /// The repository's summary flags (clean, merge/rebase in progress, and the cached flow and LFS
+        /// flags the menus test) are read again off the UI thread, where reading one runs the summary.
+        /// </summary>
+        partial void OnRefreshed(bool clearContents)
         {
             _ = SidebarVM.Refresh();
-            _ = RefreshSummaryFlags();
+            _ = Task.Run(() => { Repo.ForceCheckSummaryFlags(); return Repo.IsUsingFlow; });
         }
-
-        partial void OnRefreshed(bool clearContents) => _ = SidebarVM.Refresh();
 
         public void DisplayStash(string data) => NavigateToView(RepoViewMode.Stash, data);
 
