@@ -4,12 +4,14 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using SourceTree.Logging;
 using SourceTree.Model;
 using SourceTree.Scheduler;
 using SourceTree.View.Repo;
+using SourceTree.View.Utils;
 using SourceTree.ViewModel.Utils;
 
 namespace SourceTree.ViewModel
@@ -133,5 +135,21 @@ namespace SourceTree.ViewModel
             if (CanExecuteLogDoubleClick())
                 RepoTab.CheckoutSelected();
         }
+
+        // The commit list's context menu: each runs the tab's action on the selected commits.
+        public ICommand CheckoutCommand => TabCommand(t => t.CheckoutSelected(), t => t.CanExecuteCheckoutSelected());
+        public ICommand BranchCommand => TabCommand(t => t.BranchSelected(), t => t.CanExecuteBranchSelected());
+        public ICommand TagCommand => TabCommand(t => t.TagSelected(), t => t.CanExecuteTagSelected());
+        public ICommand MergeCommand => TabCommand(t => t.MergeSelected(), t => t.CanExecuteMergeSelected());
+        public ICommand RebaseCommand => TabCommand(t => t.RebaseSelected(), t => t.CanExecuteRebaseSelected());
+        public ICommand InteractiveRebaseCommand => TabCommand(t => t.InteractiveRebaseFromCommit(), t => _selectedLogRows.Count == 1);
+        public ICommand ResetCommand => TabCommand(t => t.ResetToCommit(), t => t.CanExecuteResetToCommit());
+        public ICommand ReverseCommand => TabCommand(t => t.ReverseCommit(), t => t.CanExecuteReverseCommit());
+        public ICommand CherryPickCommand => TabCommand(t => t.CherryPick(), t => t.CanExecuteCherryPick());
+        public ICommand ArchiveCommand => TabCommand(t => t.ArchiveSelected(), t => t.CanExecuteArchiveSelected());
+        public ICommand CreatePatchCommand => TabCommand(t => t.CreatePatch(), t => _selectedLogRows.Count > 0);
+
+        private ICommand TabCommand(Action<IRepoTabBaseViewModel> run, Func<IRepoTabBaseViewModel, bool> canRun)
+            => new RelayCommand(p => run(RepoTab), p => RepoTab != null && canRun(RepoTab));
     }
 }
