@@ -915,7 +915,7 @@ namespace SourceTree
             // open repo in tab
             OpenRepoInTab( repoPath );
 
-            RepositoryTabContainerViewModel.GetRepoTabViewModel( repoPath ).Commit();
+            RepositoryTabContainerViewModel.GetRepoTabViewModel( repoPath )?.Commit();
         }
 
         private void OpenRepoInTabThenLogFile( string repoPath, string filepath )
@@ -923,7 +923,7 @@ namespace SourceTree
             // open repo in tab
             OpenRepoInTab( repoPath );
 
-            RepositoryTabContainerViewModel.GetRepoTabViewModel( repoPath ).LogFile( filepath );
+            RepositoryTabContainerViewModel.GetRepoTabViewModel( repoPath )?.LogFile( filepath );
         }
 
 		/// <summary>
@@ -1007,6 +1007,7 @@ namespace SourceTree
                 ConfigurationManager.SetSettingValue("AnalyticsDisplayOptIn", false);
             }
 
+            AnalyticsService?.Initialize();
             AnalyticsService?.LaunchHeartBeat();
             NPSService?.Initialize();
             NPSService?.LaunchHeartBeat();
