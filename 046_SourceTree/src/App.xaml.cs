@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reflection;
 using System.Runtime;
@@ -37,6 +38,9 @@ public partial class App : IStyleConnector
 			NativeMethods.SetProcessDpiAwareness(NativeMethods.DpiAwareness.PerMonitorAware);
 
 		SetStartupJIT();
+
+		// No ReactiveUI platform package registers the WPF dispatcher, so ReactiveUI's main thread would be the task pool.
+		ReactiveUI.RxApp.MainThreadScheduler = new SynchronizationContextScheduler(new DispatcherSynchronizationContext(Dispatcher));
 
 		// Activation is throttled so a burst of focus changes yields one call, issued 0.5 s after
 		// the last Activated event and then delayed another 0.2 s, about 0.7 s after the final
