@@ -82,10 +82,7 @@ namespace SourceTree.ViewModel.Bookmarks
         public Task InitAsync()
         {
             if (BookmarkManager.Bookmarks.Count == 0)
-            {
-                foreach (var node in BookmarkManager.LoadBookmarks() ?? new System.Collections.ObjectModel.ObservableCollection<TreeViewNode>())
-                    BookmarkManager.Bookmarks.Add(node);
-            }
+                BookmarkManager.LoadBookmarks();
             this.RaisePropertyChanged(nameof(Items));
             return Task.CompletedTask;
         }
