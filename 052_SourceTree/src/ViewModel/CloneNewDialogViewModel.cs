@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ReactiveUI;
+using SourceTree.Bookmarks;
 using SourceTree.Configuration;
 using SourceTree.Dvcss;
 using SourceTree.Model;
@@ -37,8 +38,9 @@ namespace SourceTree.ViewModel
 
         public CloneNewDialogViewModel(IRepositoryTabContainerViewModel repositoryTabContainerViewModel, IRepositoryManager repositoryManager,
             IDvcsManager dvcsManager, IConfigurationManager configurationManager, IProcessDialogViewManager processDialogViewManager,
-            INotificationsManager notificationsManager)
+            INotificationsManager notificationsManager, IBookmarkManager bookmarkManager)
         {
+            BookmarkManager = bookmarkManager;
             RepositoryTabContainerViewModel = repositoryTabContainerViewModel;
             RepositoryManager = repositoryManager;
             DvcsManager = dvcsManager;
@@ -57,6 +59,7 @@ namespace SourceTree.ViewModel
         public IConfigurationManager ConfigurationManager { get; }
         public IProcessDialogViewManager ProcessDialogViewManager { get; }
         public INotificationsManager NotificationsManager { get; }
+        public IBookmarkManager BookmarkManager { get; }
 
         public CloneNewAddMode Mode
         {
@@ -153,6 +156,8 @@ namespace SourceTree.ViewModel
                         repo.SaveConfig();
                     }
                     RepositoryTabContainerViewModel.AddFreshClone(Destination);
+                    if (!BookmarkManager.IsRepositoryBookmarked(Destination))
+                        BookmarkManager.AddBookmark(RepositoryManager.GetRepositoryForPath(Destination), Path.GetFileName(Destination.TrimEnd('\\', '/')), null);
                 }
             }
             finally

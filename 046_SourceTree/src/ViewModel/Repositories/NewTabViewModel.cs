@@ -25,7 +25,7 @@ namespace SourceTree.ViewModel.Repositories
             var app = AppRoot.Current;
             LocalVM = new BookmarksPanelViewModel(app.BookmarkManager, app.RepositoryManager, container);
             RemoteVM = new HostedProjectsViewModel(app.AccountManager);
-            CloneVM = new CloneNewDialogViewModel(container, app.RepositoryManager, app.DvcsManager, app.ConfigurationManager, app.ProcessDialogViewManager, app.NotificationsManager);
+            CloneVM = new CloneNewDialogViewModel(container, app.RepositoryManager, app.DvcsManager, app.ConfigurationManager, app.ProcessDialogViewManager, app.NotificationsManager, app.BookmarkManager);
             CloneRemoteCommand = new RelayCommand(p => container.AddCloneNew(RemoteVM.SelectedRepository), p => RemoteVM.SelectedRepository != null);
         }
 
