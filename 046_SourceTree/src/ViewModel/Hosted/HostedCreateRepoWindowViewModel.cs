@@ -44,7 +44,7 @@ namespace SourceTree.ViewModel.Hosted
 
 		public List<IAccount> Accounts { get; }
 
-		public IEnumerable<string> Owners => SelectedAccount != null && _ownersByAccount.TryGetValue(SelectedAccount.Id, out var owners) ? owners : Enumerable.Empty<string>();
+		public IEnumerable<string> Owners => SelectedAccount?.Credentials?.Username is string user && _ownersByAccount.TryGetValue(user, out var owners) ? owners : Enumerable.Empty<string>();
 
 		public IAccount SelectedAccount
 		{

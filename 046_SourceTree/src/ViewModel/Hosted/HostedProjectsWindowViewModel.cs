@@ -183,7 +183,7 @@ namespace SourceTree.ViewModel.Hosted
 		public HostedRepo SelectedRepository
 		{
 			get { return _selectedRepository; }
-			private set { this.RaiseAndSetIfChanged(ref _selectedRepository, value); }
+			set { this.RaiseAndSetIfChanged(ref _selectedRepository, value); }
 		}
 
 		private bool _isPickRepoForCallerMode;
@@ -263,7 +263,7 @@ namespace SourceTree.ViewModel.Hosted
 		private async Task Refresh()
 		{
 			// Clearing first means a refresh replaces the list rather than merging into it.
-			Repositories.Clear();
+			Dispatcher.Invoke(() => Repositories.Clear());
 
 			if (_hostingHandler == null)
 			{
