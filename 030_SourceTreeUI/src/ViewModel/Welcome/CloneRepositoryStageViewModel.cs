@@ -276,7 +276,7 @@ namespace SourceTree.UI.ViewModel.Welcome
                 }
             }
 
-	        CollectionViewSource.GetDefaultView(this).Refresh();
+	        CollectionViewSource.GetDefaultView(this)?.Refresh();
         }
 
         /// <summary>

@@ -114,8 +114,9 @@ namespace SourceTree.UI.ViewModel.Welcome
             SkipCommand = ReactiveCommand.Create(Skip, null, RxApp.MainThreadScheduler);
             CancelCommand = ReactiveCommand.Create(Cancel, null, RxApp.MainThreadScheduler);
 
-            // Throws if no stages were supplied; the wizard needs at least one.
-            CurrentPage = Stages.First();
+            // Throws if no stages were supplied; the wizard needs at least one. Like MoveToNextPage it starts at the
+            // first stage not yet completed (the installation stage always is, and has no page of its own).
+            CurrentPage = Stages.FirstOrDefault(s => !s.Completed) ?? Stages.First();
 
             // The first stage is activated synchronously; later stages are activated on a worker
             // thread.
