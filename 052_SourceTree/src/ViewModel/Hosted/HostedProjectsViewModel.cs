@@ -38,7 +38,7 @@ namespace SourceTree.ViewModel.Hosted
         public HostedProjectsViewModel(IAccountManager accountManager)
         {
             AccountManager = accountManager;
-            Accounts = new ObservableCollection<IAccount>(accountManager?.HostedAccounts ?? Enumerable.Empty<IAccount>());
+            Accounts = new ObservableCollection<IAccount>(accountManager?.HostedAccounts?.Where(a => a is Api.Host.Scm.IScmAccount) ?? Enumerable.Empty<IAccount>());
         }
 
         public IAccountManager AccountManager { get; }
