@@ -39,6 +39,8 @@ namespace SourceTree.ViewModel.ChangeSets
         private bool _suppressCheckboxStaging;
         private bool _showContextMenu = true;
         private bool _checkNewFilesByDefault;
+        private IDiffViewModel _diffVM;
+        private AbstractFileListContainerViewModel _selectionSource;
 
         public WorkingCopyChangeSetViewModel(Repository repository, IRepositoryTabContainerViewModel repositoryTabContainerViewModel,
             ICustomActionsManager customActionsManager, ISchedulerManager schedulerManager, IRepositoryManager repositoryManager,
@@ -113,6 +115,11 @@ namespace SourceTree.ViewModel.ChangeSets
             }
         }
 
+        /// <summary>
+        /// The diff of the selected files, refreshed when the selection or the working copy changes.
+        /// </summary>
+        public IDiffViewModel DiffVM => _diffVM ??= DiffViewManager?.GenerateViewModel(Repository, true, true, RepositoryTabContainerViewModel);
+
         public AbstractWorkingCopyFileListContainerViewModel CurrentWorkingCopyFileListContainerViewModel => CurrentFileListContainerViewModel as AbstractWorkingCopyFileListContainerViewModel;
 
         public void RefreshStatus()
@@ -148,6 +155,7 @@ namespace SourceTree.ViewModel.ChangeSets
                 await ShowFiles(container, staged, unstaged);
                 RestoreSelection(selected, staged.Concat(unstaged));
                 container.DidRestoreSelection = false;
+                OnFileSelectionChanged(container, EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -198,12 +206,24 @@ namespace SourceTree.ViewModel.ChangeSets
 
         protected override void OnFileListContainerChanged(IFileListContainerViewModel container)
         {
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged -= OnFileSelectionChanged;
+            _selectionSource = container as AbstractFileListContainerViewModel;
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged += OnFileSelectionChanged;
             if (container is AbstractWorkingCopyFileListContainerViewModel wc)
                 wc.SuppressCheckboxStaging = _suppressCheckboxStaging;
             this.RaisePropertyChanged(nameof(StagingViewEnabled));
             this.RaisePropertyChanged(nameof(CurrentWorkingCopyFileListContainerViewModel));
             if (container != null)
                 RefreshStatus();
+        }
+
+        private void OnFileSelectionChanged(object sender, EventArgs e)
+        {
+            var opts = !StagingViewEnabled ? DiffOptions.DiffTreeAgainstRepo
+                : CurrentWorkingCopyFileListContainerViewModel?.SelectionIsStagingArea == true ? DiffOptions.DiffIndexAgainstRepo : DiffOptions.DiffTreeAgainstIndex;
+            DiffVM?.RefreshDiffAlways(SelectedFileRecords(false).ToList(), opts);
         }
 
         private static async Task ShowFiles(IFileListContainerViewModel container, List<FileStatusRecord> staged, List<FileStatusRecord> unstaged)
