@@ -646,7 +646,7 @@ namespace SourceTree.ViewModel
             if (SelectedCommitMode == CommitMode.StagedFiles)
             {
                 // the way that amend works is it auto stages everything so make sure we don't prompt
-                if (!AmendLastCommit && !Repo.IsMergeInProgress)
+                if (!AmendLastCommit && !Repo.IsMergeInProgress && !_fileStatusVM.AllFileRecords().Any(r => r.IsStaged))
                 {
                     if (NotificationsManager.ShowNotificationDialogWithYesConfirmation(Messages.NoStagedChangesCommitAllTitle, Messages.NoStagedChangesCommitAllMsg))
                     {

@@ -147,9 +147,14 @@ namespace SourceTree.ViewModel.ChangeSets
                 var staged = status.stagingStatus ?? new List<FileStatusRecord>();
                 var unstaged = status.workingCopyStatus ?? new List<FileStatusRecord>();
 
+                if (separateStaging)
+                {
+                    staged.ForEach(r => r.Type = FileStatusRecord.FileStatusEntityType.Staged);
+                    unstaged.ForEach(r => r.Type = FileStatusRecord.FileStatusEntityType.Unstaged);
+                }
                 foreach (var record in staged.Concat(unstaged))
                 {
-                    record.Checked = checkedPaths.Contains(record.Filepath) || record.IsStaged || CheckNewFilesByDefault && record.Status == FileStatus.Unknown;
+                    record.Checked = (!separateStaging || SuppressCheckboxStaging) && checkedPaths.Contains(record.Filepath) || record.IsStaged || CheckNewFilesByDefault && record.Status == FileStatus.Unknown;
                 }
 
                 await ShowFiles(container, staged, unstaged);
@@ -212,7 +217,11 @@ namespace SourceTree.ViewModel.ChangeSets
             if (_selectionSource != null)
                 _selectionSource.FileSelectionChanged += OnFileSelectionChanged;
             if (container is AbstractWorkingCopyFileListContainerViewModel wc)
+            {
                 wc.SuppressCheckboxStaging = _suppressCheckboxStaging;
+                foreach (var list in new[] { wc.StagedFileListViewModel, wc.UnstagedFileListViewModel }.Where(l => l != null))
+                    list.FileCheckedChanged += OnListFileChecked;
+            }
             this.RaisePropertyChanged(nameof(StagingViewEnabled));
             this.RaisePropertyChanged(nameof(CurrentWorkingCopyFileListContainerViewModel));
             if (container != null)
@@ -224,6 +233,15 @@ namespace SourceTree.ViewModel.ChangeSets
             var opts = !StagingViewEnabled ? DiffOptions.DiffTreeAgainstRepo
                 : CurrentWorkingCopyFileListContainerViewModel?.SelectionIsStagingArea == true ? DiffOptions.DiffIndexAgainstRepo : DiffOptions.DiffTreeAgainstIndex;
             DiffVM?.RefreshDiffAlways(SelectedFileRecords(false).ToList(), opts);
+        }
+
+        /// <summary>
+        /// A check box ticked or cleared in the staged or unstaged list stages or unstages its file.
+        /// </summary>
+        private void OnListFileChecked(object sender, EventArgs e)
+        {
+            if (sender is FileStatusRecord record && StagingViewEnabled && !SuppressCheckboxStaging)
+                CurrentFileListContainerViewModel?.SelectedTabVM?.ToggleStaging(record);
         }
 
         private static async Task ShowFiles(IFileListContainerViewModel container, List<FileStatusRecord> staged, List<FileStatusRecord> unstaged)
