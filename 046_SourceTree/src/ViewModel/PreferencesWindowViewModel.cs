@@ -35,6 +35,8 @@ namespace SourceTree.ViewModel
     {
         private int _selectedTabIndex;
         private CustomAction _selectedCustomAction;
+        private IDiffMergeTool _diffTool;
+        private IDiffMergeTool _mergeTool;
 
         public PreferencesWindowViewModel(IInteractionsManager interactionsManager, IWebManager webManager, ICustomActionsManager customActionsManager,
             IConfigurationManager configurationManager, IDispatcher dispatcher, IRepositoryManager repositoryManager, IApplicationManager applicationManager,
@@ -84,9 +86,17 @@ namespace SourceTree.ViewModel
 
         public IEnumerable<IDiffMergeTool> MergeTools => DiffMergeToolsManager.DiffMergeTools.Where(t => t.IsMergeTool && t.IsSelectable);
 
-        public IDiffMergeTool DiffTool { get; set; }
+        public IDiffMergeTool DiffTool
+        {
+            get { return _diffTool; }
+            set { SetProperty(ref _diffTool, value); }
+        }
 
-        public IDiffMergeTool MergeTool { get; set; }
+        public IDiffMergeTool MergeTool
+        {
+            get { return _mergeTool; }
+            set { SetProperty(ref _mergeTool, value); }
+        }
 
         public Array ProxyModes => Enum.GetValues(typeof(ProxyMode));
 
