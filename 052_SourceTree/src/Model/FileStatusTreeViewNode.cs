@@ -47,5 +47,7 @@ namespace SourceTree.Model
         public string Filename => FileRecord?.Filename ?? Name;
 
         public FileStatusRecord.FileStatusEntityType Type => FileRecord?.Type ?? FileStatusRecord.FileStatusEntityType.Unknown;
+
+        public override string ToString() => Name;
     }
 }

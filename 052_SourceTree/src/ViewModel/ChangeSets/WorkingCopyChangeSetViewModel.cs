@@ -236,12 +236,17 @@ namespace SourceTree.ViewModel.ChangeSets
         }
 
         /// <summary>
-        /// A check box ticked or cleared in the staged or unstaged list stages or unstages its file.
+        /// A check box ticked or cleared in the staged or unstaged list stages or unstages its file, once
+        /// the binding has set the record (a box shown ticked for a staged file changes nothing).
         /// </summary>
         private void OnListFileChecked(object sender, EventArgs e)
         {
-            if (sender is FileStatusRecord record && StagingViewEnabled && !SuppressCheckboxStaging)
-                CurrentFileListContainerViewModel?.SelectedTabVM?.ToggleStaging(record);
+            if (sender is FileStatusRecord record && !string.IsNullOrEmpty(record.Filepath) && StagingViewEnabled && !SuppressCheckboxStaging)
+                Dispatcher.InvokeAsync(() =>
+                {
+                    if (record.Checked != record.IsStaged)
+                        CurrentFileListContainerViewModel?.SelectedTabVM?.ToggleStaging(record);
+                });
         }
 
         private static async Task ShowFiles(IFileListContainerViewModel container, List<FileStatusRecord> staged, List<FileStatusRecord> unstaged)
