@@ -201,11 +201,13 @@ namespace SourceTree.ViewModel
                     extensionNodes.AddRange(await root.GetTreeViewNodesTask(Repo));
                 if (version != _loadVersion)
                     return;
-                var expanded = SidebarNodes.ToDictionary(n => n.Name, n => n.IsExpanded);
+                string Key(TreeViewNode n) => (n as SidebarNode)?.Type + "/" + n.Name;
+                var expanded = SidebarNodes.SelectMany(n => n.Flatten()).GroupBy(Key).ToDictionary(g => g.Key, g => g.First().IsExpanded);
                 SidebarNodes.Clear();
                 foreach (var node in data.SidebarNodes.Concat(data.Submodules).Concat(extensionNodes))
                 {
-                    node.IsExpanded = expanded.TryGetValue(node.Name, out var wasExpanded) ? wasExpanded : node.HasChildren;
+                    foreach (var n in node.Flatten().Reverse().Where(n => n == node || n.HasChildren))
+                        n.IsExpanded = expanded.TryGetValue(Key(n), out var wasExpanded) ? wasExpanded : n == node && node.HasChildren;
                     SidebarNodes.Add(node);
                 }
                 Remotes = data.Remotes;
