@@ -1,7 +1,7 @@
 // Stand-in for Atlassian.FastTree, which is not served: a tree shown as a flat, virtualizing list.
 // VirtualizingTreeView shows RootItems and, below each expanded item, its Children, one TreeNode
 // per row (TreeNode.Item is the shown item); an item's IsExpanded property, where it has one, holds
-// whether it is expanded. TreeItemPresenter draws a row: indent, expander and the item.
+// whether it is expanded, and its IsSelected property whether its row is selected. TreeItemPresenter draws a row: indent, expander and the item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,6 +60,11 @@ namespace Atlassian.FastTree
         }
 
         internal IEnumerable ChildItems => Item?.GetType().GetProperty("Children")?.GetValue(Item) as IEnumerable ?? Array.Empty<object>();
+
+        internal void SetItemSelected(bool value)
+        {
+            if (Item?.GetType().GetProperty("IsSelected", typeof(bool)) is { CanWrite: true } property) property.SetValue(Item, value);
+        }
 
         internal void Detach()
         {
@@ -152,6 +157,14 @@ namespace Atlassian.FastTree
                 gone.Value.Detach();
                 _nodes.Remove(gone.Key);
             }
+        }
+
+        /// <summary>Selecting a row selects its item, where the item has an IsSelected property.</summary>
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            foreach (var node in e.RemovedItems.OfType<TreeNode>()) node.SetItemSelected(false);
+            foreach (var node in e.AddedItems.OfType<TreeNode>()) node.SetItemSelected(true);
+            base.OnSelectionChanged(e);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
