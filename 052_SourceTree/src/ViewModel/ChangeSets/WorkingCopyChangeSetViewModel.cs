@@ -39,6 +39,8 @@ namespace SourceTree.ViewModel.ChangeSets
         private bool _suppressCheckboxStaging;
         private bool _showContextMenu = true;
         private bool _checkNewFilesByDefault;
+        private IDiffViewModel _diffVM;
+        private AbstractFileListContainerViewModel _selectionSource;
 
         public WorkingCopyChangeSetViewModel(Repository repository, IRepositoryTabContainerViewModel repositoryTabContainerViewModel,
             ICustomActionsManager customActionsManager, ISchedulerManager schedulerManager, IRepositoryManager repositoryManager,
@@ -113,6 +115,11 @@ namespace SourceTree.ViewModel.ChangeSets
             }
         }
 
+        /// <summary>
+        /// The diff of the selected files, refreshed when the selection or the working copy changes.
+        /// </summary>
+        public IDiffViewModel DiffVM => _diffVM ??= DiffViewManager?.GenerateViewModel(Repository, true, true, RepositoryTabContainerViewModel);
+
         public AbstractWorkingCopyFileListContainerViewModel CurrentWorkingCopyFileListContainerViewModel => CurrentFileListContainerViewModel as AbstractWorkingCopyFileListContainerViewModel;
 
         public void RefreshStatus()
@@ -140,14 +147,20 @@ namespace SourceTree.ViewModel.ChangeSets
                 var staged = status.stagingStatus ?? new List<FileStatusRecord>();
                 var unstaged = status.workingCopyStatus ?? new List<FileStatusRecord>();
 
+                if (separateStaging)
+                {
+                    staged.ForEach(r => r.Type = FileStatusRecord.FileStatusEntityType.Staged);
+                    unstaged.ForEach(r => r.Type = FileStatusRecord.FileStatusEntityType.Unstaged);
+                }
                 foreach (var record in staged.Concat(unstaged))
                 {
-                    record.Checked = checkedPaths.Contains(record.Filepath) || record.IsStaged || CheckNewFilesByDefault && record.Status == FileStatus.Unknown;
+                    record.Checked = (!separateStaging || SuppressCheckboxStaging) && checkedPaths.Contains(record.Filepath) || record.IsStaged || CheckNewFilesByDefault && record.Status == FileStatus.Unknown;
                 }
 
                 await ShowFiles(container, staged, unstaged);
                 RestoreSelection(selected, staged.Concat(unstaged));
                 container.DidRestoreSelection = false;
+                OnFileSelectionChanged(container, EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -198,12 +211,42 @@ namespace SourceTree.ViewModel.ChangeSets
 
         protected override void OnFileListContainerChanged(IFileListContainerViewModel container)
         {
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged -= OnFileSelectionChanged;
+            _selectionSource = container as AbstractFileListContainerViewModel;
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged += OnFileSelectionChanged;
             if (container is AbstractWorkingCopyFileListContainerViewModel wc)
+            {
                 wc.SuppressCheckboxStaging = _suppressCheckboxStaging;
+                foreach (var list in new[] { wc.StagedFileListViewModel, wc.UnstagedFileListViewModel }.Where(l => l != null))
+                    list.FileCheckedChanged += OnListFileChecked;
+            }
             this.RaisePropertyChanged(nameof(StagingViewEnabled));
             this.RaisePropertyChanged(nameof(CurrentWorkingCopyFileListContainerViewModel));
             if (container != null)
                 RefreshStatus();
+        }
+
+        private void OnFileSelectionChanged(object sender, EventArgs e)
+        {
+            var opts = !StagingViewEnabled ? DiffOptions.DiffTreeAgainstRepo
+                : CurrentWorkingCopyFileListContainerViewModel?.SelectionIsStagingArea == true ? DiffOptions.DiffIndexAgainstRepo : DiffOptions.DiffTreeAgainstIndex;
+            DiffVM?.RefreshDiffAlways(SelectedFileRecords(false).ToList(), opts);
+        }
+
+        /// <summary>
+        /// A check box ticked or cleared in the staged or unstaged list stages or unstages its file, once
+        /// the binding has set the record (a box shown ticked for a staged file changes nothing).
+        /// </summary>
+        private void OnListFileChecked(object sender, EventArgs e)
+        {
+            if (sender is FileStatusRecord record && !string.IsNullOrEmpty(record.Filepath) && StagingViewEnabled && !SuppressCheckboxStaging)
+                Dispatcher.InvokeAsync(() =>
+                {
+                    if (record.Checked != record.IsStaged)
+                        CurrentFileListContainerViewModel?.SelectedTabVM?.ToggleStaging(record);
+                });
         }
 
         private static async Task ShowFiles(IFileListContainerViewModel container, List<FileStatusRecord> staged, List<FileStatusRecord> unstaged)
