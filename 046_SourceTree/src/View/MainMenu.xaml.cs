@@ -35,6 +35,14 @@ namespace SourceTree.View
 
         private void Options_Click(object sender, RoutedEventArgs e) => Root.PreferencesManager.OpenPreferences(Window.GetWindow(this));
 
+        private void Processes_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = new ProcessManagerViewModel(Root.RepoProcessFactory, Root.Dispatcher);
+            var window = new View.Process.ProcessManagerWindow { DataContext = vm, Owner = Window.GetWindow(this) };
+            window.Closed += (s, a) => vm.Dispose();
+            window.Show();
+        }
+
         private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
             => new CheckForUpdatesWindow { DataContext = new CheckForUpdatesViewModel(Root.NotificationsManager), Owner = Window.GetWindow(this) }.ShowDialog();
 
