@@ -397,13 +397,18 @@ namespace SourceTree
             Dispatcher.InvokeDelayedAction(TimeSpan.FromMinutes(5), () => KillOrphanedGitProcesses(false));
         }
 
+        /// <summary>
+        /// The themes the setting "Theme" can name (the General preferences page offers them).
+        /// </summary>
+        public static List<AbstractTheme> AvailableThemes => new List<AbstractTheme>()
+        {
+            new BaseTheme(),
+            new DarkTheme()
+        };
+
         private void SetTheme()
         {
-            var availableThemes = new List<AbstractTheme>()
-            {
-                new BaseTheme(),
-                new DarkTheme()
-            };
+            var availableThemes = AvailableThemes;
 
             // Default to light theme in case we can't determine what to use.
             var theme = availableThemes.First();

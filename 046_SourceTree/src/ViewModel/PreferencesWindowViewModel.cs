@@ -100,6 +100,8 @@ namespace SourceTree.ViewModel
 
         public Array ProxyModes => Enum.GetValues(typeof(ProxyMode));
 
+        public IEnumerable<string> Themes => AppRoot.AvailableThemes.Select(t => t.Name);
+
         public ObservableCollection<CustomAction> CustomActions { get; }
 
         public CustomAction SelectedCustomAction

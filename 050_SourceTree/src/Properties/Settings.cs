@@ -101,6 +101,7 @@ namespace SourceTree.Properties
         [UserScopedSetting, DefaultSettingValue("False")] public bool SuppressWarningOnEmptyCommit { get => (bool)this[nameof(SuppressWarningOnEmptyCommit)]; set => this[nameof(SuppressWarningOnEmptyCommit)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool SuppressWarningOnPushGitSvn { get => (bool)this[nameof(SuppressWarningOnPushGitSvn)]; set => this[nameof(SuppressWarningOnPushGitSvn)] = value; }
         [UserScopedSetting] public bool SuppressWarningsOnHgAttic { get => (bool)this[nameof(SuppressWarningsOnHgAttic)]; set => this[nameof(SuppressWarningsOnHgAttic)] = value; }
+        [UserScopedSetting, DefaultSettingValue("Light")] public string Theme { get => (string)this[nameof(Theme)]; set => this[nameof(Theme)] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string UpdateSquirrelOverrideInstallationFolder { get => (string)this[nameof(UpdateSquirrelOverrideInstallationFolder)]; set => this[nameof(UpdateSquirrelOverrideInstallationFolder)] = value; }
         [UserScopedSetting, DefaultSettingValue("update/windows/ga")] public string UpdateURL { get => (string)this[nameof(UpdateURL)]; set => this[nameof(UpdateURL)] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public bool UseFixedWidthCommitFont { get => (bool)this[nameof(UseFixedWidthCommitFont)]; set => this[nameof(UseFixedWidthCommitFont)] = value; }
