@@ -115,6 +115,9 @@ namespace SourceTree
 			// Must run before the event wiring below, because BookmarksSidebar and the caption
 			// buttons are created by the XAML load.
 			this.InitializeComponent();
+			// Before the view model is set, so the sidebar's first pin state already lays out the tab panel.
+			this.BookmarksSidebar.OnPinned += BookmarksSidebar_OnPinned;
+			this.BookmarksSidebar.OnUnpinned += BookmarksSidebar_OnUnpinned;
 
 			this.DataContext = new MainWindowViewModel(this.RepositoryTabContainerViewModel, this.CustomActionsManager, this.RepositoryManager, this.TraceManager, this.SourceTreeDispatcher, this.AccountManager,
 				this.FailureHandler, this.DvcsManager, this.ConfigurationManager, this.InstanceManager, this.SchedulerManager, this.WebManager, this.RepositoryMonitorManager,
@@ -146,8 +149,6 @@ namespace SourceTree
 				this.CommandBindings.Add(new CommandBinding(routed, (s, e) => command.Execute(e.Parameter), (s, e) => e.CanExecute = command.CanExecute(e.Parameter)));
 
 			this.ClearTypeHack = true;
-			this.BookmarksSidebar.OnPinned += BookmarksSidebar_OnPinned;
-			this.BookmarksSidebar.OnUnpinned += BookmarksSidebar_OnUnpinned;
 			this.StateChanged += MainWindow_StateChanged;
 			this.Loaded += MainWindow_Loaded;
 		}
