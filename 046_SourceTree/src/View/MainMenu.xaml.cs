@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.WindowsAPICodePack.ApplicationServices;
 using Microsoft.WindowsAPICodePack.Taskbar;
+using SourceTree.CustomActions;
 using SourceTree.View.Hosted;
 using SourceTree.ViewModel;
 using SourceTree.ViewModel.Hosted;
@@ -32,6 +33,18 @@ namespace SourceTree.View
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e) => Window.GetWindow(this)?.Close();
+
+        /// <summary>
+        /// Lists the custom actions as they stand now: saving them in the preferences replaces the manager's list.
+        /// </summary>
+        private void Menu_SubmenuOpened(object sender, RoutedEventArgs e) => this.CustomActionsMenu.ItemsSource = Root.CustomActionsManager.CustomActions;
+
+        /// <summary>
+        /// Runs the picked custom action on the selected tab's repository (none selected: in a window of its own).
+        /// </summary>
+        private void CustomAction_Click(object sender, RoutedEventArgs e)
+            => ((CustomActionsManager)Root.CustomActionsManager).PerformCustomAction((e.OriginalSource as FrameworkElement)?.DataContext as CustomAction,
+                Root.RepositoryTabContainerViewModel.SelectedRepoTabViewModel?.Repo);
 
         private void Options_Click(object sender, RoutedEventArgs e) => Root.PreferencesManager.OpenPreferences(Window.GetWindow(this));
 
