@@ -25,7 +25,7 @@ namespace SourceTree.View.Hosted
         /// Indexed by column position in the GridView, so this order must match the XAML columns; a
         /// column past the end of this array is ignored when its header is clicked.
         /// </summary>
-        private string[] GridSortKeys = new[] { "RepoType", "Name", "Description", "IsPrivate", "HostTypeName", "Owner" };
+        private string[] GridSortKeys = new[] { "ScmId", "Name", "Description", "IsPrivate", "HostTypeName", "Owner" };
 
         /// <summary>
         /// Code-behind for the hosted repository list: filtering by search text, header-click
