@@ -89,6 +89,9 @@ namespace SourceTree.ViewModel
 			ApplyPatchCommand = TabCommand(t => t.ApplyPatch());
 			ArchiveCommand = TabCommand(t => t.Archive());
 			InteractiveRebaseCommand = TabCommand(t => t.InteractiveRebase());
+			ContinueRebaseCommand = TabCommand(t => t.ContinueRebase(), t => t.CanExecuteContinueAbortRebase());
+			AbortRebaseCommand = TabCommand(t => t.AbortRebase(), t => t.CanExecuteContinueAbortRebase());
+			AbortMergeCommand = TabCommand(t => t.AbortMerge(), t => t.CanExecuteAbortMerge());
 			GitLfsInitCommand = LfsCommand(t => t.GitLfsInit(), t => t.CanExecuteGitLfsInit());
 			GitLfsEditTrackingCommand = LfsCommand(t => t.GitLfsEditTracking(), t => t.CanExecuteGitLfsOperation());
 			GitLfsFetchCommand = LfsCommand(t => t.GitLfsFetch(), t => t.CanExecuteGitLfsOperation());
@@ -142,6 +145,9 @@ namespace SourceTree.ViewModel
 		public ICommand ApplyPatchCommand { get; }
 		public ICommand ArchiveCommand { get; }
 		public ICommand InteractiveRebaseCommand { get; }
+		public ICommand ContinueRebaseCommand { get; }
+		public ICommand AbortRebaseCommand { get; }
+		public ICommand AbortMergeCommand { get; }
 		public ICommand GitLfsInitCommand { get; }
 		public ICommand GitLfsEditTrackingCommand { get; }
 		public ICommand GitLfsFetchCommand { get; }
