@@ -358,8 +358,9 @@ namespace SourceTree.ViewModel.Container
 
         /// <summary>
         /// Returns a new list. In tree modes it copies AllFiles unfiltered. In FlatList it takes
-        /// staged records, then working-copy records, keeping only File and NewFile types, so
-        /// folders are dropped. A record present in both collections appears twice.
+        /// staged records, then working-copy records, keeping only File and NewFile types (and the
+        /// split layout's Staged and Unstaged), so folders are dropped. A record present in both
+        /// collections appears twice.
         /// </summary>
         public override IEnumerable<Model.FileStatusRecord> AllFileRecords()
         {
@@ -377,7 +378,7 @@ namespace SourceTree.ViewModel.Container
                 {
                     foreach (var f in StagedFiles)
                     {
-                        if (f.Type == Model.FileStatusRecord.FileStatusEntityType.File || f.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile)
+                        if (f.Type == Model.FileStatusRecord.FileStatusEntityType.File || f.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile || f.Type == Model.FileStatusRecord.FileStatusEntityType.Staged)
                         {
                             files.Add(f);
                         }
@@ -389,7 +390,7 @@ namespace SourceTree.ViewModel.Container
                 {
                     foreach (var f in WorkingCopyFiles)
                     {
-                        if (f.Type == Model.FileStatusRecord.FileStatusEntityType.File || f.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile)
+                        if (f.Type == Model.FileStatusRecord.FileStatusEntityType.File || f.Type == Model.FileStatusRecord.FileStatusEntityType.NewFile || f.Type == Model.FileStatusRecord.FileStatusEntityType.Unstaged)
                         {
                             files.Add(f);
                         }
@@ -679,6 +680,7 @@ namespace SourceTree.ViewModel.Container
             await RepositoryTabContainerViewModel.SelectedRepoTabViewModel
                 .StageAsync(records);
             
+            StagingUnstagingInProgress = false;
             StageAllChecked = false;
         }
 
@@ -704,6 +706,7 @@ namespace SourceTree.ViewModel.Container
             await RepositoryTabContainerViewModel.SelectedRepoTabViewModel
                 .UnstageAsync(records);
             
+            StagingUnstagingInProgress = false;
             StageAllChecked = false;
         }
 

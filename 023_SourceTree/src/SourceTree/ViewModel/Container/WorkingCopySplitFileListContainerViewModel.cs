@@ -36,6 +36,7 @@ public class WorkingCopySplitFileListContainerViewModel : AbstractWorkingCopyFil
         // The unstage-all box starts checked and the stage-all box starts unchecked.
         UnstageAllChecked = true;
         StageAllChecked = false;
+        StagingViewMode = FileStatusStagingViewMode.Split;
 
         // Rebuilds the stage and unstage commands whenever the unstaged list view model or its
         // file collection is replaced, so that the can-execute streams always watch the live
