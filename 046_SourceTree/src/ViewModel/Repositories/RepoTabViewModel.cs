@@ -284,12 +284,16 @@ namespace SourceTree.ViewModel.Repositories
         }
 
         /// <summary>
-        /// Refreshes the working copy and/or log views after a change to them, and the sidebar with them.
+        /// Refreshes the working copy and/or log views after a change to them (the open commit dialog's
+        /// files with the working copy), and the sidebar with them.
         /// </summary>
         private void RefreshViews(bool workingCopy, bool log)
         {
             if (workingCopy)
+            {
                 _fileStatusVM?.RefreshStatus();
+                TopDialog?.Refresh(false);
+            }
             if (log && _logVM is LogViewModel logVM)
                 _ = logVM.Refresh();
             if (workingCopy || log)
