@@ -65,13 +65,15 @@ namespace SourceTree.ViewModel
             WindowsOSHelper.EditFile(file);
         }
 
-        public class ProcessEntry
+        public class ProcessEntry : ReactiveObject
         {
             public ProcessEntry(IRepoProcess process, string callerContext)
             {
                 Process = process;
                 CallerContext = callerContext;
                 Started = DateTime.Now;
+                if (process != null)
+                    process.Completed += (s, e) => this.RaisePropertyChanged(nameof(State));
             }
 
             public IRepoProcess Process { get; }
