@@ -453,11 +453,14 @@ namespace SourceTree.Repo
         }
 
         /// <summary>
-        /// Adds the remotes that are new and points the existing ones at the given URLs.
+        /// Makes the repository's remotes the given ones: removes those not given, adds the new ones and
+        /// points the existing ones at the given URLs.
         /// </summary>
         public void SetRemotePaths(string path, Dictionary<string, string> remotes)
         {
             var existing = GetRemoteRepositories(path);
+            foreach (var name in existing.Keys.Except(remotes.Keys))
+                GitRun(path, "remote", "remove", name);
             foreach (var kvp in remotes)
             {
                 if (!existing.TryGetValue(kvp.Key, out var url))

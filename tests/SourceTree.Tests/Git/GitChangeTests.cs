@@ -145,6 +145,15 @@ namespace SourceTree.Tests.Git
         }
 
         [Fact]
+        public void SetsTheRemotesAsTheSettingsListThem()
+        {
+            var repo = F.NewRepo();
+            F.Git(repo, "remote", "add", "origin", "https://example.com/a.git");
+            H.SetRemotePaths(repo, new Dictionary<string, string> { ["upstream"] = "https://example.com/a.git" });
+            Assert.Equal(KeyValuePair.Create("upstream", "https://example.com/a.git"), H.GetRemoteRepositories(repo).Single());
+        }
+
+        [Fact]
         public void StashesWithAndWithoutUntrackedFilesAppliesAndDrops()
         {
             var repo = F.NewRepo();
