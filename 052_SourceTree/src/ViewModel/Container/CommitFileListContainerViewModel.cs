@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using SourceTree.Accounts;
 using SourceTree.CustomActions;
@@ -8,9 +9,11 @@ using SourceTree.Dvcss;
 using SourceTree.Model;
 using SourceTree.Repositories;
 using SourceTree.Scheduler;
+using SourceTree.View.Container;
 using SourceTree.View.FileLists;
 using SourceTree.View.Process;
 using SourceTree.ViewModel.Repositories;
+using SourceTree.ViewModel.Utils;
 
 namespace SourceTree.ViewModel.Container
 {
@@ -18,6 +21,7 @@ namespace SourceTree.ViewModel.Container
     /// The one file list of a commit's changes: nothing to stage, and file commands go to the
     /// selected repository tab.
     /// </summary>
+    [TypeConverter(typeof(ViewModelToViewConverter<CommitFileListContainerViewModel, CommitFileListContainerView>))]
     public class CommitFileListContainerViewModel : AbstractFileListContainerViewModel
     {
         public CommitFileListContainerViewModel(Repository repository, IRepositoryTabContainerViewModel repositoryTabContainerViewModel,
