@@ -39,6 +39,10 @@ namespace SourceTree.ViewModel.ChangeSets
         private CommitDetails _commitDetails;
         private Tuple<CommitDetails, CommitDetails> _commitRange;
         private List<FileStatusRecord> _files = new List<FileStatusRecord>();
+        private List<LogRow> _rows = new List<LogRow>();
+        private string _rangeBase;
+        private IDiffViewModel _diffVM;
+        private AbstractFileListContainerViewModel _selectionSource;
 
         public CommitChangeSetViewModel(Repository repository, ILogViewModel logViewModel, IRepositoryTabContainerViewModel repositoryTabContainerViewModel,
             ICustomActionsManager customActionsManager, ISchedulerManager schedulerManager, IRepositoryManager repositoryManager,
@@ -79,6 +83,11 @@ namespace SourceTree.ViewModel.ChangeSets
         }
 
         /// <summary>
+        /// The diff of the selected files in the shown commit, merge or range, refreshed when the selection or the commits change.
+        /// </summary>
+        public IDiffViewModel DiffVM => _diffVM ??= DiffViewManager?.GenerateViewModel(Repository, false, true, RepositoryTabContainerViewModel);
+
+        /// <summary>
         /// Shows one commit, or the range from the oldest to the newest of several.
         /// </summary>
         public async Task ShowCommits(IList<LogRow> rows)
@@ -100,11 +109,13 @@ namespace SourceTree.ViewModel.ChangeSets
                 {
                     var from = await Task.Run(() => Repository.Handler.GetCommitDetails(path, oldest.CommitSHA));
                     var to = await Task.Run(() => Repository.Handler.GetCommitDetails(path, newest.CommitSHA));
-                    _files = (await Task.Run(() => Repository.Handler.GetMergeCommitFileChanges(path, newest.CommitSHA, new[] { oldest.Parents.FirstOrDefault() ?? oldest.CommitSHA })))?.ToList()
+                    _rangeBase = oldest.Parents.FirstOrDefault() ?? oldest.CommitSHA;
+                    _files = (await Task.Run(() => Repository.Handler.GetMergeCommitFileChanges(path, newest.CommitSHA, new[] { _rangeBase })))?.ToList()
                              ?? new List<FileStatusRecord>();
                     CommitRange = Tuple.Create(from, to);
                 }
 
+                _rows = rows.ToList();
                 await ShowFiles(CurrentFileListContainerViewModel);
             }
             catch (Exception ex)
@@ -115,13 +126,37 @@ namespace SourceTree.ViewModel.ChangeSets
 
         protected override void OnFileListContainerChanged(IFileListContainerViewModel container)
         {
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged -= OnFileSelectionChanged;
+            _selectionSource = container as AbstractFileListContainerViewModel;
+            if (_selectionSource != null)
+                _selectionSource.FileSelectionChanged += OnFileSelectionChanged;
             _ = ShowFiles(container);
         }
 
         private async Task ShowFiles(IFileListContainerViewModel container)
         {
-            if (container?.FileListViewModel != null)
-                await container.FileListViewModel.ResetAllFileList(_files);
+            if (container?.FileListViewModel == null)
+                return;
+            await container.FileListViewModel.ResetAllFileList(_files);
+            OnFileSelectionChanged(container, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// One commit is diffed against its parent (a merge against its first), several from the oldest's parent to the newest.
+        /// </summary>
+        private void OnFileSelectionChanged(object sender, EventArgs e)
+        {
+            if (_rows.Count == 0)
+                return;
+            var files = SelectedFileRecords(false).ToList();
+            var commit = _rows[0];
+            if (_rows.Count > 1)
+                DiffVM?.RefreshDiffForCommitRange(files, _rangeBase, commit.CommitSHA);
+            else if (commit.Parents?.Length > 1)
+                DiffVM?.RefreshDiffForMergeCommit(files, commit.CommitSHA, commit.Parents);
+            else
+                DiffVM?.RefreshDiffForCommit(files, commit.CommitSHA);
         }
     }
 }
