@@ -14,6 +14,7 @@ namespace SourceTree.ViewModel
         public static readonly RoutedUICommand CopyPathCommand = new RoutedUICommand("CopyPath", "CopyPath", typeof(RoutedCommands));
         public static readonly RoutedUICommand DiscardSelectedCommand = new RoutedUICommand("DiscardSelected", "DiscardSelected", typeof(RoutedCommands));
         public static readonly RoutedUICommand ExternalDiffCommand = new RoutedUICommand("ExternalDiff", "ExternalDiff", typeof(RoutedCommands));
+        public static readonly RoutedUICommand IgnoreCommand = new RoutedUICommand("Ignore", "Ignore", typeof(RoutedCommands));
         public static readonly RoutedUICommand LogSelectedCommand = new RoutedUICommand("LogSelected", "LogSelected", typeof(RoutedCommands));
         public static readonly RoutedUICommand RemoveCommand = new RoutedUICommand("Remove", "Remove", typeof(RoutedCommands));
         public static readonly RoutedUICommand ResolveExtMergeCommand = new RoutedUICommand("ResolveExtMerge", "ResolveExtMerge", typeof(RoutedCommands));

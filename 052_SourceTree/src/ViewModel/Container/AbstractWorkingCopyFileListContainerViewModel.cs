@@ -468,6 +468,9 @@ namespace SourceTree.ViewModel.Container
                 RegisterCommand(RoutedCommands.ExternalDiffCommand,
                     p => SelectedTabVM != null && SelectedTabVM.CanExecuteExternalDiff(),
                     p => SelectedTabVM.ExternalDiff());
+                RegisterCommand(RoutedCommands.IgnoreCommand,
+                    p => SelectedTabVM != null && SelectedTabVM.CanExecuteIgnore(),
+                    p => SelectedTabVM.Ignore());
                 RegisterCommand(RoutedCommands.ResolveExtMergeCommand,
                     p => SelectedTabVM != null && SelectedTabVM.CanExecuteResolveAction(),
                     p => SelectedTabVM.ResolveExtMerge());
