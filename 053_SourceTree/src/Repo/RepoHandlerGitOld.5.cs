@@ -133,6 +133,7 @@ namespace SourceTree.Repo
             }
             else
             {
+                args.Add("--no-rebase");
                 if (!opts.HasFlag(PullOptions.Commit)) args.Add("--no-commit");
                 if (opts.HasFlag(PullOptions.NoFastForward)) args.Add("--no-ff");
                 if (opts.HasFlag(PullOptions.IncludeLog)) args.Add("--log");

@@ -130,15 +130,16 @@ namespace SourceTree.Tests.Git
 
             GitFixture.RunAll(H.GetFetchProcesses(repo, "origin", null, false, false, false));
             Assert.Equal(1u, H.GetTrackingBranchesForPull(repo)["master"].Behind);
-            GitFixture.RunAll(H.GetPullProcesses(repo, "origin", "master", PullOptions.Commit, false, false, false));
-            Assert.Equal("b", GitFixture.Read(repo, "b.txt"));
-
-            F.Commit(other, "c.txt", "c", "theirs again");
-            F.Git(other, "push", "-q");
             F.Commit(repo, "d.txt", "d", "mine");
             GitFixture.RunAll(H.GetPullProcesses(repo, "origin", "master", PullOptions.Rebase, false, false, false));
             var head = H.GetCommitDetails(repo, "HEAD");
             Assert.Equal(("mine", F.Git(other, "rev-parse", "HEAD")), (head.messageFirstLine, head.parents.Single()));
+
+            F.Commit(other, "c.txt", "c", "theirs again");
+            F.Git(other, "push", "-q");
+            F.Commit(repo, "e.txt", "e", "mine again");
+            GitFixture.RunAll(H.GetPullProcesses(repo, "origin", "master", PullOptions.Commit, false, false, false));
+            Assert.Equal(("c", 2), (GitFixture.Read(repo, "c.txt"), H.GetCommitDetails(repo, "HEAD").parents.Length));
 
             GitFixture.RunAll(H.GetPushProcesses(repo, "origin", new[] { Push("master") }));
             Assert.Equal(H.GetCurrentRevision(repo), F.Git(bare, "rev-parse", "master"));
