@@ -702,6 +702,7 @@ namespace SourceTree.Repo
                     errorMessage += process.ErrorOutput;
                 }
             }
+            if (success) MarkResolved(path, files);
 
             return success;
         }
@@ -746,6 +747,7 @@ namespace SourceTree.Repo
                     errorMessage += process.ErrorOutput;
                 }
             }
+            if (success) MarkResolved(path, files);
             return success;
         }
 

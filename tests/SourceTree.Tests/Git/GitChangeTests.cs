@@ -198,7 +198,6 @@ namespace SourceTree.Tests.Git
             Assert.False(H.GetMergeProcesses(conflicted, new List<string> { "other" }, MergeOptions.Commit, 0).Single().Run());
             Assert.True(H.ResolveUsingTheirs(conflicted, new[] { "a.txt" }, out _));
             Assert.True(H.ResolveUsingMine(conflicted, new[] { "b.txt" }, out _));
-            H.MarkResolved(conflicted, new[] { "a.txt", "b.txt" });
             Assert.Equal(("a theirs", "b mine", 0u), (GitFixture.Read(conflicted, "a.txt"), GitFixture.Read(conflicted, "b.txt"), H.Status(conflicted).numFilesUnresolved));
         }
 
