@@ -23,7 +23,8 @@ namespace SourceTree.Tests.Analytics
             AnalyticsWorld.Repo = new Repository { Path = path };
             string[] args = { "Path", path, "Type", "Git", "Remote Count", "2" };
 
-            var refused = AnalyticsWorld.Compose(false).GetExportedValue<IAnalyticsDataManager>();
+            var refused = AnalyticsWorld.Compose(true).GetExportedValue<IAnalyticsDataManager>();
+            ((IAnalyticsService)refused).SetEnabled(false).Wait();
             ((IAnalyticsService)refused).Initialize();
             refused.AddInteraction("repo_open", args);
             refused.Save(true);

@@ -353,6 +353,8 @@ namespace SourceTree.Analytics
             // Disabling only stops new work. Services already started keep their scheduled
             // callbacks, which check the flag again when they run.
             _analyticsEnabled = enable;
+            ConfigurationManager.SetSettingValue("AnalyticsHasAgreed", enable);
+            ConfigurationManager.SaveSettings();
             StartAnalyticsServices();
         }
 
