@@ -74,13 +74,20 @@ namespace SourceTree.ViewModel.Hosted
 		private async Task Create()
 		{
 			var host = (IScmHost)SelectedAccount.HostInstance.Host;
-			var result = await host.CreateRepository(SelectedAccount, Name, SelectedOwner, Description, null, IsPrivate, RepoType.Git);
-			if (!result.Success)
+			try
 			{
-				NotificationsManager.ShowErrorDialog(Messages.ErrorTitle, result.Message, result.UnderlyingException == null ? null : ExceptionHelper.GetErrorDetails(result.UnderlyingException));
-				return;
+				var result = await host.CreateRepository(SelectedAccount, Name, SelectedOwner, Description, null, IsPrivate, RepoType.Git);
+				if (!result.Success)
+				{
+					NotificationsManager.ShowErrorDialog(Messages.ErrorTitle, result.Message, result.UnderlyingException == null ? null : ExceptionHelper.GetErrorDetails(result.UnderlyingException));
+					return;
+				}
+				DialogResult = true;
 			}
-			DialogResult = true;
+			catch (Exception e)
+			{
+				NotificationsManager.ShowErrorDialog(Messages.ErrorTitle, e.Message, ExceptionHelper.GetErrorDetails(e));
+			}
 		}
 	}
 }
