@@ -228,11 +228,6 @@ namespace Sourcetree.Host.GitLab
 		{
 			var repoList = new List<HostedRepo>();
 
-			// With organisations requested this returns an empty list, as group repositories come
-			// through ListRepositoriesForGroupings.
-			if (parameters.IncludeOrganisations)
-				return new HostCallResult<PaginatedCollection<HostedRepo>>(new PaginatedCollection<HostedRepo>(repoList, false));
-
 			try
 			{
 				var client = await GetClient(parameters.Account, null);

@@ -37,8 +37,7 @@ namespace SourceTree.Tests.Hosting
         private ScmAccount AddTokenAccount(string name) =>
             AddAccount(Host.SupportedAuthSchemes.Single().NewCredentials(name), _f.Store.AddUser(name, "pw-" + name, "glpat-" + name.PadRight(20, 'x')).Token);
 
-        private Task<HostCallResult<PaginatedCollection<HostedRepo>>> Personal(IAccount account) =>
-            Host.ListRepositoriesForUser(new HostingRepoListParams(account) { IncludeOrganisations = false }, 1, null);
+        private static Task<PaginatedCollection<HostedRepo>> Personal(IAccount account, string searchFor = null) => HostingFixture.Page(account, null, 1, searchFor);
 
         [Fact]
         public async Task AnAccountIsAddedByTokenAndByPasswordWhileAWrongTokenIsRefused()
@@ -66,10 +65,10 @@ namespace SourceTree.Tests.Hosting
             for (var i = 0; i < 101; i++) _f.Store.AddRepo("gl-team", "shared" + i, isPrivate: true);
             _f.Store.AddRepo("gl-other", "hidden", isPrivate: true);
 
-            var own = (await Personal(account)).Result.Items.ToList();
+            var own = (await Personal(account)).Items.ToList();
             Assert.Equal(new[] { ("Alpha", false), ("Beta", true) }, own.Select(r => (r.Name, r.IsPrivate)));
             Assert.Equal($"{_f.Url}/gl-bob/alpha.git", own[0].HttpsCloneUrl);
-            Assert.Equal("Alpha", Assert.Single((await Host.ListRepositoriesForUser(new HostingRepoListParams(account) { IncludeOrganisations = false }, 1, "alp")).Result.Items).Name);
+            Assert.Equal("Alpha", Assert.Single((await Personal(account, "alp")).Items).Name);
 
             var team = Assert.Single((await Host.ListGroupingsForUser(new HostingRepoListParams(account), 1)).Result.Items);
             Assert.Equal("GL Team", team.Login);
@@ -88,7 +87,7 @@ namespace SourceTree.Tests.Hosting
             var theirs = (await Host.CreateRepository(account, "Team Made", "GL Cats", null, null, false, RepoType.Git)).Result;
 
             Assert.Equal(($"{_f.Url}/gl-cat/made-here.git", $"{_f.Url}/gl-cats/team-made.git"), (mine.HttpsCloneUrl, theirs.HttpsCloneUrl));
-            Assert.Contains((await Personal(account)).Result.Items, r => r.Name == "Made Here" && r.IsPrivate && r.Description == "made by the test");
+            Assert.Contains((await Personal(account)).Items, r => r.Name == "Made Here" && r.IsPrivate && r.Description == "made by the test");
             var team = (await Host.ListGroupingsForUser(new HostingRepoListParams(account), 1)).Result.Items.Single();
             Assert.Contains((await HostingFixture.Page(account, team, 1)).Items, r => r.Name == "Team Made" && !r.IsPrivate);
         }
