@@ -78,6 +78,7 @@ namespace SourceTree.Tests.Hosting
             var first = await HostingFixture.Page(account, null, 1);
             var second = await HostingFixture.Page(account, null, 2);
             Assert.Equal((10, true, 2, false), (first.Items.Count(), first.HasMore, second.Items.Count(), second.HasMore));
+            Assert.Equal("own11", Assert.Single((await HostingFixture.Page(account, null, 1, "own11")).Items).Name);
 
             var workspaces = (await Host.ListGroupingsForUser(new SourceTree.Api.Host.Model.HostingRepoListParams(account), 1)).Result.Items.ToList();
             var team = workspaces.Single(w => w.Login == "bbc-team");

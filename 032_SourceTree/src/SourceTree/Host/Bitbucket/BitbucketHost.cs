@@ -350,7 +350,8 @@ namespace SourceTree.Host.Bitbucket
 				// The user's own repositories are listed under the account id wrapped in braces.
 				// Only the single requested page is returned, and hasMore reports whether a next
 				// link exists.
-				var repos = await client.RepositoriesClient.GetByOwner(UserAgent, "{" + parameters.Account.Credentials.Id + "}", pageToRequest);
+				var searchQuery = string.IsNullOrEmpty(searchFor) ? null : $"name ~ \"{searchFor}\"";
+				var repos = await client.RepositoriesClient.GetByOwner(UserAgent, "{" + parameters.Account.Credentials.Id + "}", pageToRequest, query: searchQuery);
 
 				var repoList =
 					repos.Values.Select(repo => _hostedRepoFactory.Create(parameters, repo, parameters.Account.Credentials.Username)).ToList();
