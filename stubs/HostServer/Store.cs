@@ -130,7 +130,7 @@ namespace HostServer
 
         public List<Repo> ReposOf(string owner) => Locked(() => Repos.Where(r => Same(r.Owner, owner)).ToList());
 
-        /// <summary>The user an Authorization header names: Basic name:password or name:token, or Bearer/token with a token.</summary>
+        /// <summary>The user an Authorization header names: Basic name:password or name:token (the name or the user's e-mail), or Bearer/token with a token.</summary>
         public User Authenticate(string authorization)
         {
             if (string.IsNullOrEmpty(authorization)) return null;
@@ -143,7 +143,7 @@ namespace HostServer
                 var i = pair.IndexOf(':');
                 if (i < 0) return null;
                 var (name, secret) = (pair.Substring(0, i), pair.Substring(i + 1));
-                return Locked(() => Users.FirstOrDefault(u => Same(u.Name, name) && (u.Password == secret || (u.Token != null && u.Token == secret))));
+                return Locked(() => Users.FirstOrDefault(u => (Same(u.Name, name) || Same(u.Email, name)) && (u.Password == secret || (u.Token != null && u.Token == secret))));
             }
             return Locked(() => Users.FirstOrDefault(u => u.Token != null && u.Token == parts[1]));
         }

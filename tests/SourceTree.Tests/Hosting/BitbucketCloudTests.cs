@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Sourcetree.Api.Account.APIToken;
 using SourceTree.Api.Host.Scm;
 using SourceTree.Exceptions;
 using SourceTree.Localisation;
 using SourceTree.Model;
+using SourceTree.Security;
 using SourceTree.Utils;
 using Xunit;
 
@@ -65,6 +67,20 @@ namespace SourceTree.Tests.Hosting
             var refused = await Assert.ThrowsAnyAsync<RestApiException>(() => Host.CheckLogin(account));
             Assert.IsType<OAuthAuthenticationException>(refused.InnerException.InnerException);
             Assert.Null(_f.Secrets.ReadSecretByCategory(category, account.Id + "/refresh_token"));
+        }
+
+        /// <summary>An API-token account signs in with the e-mail and token typed at 022's prompt; the token is kept for the e-mail.</summary>
+        [Fact]
+        public async Task AnApiTokenAccountIsCheckedWithItsEmailAndItsTokenKept()
+        {
+            var user = _f.Store.AddUser("bbc-tia", "pw-tia", "token-tia");
+            var prompt = Analytics.Double<IInteractionsManager>.Of(("PromptForSecret", a => new AuthenticationDetails { Success = true, User = user.Email, Password = "token-tia".ToSecureString() }));
+            var manager = new APITokenAuthenticationManager(prompt, _f.Secrets);
+            var account = new ScmAccount(Host.CreateInstance(_f.Url), manager.AuthenticationScheme.NewCredentials("bbc-tia"), true);
+
+            Assert.True(await manager.PromptToRefreshSecretAsync(account, default));
+            Assert.Equal(user.Email, account.Credentials.Username);
+            Assert.True((await Host.CheckLogin(account)).Success);
         }
 
         [Fact]
