@@ -33,7 +33,7 @@ namespace SourceTree.Localisation
         public static string CloneDirNotEmptyMsg { get; } = "The folder {0} is not empty.";
         public static string CloneDirNotEmptyTitle { get; } = "Destination not empty";
         public static string CloneNoSourceSupplied { get; } = "No source path or URL was given.";
-        public static string CommandLineHelp { get; } = "Usage: SourceTree [-f <folder> [log|commit|filelog <file>]] [--clone <url>]";
+        public static string CommandLineHelp { get; } = "Usage: SourceTree [-f <folder>] [status|log|search [<text>]|commit|filelog <file>|clone <url>|-url <url>], or SourceTree /? (--help, -help) for this help";
         public static string CommandLineHelpTitle { get; } = "Command line options";
         public static string CommitAmendWarningMsg { get; } = "Amending will replace the last commit. Continue?";
         public static string CommitAmendWarningTitle { get; } = "Amend last commit";
