@@ -6,7 +6,7 @@ namespace BitbucKitServer.Net.Api.Model.Request {
         /// </summary>
         public int? Limit { set; get; } = 1000;
 
-        public int? Start { set; get; } = 1;
+        public int? Start { set; get; } = 0;
 
         public string Filter { set; get; }
     }
