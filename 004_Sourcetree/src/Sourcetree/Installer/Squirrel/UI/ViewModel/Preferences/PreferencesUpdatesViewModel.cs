@@ -423,8 +423,8 @@ namespace Sourcetree.Installer.Squirrel.UI.ViewModel.Preferences
 
         private async Task CheckForUpdate()
         {
-            // Leaves a waiting update, its info and its notice untouched.
-            if (UpdateState == UpdatingState.UpdateAvailable) return;
+            // Leaves a waiting, downloading or downloaded update, its info and its notice untouched.
+            if (UpdateState == UpdatingState.UpdateAvailable || UpdateState == UpdatingState.Downloading || UpdateState == UpdatingState.Updated) return;
             _updateTimer.Stop(); // We don't want to check for updates while the user is looking at them
                                  // and don't want to check for updates while getting available updates.
 
