@@ -51,7 +51,7 @@ namespace BitbucKit.Net.Api.Model.TwoZero
         public BaseCommit(
             DateTime date,
             Owner author,
-            string msg,
+            [JsonProperty("message")] string msg,
             string hash)
             : base(hash)
         {
