@@ -147,10 +147,10 @@ namespace SourceTree.Host.GitHub
                                 PerPage = RepoPageLimit
                             });
                     repos = repoSearch.Items;
-                    // Search paging is derived from the reported total using integer division,
-                    // e.g. a total of 65 with 30 per page gives 2, so more is reported while the
-                    // requested page is below 2; a null page counts as 0.
-                    hasMore = (repoSearch.TotalCount / RepoPageLimit) > (pageToRequest ?? 0);
+                    // Search paging is derived from the reported total rounded up to whole pages,
+                    // e.g. a total of 65 with 30 per page gives 3, so more is reported while the
+                    // requested page is below 3; a null page counts as 0.
+                    hasMore = ((repoSearch.TotalCount + RepoPageLimit - 1) / RepoPageLimit) > (pageToRequest ?? 0);
                 }
 
                 foreach (var repo in repos)
@@ -211,7 +211,7 @@ namespace SourceTree.Host.GitHub
                     // with the same page arithmetic as the organisation search.
                     var repoSearch = await client.Search.SearchRepo(new SearchRepositoriesRequest($"{searchFor}+user:{currentUser.Login}") { Page = pageToRequest ?? default(int), PerPage = RepoPageLimit });
                     repos = repoSearch.Items;
-                    hasMore = (repoSearch.TotalCount / RepoPageLimit) > (pageToRequest ?? 0);
+                    hasMore = ((repoSearch.TotalCount + RepoPageLimit - 1) / RepoPageLimit) > (pageToRequest ?? 0);
                 }
 
                 foreach (var repo in repos)
@@ -280,7 +280,7 @@ namespace SourceTree.Host.GitHub
                     var group = GetGroupName(owner, parameters);
                     repoList.Add(new HostedRepo(
                         parameters.Account, repo.Name, repo.Id.ToString(), "git", "origin",
-                        repo.Url, repo.HtmlUrl, repo.SshUrl, owner, string.Empty, group, repo.Description,
+                        repo.HtmlUrl, repo.CloneUrl, repo.SshUrl, owner, string.Empty, group, repo.Description,
                         repo.Private, null, null, repo.Language));
                 }
             }
@@ -320,7 +320,7 @@ namespace SourceTree.Host.GitHub
                 // created under.
                 return new HostCallResult<HostedRepo>(new HostedRepo(
                     account, result.Name, result.Id.ToString(), "git", "origin", result.HtmlUrl,
-                    result.HtmlUrl, result.SshUrl, result.Owner.Name, string.Empty, string.Empty,
+                    result.HtmlUrl, result.SshUrl, result.Owner.Login, string.Empty, string.Empty,
                     result.Description, result.Private, null, null, result.Language));
             }
             catch (Exception ex)
