@@ -281,7 +281,7 @@ namespace Atlassian.GutenbergTextView
             // pixel taller so thin marks stay visible.
             var leftModLineHeight = (int)(this.EffectiveHeight / nbLinesLeft);
             var rightModLineHeight = (int)(this.EffectiveHeight / nbLinesRight);
-            foreach (var l in this.DiffChanges)
+            foreach (var l in this.DiffChanges ?? Enumerable.Empty<IDiffLine>())
             {
                 // Positions use the longer file as the scale, as UpdateFileSizes does, so marks
                 // fall inside the bars.
