@@ -28,7 +28,7 @@ namespace Atlassian.GutenbergTextView
 		{
 			var textView = source as TextView;
 			var newValue = e.NewValue as IEnumerable<TextItem>;
-			textView.SetTextContent(newValue);
+			textView.SetTextContent(newValue ?? Enumerable.Empty<TextItem>());
 		}
 
 		public IEnumerable<TextItem> Text
@@ -239,6 +239,9 @@ namespace Atlassian.GutenbergTextView
 		/// <param name="content">List of text lines to count and measure width</param>
 		public void SetTextContent(IEnumerable<TextItem> content)
 		{
+			ResetSelectedLines();
+			HasSelected = false;
+			_textItems = content;
 			_formattedLines.Clear();
 
 			var maxWidth = 0d;
@@ -315,6 +318,7 @@ namespace Atlassian.GutenbergTextView
 		private double _desiredTotalHeight;
 		private FormattedLine _selectedAnchor;
 		private List<FormattedLine> _formattedLines = new List<FormattedLine>();
+		private IEnumerable<TextItem> _textItems = Enumerable.Empty<TextItem>();
 		private List<FormattedLine> _selectedLines = new List<FormattedLine>();
 
 		private int _firstVisibleLineIndex = -1;
@@ -354,6 +358,7 @@ namespace Atlassian.GutenbergTextView
 
 		public TextView()
 		{
+			SelectedLines = new ObservableCollection<Object>();
 			_contentLayer = new TextContentLayer(this);
 			_outerContainer = new Canvas
 			{
@@ -635,18 +640,18 @@ namespace Atlassian.GutenbergTextView
 			if (_formattedLines[lineIdx].IsSelected != selected)
 			{
 				_formattedLines[lineIdx].IsSelected = selected;
-				// Text must hold the same items in the same order as _formattedLines, because each
-				// line maps to the item at its own index.
-				SetLineDataSelected(Text.ElementAt(lineIdx).Source, selected);
+				// _textItems holds the items _formattedLines was built from, in the same order, so
+				// each line maps to the item at its own index.
+				SetLineDataSelected(_textItems.ElementAt(lineIdx).Source, selected);
 				if (selected)
 				{
 					_selectedLines.Add(_formattedLines[lineIdx]);
-					SelectedLines.Add(Text.ElementAt(lineIdx).Source);
+					SelectedLines.Add(_textItems.ElementAt(lineIdx).Source);
 				}
 				else
 				{
 					_selectedLines.Remove(_formattedLines[lineIdx]);
-					SelectedLines.Remove(Text.ElementAt(lineIdx).Source);
+					SelectedLines.Remove(_textItems.ElementAt(lineIdx).Source);
 				}
 			}
 		}
@@ -743,7 +748,7 @@ namespace Atlassian.GutenbergTextView
 		{
 			if (_formattedLines.Count == 0)
 			{
-				return 0;
+				return -1;
 			}
 			else if (y < ViewportTop)
 			{
