@@ -115,7 +115,14 @@ namespace SourceTree.Mau.Submission.Gas
                 var elapsedTime = GetTimeSinceLastSubmission();
                 if (elapsedTime >= Interval)
                 {
-                    Submit();
+                    try
+                    {
+                        Submit();
+                    }
+                    catch (Exception exception)
+                    {
+                        Logger.LogError(exception, "MAU submission failed.");
+                    }
                 }
                 else
                 {
