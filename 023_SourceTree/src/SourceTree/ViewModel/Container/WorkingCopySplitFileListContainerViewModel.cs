@@ -181,6 +181,12 @@ public class WorkingCopySplitFileListContainerViewModel : AbstractWorkingCopyFil
         {
             foreach(var item in StagedFileListViewModel.FileTree)
             {
+                if (item.IsSelected)
+                {
+                    var itemChildren = item.GetAllChildren();
+                    if (itemChildren != null && itemChildren.Any()) filesToUnstage.Add(itemChildren);
+                    continue;
+                }
                 var childFolders = item.GetAllChildFolders();
                 foreach (var child in childFolders)
                 {
