@@ -19,6 +19,11 @@ namespace SourceTree.UI.View.Welcome
             // handler to the new view model.
             DataContextChanged += (sender, args) =>
             {
+                if (ViewModel == null)
+                {
+                    return;
+                }
+
                 // Copies an already held password into the box when the view model is attached.
                 if (ViewModel.Password != null)
                 {
