@@ -247,9 +247,11 @@ namespace SourceTree.UI.ViewModel.Welcome
         private void StartInstallations()
         {
             failedInstalls.Clear();
+            activeInstalls.Clear();
             _didStartInstall = true;
             InInstallationProgress = true;
             InstallationTaskCount = 0;
+            InstallationTaskCompletedCount = 0;
 
             foreach (var install in InstallOptions.Where (d => d.ShouldInstall))
             {
@@ -306,6 +308,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             else
             {
                 StatusText = string.Format (Messages.OnboardingToolExtractionFailed, targetInstallable.Name);
+                failedInstalls.TryAdd (downloadGuid, targetInstallable);
             }
             TaskCompleted();
 
@@ -316,11 +319,15 @@ namespace SourceTree.UI.ViewModel.Welcome
                 Logger.LogError ("Unable to remove active install [{0}]", downloadGuid);
             }
 
-            if ( activeInstalls.Count == 0 )
+            if ( activeInstalls.Count == 0 && failedInstalls.IsEmpty )
             {
                 PercentInstalled = 100;
                 InInstallationProgress = false;
                 StatusText = Messages.OnboardingToolInstallationCompleted;
+            }
+            else if ( activeInstalls.Count == 0 )
+            {
+                ResetInstallProgressOnError();
             }
         }
 
