@@ -294,6 +294,7 @@ namespace SourceTree.UI.ViewModel.Welcome
             }
 			catch (Exception ex)
 			{
+			    HostQueryInProgress = false;
 			    // Blocking Invoke, so the error dialog is shown on the UI thread before the fetch
 			    // task ends.
 			    Dispatcher.Invoke(() => { 
