@@ -95,11 +95,11 @@ namespace SourceTree.UI.ViewModel.Welcome
             Stages.ChangeTrackingEnabled = true;
 
             // The label is recomputed only when CurrentPage changes, and it reads Finish once no
-            // stage is left uncompleted.
+            // stage other than the current one is left uncompleted.
             _nextButtonLabel = this
                 .WhenAnyValue(vm => vm.CurrentPage)
                 .Select(
-                    stg => Stages.FirstOrDefault(s => !s.Completed) == null
+                    stg => Stages.FirstOrDefault(s => !s.Completed && !ReferenceEquals(s, stg)) == null
                              ? Labels.Finish
                              : Labels.Next)
                 .ToProperty(
