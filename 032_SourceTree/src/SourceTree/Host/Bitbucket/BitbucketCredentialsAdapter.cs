@@ -404,20 +404,20 @@ namespace SourceTree.Host.Bitbucket
 
         /// <summary>
         /// This overload uses the given secret as is: no secret-store read, no expiry check, no
-        /// refresh and no passwd sync. The null returns give null instead of a Task.
+        /// refresh and no passwd sync. The anonymous cases give a completed Task with a null result.
         /// </summary>
         public Task<Tuple<String, String>> GetCredentials(IAccount account, string secret)
         {
             if (account == null)
             {
                 Logger.LogDebug("Account is null. Defaulting to anonymous.");
-                return null;
+                return Task.FromResult<Tuple<String, String>>(null);
             }
 
             if (account.Credentials == null)
             {
                 Logger.LogDebug("Account.Credentials is null. Defaulting to anonymous.");
-                return null;
+                return Task.FromResult<Tuple<String, String>>(null);
             }
 
             if (account.Credentials is BasicAuthCredentials basicAuth)
@@ -456,7 +456,7 @@ namespace SourceTree.Host.Bitbucket
             }
 
             Logger.LogDebug("Credentials type [{0}] is not supported. Defaulting to anonymous", account.Credentials.GetType());
-            return null;
+            return Task.FromResult<Tuple<String, String>>(null);
         }
 
         public ICredentialsServerConfiguration GetCredentialsServerConfiguration(

@@ -44,14 +44,14 @@ namespace SourceTree.Host.Bitbucket.Server {
         public Task<Tuple<string, string>> GetCredentials(IAccount account) {
             if (ReferenceEquals(account, null)) {
                 Logger.LogDebug("Account is null. Defaulting to anonymous.");
-                // This returns a null Task, not a completed Task holding null, so callers must
-                // check the Task itself before awaiting it.
-                return null;
+                // This returns a completed Task holding null, so callers can await it as they
+                // await the others.
+                return Task.FromResult<Tuple<string, string>>(null);
             }
 
             if (ReferenceEquals(account.Credentials, null)) {
                 Logger.LogDebug("Account.Credentials is null. Defaulting to anonymous.");
-                return null;
+                return Task.FromResult<Tuple<string, string>>(null);
             }
 
             if (account.Credentials is BasicAuthCredentials basicAuthCredentials) {
@@ -100,22 +100,22 @@ namespace SourceTree.Host.Bitbucket.Server {
             }
 
             // Only basic-auth credentials are handled; any other credential type is logged and
-            // treated as anonymous through a null Task.
+            // treated as anonymous.
             Logger.LogDebug("Credentials type [{0}] is not supported. Defaulting to anonymous", account.Credentials.GetType());
 
-            return null;
+            return Task.FromResult<Tuple<string, string>>(null);
         }
 
         /// <inheritdoc />
         public Task<Tuple<string, string>> GetCredentials(IAccount account, string secret) {
             if (ReferenceEquals(account, null)) {
                 Logger.LogDebug("Account is null. Defaulting to anonymous.");
-                return null;
+                return Task.FromResult<Tuple<string, string>>(null);
             }
 
             if (ReferenceEquals(account.Credentials, null)) {
                 Logger.LogDebug("Account.Credentials is null. Defaulting to anonymous.");
-                return null;
+                return Task.FromResult<Tuple<string, string>>(null);
             }
 
             if (account.Credentials is BasicAuthCredentials basicAuthCredentials) {
@@ -141,7 +141,7 @@ namespace SourceTree.Host.Bitbucket.Server {
 
             Logger.LogDebug("Credentials type [{0}] is not supported. Defaulting to anonymous", account.Credentials.GetType());
 
-            return null;
+            return Task.FromResult<Tuple<string, string>>(null);
         }
 
         /// <inheritdoc />
