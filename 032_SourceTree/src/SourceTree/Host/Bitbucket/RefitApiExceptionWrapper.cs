@@ -8,12 +8,13 @@ namespace SourceTree.Host.Bitbucket
     public class RefitApiExceptionWrapper : IRestApiImplementationExceptionWrapper
 	{
 		/// <summary>
-		/// When the body is empty or whitespace, only InnerException is set: StatusCode stays at
-		/// its default of zero and ErrorMessage stays null.
+		/// When the body is empty or whitespace, only InnerException and StatusCode are set:
+		/// ErrorMessage stays null.
 		/// </summary>
 		public RefitApiExceptionWrapper(ApiException apiException)
 		{
 			InnerException = apiException;
+			StatusCode = apiException.StatusCode;
 
 			string content = apiException.Content;
 
@@ -22,14 +23,18 @@ namespace SourceTree.Host.Bitbucket
 				return;
 			}
 
-			StatusCode = apiException.StatusCode;
-
-			// Throws if the body is not JSON, or if it parses to a JSON value that cannot be
-			// indexed by "error".
-			dynamic response = Newtonsoft.Json.JsonConvert.DeserializeObject(content);
-			if (response["error"] != null)
+			// If the body is not JSON, or parses to a JSON value that cannot be indexed by
+			// "error", ErrorMessage stays null.
+			try
 			{
-				ErrorMessage = response["error"]["message"];
+				dynamic response = Newtonsoft.Json.JsonConvert.DeserializeObject(content);
+				if (response["error"] != null)
+				{
+					ErrorMessage = response["error"]["message"];
+				}
+			}
+			catch (Exception)
+			{
 			}
 		}
 

@@ -30,15 +30,13 @@ namespace SourceTree.Host.Bitbucket.Server
         public RefitApiExceptionWrapper(ApiException apiException)
         {
             InnerException = apiException;
+            StatusCode = apiException.StatusCode;
             var content = apiException.Content;
-            // With an empty or whitespace body nothing else is set, so StatusCode stays at its
-            // default of zero and ErrorMessage stays null.
+            // With an empty or whitespace body nothing else is set, so ErrorMessage stays null.
             if (string.IsNullOrWhiteSpace(content))
             {
                 return;
             }
-
-            StatusCode = apiException.StatusCode;
 
             ErrorDetails = null;
             RemoteDocumentationUrl = null;
