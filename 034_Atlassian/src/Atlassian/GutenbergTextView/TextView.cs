@@ -79,7 +79,7 @@ namespace Atlassian.GutenbergTextView
         {
             var gutenView = source as TextView;
             var val = (IEnumerable<TextItem>)e.NewValue;
-            gutenView.SetTextContent(val);
+            gutenView.SetTextContent(val ?? Enumerable.Empty<TextItem>());
         }
 
         public IEnumerable<TextItem> Text
@@ -237,7 +237,7 @@ namespace Atlassian.GutenbergTextView
                     if (_selectedAnchor != null)
                     {
                         var currIdx = Math.Max(0, _formattedLines.IndexOf(_selectedAnchor));
-                        if (currIdx > 0 && currIdx < _formattedLines.Count)
+                        if (currIdx >= 0 && currIdx < _formattedLines.Count)
                         {
                             FormattedLine lineToToggle = null;
 
@@ -516,6 +516,8 @@ namespace Atlassian.GutenbergTextView
         {
             // Line numbers start at 1. Row height is at least FontSize, grown to the tallest
             // line's bounding box.
+            ResetSelectedLines();
+            HasSelected = false;
             _formattedLines.Clear();
             double specifiedLargestWidth = 0;
             double lineHeight = FontSize;
@@ -576,7 +578,7 @@ namespace Atlassian.GutenbergTextView
                 // marked invalid and report no selection.
                 items.Add(new TextItem(item, Brushes.Transparent, null));
             }
-            SetTextContent(items);
+            SetCurrentValue(TextProperty, items);
         }
 
         private void UpdateVisibleArea(double effectiveViewportWidth, double effectiveViewportHeight)
