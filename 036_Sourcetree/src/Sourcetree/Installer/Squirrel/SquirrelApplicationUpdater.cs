@@ -286,11 +286,17 @@ namespace Sourcetree.Installer.Squirrel
                             // methods are called, or we end up with target process exceptions in Squirrel, maybe twice per update/uninstal
                             try
                             {
-                                // Deletes the roaming user data folder and stored credentials. If
-                                // the delete throws, the credentials purge is skipped too.
+                                // Deletes the roaming user data folder and stored credentials. The
+                                // credentials are purged even when the delete throws.
                                 var folder = new DirectoryInfo(this.RoamingSourceTreeDataFolder);
-                                folder.Delete(true);
-                                VaultClient.PurgeCredentials("sourcetree");
+                                try
+                                {
+                                    folder.Delete(true);
+                                }
+                                finally
+                                {
+                                    VaultClient.PurgeCredentials("sourcetree");
+                                }
                             }
                             catch (Exception)
                             {
