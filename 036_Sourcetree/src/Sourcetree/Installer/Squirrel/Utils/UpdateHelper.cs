@@ -93,8 +93,11 @@ namespace Sourcetree.Installer.Squirrel.Utils
                     var info = await this.CheckForUpdate(mgr);
                     // UpdateApp checks and applies again on its own; the result of the check above
                     // only matters in that it throws on failure.
-                    await mgr.UpdateApp();
-                    this.NotificationsManager.ShowNotificationDialog("Updates", "Update Complete. Restart to finish update.");
+                    var applied = await mgr.UpdateApp();
+                    if (applied != null)
+                    {
+                        this.NotificationsManager.ShowNotificationDialog("Updates", "Update Complete. Restart to finish update.");
+                    }
                 }
 
                 return true;
