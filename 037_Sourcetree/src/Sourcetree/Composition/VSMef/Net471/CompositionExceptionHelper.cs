@@ -61,7 +61,7 @@ namespace Sourcetree.Composition.VSMef.Net471
                     }
                     Logger.LogError(aggei, "Inner Exception:");
                     Console.WriteLine(aggei.Message);
-                    return false;
+                    return true;
                 });
 
                 return true;
