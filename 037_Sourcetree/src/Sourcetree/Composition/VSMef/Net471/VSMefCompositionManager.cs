@@ -78,10 +78,20 @@ namespace Sourcetree.Composition.VSMef.Net471
                 }
                 else
                 {
-                    using (FileStream cacheStream = File.OpenRead(_compositionCachePath))
+                    try
                     {
-                        var providerFactory = await new CachedComposition().LoadExportProviderFactoryAsync(cacheStream, Resolver.DefaultInstance);
-                        exportProvider = providerFactory.CreateExportProvider();
+                        using (FileStream cacheStream = File.OpenRead(_compositionCachePath))
+                        {
+                            var providerFactory = await new CachedComposition().LoadExportProviderFactoryAsync(cacheStream, Resolver.DefaultInstance);
+                            exportProvider = providerFactory.CreateExportProvider();
+                        }
+                    }
+                    catch
+                    {
+                        // A composition cache that can't be loaded is removed and discovery runs
+                        // again.
+                        File.Delete(_compositionCachePath);
+                        return await Compose(parentInstance);
                     }
                 }
 
