@@ -464,7 +464,7 @@ namespace Sourcetree.Host.GitLab
 			}
 			if(!apiUrl.EndsWith(apiRelativePath))
 			{
-				apiUrl = new Uri(new Uri(account.HostInstance.BaseUrl), apiRelativePath).AbsoluteUri;
+				apiUrl = new Uri(new Uri(apiUrl + "/"), apiRelativePath).AbsoluteUri;
 			}
 
 			if (account.Credentials is BasicAuthCredentials)

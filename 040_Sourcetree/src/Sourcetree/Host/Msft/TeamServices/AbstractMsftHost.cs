@@ -109,7 +109,7 @@ namespace Sourcetree.Host.Msft.TeamServices
 
                  // Resolved against baseUrl, so the organisation part of the link comes from the
                  // account rather than the SSH remote.
-                 repoUrl = new Uri(new Uri(baseUrl), repoUrlValue).AbsoluteUri;
+                 repoUrl = new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), repoUrlValue).AbsoluteUri;
             }
             else if(Uri.TryCreate(remoteUrl, UriKind.Absolute, out Uri repoUri))
             {
