@@ -308,8 +308,7 @@ namespace Sourcetree.Host.Msft.TeamServices
         }
 
         /// <summary>
-        /// The grouping and pageToRequest are ignored: this returns the same repositories as
-        /// ListRepositoriesForUser, across all projects.
+        /// pageToRequest is ignored: this returns the repositories of the grouping's project.
         /// </summary>
         public async Task<HostCallResult<PaginatedCollection<HostedRepo>>>
                 ListRepositoriesForGroupings(HostingRepoListParams parameters, HostedUserGrouping grouping,
@@ -324,7 +323,7 @@ namespace Sourcetree.Host.Msft.TeamServices
 
                 var repos = await connection.GetClient<GitHttpClient>().GetRepositoriesAsync(true);
 
-                repoList = repos.Where(r => FilterRepos(r, searchFor)).Select(r => CreateHostedRepo(parameters.Account, r)).ToList();
+                repoList = repos.Where(r => r.ProjectReference?.Name == grouping.Login && FilterRepos(r, searchFor)).Select(r => CreateHostedRepo(parameters.Account, r)).ToList();
             }
             catch (Exception ex)
             {
