@@ -439,7 +439,7 @@ namespace SourceTree.Askpass.GcmPassThrough
             try
             {
                 // Try to parse URL
-                userInfo = (new Uri(uri, UriKind.Absolute)).UserInfo;
+                userInfo = (new Uri(uri, UriKind.Absolute)).UserInfo.Split(':')[0];
             }
             catch (Exception _)
             {

@@ -85,7 +85,7 @@ namespace SourceTree.Shared
             try
             {
                 var parsedUri = new Uri(uri, UriKind.Absolute);
-                user = parsedUri.UserInfo;
+                user = parsedUri.UserInfo.Split(':')[0];
             }
             catch (Exception)
             {
