@@ -983,7 +983,8 @@ namespace SourceTree
                         (diffTool.DiffCommandArgs ?? string.Empty));
                     }
 
-                    if (mergeTool != null && ToolConfigurationIsValid(mergeTool) &&
+                    if (mergeTool != null &&
+                        string.IsNullOrWhiteSpace(mergeTool.ToolPath) == string.IsNullOrWhiteSpace(mergeTool.MergeCommandArgs) &&
                         Properties.Settings.Default.AllowModifyConfigFiles)
                     {
                         var trustExitCode = repoHandler.GetGlobalConfig("mergetool.sourcetree.trustExitCode", null);
