@@ -103,11 +103,11 @@ namespace SourceTree.CustomActions
                 var parmas = new List<string>();
                 if (!String.IsNullOrEmpty(action.Parameters))
                 {
-                    // Splits on whitespace only where an even number of quote characters follows,
-                    // so a quoted span stays one parameter. For example, "-m 'a b' $FILE" gives
+                    // Splits on whitespace only outside a '...' or "..." span, so a quoted span
+                    // stays one parameter. For example, "-m 'a b' $FILE" gives
                     // three parts: "-m", "'a b'" and "$FILE". The quotes themselves are kept in
                     // the part.
-                    var parameters = Regex.Split(action.Parameters, @"\s(?=(?:[^'""]*'[^'""]*')*[^'""]*$)");
+                    var parameters = Regex.Split(action.Parameters, @"\s(?=(?:[^'""]*(?:'[^']*'|""[^""]*""))*[^'""]*$)");
                     foreach (var originalParam in parameters)
                     {
                         var paramsBuilder = new StringBuilder(originalParam);
