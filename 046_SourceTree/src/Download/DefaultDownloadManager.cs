@@ -186,10 +186,11 @@ namespace SourceTree.Download
 						if (newcred != null)
 						{
 							client.Proxy.Credentials = newcred;
-							// The retry uses a new Download and client. The old entry stays in
-							// ActiveDownloads and its client is not disposed.
+							// The retry uses a new Download and client. It replaces the old entry
+							// under the same key, and the old client is disposed.
 							Download newDownload = new Download(download, StartDownload(download));
-							ActiveDownloads.TryAdd(newDownload.Key, newDownload);
+							ActiveDownloads[download.Key] = newDownload;
+							client.Dispose();
 							return;
 						}
 					}

@@ -4,7 +4,7 @@ using System.Net;
 namespace SourceTree.Download
 {
     /// <summary>
-    /// A single file transfer and its client; Key is new for every instance.
+    /// A single file transfer and its client; Key is new for every download and kept by its retry.
     /// </summary>
     public class Download
     {
@@ -19,12 +19,13 @@ namespace SourceTree.Download
         }
 
         /// <summary>
-        /// Retries the same source and target under a new Key with a fresh client, with progress
+        /// Retries the same source and target under the same Key with a fresh client, with progress
         /// set back to 0.
         /// </summary>
         public Download(Download download, WebClient webClient)
             : this(download.Uri, download.DestinationPath, webClient)
         {
+            Key = download.Key;
         }
 
         public Guid Key { get; }
