@@ -34,7 +34,7 @@ namespace SourceTree.Model
 				// derived from children, never kept after a write.
 				if (value == FileStatusViewNode.CheckState.Mixed)
 				{
-					value = value == FileStatusViewNode.CheckState.Off || value == FileStatusViewNode.CheckState.Mixed
+					value = _checked == FileStatusViewNode.CheckState.Off || _checked == FileStatusViewNode.CheckState.Mixed
 						? FileStatusViewNode.CheckState.On
 						: FileStatusViewNode.CheckState.Off;
 
@@ -42,9 +42,8 @@ namespace SourceTree.Model
 					SetProperty(ref _checked, FileStatusViewNode.CheckState.On);
 				}
 
-				// Assigned directly, so no change notification is raised here unless the mixed
-				// branch above ran.
-				_checked = value;
+				// Raises change notification whenever the stored state changes.
+				SetProperty(ref _checked, value);
 
 				_suppressCheckStateChange = true;
 
@@ -121,7 +120,9 @@ namespace SourceTree.Model
 			// Writes and climbs to the parent only on a real change, which ends the upward walk.
 			if (Checked != checkState)
 			{
-				Checked = checkState;
+				SetProperty(ref _checked, checkState, nameof(Checked));
+				if (FileRecord != null)
+					FileRecord.Checked = checkState == FileStatusViewNode.CheckState.On;
 				((FileStatusViewNode)Parent)?.CheckChildStates();
 			}
 		}

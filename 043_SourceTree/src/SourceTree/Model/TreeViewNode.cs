@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using ReactiveUI;
 
@@ -266,8 +267,8 @@ namespace SourceTree.Model
             return false;
         }
 
-        public bool SetProperty<T>(ref T storage, T value) {
-            this.RaiseAndSetIfChanged(ref storage, value);
+        public bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null) {
+            this.RaiseAndSetIfChanged(ref storage, value, propertyName);
             return true;
         }
 
