@@ -519,9 +519,10 @@ namespace SourceTree.Repositories
 
 		public void StartRemoteBackgroundCheck()
 		{
-			// Unlike the check period in BackgroundCheckRemotes, this value is used as it is, with
-			// no fallback for zero or negative values.
-			TimeSpan refreshEvery = TimeSpan.FromMinutes(ConfigurationManager.GetSettingValue<int>("CheckRemoteStatusMinutes", 10));
+			// Like the check period in BackgroundCheckRemotes, zero or negative values fall back
+			// to 10 minutes.
+			int refreshMinutes = ConfigurationManager.GetSettingValue<int>("CheckRemoteStatusMinutes", 10);
+			TimeSpan refreshEvery = TimeSpan.FromMinutes(refreshMinutes > 0 ? refreshMinutes : 10);
 			_remoteRefreshTimer = new Timer(refreshEvery.TotalMilliseconds)
 			{
 				AutoReset = false,
