@@ -52,9 +52,14 @@ namespace SourceTree.Scheduler
         /// </summary>
         public void InvokeDelayedAction(TimeSpan delay, Action action)
         {
-            // If the application's dispatcher is null, DispatcherTimer uses the current thread's
-            // dispatcher instead.
-            DispatcherTimer dt = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);
+            // If the application's dispatcher is null, the action is not scheduled.
+            Dispatcher dispatcher = Dispatcher;
+            if (dispatcher == null)
+            {
+                Logger.LogError("Unable to invoke delayed action [{0}] dispatcher is null", action);
+                return;
+            }
+            DispatcherTimer dt = new DispatcherTimer(DispatcherPriority.Normal, dispatcher);
             dt.Tick += (s, e) =>
             {
                 dt.Stop();
