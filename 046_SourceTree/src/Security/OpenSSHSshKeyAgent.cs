@@ -254,7 +254,18 @@ namespace SourceTree.Security
                 // Make sure to check for null instead of isnullorempty so that avoiding passing keyfile blank
                 // will avoid prompting for keyfile.
                 if (keyfile == null)
-                    keyfile = Settings.Default.LastSSHKeyPath;
+                {
+                    // Saved keys may be a ';' separated list; AddOpenSshKey splits it and loads the
+                    // usable ones. A setting with none usable loads nothing and is kept, as before.
+                    string lastKeyPath = Settings.Default.LastSSHKeyPath;
+                    if (!string.IsNullOrEmpty(lastKeyPath) && lastKeyPath.Split(new char[] { ';' }).Any(k => !string.IsNullOrEmpty(k) && FileHelper.FileExists(k) && !k.EndsWith(".ppk", StringComparison.OrdinalIgnoreCase)))
+                    {
+                        AddOpenSshKey();
+                        return;
+                    }
+                    if (lastKeyPath != null)
+                        keyfile = string.Empty;
+                }
 
                 if (keyfile == null)
                     keyfile = GetDefaultOpenSshKeyPath();
