@@ -295,10 +295,10 @@ namespace SourceTree.Utils
                 }
             }
 
-            // Only null is tested here, not empty. An empty saved path and empty saved arguments
-            // still reach every enabled system, while a missing path or missing arguments turn the
-            // merge tool back to the built-in one.
-            if (filename != null && args != null)
+            // An empty path counts as missing; arguments are tested only for null, so empty
+            // arguments still reach every enabled system, while a missing path or missing arguments
+            // turn the merge tool back to the built-in one.
+            if (!string.IsNullOrEmpty(filename) && args != null)
             {
                 foreach (var dvcs in dvcsManager.Dvcses)
                 {
