@@ -69,10 +69,13 @@ namespace SourceTree.Utils
                     // The check result is discarded here; UpdateApp performs its own check before
                     // downloading.
                     await CheckForUpdate(mgr);
-                    await mgr.UpdateApp();
+                    var appliedRelease = await mgr.UpdateApp();
 
-                    // This dialog is shown even when UpdateApp found nothing newer.
-                    DialogHelper.ShowMessageBox("Updates", "Update Complete. Restart to finish update.", TaskDialogCommonButtons.OKCancel, VistaTaskDialogIcon.Warning, null, false);
+                    // This dialog is shown only when UpdateApp applied a release.
+                    if (appliedRelease != null)
+                    {
+                        DialogHelper.ShowMessageBox("Updates", "Update Complete. Restart to finish update.", TaskDialogCommonButtons.OKCancel, VistaTaskDialogIcon.Warning, null, false);
+                    }
                 }
 
                 return true;
