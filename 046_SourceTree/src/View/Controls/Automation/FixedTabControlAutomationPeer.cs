@@ -13,12 +13,18 @@ namespace SourceTree.View.Controls.Automation
         }
 
         /// <summary>
-        /// Appends visual-tree peers after the base children, so the same peer can be listed twice.
+        /// Appends visual-tree peers after the base children, skipping any peer already listed.
         /// </summary>
         protected override List<AutomationPeer> GetChildrenCore()
         {
             var list = base.GetChildrenCore();
-            list.AddRange(GetChildPeers(this.Owner));
+            foreach (var childPeer in GetChildPeers(this.Owner))
+            {
+                if (!list.Contains(childPeer))
+                {
+                    list.Add(childPeer);
+                }
+            }
 
             return list;
         }
