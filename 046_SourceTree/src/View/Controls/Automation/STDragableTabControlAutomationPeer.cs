@@ -18,7 +18,13 @@ namespace SourceTree.View.Controls.Automation
         protected override List<AutomationPeer> GetChildrenCore()
         {
             var list = base.GetChildrenCore();
-            list.AddRange(GetChildPeers(this.Owner));
+            foreach (AutomationPeer peer in GetChildPeers(this.Owner))
+            {
+                if (!list.Contains(peer))
+                {
+                    list.Add(peer);
+                }
+            }
             return list;
         }
 
