@@ -180,6 +180,7 @@ namespace SourceTree.View
             _tagMenu = null;
             _stashMenu = null;
             _submoduleMenu = null;
+            _subtreeMenu = null;
             var vm = e.NewValue as SidebarViewModel;
             if (vm != null)
             {
