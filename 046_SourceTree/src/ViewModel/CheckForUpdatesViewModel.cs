@@ -145,17 +145,18 @@ namespace SourceTree.ViewModel
 
                 var ad = ApplicationDeployment.CurrentDeployment;
 
-                // Any failure of the check is turned into null, which is later reported as up to
-                // date rather than as an error.
+                // Any failure of the check is turned into null, and the exception is kept so it
+                // can be reported as an error.
+                Exception checkError = null;
                 Func<UpdateCheckInfo> updateCheckFunc = () =>
                                                             {
                                                                 try
                                                                 {
                                                                     return ad.CheckForDetailedUpdate(false);
                                                                 }
-                                                                catch (Exception)
+                                                                catch (Exception ex)
                                                                 {
-
+                                                                    checkError = ex;
                                                                     return null;
                                                                 }
                                                             };
@@ -170,6 +171,13 @@ namespace SourceTree.ViewModel
 
                 // Result is read only after the await, so it never blocks here.
                 ProcessCheckForUpdateResult(updateCheckTask.Result);
+
+                if (checkError != null)
+                {
+                    IsUpToDate = false;
+                    var message = string.Format(Messages.UpdateFailedMsg, checkError.FullExceptionMessage());
+                    NotificationsManager.ShowErrorDialog(Messages.UpdateFailedTitle, message);
+                }
 
                 NotifyCheckForUpdateCompleted();
             }
