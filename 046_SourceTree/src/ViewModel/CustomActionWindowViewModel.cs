@@ -152,9 +152,8 @@ namespace SourceTree.ViewModel
                 }
 
                 // The action being edited is skipped by reference, because the clone stored in
-                // _originalAction is not the instance in the list. Two actions that both have no
-                // shortcut count as a clash here, since null equals null.
-                inUse = _existingActions.Any(a => !ReferenceEquals(a, _originalAction) && string.Equals(a.ShortcutKey?.Trim(), newShortcut, StringComparison.OrdinalIgnoreCase));
+                // _originalAction is not the instance in the list. A blank shortcut never clashes.
+                inUse = !string.IsNullOrWhiteSpace(newShortcut) && _existingActions.Any(a => !ReferenceEquals(a, _originalAction) && string.Equals(a.ShortcutKey?.Trim(), newShortcut, StringComparison.OrdinalIgnoreCase));
                 if (inUse)
                 {
                     NotificationsManager.ShowErrorDialog(Messages.ValidationErrorTitle, Messages.CustomActionUniqueShortcutKeyMsg);
