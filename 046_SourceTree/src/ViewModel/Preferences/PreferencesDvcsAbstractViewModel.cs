@@ -74,18 +74,24 @@ namespace SourceTree.ViewModel.Preferences
 		/// <summary>
 		/// Runs func synchronously on the calling thread and returns an already-completed task, so
 		/// awaiting it never yields. If func throws, the exception propagates straight out, IsBusy
-		/// stays true and no task is returned.
+		/// is cleared and no task is returned.
 		/// </summary>
 		protected Task BusyAction(Action func)
 		{
 			// IsBusy is raised and cleared within this one call, so it is true only while func
 			// runs.
 			this.IsBusy = true;
-			var taskCompletionSource = new TaskCompletionSource<bool>();
-			func();
-			taskCompletionSource.SetResult(true);
-			this.IsBusy = false;
-			return taskCompletionSource.Task;
+			try
+			{
+				var taskCompletionSource = new TaskCompletionSource<bool>();
+				func();
+				taskCompletionSource.SetResult(true);
+				return taskCompletionSource.Task;
+			}
+			finally
+			{
+				this.IsBusy = false;
+			}
 		}
 	}
 }
