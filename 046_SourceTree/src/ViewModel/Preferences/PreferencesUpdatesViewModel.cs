@@ -108,11 +108,13 @@ namespace SourceTree.ViewModel.Preferences
                 .ToProperty(this, vm => vm.IsUpdateBusy);
 
 
-            // Only emits once CurrentUpdateInfo is set, because most messages read
-            // FutureReleaseEntry from it. While it is null (during a check, or when up to date
-            // with no known update) the text keeps its last value instead of failing.
+            // Most messages read FutureReleaseEntry from CurrentUpdateInfo, so while it is null
+            // only the checking and up-to-date messages, which do not need it, are emitted.
+            // Other states keep the last value instead of failing.
             this._updateText = this.WhenAnyValue(p => p.UpdateState, p => p.CurrentUpdateInfo)
-                .Where(updateInfo => updateInfo.Item2 != null)
+                .Where(updateInfo => updateInfo.Item2 != null
+                                     || updateInfo.Item1 == UpdatingState.Checking
+                                     || updateInfo.Item1 == UpdatingState.UpToDate)
                 .Select(updateInfo =>
                         {
                             var state = updateInfo.Item1;
@@ -223,11 +225,11 @@ namespace SourceTree.ViewModel.Preferences
             this._updateTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromSeconds(20) };
             this._updateTimer.Tick += (s, e) =>
             {
-                Task.Run(async () => await this.CheckForUpdate());
                 this._updateTimer.Interval = TimeSpan.FromHours(4);
-                // CheckForUpdate stops the timer, so it is started again here to keep the periodic
-                // checks going.
-                this._updateTimer.Start();
+                // CheckForUpdate stops the timer, so it is started again once the check completes
+                // to keep the periodic checks going.
+                Task.Run(async () => await this.CheckForUpdate())
+                    .ContinueWith(_ => this._updateTimer.Start(), TaskScheduler.FromCurrentSynchronizationContext());
             };
 
             this._updateTimer.Start();
@@ -398,7 +400,9 @@ namespace SourceTree.ViewModel.Preferences
         {
             // Once an update is known, later checks are skipped so CurrentUpdateInfo stays in
             // place for the download.
-            if (UpdateState == UpdatingState.UpdateAvailable)
+            if (UpdateState == UpdatingState.UpdateAvailable
+                || UpdateState == UpdatingState.Downloading
+                || UpdateState == UpdatingState.Updated)
                 return;
 
             this._updateTimer.Stop();
