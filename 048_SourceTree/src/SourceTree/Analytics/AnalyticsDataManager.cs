@@ -1294,7 +1294,7 @@ namespace SourceTree.Analytics
                 if (FileHelper.DirectoryExists(interactionToday.Path))
                 {
                     Repository repo = RepositoryManager.GetRepositoryForPath(interactionToday.Path);
-                    if (repo.Handler.HasSvnInterop(repo.Path))
+                    if (repo.Handler != null && repo.Handler.HasSvnInterop(repo.Path))
                     {
                         if (repo.RepoType == RepoType.Git)
                         {
