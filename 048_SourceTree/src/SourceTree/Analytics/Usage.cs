@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace SourceTree.Analytics
 {
@@ -67,9 +68,9 @@ namespace SourceTree.Analytics
             }
 
             var other = (Usage)obj;
-            // Object.Equals on two arrays compares references, so two Usage instances with their
-            // own arrays never match here, even when they mark the same hours.
-            return Equals(_usages, other.Usages)
+            // The hour flags are compared element by element, so two Usage instances with their
+            // own arrays match here when they mark the same hours.
+            return _usages.SequenceEqual(other.Usages)
                 && _date.Year == other.Date.Year
                 && _date.Month == other.Date.Month
                 && _date.Day == other.Date.Day;
