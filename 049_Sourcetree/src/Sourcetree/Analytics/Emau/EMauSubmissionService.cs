@@ -372,10 +372,17 @@ namespace SourceTree.Analytics.Emau
             {
                 // Used when the error response itself cannot be built; records both exception
                 // messages plus any API content as plain text.
-                LogMauSubmission(batch, string.Join(Environment.NewLine, new string[] {"LogMauSubmission exception:" + e.Message,
-                    "ApiException:" + e2.Message, 
-                    "ApiException.Context:" + (e as ApiException)?.Content,
-                    new string('-', 10)}));
+                try
+                {
+                    LogMauSubmission(batch, string.Join(Environment.NewLine, new string[] {"LogMauSubmission exception:" + e.Message,
+                        "ApiException:" + e2.Message, 
+                        "ApiException.Context:" + (e as ApiException)?.Content,
+                        new string('-', 10)}));
+                }
+                catch (Exception e3)
+                {
+                    Logger.LogError(e3, "Unable to write MAU submission log");
+                }
 
                 return null;
             }

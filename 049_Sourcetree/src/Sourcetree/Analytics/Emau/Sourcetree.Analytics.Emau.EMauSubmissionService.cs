@@ -542,7 +542,7 @@ namespace Sourcetree.Analytics.Emau
         }
 
         /// <summary>
-        /// Appends one JSON object per line; file write errors propagate to the caller.
+        /// Appends one JSON object per line; a file write error is logged, not thrown.
         /// </summary>
         private void LogMauSubmission(Batch batch, object response)
         {
@@ -559,7 +559,14 @@ namespace Sourcetree.Analytics.Emau
 
                 Logger.LogDebug($"Logging payload to {_optionalEMauLogFile}");
                 Logger.LogDebug(jsonObject.ToString(Formatting.None));
-                File.AppendAllText(_optionalEMauLogFile, jsonObject.ToString(Formatting.None) + Environment.NewLine);
+                try
+                {
+                    File.AppendAllText(_optionalEMauLogFile, jsonObject.ToString(Formatting.None) + Environment.NewLine);
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Unable to write MAU submission log");
+                }
             }
         }
     }
