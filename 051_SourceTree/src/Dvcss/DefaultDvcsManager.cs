@@ -204,7 +204,7 @@ public class DefaultDvcsManager : IDvcsManager
 
 	public IDvcsInstallationConfiguration DetermineDvcsInstallationFromExe(string exePath)
 	{
-		var candidates = Dvcses.Select(system => system.GetInstallationConfigurationFromExe(exePath));
+		var candidates = Dvcses.Where(system => system.InstallationExeIsSupported(exePath)).Select(system => system.GetInstallationConfigurationFromExe(exePath));
 		var list = candidates as IList<IDvcsInstallationConfiguration> ?? candidates.ToList();
 		if (!list.Any())
 		{
