@@ -413,16 +413,24 @@ namespace SourceTree.Model
 				return;
 			}
 
+			string branch = null;
+			var branchRead = false;
 			lock (_currentRevisionLocker)
 			{
 				if (_currentRevisionDirty)
 				{
 					_currentRevision = Handler.GetCurrentRevision(Path);
-					// Setting CurrentBranch through its setter raises the change that the
-					// IsDetachedHead observable depends on.
-					CurrentBranch = Handler.CurrentBranch(Path);
+					branch = Handler.CurrentBranch(Path);
+					branchRead = true;
 					_currentRevisionDirty = false;
 				}
+			}
+
+			if (branchRead)
+			{
+				// Setting CurrentBranch through its setter raises the change that the
+				// IsDetachedHead observable depends on.
+				CurrentBranch = branch;
 			}
 		}
 
