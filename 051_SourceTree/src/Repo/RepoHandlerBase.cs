@@ -298,6 +298,9 @@ namespace SourceTree.Repo
                 // GetFullPath collapses ".." parts, so "sub/../.git/x" resolves inside the
                 // repository's folder.
                 string localPath = Path.GetFullPath(Path.Combine(repoPath, filePath));
+                string dvcsFolderPrefix = Path.GetFullPath(dvcsFolderPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                if (!localPath.StartsWith(dvcsFolderPrefix, StringComparison.OrdinalIgnoreCase))
+                    return false;
                 string relativePath = FileHelper.GetRelativePath(dvcsFolderPath, localPath);
 
                 //if the argument repo path does not contain the filepath's original path, then the path was not relative Ex: ../somepath/dvcsfolder
