@@ -242,6 +242,7 @@ namespace SourceTree.Utils
                 // Delete all keys
                 else
                 {
+                    _modifiedKeys.UnionWith(_valueDictionary.Keys);
                     _valueDictionary = new Dictionary<string, string>();
                 }
             }
@@ -502,7 +503,7 @@ namespace SourceTree.Utils
                     // Find the key in the lines and update/remove it        
                     int i = 0;
                     // With sections, the loop first scans for the header line. It then looks for
-                    // the first line containing the short key as a substring, outside a comment.
+                    // the first line whose name before '=' equals the short key, outside a comment.
                     // The next '[' line marks the end of the section, and a new entry goes there.
                     foreach (string line in finalLines)
                     {
@@ -519,9 +520,9 @@ namespace SourceTree.Utils
                         }
                         else
                         {
-                            int idx = line.IndexOf(shortKey, StringComparison.InvariantCulture);
+                            int idx = line.IndexOf('=');
                             // not in comments
-                            if (idx != -1 && (comIdx == -1 || comIdx > idx + shortKey.Length))
+                            if (idx != -1 && (comIdx == -1 || comIdx > idx) && string.Equals(line.Substring(0, idx).Trim(), shortKey, StringComparison.InvariantCulture))
                             {
                                 // found
                                 foundLineIdx = i;
@@ -546,10 +547,11 @@ namespace SourceTree.Utils
 
                     // A removed key deletes only the one matched line. If the key is not in the
                     // file, nothing is done.
-                    if (foundLineIdx != -1 && !_valueDictionary.ContainsKey(modifiedKey))
+                    if (!_valueDictionary.ContainsKey(modifiedKey))
                     {
                         // this was a key removing
-                        finalLines.RemoveAt(foundLineIdx);
+                        if (foundLineIdx != -1 && !finalSectionItem)
+                            finalLines.RemoveAt(foundLineIdx);
                     }
                     else
                     {
