@@ -724,9 +724,10 @@ namespace SourceTree.Utils
             {
                 if (!string.IsNullOrWhiteSpace(baseUrl))
                 {
-                    // The base URL must match the clone address exactly, including scheme and
-                    // case, for it to be removed.
-                    actualPath = val.Replace(baseUrl, string.Empty);
+                    // The base URL must match the clone address, including scheme and case, for it
+                    // to be removed. A user prefix before the host is dropped when only that differs.
+                    var valForBase = val.Contains(baseUrl) ? val : Regex.Replace(val, @"^([A-Za-z][A-Za-z0-9+.\-]*://)[^/@]+@", "$1");
+                    actualPath = valForBase.Replace(baseUrl, string.Empty);
                 }
                 else
                 {
