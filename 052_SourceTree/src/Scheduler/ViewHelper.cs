@@ -102,7 +102,7 @@ namespace SourceTree.Scheduler
                         // that they agree.
                         container.IsSelected = true;
                         item.IsSelected = true;
-                        grid.SelectedItems.Add(container);
+                        grid.SelectedItems.Add(item);
 
                         isContainersFound = true;
                     }
