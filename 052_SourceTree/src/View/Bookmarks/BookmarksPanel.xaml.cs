@@ -349,6 +349,7 @@ namespace SourceTree.View.Bookmarks
 
                 // Dropping onto a bookmark moves the dragged item into that bookmark's folder.
                 // When the target bookmark has no parent, the item goes back to the top level.
+                e.Handled = true;
                 if (dataNode.Parent != null)
                 {
                     ViewModel.AddNodeToFolder(data, dataNode.Parent as BookmarkFolderNode);
