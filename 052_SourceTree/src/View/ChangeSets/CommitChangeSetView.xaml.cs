@@ -61,6 +61,13 @@ namespace SourceTree.View.ChangeSets
 	        // Looked up on every DataContext change; if the resource is missing this is null and
 	        // the search pass skips the refresh.
 	        _allFilesCollectionViewSource = TryFindResource("FilesCollectionViewSource") as CollectionViewSource;
+            var oldVm = e.OldValue as CommitChangeSetViewModel;
+            if ( _listenerConfigured && oldVm != null )
+            {
+                WeakEventManager<CommitChangeSetViewModel, System.ComponentModel.PropertyChangedEventArgs>.RemoveHandler( oldVm, "PropertyChanged", CommitDetailsVmOnPropertyChanged );
+                WeakEventManager<Controls.FileListComboBox, System.EventArgs>.RemoveHandler( FileListViewModeComboBox, "SelectedFileListChanged", oldVm.FileListViewModeChanged );
+                _listenerConfigured = false;
+            }
             ConfigureEvents();
         }
 
