@@ -15,11 +15,22 @@ namespace SourceTree.View.ChangeSets
 
 			DataContextChanged += OnDataContextChanged;
 			Unloaded += WorkingCopyChangeSetView_Unloaded;
+			Loaded += WorkingCopyChangeSetView_Loaded;
+		}
+
+		private void WorkingCopyChangeSetView_Loaded( object sender, RoutedEventArgs e )
+		{
+			DataContextChanged -= OnDataContextChanged;
+			DataContextChanged += OnDataContextChanged;
+			Unloaded -= WorkingCopyChangeSetView_Unloaded;
+			Unloaded += WorkingCopyChangeSetView_Unloaded;
+			DetachEventHandlers();
+			AttachEventHandlers();
 		}
 
 		/// <summary>
-		/// Removes its own subscriptions too, so after the first unload nothing re-attaches the
-		/// file-list handler, even if the control is loaded again.
+		/// Removes its own subscriptions too; when the control is loaded again, the Loaded handler
+		/// restores them and re-attaches the file-list handler.
 		/// </summary>
 		private void WorkingCopyChangeSetView_Unloaded( object sender, RoutedEventArgs e )
 		{
@@ -30,6 +41,8 @@ namespace SourceTree.View.ChangeSets
 
 		private void OnDataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
 		{
+			if ( e.OldValue is WorkingCopyChangeSetViewModel oldVm )
+				WeakEventManager<Controls.FileListComboBox, System.EventArgs>.RemoveHandler( FileListViewModeComboBox, "SelectedFileListChanged", oldVm.FileListViewModeChanged );
 			AttachEventHandlers();
 		}
 
