@@ -82,7 +82,7 @@ namespace SourceTree.View.Converters
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            return new EnumToBoolConverter(this.IsReversed);
+            return new IntToBoolConverter(this.IsReversed);
         }
     }
 }
