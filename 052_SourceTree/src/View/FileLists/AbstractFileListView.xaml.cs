@@ -36,6 +36,9 @@ namespace SourceTree.View.FileLists
 
         private void ListDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (EventsConnected && e.OldValue is IFileListViewModel oldViewModel)
+                oldViewModel.ClearFileSelection -= ListClearFileSelection;
+            DisconnectEvents();
             ConnectEvents();
         }
 
