@@ -495,8 +495,16 @@ namespace SourceTree.ViewModel
                             // The combined path is used as a search pattern in the repository
                             // root; a hit gives a base path relative to the root instead of a
                             // plain strip level.
-                            IEnumerable<string> testFiles = System.IO.Directory.EnumerateFiles(Repo.Path, thisAttempt, System.IO.SearchOption.TopDirectoryOnly);
-                            string test = testFiles.FirstOrDefault();
+                            string test = null;
+                            try
+                            {
+                                IEnumerable<string> testFiles = System.IO.Directory.EnumerateFiles(Repo.Path, thisAttempt, System.IO.SearchOption.TopDirectoryOnly);
+                                test = testFiles.FirstOrDefault();
+                            }
+                            catch (Exception e) when (e is ArgumentException || e is System.IO.IOException)
+                            {
+                                Logger.LogDebug("Patch test file search failed for {0}: {1}", attempt, e.Message);
+                            }
                             if (string.IsNullOrEmpty(test)==false)
                             {
                                 string basePathPotential = FileHelper.GetDirectoryName(test);
