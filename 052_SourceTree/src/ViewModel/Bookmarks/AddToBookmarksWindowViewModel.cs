@@ -134,7 +134,7 @@ namespace SourceTree.ViewModel.Bookmarks {
 
                 BookmarkFolders.Add(pathname);
 
-                var newprefix = $"{prefix}/{n.Name}/";
+                var newprefix = $"{prefix}{n.Name}/";
 
                 // Recurse into folders
                 foreach (var child in n.Children)

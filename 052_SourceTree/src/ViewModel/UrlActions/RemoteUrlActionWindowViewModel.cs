@@ -876,7 +876,7 @@ namespace SourceTree.ViewModel.UrlActions
             if (!n.IsLeaf)
             {
                 BookmarkFolderList.Add(prefix + n.Name);
-                var newPrefix = $"{prefix}/{n.Name}/";
+                var newPrefix = $"{prefix}{n.Name}/";
                 foreach (var child in n.Children)
                 {
                     RecurseBookmarks(newPrefix, child);
