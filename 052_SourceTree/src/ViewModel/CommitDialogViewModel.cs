@@ -295,12 +295,12 @@ namespace SourceTree.ViewModel
                 {
                     // Load previous commit
                     Model.CommitDetails commitDetails = Repo.Handler.GetLatestCommitDetails(Repo.Path);
-                    // If there is already non-empty text and the user confirms keeping it, the
+                    // If there is already non-empty text and the user declines replacing it, the
                     // method returns without loading the previous commit. In that case Author,
                     // _origAuthor and SignOff are left unchanged.
                     if (CommitMessage != null 
                         && CommitMessage.Trim().Length > 0
-                        && NotificationsManager.ShowNotificationDialogWithYesConfirmation(
+                        && !NotificationsManager.ShowNotificationDialogWithYesConfirmation(
                             Messages.ConfirmReplaceCommitTextTitle, 
                             Messages.ConfirmReplaceCommitTextMsg))
                     {
