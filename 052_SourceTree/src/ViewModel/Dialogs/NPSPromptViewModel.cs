@@ -49,7 +49,7 @@ namespace SourceTree.ViewModel.Dialogs
         {
             // The trailing true marks a submitted answer; Dismiss sends false for a rating left
             // unsent.
-            await _npsService.SubmitNPSAsync(Rating, Feedback, OkayToContact, Role, true).ConfigureAwait(false);
+            await _npsService.SubmitNPSAsync(Rating, Feedback, OkayToContact, Role, true).ConfigureAwait(true);
             DidSubmitFeedback = true;
             // The thank-you state stays visible for five seconds before the dialog asks to close.
             await Task.Delay(5000);
