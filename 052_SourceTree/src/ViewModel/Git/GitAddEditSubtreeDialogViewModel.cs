@@ -87,7 +87,7 @@ namespace SourceTree.ViewModel.Git
                 // Every assignment, including the constructor's and the rewrites CheckSource makes
                 // to this property, starts a new background check. The _suppressSourceTrigger flag
                 // is what stops the rewrite inside CheckSource from starting a second one.
-                Task.Run(() => CheckSource());
+                Task.Run(() => CheckSource()).ContinueWith(OnCheckSourceFailed, TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
@@ -376,6 +376,18 @@ namespace SourceTree.ViewModel.Git
                 !DetermineRepoTypeError;
         }
 
+        private void OnCheckSourceFailed(Task t)
+        {
+            _suppressSourceTrigger = false;
+            Logger.LogError(t.Exception, "Checking the source failed");
+            _determineRepoTypeOutput = t.Exception.GetBaseException().Message;
+            DetermineRepoTypeInProgress = false;
+            IsRemoteBranchesInProgress = false;
+            DetermineRepoTypeError = true;
+            SourceRepoDescription = Messages.NotAValidSourcePathURL;
+            CommandManager.InvalidateRequerySuggested();
+        }
+
         async Task CheckSource()
         {
             if (_suppressSourceTrigger) return;
@@ -399,9 +411,9 @@ namespace SourceTree.ViewModel.Git
             _suppressSourceTrigger = true;
             // check to see if we have pasted a git/hg clone command
             if (SourcePathUrl.StartsWith("git clone"))
-                SourcePathUrl = SourcePathUrl.Substring(10);
+                SourcePathUrl = SourcePathUrl.Substring(Math.Min(10, SourcePathUrl.Length));
             else if (SourcePathUrl.StartsWith("hg clone"))
-                SourcePathUrl = SourcePathUrl.Substring(9);
+                SourcePathUrl = SourcePathUrl.Substring(Math.Min(9, SourcePathUrl.Length));
             else if (SourcePathUrl.StartsWith("\\\\"))
             {
                 // A UNC path such as \\server\share becomes //server/share.
@@ -416,9 +428,11 @@ namespace SourceTree.ViewModel.Git
             string src = SourcePathUrl;
             StringBuilder output = new StringBuilder();
 
-            // The awaited result is assigned without checking for a newer SourcePathUrl. If two
-            // checks overlap, whichever finishes last sets the type and the description.
-            RepositoryType = await RepositoryManager.DetermineRepoTypeFromPathOrUrl(src, output);
+            // If the source changed while this check ran, the newer check sets the type and the
+            // description instead.
+            RepoType detectedType = await RepositoryManager.DetermineRepoTypeFromPathOrUrl(src, output);
+            if (src != SourcePathUrl) return;
+            RepositoryType = detectedType;
 
             DetermineRepoTypeInProgress = false;
 
