@@ -329,9 +329,10 @@ namespace SourceTree.Repo
                             }
                             else
                             {
-                                // A root commit has no parent to diff against. Its top-level tree
-                                // entries are listed instead.
-                                result = commit.Tree.Select(entry => entry.Path).ToList();
+                                // A root commit has no parent to diff against. It is compared
+                                // with an empty tree instead.
+                                TreeChanges treeChanges = repo.Diff.Compare<TreeChanges>(null, commit.Tree);
+                                result = treeChanges.Where(change => change.Status != ChangeKind.Unmodified).Select(change => change.Path).ToList();
                             }
                         }
                     }
