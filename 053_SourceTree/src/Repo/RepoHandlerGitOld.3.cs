@@ -93,7 +93,7 @@ namespace SourceTree.Repo
             // The cutoff is the commit's date only, with the time dropped, so commits from earlier
             // that same day are counted as well; the count is not an exact
             // commits-after-this-commit count.
-            args.Add(cd.commitDate.ToShortDateString());
+            args.Add(cd.commitDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
             args.Add("HEAD");
             args.Add("--count");
 
