@@ -675,6 +675,7 @@ namespace SourceTree.Repo
             // process carries its own Files.
             IEnumerable<IRepoProcess> processes = SplitTaskIfRequired(path, args, ExePath, files, CustomEnvironment);
             var success = true;
+            var removedFiles = new List<string>();
             foreach (IRepoProcess process in processes)
             {
                 process.Run();
@@ -685,15 +686,22 @@ namespace SourceTree.Repo
                 {
                     try
                     {
-                        // When the chosen side deleted the file, checkout fails. In that case the
-                        // first file of the batch is removed with "git rm" so the deletion is what
-                        // gets resolved. The error text is still appended either way.
-                        if (process.ErrorOutput.Contains(string.Format("error: path '{0}' does not have our version", process.Files.First())))
+                        // When the chosen side deleted the file, checkout fails. In that case every
+                        // file of the batch that has no "ours" version is removed with "git rm" so
+                        // the deletion is what gets resolved. The error text is still appended
+                        // either way.
+                        var deletedFiles = process.Files.Where(f => process.ErrorOutput.Contains(string.Format("error: path '{0}' does not have our version", f))).ToList();
+                        if (deletedFiles.Count > 0)
                         {
                             var extraArgs = GetDefaultExeArgs(path, GitCommandRemove);//remove command
-                            extraArgs.Add(process.Files.First());
+                            extraArgs.AddRange(deletedFiles);
                             var removeProcess = RepoProcessFactory.CreateRepoProcess(ExePath, path, extraArgs, CustomEnvironment, nameof(ResolveUsingMine));
-                            success = removeProcess.Run();
+                            // git checks out none of the batch when one path fails, so the other
+                            // files are checked out again; the removed ones are resolved already
+                            // and are left out of MarkResolved.
+                            removedFiles.AddRange(deletedFiles);
+                            var otherFiles = process.Files.Except(deletedFiles).ToList();
+                            success = removeProcess.Run() && (otherFiles.Count == 0 || RepoProcessFactory.CreateRepoProcess(ExePath, path, args, otherFiles, CustomEnvironment, nameof(ResolveUsingMine)).Run());
                         }
                     }
                     catch
@@ -702,7 +710,7 @@ namespace SourceTree.Repo
                     errorMessage += process.ErrorOutput;
                 }
             }
-            if (success) MarkResolved(path, files);
+            if (success) MarkResolved(path, files.Except(removedFiles));
 
             return success;
         }
@@ -723,6 +731,7 @@ namespace SourceTree.Repo
             IEnumerable<IRepoProcess> processes = SplitTaskIfRequired(path, args, ExePath, files, CustomEnvironment);
 
             var success = true;
+            var removedFiles = new List<string>();
             foreach (IRepoProcess process in processes)
             {
                 process.Run();
@@ -731,14 +740,17 @@ namespace SourceTree.Repo
                 {
                     try
                     {
-                        // Same fallback as ResolveUsingMine, but for a file that the other side
-                        // deleted.
-                        if (process.ErrorOutput.Contains(string.Format("error: path '{0}' does not have their version", process.Files.First())))
+                        // Same fallback as ResolveUsingMine, but for the files that the other
+                        // side deleted.
+                        var deletedFiles = process.Files.Where(f => process.ErrorOutput.Contains(string.Format("error: path '{0}' does not have their version", f))).ToList();
+                        if (deletedFiles.Count > 0)
                         {
                             var extraArgs = GetDefaultExeArgs(path, GitCommandRemove);//remove command
-                            extraArgs.Add(process.Files.First());
+                            extraArgs.AddRange(deletedFiles);
                             var removeProcess = RepoProcessFactory.CreateRepoProcess(ExePath, path, extraArgs, CustomEnvironment, nameof(ResolveUsingTheirs));
-                            success = removeProcess.Run();
+                            removedFiles.AddRange(deletedFiles);
+                            var otherFiles = process.Files.Except(deletedFiles).ToList();
+                            success = removeProcess.Run() && (otherFiles.Count == 0 || RepoProcessFactory.CreateRepoProcess(ExePath, path, args, otherFiles, CustomEnvironment, nameof(ResolveUsingTheirs)).Run());
                         }
                     }
                     catch
@@ -747,7 +759,7 @@ namespace SourceTree.Repo
                     errorMessage += process.ErrorOutput;
                 }
             }
-            if (success) MarkResolved(path, files);
+            if (success) MarkResolved(path, files.Except(removedFiles));
             return success;
         }
 
