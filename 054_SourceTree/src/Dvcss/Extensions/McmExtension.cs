@@ -87,7 +87,7 @@ namespace SourceTree.Dvcss.Extensions
         public static readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 
         /// <summary>
-        /// An archive already present counts as installed even if the exe is missing or old.
+        /// An exe already present at or above the target version counts as installed.
         /// </summary>
         public bool DownloadAndInstall(IDvcs dvcs)
         {
@@ -95,7 +95,7 @@ namespace SourceTree.Dvcss.Extensions
             // never be a need to redownload it
             try
             {
-                if (PMcmArchive.FileExists())
+                if (IsInstalled(dvcs))
                 {
                     return true;
                 }
