@@ -36,7 +36,7 @@ namespace SourceTree.Dvcss
 
         /// <summary>
         /// The git import allows a default, so Git stays null when no git IDvcs is composed, and
-        /// GetHandler then dereferences it.
+        /// GetHandler then passes no git handler.
         /// </summary>
         [ImportingConstructor]
         public Mercurial(IInteractionsManager interactionsManager,
@@ -173,7 +173,7 @@ namespace SourceTree.Dvcss
                                      ApplicationManager,
                                      NotificationsManager,
                                      DownloadManager,
-                                     Git.GetHandler(),
+                                     Git?.GetHandler(),
                                      DvcsExtensions,
                                      SecretManager,
                                      DvcsFlagNotificationsManager);
