@@ -141,11 +141,13 @@ namespace SourceTree.Repo
 				var outputComponents = output.Split(' ');
 
 				// This expects at least three space-separated words, with the version as the
-				// third. On failure the result stays at the default Version 0.0.
-				if (outputComponents.Length <= 2 || !Version.TryParse(outputComponents[2], out version))
+				// last. On failure the result stays at the default Version 0.0.
+				if (outputComponents.Length <= 2 || !Version.TryParse(outputComponents[outputComponents.Length - 1], out var parsedVersion))
 				{
 					Logger.LogDebug("Unable to parse Hg-Flow version {output}");
 				}
+				else
+					version = parsedVersion;
 			}
 			else
 				Logger.LogError($"Unable to get Hg-Flow version: {stat.ErrorOutput}");
