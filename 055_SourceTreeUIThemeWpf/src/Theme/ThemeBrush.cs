@@ -20,7 +20,14 @@ namespace SourceTree.UI.Theme.Wpf.Theme {
         }
 
         public static readonly DependencyProperty LightBrushProperty = DependencyProperty.Register(
-            "LightBrush", typeof(Brush), typeof(ThemeBrush), new UIPropertyMetadata(null));
+            "LightBrush", typeof(Brush), typeof(ThemeBrush), new UIPropertyMetadata(null, OnLightBrushChanged));
+
+        private static void OnLightBrushChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            var themeBrush = (ThemeBrush)d;
+            if (ReferenceEquals(themeBrush.Brush, e.OldValue)) {
+                themeBrush.Brush = (Brush)e.NewValue;
+            }
+        }
 
         public Brush LightBrush {
             get { return (Brush)GetValue(LightBrushProperty); }
