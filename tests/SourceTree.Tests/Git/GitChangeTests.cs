@@ -211,6 +211,30 @@ namespace SourceTree.Tests.Git
         }
 
         [Fact]
+        public void ResolvesABatchWhereTheChosenSideDeletedAFile()
+        {
+            foreach (var mine in new[] { true, false })
+            {
+                var repo = F.NewRepo();
+                F.Commit(repo, "b.txt", "b", "add b");
+                foreach (var (branch, deletes) in new[] { ("other", !mine), ("master", mine) })
+                {
+                    if (branch == "other") F.Git(repo, "checkout", "-q", "-b", "other");
+                    else F.Git(repo, "checkout", "-q", "master");
+                    if (deletes) F.Git(repo, "rm", "-q", "a.txt");
+                    else GitFixture.Write(repo, "a.txt", "a " + branch);
+                    F.Git(repo, "add", "-A");
+                    F.Commit(repo, "b.txt", branch == "other" ? "b theirs" : "b mine", branch);
+                }
+                Assert.False(H.GetMergeProcesses(repo, new List<string> { "other" }, MergeOptions.Commit, 0).Single().Run());
+
+                var files = new[] { "b.txt", "a.txt" };
+                Assert.True(mine ? H.ResolveUsingMine(repo, files, out _) : H.ResolveUsingTheirs(repo, files, out _));
+                Assert.Equal((false, mine ? "b mine" : "b theirs", 0u), (File.Exists(Path.Combine(repo, "a.txt")), GitFixture.Read(repo, "b.txt"), H.Status(repo).numFilesUnresolved));
+            }
+        }
+
+        [Fact]
         public void CreatesPushesAndDeletesTags()
         {
             var (repo, bare) = WithRemote();

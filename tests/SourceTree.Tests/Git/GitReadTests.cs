@@ -93,6 +93,13 @@ namespace SourceTree.Tests.Git
             Assert.Equal(new[] { "v1" }, details.tags);
             Assert.Equal(2, handler.LogRevisions(repo, "a.txt", true, null).Count());
 
+            var root = F.NewFolder();
+            F.Git(root, "init", "-q");
+            GitFixture.Write(root, "d/n.txt", "n");
+            F.Git(root, "add", "-A");
+            F.Commit(root, "a.txt", "a", "root");
+            Assert.Equal(new[] { "a.txt", "d/n.txt" }, Open(commandLine, root).handler.GetModifiedFilesInCommit(root, F.Git(root, "rev-parse", "HEAD")).OrderBy(f => f));
+
             var blame = handler.Blame(repo, "a.txt").ToList();
             Assert.Equal(new[] { "1:one", "2:TWO" }, blame.Select(b => $"{b.Line}:{b.Content}"));
             Assert.StartsWith("Someone Else", blame[1].Author);

@@ -39,23 +39,33 @@ namespace SourceTree.Tests.Hg
             var hgrc = Path.Combine(Root, "hgrc");
             File.WriteAllText(hgrc, "[ui]\nusername = Test User <test@example.com>\n");
             Environment.SetEnvironmentVariable("HGRCPATH", hgrc);
-            Container = new CompositionContainer(new AggregateCatalog(
-                new AssemblyCatalog(typeof(DefaultDvcsManager).Assembly),
-                new AssemblyCatalog(typeof(Dvcss.Git).Assembly),
-                new AssemblyCatalog(typeof(Mercurial).Assembly),
-                new TypeCatalog(typeof(DefaultConfigurationManager))));
-            Container.ComposeExportedValue(Empty.Of<IInteractionsManager>());
-            Container.ComposeExportedValue(Empty.Of<IWebManager>());
-            Container.ComposeExportedValue(Empty.Of<IDispatcher>());
-            Container.ComposeExportedValue(Empty.Of<IApplicationManager>());
-            Container.ComposeExportedValue(Empty.Of<IDownloadManager>());
-            Container.ComposeExportedValue(Empty.Of<INotificationsManager>());
-            Container.ComposeExportedValue(Empty.Of<ISshKeyManager>());
-            Container.ComposeExportedValue<IFailureHandler>(this);
-            Container.ComposeExportedValue("windowscredentialmanager", Empty.Of<ISecretManager>());
+            Container = Compose(this, withGit: true);
             Settings = Container.GetExportedValue<IConfigurationManager>();
             Manager = Container.GetExportedValue<IDvcsManager>();
             Manager.EnableSupport("hg");
+        }
+
+        /// <summary>
+        /// The DVCS parts; without Git, Mercurial's optional import of the git IDvcs stays empty.
+        /// </summary>
+        public static CompositionContainer Compose(IFailureHandler failureHandler, bool withGit)
+        {
+            var catalog = new AggregateCatalog(
+                new AssemblyCatalog(typeof(DefaultDvcsManager).Assembly),
+                new AssemblyCatalog(typeof(Mercurial).Assembly),
+                new TypeCatalog(typeof(DefaultConfigurationManager)));
+            if (withGit) catalog.Catalogs.Add(new AssemblyCatalog(typeof(Dvcss.Git).Assembly));
+            var container = new CompositionContainer(catalog);
+            container.ComposeExportedValue(Empty.Of<IInteractionsManager>());
+            container.ComposeExportedValue(Empty.Of<IWebManager>());
+            container.ComposeExportedValue(Empty.Of<IDispatcher>());
+            container.ComposeExportedValue(Empty.Of<IApplicationManager>());
+            container.ComposeExportedValue(Empty.Of<IDownloadManager>());
+            container.ComposeExportedValue(Empty.Of<INotificationsManager>());
+            container.ComposeExportedValue(Empty.Of<ISshKeyManager>());
+            container.ComposeExportedValue(failureHandler);
+            container.ComposeExportedValue("windowscredentialmanager", Empty.Of<ISecretManager>());
+            return container;
         }
 
         public void HandleGeneralTaskFailure(string path, string context, int exitCode, string errorOutput, bool displayToUser)

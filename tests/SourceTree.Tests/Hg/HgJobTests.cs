@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using SourceTree.Dvcss;
 using SourceTree.Model;
 using SourceTree.Repo;
 using SourceTree.Shared;
@@ -43,6 +44,15 @@ namespace SourceTree.Tests.Hg
 
             F.Hg(repo, "mv", "a.txt", "e.txt");
             Assert.Equal(FileStatus.Renamed, (await handler.GetFileStatus(repo, FileStatus.Default, false)).workingCopyStatus.Single(r => r.Filepath == "e.txt").Status);
+        }
+
+        [Fact]
+        public void MercurialRunsWithNoGitComposed()
+        {
+            using var container = HgFixture.Compose(F, withGit: false);
+            var manager = container.GetExportedValue<IDvcsManager>();
+            manager.EnableSupport("hg");
+            Assert.IsType<RepoHandlerHg>(manager.GetRepositoryHandler(F.NewRepo()));
         }
 
         [Fact]
