@@ -51,6 +51,22 @@ namespace SourceTree.Tests.Analytics
         }
 
         [Fact]
+        public void TheSummaryCountsAnInteractionWhoseFolderIsNoLongerARepository()
+        {
+            var path = Directory.CreateTempSubdirectory("plain").FullName;
+            AnalyticsWorld.Repo = new Repository { Path = path };
+            var manager = AnalyticsWorld.Compose(true, typeof(RecordingSubmitter)).GetExportedValue<IAnalyticsDataManager>();
+            ((IAnalyticsService)manager).Initialize();
+            manager.AddInteraction("repo_open", "Path", path, "Type", "Git", "Remote Count", "0");
+            manager.Save(true);
+
+            var emau = AnalyticsWorld.Received("ui viewed").Count;
+            ((IAnalyticsService)manager).ForceSubmission();
+            AnalyticsWorld.WaitFor(() => AnalyticsWorld.Received("ui viewed").Count > emau);
+            Assert.Contains("repository_interactions_git=1", RecordingSubmitter.Submitted);
+        }
+
+        [Fact]
         public void HeartBeatSendsOneUserActivityEventOnceTheIntervalHasPassed()
         {
             var service = AnalyticsWorld.Compose(true).GetExportedValue<IAnalyticsService>();
