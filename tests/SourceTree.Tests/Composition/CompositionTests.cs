@@ -28,6 +28,10 @@ namespace SourceTree.Tests.Composition
             var second = await ProgramRoot.Compose();
             Assert.NotNull(second.ApplicationUpdater);
             Assert.Equal(written, File.GetLastWriteTimeUtc(cache));
+
+            File.WriteAllText(cache, "broken");
+            Assert.NotNull((await ProgramRoot.Compose()).ApplicationUpdater);
+            Assert.NotEqual("broken", File.ReadAllText(cache));
         }
     
         [Fact]
