@@ -46,6 +46,12 @@ namespace SourceTree.Tests.Hosting
             var created = (await Host.CreateRepository(account, "made", "ADO Project", null, null, true, RepoType.Git)).Result;
             Assert.Equal($"{_f.Url}/ADO%20Project/_git/made", created.HttpsCloneUrl);
             Assert.Equal(new[] { "existing", "made" }, (await HostingFixture.Page(account, null, 1)).Items.Select(r => r.Name));
+
+            _f.Store.AddGroup("ado-two", "Second", "ado-ann");
+            _f.Store.AddRepo("ado-two", "other", isPrivate: true);
+            var project = (await Host.ListGroupingsForUser(parameters, 1)).Result.Items.Single(g => g.Login == "ADO Project");
+            Assert.Equal(new[] { "existing", "made" }, (await Host.ListRepositoriesForGroupings(parameters, project, 1, null)).Result.Items.Select(r => r.Name));
+            Assert.Equal("https://dev.azure.com/org/proj/_git/repo/pullrequestcreate?sourceRef=f", Host.GetPullRequestUri("https://dev.azure.com/org", "x@vs-ssh.visualstudio.com:v3/org/proj/repo", "f", null).AbsoluteUri);
         }
     }
 }
