@@ -8,6 +8,7 @@ namespace SourceTree.Tests.Core
     {
         [Theory]
         [InlineData("https://bob@bitbucket.org/team/repo.git", "bitbucket.org", "bob")]
+        [InlineData("https://bob:secret@bitbucket.org/team/repo.git", "bitbucket.org", "bob")]
         [InlineData("ssh://git@example.com:7999/proj/repo.git", "example.com:7999", "git")]
         [InlineData("git@github.com:owner/repo.git", "github.com", "git")]
         public void UserAndHostComeFromTheUrl(string url, string host, string user)

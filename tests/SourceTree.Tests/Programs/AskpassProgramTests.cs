@@ -37,6 +37,7 @@ namespace SourceTree.Tests.Programs
         [InlineData("Username for 'https://git.example:8443': ", null, "alice")]
         [InlineData("Password for 'https://bob@git.example:8443': ", null, "bob-pw")]
         [InlineData("Password:", "https://carol@hg.example/repo", "carol-pw")]
+        [InlineData("Password:", "https://carol:stale@hg.example/repo", "carol-pw")]
         [InlineData("Enter passphrase for key '/home/u/.ssh/id_rsa': ", "https://bob@git.example:8443/repo", "bob-pw")]
         [InlineData("Are you sure you want to continue connecting (yes/no)? ", null, "Unsupported prompt [Are you sure you want to continue connecting (yes/no)? ]")]
         public void AnswersPromptFromCredentialManager(string prompt, string authUrl, string expected)
