@@ -75,6 +75,8 @@ namespace SourceTree.Tests.Hosting
             Assert.True(await handler.GetRepositories(new HostingRepoListParams(account), (p, r) => { pages.Add(r.Result.Select(x => x.Name).ToArray()); return true; }));
             Assert.Equal(new[] { 30, 1, 1, 2 }, pages.Select(p => p.Length));
             Assert.Equal(new[] { "watched" }, pages[2]);
+            var found = await HostingFixture.Page(account, null, 1, "own");
+            Assert.Equal((30, true), (found.Items.Count(), found.HasMore));
 
             var calls = 0;
             Assert.False(await handler.GetRepositories(new HostingRepoListParams(account), (p, r) => ++calls < 0));
