@@ -178,6 +178,7 @@ namespace SourceTree.Tests.Git
             var repository = new Repository(null, null, F.Handler(repo), F.Container.GetExportedValue<SourceTree.Configuration.IConfigurationManager>(), null) { Path = repo };
             Assert.False(repository.IgnoreChangesToThisFilePath(Path.Combine(repo, "a.txt")));
             Assert.True(repository.IgnoreChangesToThisFilePath(Path.Combine(repo, "b.log")));
+            Assert.False(repository.IgnoreChangesToThisFilePath(Path.Combine(repo, ".gitignore")));
         }
     }
 }

@@ -133,6 +133,10 @@ namespace SourceTree.Tests.Hg
             Assert.Equal(1, cloneHandler.GetOutgoingChangesCount(clone, origin));
             Assert.True(cloneHandler.GetPushProcess(clone, "default").Run());
             Assert.Equal("downstream", handler.GetCommitDetails(origin, "tip").message);
+
+            HgFixture.Write(clone, ".hg/hgrc", $"[paths]\ndefault-push = {origin}\ndefault = {origin}\n[ui]\nverbose = false\n");
+            cloneHandler.RemoveRemote(clone, "default");
+            Assert.Equal(new[] { "default-push" }, cloneHandler.GetRemoteRepositories(clone).Keys);
         }
 
         [Fact]

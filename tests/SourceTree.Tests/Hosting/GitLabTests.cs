@@ -75,6 +75,7 @@ namespace SourceTree.Tests.Hosting
             var shared = await HostingFixture.Page(account, team, 1);
             Assert.Equal(101, shared.Items.Count());
             Assert.All(shared.Items, r => Assert.Equal("gl-team", r.Group));
+            Assert.Equal(Host.GetPullRequestUri(_f.Url, $"{_f.Url}/gl-team/sub/repo.git", "f", null), Host.GetPullRequestUri(_f.Url, _f.Url.Replace("://", "://gl-bob@") + "/gl-team/sub/repo.git", "f", null));
         }
 
         [Fact]
