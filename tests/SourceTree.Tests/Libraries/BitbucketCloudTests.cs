@@ -80,6 +80,13 @@ namespace SourceTree.Tests.Libraries
         }
 
         [Fact]
+        public void ARefIsReadWithItsTargetCommit()
+        {
+            var tag = Newtonsoft.Json.JsonConvert.DeserializeObject<BitbucketRef>("{\"name\":\"v1\",\"type\":\"tag\",\"target\":{\"hash\":\"abc1\",\"message\":\"Release\"}}");
+            Assert.Equal(("v1", "abc1", "Release"), (tag.Name, tag.Target.SHA, ((BaseCommit)tag.Target).Message));
+        }
+
+        [Fact]
         public async Task OneZeroFollowsAndPrivileges()
         {
             var repo = Server.Store.AddRepo(user.Name, "followed");
@@ -88,6 +95,7 @@ namespace SourceTree.Tests.Libraries
 
             var me = new BitbucKit.Net.Refit.Client.OneZero.UserClient(http, UA);
             Assert.Single(await me.GetFollows());
+            Assert.Contains($"/1.0/repositories/{repo.FullName}", await RestService.For<BitbucKit.Net.Refit.Client.OneZero.IUserApi>(http).GetFollowsJson(UA));
             Assert.NotNull(await me.GetPrivileges());
             Assert.Equal("admin", (await new BitbucKit.Net.Refit.Client.OneZero.UsersClient(http, UA).GetPrivileges(user.Name))[repo.FullName].ToString());
         }

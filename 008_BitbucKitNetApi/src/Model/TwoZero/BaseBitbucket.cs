@@ -82,14 +82,14 @@ namespace BitbucKit.Net.Api.Model.TwoZero
     {
         /// <summary>
         /// Protected, so outside code cannot call it, but the serializer is allowed to use it
-        /// because it is marked [JsonConstructor]. The "target" value is passed in as the
-        /// AbstractCommit declared type.
+        /// because it is marked [JsonConstructor]. The "target" value is read as a BaseCommit,
+        /// because the serializer cannot create the abstract declared type.
         /// </summary>
         [JsonConstructor]
         protected BitbucketRef(
             string name,
             string type,
-            AbstractCommit target,
+            BaseCommit target,
             Guid? uuid,
             Links links)
             : base(uuid, links)

@@ -42,12 +42,12 @@ namespace BitbucKit.Net.Refit.Client.OneZero
         }
         
         /// <inheritdoc />
-        public virtual System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<string>> GetFollowsJson(string userAgent)
+        public virtual System.Threading.Tasks.Task<string> GetFollowsJson(string userAgent)
         {
             var arguments = new object[] { userAgent };
             // The result is cast to the return type declared on the interface, so a mismatch with
             // the interface signature fails at this cast.
-            return (Task<System.Collections.Generic.IEnumerable<string>>)methodImpls.GetOrAdd("GetFollowsJson(string userAgent)", key => requestBuilder.BuildRestResultFuncForMethod("GetFollowsJson", new Type[] { typeof(string) })).Invoke(Client, arguments);
+            return (Task<string>)methodImpls.GetOrAdd("GetFollowsJson(string userAgent)", key => requestBuilder.BuildRestResultFuncForMethod("GetFollowsJson", new Type[] { typeof(string) })).Invoke(Client, arguments);
         }
         
         /// <inheritdoc />

@@ -24,7 +24,7 @@ namespace BitbucKit.Net.Refit.Client.OneZero
         /// <param name="userAgent"></param>
         /// <returns></returns>
         [Get("/user/follows")]
-        Task<IEnumerable<string>> GetFollowsJson([Header("UserAgent")]string userAgent);
+        Task<string> GetFollowsJson([Header("UserAgent")]string userAgent);
 
         /// <summary>
         /// Retrieve the list of repositories that the authenticated user has privileges on.
