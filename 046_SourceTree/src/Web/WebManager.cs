@@ -136,10 +136,11 @@ namespace SourceTree.Web
                 return;
             }
 
-            // The user name is saved before the read-back below, because the read-back takes the
-            // user name from settings.
+            // The user name and password are saved before the read-back below, because the
+            // read-back takes the user name from settings and the password from the secret store.
             ConfigurationManager.SetSettingValue("ProxyBasicAuthUserName", details.User);
             ConfigurationManager.SaveSettings();
+            InteractionsManager.SaveSecret(Labels.ProxyServerHostName, SecretGroupName, MakeSecretKey, details);
 
             string username;
             SecureString pwd;
@@ -150,7 +151,6 @@ namespace SourceTree.Web
             {
                 // Basic auth is switched on only after a complete user name and password pair has
                 // been saved.
-                InteractionsManager.SaveSecret(Labels.ProxyServerHostName, SecretGroupName, MakeSecretKey, details);
                 ConfigurationManager.SetSettingValue("ProxyBasicAuth", true);
                 ConfigurationManager.SaveSettings();
 
