@@ -204,7 +204,7 @@ namespace SourceTree.Controls
             LabelAnnotationPart.Connect();
 
             // This subscribes to a process-wide singleton. The Unloaded handler removes it,
-            // otherwise the service keeps the control alive.
+            // otherwise the service keeps the control alive, and Loaded adds it back.
             SourceTree.UI.Theme.Wpf.Theme.ThemeService.Instance.CurrentThemeChanged += UpdateBrushes;
 
             Loaded += LogLabelControl_Loaded;
@@ -256,15 +256,18 @@ namespace SourceTree.Controls
             if (Application.Current.MainWindow is PerMonitorDpiWindow dpiWindow)
                 dpiWindow.DPIChanged -= DpiWindow_DPIChanged;
             SourceTree.UI.Theme.Wpf.Theme.ThemeService.Instance.CurrentThemeChanged -= UpdateBrushes;
+            Loaded += LogLabelControl_Loaded;
         }
 
         /// <summary>
-        /// The handler removes itself so the DPI subscription is added once, even if the control is
-        /// loaded again.
+        /// The handler removes itself so the DPI subscription is added once per load; Unloaded adds
+        /// it back, with the theme subscription, for the next load.
         /// </summary>
         private void LogLabelControl_Loaded(object sender, RoutedEventArgs e)
         {
             Loaded -= LogLabelControl_Loaded;
+            SourceTree.UI.Theme.Wpf.Theme.ThemeService.Instance.CurrentThemeChanged -= UpdateBrushes;
+            SourceTree.UI.Theme.Wpf.Theme.ThemeService.Instance.CurrentThemeChanged += UpdateBrushes;
 
             if (Application.Current.MainWindow is PerMonitorDpiWindow dpiWindow)
                 dpiWindow.DPIChanged += DpiWindow_DPIChanged;
