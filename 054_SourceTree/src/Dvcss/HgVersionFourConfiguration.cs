@@ -157,7 +157,7 @@ namespace SourceTree.Dvcss
                 builder.Append(string.Format("{0}@", username));
             }
 
-            builder.Append(string.Format("@{0}", url));
+            builder.Append(url);
 
             return builder.ToString();
         }

@@ -137,6 +137,7 @@ namespace SourceTree.Tests.Hg
             HgFixture.Write(clone, ".hg/hgrc", $"[paths]\ndefault-push = {origin}\ndefault = {origin}\n[ui]\nverbose = false\n");
             cloneHandler.RemoveRemote(clone, "default");
             Assert.Equal(new[] { "default-push" }, cloneHandler.GetRemoteRepositories(clone).Keys);
+            Assert.Equal("ann@https://hg.example.com/r", F.Manager.GetDvcs(RepoType.Mercurial).CurrentInstallationConfiguration.VersionConfiguration.GetCredentialsKey("hg.example.com", "ann", "https://hg.example.com/r"));
         }
 
         [Fact]
