@@ -33,8 +33,8 @@ namespace SourceTree.Api.Benchmark
                     ManagementObjectCollection Results = WmiSearcher.Get();
 
                     // When a query returns several objects, as with multiple processors or memory
-                    // modules, each one overwrites the same model, so only the last object's
-                    // values remain.
+                    // modules, each one is set on the same model: the last object's values remain,
+                    // except memory capacity, which MemoryInfoModel adds up.
                     foreach (ManagementBaseObject WmiObject in Results)
                     {
                         var properties = type.GetType().GetProperties();

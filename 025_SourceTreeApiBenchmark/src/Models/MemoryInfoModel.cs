@@ -6,12 +6,18 @@ namespace SourceTree.Api.Benchmark.Models
     [System.Serializable]
     public class MemoryInfoModel : IBenchmarkStat
     {
+        private string _memoryBytes;
+
         /// <summary>
-        /// Only the capacity of the last module enumerated is kept, so this is not the machine's
-        /// total.
+        /// Set once per memory module; each capacity is added to the ones before, so this is the
+        /// machine's total.
         /// </summary>
         [Attributes.WMILookupInfo("Capacity")]
-        public string MemoryBytes { get; set; }
+        public string MemoryBytes
+        {
+            get => _memoryBytes;
+            set => _memoryBytes = _memoryBytes == null ? value : (ulong.Parse(_memoryBytes) + ulong.Parse(value)).ToString();
+        }
 
         public string MemoryGb
         {
