@@ -52,6 +52,9 @@ namespace SourceTree.Tests.Hosting
             var project = (await Host.ListGroupingsForUser(parameters, 1)).Result.Items.Single(g => g.Login == "ADO Project");
             Assert.Equal(new[] { "existing", "made" }, (await Host.ListRepositoriesForGroupings(parameters, project, 1, null)).Result.Items.Select(r => r.Name));
             Assert.Equal("https://dev.azure.com/org/proj/_git/repo/pullrequestcreate?sourceRef=f", Host.GetPullRequestUri("https://dev.azure.com/org", "x@vs-ssh.visualstudio.com:v3/org/proj/repo", "f", null).AbsoluteUri);
+
+            _f.Store.AddGroup("ado-test", "Test Project", "ado-ann");
+            await Assert.ThrowsAnyAsync<RestApiException>(() => Host.CreateRepository(account, "unplaced", null, null, null, true, RepoType.Git));
         }
     }
 }

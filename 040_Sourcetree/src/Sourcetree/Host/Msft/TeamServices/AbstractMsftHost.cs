@@ -224,9 +224,8 @@ namespace Sourcetree.Host.Msft.TeamServices
                 var gitRepo = new GitRepository();
 
                 gitRepo.Name = name;
-                // With no owner selected, the repository is created in the project named "Test
-                // Project"; the call fails if no such project exists.
-                var owner = selectedOwner ?? "Test Project";
+                // With no owner selected, no project is named and the call fails.
+                var owner = selectedOwner;
 
                 var azureGitRepository = await connection.GetClient<GitHttpClient>().CreateRepositoryAsync(gitRepo, owner);
 
