@@ -577,11 +577,12 @@ namespace SourceTree.Askpass.GcmPassThrough
                 process.StandardInput.WriteLine();
 
                 var builder = new StringBuilder();
-                // Output is collected until the process has exited.
-                while (!process.HasExited)
+                // Output is read at least once, then until the process has exited.
+                do
                 {
                     builder.Append(process.StandardOutput.ReadToEnd());
                 }
+                while (!process.HasExited);
                 
                 string result = builder.ToString();
                 Logger.Debug("Result: [{0} characters]", result.Length);
