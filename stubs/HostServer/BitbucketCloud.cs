@@ -16,7 +16,10 @@ namespace HostServer
         public static void Map(WebApplication app, Store store)
         {
             Func<IResult> refuse = () => Error(401, "Invalid credentials");
-            var v2 = app.MapGroup("/2.0").Authenticated(store, refuse);
+            var v2 = app.MapGroup("/2.0").AddEndpointFilter(async (ctx, next) =>
+                store.Locked(() => store.Users.FirstOrDefault(u => u.Token != null && ctx.HttpContext.Request.Headers.Authorization.ToString() == "Bearer " + u.Token && u.TokenUses-- <= 0)) != null
+                    ? Error(401, "Access token expired. Use your refresh token to obtain a new access token.")
+                    : await next(ctx)).Authenticated(store, refuse);
             v2.MapGet("/user", (HttpContext c) => Profile(c.Caller(), c.Request));
             v2.MapGet("/user/emails", (HttpContext c) => Page(c.Request, new[] { c.Caller() }.ToList(), u => new { type = "email", email = u.Email, is_primary = true, is_confirmed = true }));
             v2.MapGet("/user/workspaces", (HttpContext c, string role) =>

@@ -22,6 +22,7 @@ namespace HostServer
                 var user = store.Locked(() => store.Users.FirstOrDefault(u => u.RefreshToken != null && u.RefreshToken == refresh));
                 if (user == null) return Error(400, "invalid_grant");
                 user.Token = Guid.NewGuid().ToString("N");
+                user.TokenUses = int.MaxValue;
                 return Results.Json(new { access_token = user.Token, token_type = "bearer", expires_in = 7200, refresh_token = user.RefreshToken, scopes = "" });
             });
         }

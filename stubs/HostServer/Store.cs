@@ -10,6 +10,8 @@ namespace HostServer
     {
         public string Name, Password, Token, DisplayName, Email, RefreshToken;
         public int Id;
+        /// <summary>Requests the current Token still serves on Bitbucket Cloud before it expires.</summary>
+        public int TokenUses = int.MaxValue;
         public Guid Uuid = Guid.NewGuid();
         public List<string> Follows = new List<string>();
     }

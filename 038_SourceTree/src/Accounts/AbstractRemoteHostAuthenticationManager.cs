@@ -100,8 +100,8 @@ namespace SourceTree.Accounts
         }
 
         /// <summary>
-        /// Deletes every variant so a stale entry does not survive a change of category. Throws if
-        /// GetSecretKeys returns null.
+        /// Deletes every variant so a stale entry does not survive a change of category, and the
+        /// key ReadSecret reads. Throws if GetSecretKeys returns null.
         /// </summary>
         public void DeleteSecret(IAccount account)
         {
@@ -110,6 +110,7 @@ namespace SourceTree.Accounts
             // delete all possible variants e.g. if there is a category
             foreach (var key in keys)
                 this._secretManager.DeleteSecretByCategory(key.Item1, key.Item2);
+            this._secretManager.DeleteSecretByCategory(account.HostInstance.RestCredentialsCategory, account.Id);
         }
     }
 }

@@ -69,6 +69,29 @@ namespace SourceTree.Tests.Hosting
             Assert.Null(_f.Secrets.ReadSecretByCategory(category, account.Id + "/refresh_token"));
         }
 
+        /// <summary>
+        /// An expired access token is renewed and the call retried only for the stored token: a supplied
+        /// token that has expired fails, and workspaces read before the renewal are kept.
+        /// </summary>
+        [Fact]
+        public async Task AnExpiredTokenIsRenewedForTheStoredTokenAlone()
+        {
+            var user = _f.Store.AddUser("bbc-fay", "pw-fay");
+            user.RefreshToken = Guid.NewGuid().ToString("N");
+            var account = new ScmAccount(Host.CreateInstance(_f.Url), new SourceTree.Api.Account.OAuth.TwoZero.OAuthTwoZeroCredentials("bbc-fay"), true);
+            _f.Secrets.SaveSecretByCategory(account.HostInstance.RestCredentialsCategory, account.Id + "/refresh_token", "bbc-fay", user.RefreshToken);
+            for (var i = 0; i < 30; i++) _f.Store.AddGroup("bbc-fay-w" + i, "Workspace " + i, "bbc-fay");
+            Assert.True((await Host.CheckLogin(account)).Success);
+
+            user.TokenUses = 0;
+            await Assert.ThrowsAnyAsync<RestApiException>(() => Host.CheckLogin(account, user.Token));
+            await Assert.ThrowsAnyAsync<RestApiException>(() => Host.GetCurrentUserDetails(account, user.Token));
+
+            Assert.True((await Host.CheckLogin(account)).Success);
+            user.TokenUses = 1;
+            Assert.Equal(31, (await Host.ListGroupingsForUser(new SourceTree.Api.Host.Model.HostingRepoListParams(account), 1)).Result.Items.Count());
+        }
+
         /// <summary>An API-token account signs in with the e-mail and token typed at 022's prompt; the token is kept for the e-mail.</summary>
         [Fact]
         public async Task AnApiTokenAccountIsCheckedWithItsEmailAndItsTokenKept()

@@ -437,9 +437,11 @@ namespace SourceTree.Host.Bitbucket
 			{
 				if (RestApiExceptionGenerator.CanRetry(ex, parameters.Account))
 				{
-					// The retry resumes from the page that failed, but workspaces added before the
-					// failure stay only in this call's list and are not returned.
-					return await ListGroupingsForUser(parameters, pageToRequest);
+					// The retry resumes from the page that failed, after the workspaces added before
+					// the failure.
+					var rest = (await ListGroupingsForUser(parameters, pageToRequest)).Result;
+					return new HostCallResult<PaginatedCollection<HostedUserGrouping>>(
+						new PaginatedCollection<HostedUserGrouping>(workspaces.Concat(rest.Items).ToList(), rest.HasMore));
 				}
 
 				throw RestApiExceptionGenerator.GenerateException($"Failed to list Workspaces for user [{username}]", ex, parameters.Account);
@@ -529,10 +531,10 @@ namespace SourceTree.Host.Bitbucket
 			}
 			catch (Exception ex)
 			{
-				if (RestApiExceptionGenerator.CanRetry(ex, account))
+				// Only a check with the stored credentials is retried, so a supplied secret that
+				// fails is reported as failed.
+				if (string.IsNullOrWhiteSpace(secret) && RestApiExceptionGenerator.CanRetry(ex, account))
 				{
-					// The retry calls the overload without a secret, so stored credentials are
-					// used instead of the supplied secret.
 					return await CheckLogin(account);
 				}
 
@@ -587,9 +589,9 @@ namespace SourceTree.Host.Bitbucket
 			}
 			catch (Exception ex)
 			{
-				if (RestApiExceptionGenerator.CanRetry(ex, account))
+				// As in CheckLogin, only the stored credentials are retried.
+				if (string.IsNullOrWhiteSpace(secret) && RestApiExceptionGenerator.CanRetry(ex, account))
 				{
-					// The retry likewise drops the supplied secret.
 					return await GetCurrentUserDetails(account, null);
 				}
 				
