@@ -53,6 +53,7 @@ namespace SourceTree.Tests.Hosting
             var project = (await Host.ListGroupingsForUser(new HostingRepoListParams(account), null)).Result.Items.Single(g => g.Login == "Platform");
             var service = (await HostingFixture.Page(account, project, 1)).Items.Single();
             Assert.Equal(("service", "BBSP", false), (service.Name, service.Owner, service.IsPrivate));
+            Assert.EndsWith("/projects/BBSP/repos/service/browse", service.WebUrl);
         }
 
         [Fact]

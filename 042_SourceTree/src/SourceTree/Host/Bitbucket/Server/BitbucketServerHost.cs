@@ -402,7 +402,8 @@ namespace SourceTree.Host.Bitbucket.Server
             string owner;
 
             // For personal projects the API owner is the account username and the display owner is
-            // null. The web and generated clone addresses then carry an empty project segment.
+            // null. The web and generated clone addresses carry the project key, "~user" for a
+            // personal project.
             if (repo.Project.IsPersonal.HasValue && repo.Project.IsPersonal.Value)
             {
                 apiOwnerId = account.Credentials.Username;
@@ -422,9 +423,9 @@ namespace SourceTree.Host.Bitbucket.Server
                                   repo.Slug,
                                   repo.ScmId,
                                   _protocol,
-                                  GetWebUrl(account, owner, repo.Slug),
-                                  GetHttpsCloneUrl(account, repo, owner),
-                                  GetSsClonehUrl(account, repo, owner),
+                                  GetWebUrl(account, repo.Project.Key, repo.Slug),
+                                  GetHttpsCloneUrl(account, repo, repo.Project.Key),
+                                  GetSsClonehUrl(account, repo, repo.Project.Key),
                                   apiOwnerId,
                                   owner,
                                   null,
